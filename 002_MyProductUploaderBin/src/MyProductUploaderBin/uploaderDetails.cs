@@ -1,0 +1,9 @@
+namespace LordeFen
+{
+    class uploaderDetails
+    {
+        public string bucketID;
+        public string identityID ;
+        public AmazonUploader  AUL;
+    }
+}

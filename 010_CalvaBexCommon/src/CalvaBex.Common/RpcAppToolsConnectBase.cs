@@ -1,0 +1,224 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+
+namespace CalvaBex.Common
+{
+    public class RpcAppToolsConnectBase
+    {
+        private const string RPCAppToolsFolderName = "Tools";
+
+        public event Action<ProcessItem> OnProcessExit;
+
+        List<ProcessItem> activeProcessList = new List<ProcessItem>();
+        private int? lastActiveSessionId;
+
+        public void AddtoActiveProcessList(string referenceID, ProcessStartInfo procStartInfo)
+        {
+            Process proc = new Process();
+            proc.StartInfo = procStartInfo;
+            proc.EnableRaisingEvents = true;
+            proc.Exited += Process_Exited;
+            proc.Start();
+
+            ProcessItem item = new ProcessItem();
+            item.Instance = proc;
+            item.Id = proc.Id;
+
+            item.StartParam = new RpcAppStartParam();
+            item.StartParam.ReferenceID = referenceID;
+            activeProcessList.Add(item);
+
+        }
+
+        public void AddtoActiveProcessList(string referenceID, int processId)
+        {
+            var proc = Process.GetProcessById(processId);
+            proc.EnableRaisingEvents = true;
+            proc.Exited += Process_Exited;
+
+            ProcessItem item = new ProcessItem();
+            item.Instance = proc;
+            item.Id = proc.Id;
+
+            item.StartParam = new RpcAppStartParam();
+            item.StartParam.ReferenceID = referenceID;
+            activeProcessList.Add(item);
+        }
+
+        public void Process_Exited(object sender, EventArgs e)
+        {
+            Process process = sender as Process;
+            OnProcessExited(process);
+        }
+
+        public void OnProcessExited(Process process)
+        {
+            try
+            {
+                LogWriter.Debug("Rpc " + this.ServerName + " app process exited: Id : " + process.Id + ", Exit Code : " + process.ExitCode);
+
+                ProcessItem existingItem = activeProcessList.Find(x => x.Id == process.Id);
+                if (existingItem != null)
+                {
+                    existingItem.ExitCode = process.ExitCode;
+                    existingItem.EndTime = DateTime.Now;
+                    existingItem.IsNormalExit = existingItem.ExitCode == 7;
+                    LogWriter.Debug("Rpc " + this.ServerName + " app is Normal Exit:" + existingItem.IsNormalExit);
+
+                    if (OnProcessExit != null)
+                    {
+                        OnProcessExit.Invoke(existingItem);
+                    }
+
+                    activeProcessList.Remove(existingItem);
+                    LogWriter.Debug("Rpc " + this.ServerName + " app process removed from list. Current list count is :" + activeProcessList.Count);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Error("Exception in OnProcessExited: " + ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Gets the tools directory inside the Rpc app directory.
+        /// </summary>
+        public string GetRpcAppToolsDir()
+        {
+            return Path.Combine(SystemUtils.GetRpcAppDir(), RPCAppToolsFolderName);
+        }
+
+        /// <summary>
+        /// Closes all apps.
+        /// </summary>
+        public bool CloseAllApps()
+        {
+            LogWriter.Debug("Closing All RpcApp instances - start");
+
+            List<ProcessItem> processListCopy = new List<ProcessItem>(activeProcessList);
+
+            //First clear the list and then close all processes
+            activeProcessList.Clear();
+
+            foreach (ProcessItem item in processListCopy)
+            {
+                try
+                {
+                    if (item == null || item.Instance == null || item.Instance.HasExited)
+                    {
+                        continue;
+                    }
+
+                    TerminateProcess(item.Instance);
+                }
+                catch (Exception ex)
+                {
+                    LogWriter.Error("Exception while closing process: " + ex.Message);
+                }
+            }
+
+            TerminateProcessByName(ServerName);
+            LogWriter.Debug("Closing All RpcApp instances - end");
+            return true;
+        }
+
+        private void TerminateProcess(Process process)
+        {
+            try
+            {
+                LogWriter.Debug("TerminateProcess: " + process.Id + " " + process.ProcessName);
+                if (!process.CloseMainWindow())
+                {
+                    process.Kill();
+                }
+                process.Close();
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Error("Exception while terminating process: " + ex.Message);
+            }
+        }
+
+        public virtual bool IsAppRunning(string machineId)
+        {
+           LogWriter.Debug(this.ServerName + " Proces exists checking with machineId : "+ machineId);
+            return activeProcessList.Exists(x => x.StartParam.ReferenceID == machineId);
+        }
+
+        public void TerminateProcessByName(string processName)
+        {
+            try
+            {
+                foreach(Process proc in Process.GetProcessesByName(processName))
+                {
+                    LogWriter.Debug("TerminateProcess: " + proc.Id + " " + proc.ProcessName);
+                    if (!proc.CloseMainWindow())
+                    {
+                        proc.Kill();
+                    }
+                    proc.Close();
+                }                
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Error("Exception while terminating process: " + ex.Message);
+            }
+        }
+
+        public virtual string ServerName
+        {
+            get { return string.Empty; }
+        }
+
+        public bool IsActiveSession()
+        {
+            return activeProcessList.Any();
+        }
+
+        public List<string> GetConnectedMachineIds()
+        {
+            List<string> ids = new List<string>();
+            activeProcessList.ForEach(p => ids.Add(p.StartParam.ReferenceID));
+            return ids;
+        }
+
+        public void SetCurrentSessionId(int id)
+        {
+            lastActiveSessionId = id;
+        }
+
+        public int GetCurrentSessionId()
+        {
+            return lastActiveSessionId.Value;
+        }
+
+        public ProcessItem GetActiveProcess(string machineId)
+        {
+            return activeProcessList.Find(x => x.StartParam.ReferenceID == machineId);
+        }
+        public void CloseApp(string referenceId)
+        {
+            LogWriter.Info("Close App - " + referenceId);
+            try
+            {
+                foreach (ProcessItem item in activeProcessList)
+                {
+                    if (item != null && item.Instance != null)
+                    {
+                        if (item.StartParam.ReferenceID == referenceId)
+                        {
+                            TerminateProcess(item.Instance);
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Error("Exception while closing process: " + ex.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+namespace CalvaBex.Common
+{
+    public class PublicIP
+    {
+        public PublicIP() { }
+
+        [JsonProperty("remoteIp")]
+        public string RemoteIP { get; set; }
+    }
+}

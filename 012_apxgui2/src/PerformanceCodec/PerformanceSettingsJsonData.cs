@@ -1,0 +1,104 @@
+using Newtonsoft.Json;
+using System.Collections.Generic;
+
+namespace PerformanceCodec
+{
+    public class PerformanceSettingsJsonData
+    {
+        public bool isRegistrationValid
+        {
+            get;
+            set;
+        }
+
+        [JsonProperty(PropertyName = "registration")]
+        public PerformanceRegistration registration;
+
+        public int inactivityTimeout
+        {
+            get;
+            set;
+        }
+
+        public string recordingFilePath
+        {
+            get;
+            set;
+        }
+
+        [JsonProperty(PropertyName = "sessionSettings")]
+        public List<SessionSettings> sessionSettings
+        {
+            get;
+            set;
+        }
+    }
+
+    public class PerformanceRegistration
+    {
+        public string emailAddress
+        {
+            get;
+            set;
+        }
+        public string brokerServer
+        {
+            get;
+            set;
+        }
+        public string userName
+        {
+            get;
+            set;
+        }
+        public string machineID
+        {
+            get;
+            set;
+        }
+
+        public string token
+        {
+            get;
+            set;
+        }
+    }
+
+    public class SessionSettings
+    {
+        public string machineID
+        {
+            get;
+            set;
+        }
+        public authentication authentication
+        {
+            get;
+            set;
+        }
+    }
+    
+    public class authentication
+    {
+        public bool remember
+        {
+            get;
+            set;
+        }
+        public string personalKey
+        {
+            get;
+            set;
+        }
+        public string userName
+        {
+            get;
+            set;
+        }
+        public string password
+        {
+            get;
+            set;
+        }
+    }
+}

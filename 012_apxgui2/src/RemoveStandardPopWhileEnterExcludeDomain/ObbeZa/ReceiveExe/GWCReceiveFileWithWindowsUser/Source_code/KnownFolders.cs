@@ -1,0 +1,12 @@
+namespace KnownFolderPaths
+{
+    public enum KnownFolder
+    {
+        Desktop,
+        Documents,
+        Downloads,
+        Music,
+        Pictures,
+        Videos
+    }
+}

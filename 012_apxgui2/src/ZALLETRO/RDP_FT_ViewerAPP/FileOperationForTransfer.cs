@@ -1,0 +1,10 @@
+using RPCFTViewer.RecentFileTracker;
+using System.Windows;
+
+
+namespace ObbeZa
+{
+    class FileOperationForTransfer
+    {
+    }
+}

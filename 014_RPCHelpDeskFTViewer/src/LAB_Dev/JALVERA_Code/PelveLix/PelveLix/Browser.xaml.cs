@@ -1,0 +1,885 @@
+#region file. A variety of  using.
+using CbtHook;
+using Borgstrup.EditableTextBlock;
+using GongSolutions.Wpf.DragDrop;
+using Newtonsoft.Json;
+using ObbeZa.Properties;
+using WebSocketClient;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Runtime.Versioning;
+using System.Text;
+using System.Threading;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Threading;
+#endregion file. A variety of  using.
+
+namespace ObbeZa
+{
+public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
+{
+	private int RemoteDeleteFileAsyncOptimized(string name)
+	{
+		int num = 0;
+		bool flag = true;
+		int num2 = 0;
+		waitBeforeClose = true;
+		do
+		{
+			try
+			{
+				byte[] sendMessageHeader = new byte[1]
+				{
+					4
+				};
+				byte[] bytes = Encoding.UTF8.GetBytes(name);
+				int num3 = bytes.Length;
+				SocketCommunication.GetInstance.Send(sendMessageHeader, 1, 0);
+				SocketCommunication.GetInstance.Send(BitConverter.GetBytes(num3), 4, 0);
+				SocketCommunication.GetInstance.Send(bytes, num3, 0);
+				byte[] buf = new byte[4];
+				SocketCommunication.GetInstance.Receive(ref buf, 4, 0, 0);
+				if (BitConverter.ToInt32(buf, 0) == 9)
+				{
+					waitBeforeClose = false;
+					num = 1;
+				}
+				else
+				{
+					RPCFTLog.WriteLogFile("Remote Delete File failed RemoteDeleteFileAsyncOptimized ");
+					CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile, 1);
+					waitBeforeClose = false;
+					num = 0;
+				}
+				flag = false;
+			}
+			catch (SocketException ex)
+			{
+				if (!App.suiteLaunch)
+				{
+					ClientPipe.WriteMessage("105|network break down");
+					RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
+				}
+				if (App.connType == 1 || App.connType == 3)
+				{
+					if (handler != null)
+					{
+						handler.Shutdown(SocketShutdown.Both);
+						handler.Close();
+					}
+				}
+				else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+				{
+					webSock.CloseConnection();
+				}
+				RPCFTLog.WriteLogFile("Socket Exception in RemoteDeleteFileAsyncOptimized----->" + ex.ToString());
+				Connectionestablished = false;
+				UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
+				waitBeforeClose = false;
+				bool flag2 = SocketCommunication.GetInstance.CheckIfConnected();
+				if (App.TestingLogEnable)
+				{
+					RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
+                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag2);
+				}
+				if (App.suiteLaunch && !App.SuiteReconnect && !flag2)
+				{
+					if (SuiteReconnectionThread == null)
+					{
+						RPCFTLog.WriteLogFile("Suite Reconnection..." + ex.ToString());
+						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
+						if (SuiteReconnectionThread != null)
+						{
+							SuiteReconnectionThread.Start();
+						}
+					}
+					else if (!SuiteReconnectionThread.IsAlive)
+					{
+						RPCFTLog.WriteLogFile("Suite reconnection..." + ex.ToString());
+						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
+						if (SuiteReconnectionThread != null)
+						{
+							SuiteReconnectionThread.Start();
+						}
+					}
+					else
+					{
+						RPCFTLog.WriteLogFile("Suite reconnection - Active");
+					}
+				}
+				if (ExecuteWithDelay(ref flag, ref num2))
+				{
+					num = 0;
+					RPCFTLog.WriteLogFile("Connection failed...Retried in Remote Delete File");
+					break;
+				}
+			}
+			catch (ObjectDisposedException ex2)
+			{
+				if (!App.suiteLaunch)
+				{
+					ClientPipe.WriteMessage("105|network break down");
+					RPCFTLog.WriteLogFile("network break down....." + ex2.ToString());
+				}
+				if (App.connType == 1 || App.connType == 3)
+				{
+					if (handler != null)
+					{
+						handler.Shutdown(SocketShutdown.Both);
+						handler.Close();
+					}
+				}
+				else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+				{
+					webSock.CloseConnection();
+				}
+				RPCFTLog.WriteLogFile("Socket Exception in RemoteDeleteFileAsyncOptimized----->" + ex2.ToString());
+				Connectionestablished = false;
+				UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
+				waitBeforeClose = false;
+				bool flag3 = SocketCommunication.GetInstance.CheckIfConnected();
+				if (App.TestingLogEnable)
+				{
+					RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
+                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag3);
+				}
+				if (App.suiteLaunch && !App.SuiteReconnect && !flag3)
+				{
+					if (SuiteReconnectionThread == null)
+					{
+						RPCFTLog.WriteLogFile("Suite Reconnection..." + ex2.ToString());
+						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
+						if (SuiteReconnectionThread != null)
+						{
+							SuiteReconnectionThread.Start();
+						}
+					}
+					else if (!SuiteReconnectionThread.IsAlive)
+					{
+						RPCFTLog.WriteLogFile("Suite reconnection..." + ex2.ToString());
+						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
+						if (SuiteReconnectionThread != null)
+						{
+							SuiteReconnectionThread.Start();
+						}
+					}
+					else
+					{
+						RPCFTLog.WriteLogFile("Suite reconnection - Active");
+					}
+				}
+				if (ExecuteWithDelay(ref flag, ref num2))
+				{
+					num = 0;
+					RPCFTLog.WriteLogFile("Connection failed...Retried in Remote Delete File RemoteDeleteFileAsyncOptimized");
+					break;
+				}
+			}
+			catch (Exception ex3)
+			{
+				RPCFTLog.WriteLogFile("Exception in RemoteDeleteFileAsyncOptimized----->" + ex3.ToString());
+				num = 0;
+				flag = false;
+			}
+		}
+		while (flag);
+		waitBeforeClose = false;
+		return num;
+	}
+
+    public static void ChangeItemNameAfterEdit()
+	{
+	}
+
+	private void RightRename_Click(object sender, RoutedEventArgs e)
+	{
+		Mouse.OverrideCursor = Cursors.Wait;
+		if (RightFolderListing.SelectedItem != null)
+		{
+			RightCurrentContextItem = (RightFolderListing.SelectedItem as FolderItem);
+			string text = string.Empty;
+			foreach (EditableTextBlock item in this.FindVisualChildren<EditableTextBlock>(RightFolderListing))
+			{
+				if (!(item.Text == RightCurrentContextItem.Folder))
+				{
+					continue;
+				}
+				text = item.Width.ToString();
+				if (item.IsEditable)
+				{
+					previousRightColumnWidth = RightName.Width;
+					item.IsInEditMode = true;
+					_isFolderInRename = true;
+					if (!(RightName.Width > item.ActualWidth + 30.0))
+					{
+						RightName.Width = item.ActualWidth + 30.0;
+					}
+				}
+				break;
+			}
+		}
+		Mouse.OverrideCursor = Cursors.Arrow;
+	}
+
+	private void RightNewFolder_Click(object sender, RoutedEventArgs e)
+	{
+		Mouse.OverrideCursor = Cursors.Wait;
+		waitBeforeClose = true;
+		try
+		{
+			RightCurrentContextItem = (RightFolderListing.SelectedItem as FolderItem);
+			string text = string.Empty;
+			if (RightCurrentContextItem != null)
+			{
+				if (RightCurrentContextItem.isFolder)
+				{
+					_ = RightCurrentContextItem.Path;
+					int length = RightCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+					text = RightCurrentContextItem.Path.Substring(0, length);
+				}
+				else
+				{
+					text = RightHeader.Text.ToString();
+				}
+			}
+			else
+			{
+				text = RightHeader.Text.ToString();
+			}
+			if (!text.EndsWith("\\"))
+			{
+				text += "\\";
+			}
+			if (string.IsNullOrEmpty(text))
+			{
+				return;
+			}
+			string newName = RemoteNewFolderForAsync(text);
+			RefreshRemoteFolderListing(RightHeader.Text.ToString(), refreshFileName: false);
+			RPCFTLog.WriteLogFile("remote new folder name: " + newName);
+			FolderItem folderItem = new FolderItem();
+			folderItem = RightFolderList.Cast<FolderItem>().ToList().Where((FolderItem x) => x.Path == newName)
+				.First();
+			RPCFTLog.WriteLogFile("remote new folder name: " + folderItem.Folder + " path: " + folderItem.Path + " displayName: " + folderItem.DisplayName);
+			RightFolderListing.SelectedItem = (RightCurrentContextItem = folderItem);
+			RightFolderListing.ScrollIntoView(RightFolderListing.SelectedItem);
+			RightFolderListing.UpdateLayout();
+			SetCurrentRightItemInEditMode(EditMode: true, sender);
+		}
+		catch (Exception ex)
+		{
+			RPCFTLog.WriteLogFile("Exeception in LeftNewFolder_Click  " + ex.ToString());
+		}
+		waitBeforeClose = false;
+		Mouse.OverrideCursor = Cursors.Arrow;
+    }
+
+	private void RightPopUpButton_Click(object sender, RoutedEventArgs e)
+	{
+	}
+
+	public bool DirectoryPathExists(string path)
+	{
+		if (string.IsNullOrEmpty(path))
+		{
+			return false;
+		}
+		bool result = false;
+		try
+		{
+			result = Directory.Exists(path);
+			return result;
+		}
+		catch (Exception ex)
+		{
+			RPCFTLog.WriteLogFile("Exeception in DirectoryPathExists  " + ex.ToString());
+			return result;
+		}
+	}
+
+	private void LeftPopUpButton_Click(object sender, RoutedEventArgs e)
+	{
+	}
+
+	private void RightCancelCreateFolder_Click(object sender, RoutedEventArgs e)
+	{
+	}
+
+	private void LeftCancelCreateFolder_Click(object sender, RoutedEventArgs e)
+	{
+	}
+
+	private void LeftFolderListing_KeyDown(object sender, KeyEventArgs e)
+	{
+		if (e.Key == Key.Delete)
+		{
+			_ = string.Empty;
+			if (LeftFolderListing.SelectedItems != null && LeftFolderListing.SelectedItems.Count > 0 && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, 3, "CalvaBex"))
+			{
+				Mouse.OverrideCursor = Cursors.Wait;
+				int num = 0;
+				foreach (FolderItem selectedItem in LeftFolderListing.SelectedItems)
+				{
+					LeftCurrentContextItem = selectedItem;
+					try
+					{
+						if (LeftCurrentContextItem.isFolder)
+						{
+							if (Directory.Exists(LeftCurrentContextItem.Path))
+							{
+								Directory.Delete(LeftCurrentContextItem.Path, recursive: true);
+							}
+						}
+						else if (File.Exists(LeftCurrentContextItem.Path))
+						{
+							File.Delete(LeftCurrentContextItem.Path);
+						}
+					}
+					catch (Exception ex)
+					{
+						num++;
+						RPCFTLog.WriteLogFile("Exeception in LeftDelete_Click  " + ex.ToString());
+					}
+				}
+				if (num > 0)
+				{
+					if (num == 1)
+					{
+						UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefolderfile);
+					}
+					else
+					{
+						UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefoldersfiles);
+					}
+				}
+				else if (LeftFolderListing.SelectedItems.Count > 1)
+				{
+					UpdateProgress(global::ObbeZa.Properties.strings.Text_foldersfilesdeletedsucessfully);
+				}
+				else
+				{
+					UpdateProgress(global::ObbeZa.Properties.strings.Text_folderfiledeletedsucessfully);
+				}
+				RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+			}
+			Mouse.OverrideCursor = Cursors.Arrow;
+		}
+		if (e.Key == Key.F2)
+		{
+			if (LeftHeader.Text.ToString() != global::ObbeZa.Properties.strings.Header_Computer && !SetCurrentItemInEditMode(EditMode: true, sender))
+			{
+				RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+			}
+		}
+		else if ((e.Key == Key.Return || e.Key == Key.Return) && LeftFolderListing.SelectedItems.Count == 1)
+		{
+			if (!ignoreEnter)
+			{
+				Mouse.OverrideCursor = Cursors.Wait;
+				if (LeftFolderListing.SelectedItem != null)
+				{
+					FolderItem folderItem = new FolderItem();
+					folderItem = (LeftFolderListing.SelectedItem as FolderItem);
+					if (folderItem.isFolder)
+					{
+						string text = (LeftFolderListing.SelectedItem as FolderItem).Path;
+						JALVERAConstants.LeftSourcePath = text;
+						LeftHeader.Text = text;
+						EnumerateFolder(text);
+					}
+					else
+					{
+						Process.Start((LeftFolderListing.SelectedItem as FolderItem).Path);
+						RPCFTLog.WriteLogFile(folderItem.Path + " is a file");
+					}
+				}
+				Mouse.OverrideCursor = Cursors.Arrow;
+			}
+			else
+			{
+				ignoreEnter = false;
+			}
+		}
+		if (!LeftEdit)
+		{
+			if (e.Key >= Key.A && e.Key <= Key.Z)
+			{
+				int selectedIndex = LeftFolderListing.SelectedIndex;
+				_ = LeftFolderListing.Items.Count;
+				int num2 = 0;
+				int num3 = -1;
+				int num4 = -1;
+				foreach (object item in (IEnumerable)LeftFolderListing.Items)
+				{
+					FolderItem folderItem2 = item as FolderItem;
+					if (num2 <= selectedIndex)
+					{
+						if (num3 == -1 && folderItem2.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
+						{
+							num3 = num2;
+						}
+					}
+					else if (folderItem2.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
+					{
+						num4 = num2;
+						break;
+					}
+					num2++;
+				}
+				if (num4 != -1)
+				{
+					LeftFolderListing.SelectedItem = (LeftCurrentContextItem = (FolderItem)LeftFolderListing.Items[num4]);
+					LeftFolderListing.UpdateLayout();
+					LeftFolderListing.ScrollIntoView(LeftFolderListing.SelectedItem);
+				}
+				else if (num3 != -1)
+				{
+					LeftFolderListing.SelectedIndex = num3;
+					LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num3]);
+				}
+			}
+			else
+			{
+				if (!((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)))
+				{
+					return;
+				}
+				int selectedIndex2 = LeftFolderListing.SelectedIndex;
+				_ = LeftFolderListing.Items.Count;
+				int num5 = 0;
+				int num6 = -1;
+				int num7 = -1;
+				int num8 = -1;
+				if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
+				{
+					num8 = e.Key - Key.NumPad0;
+				}
+				else if (e.Key >= Key.D0 && e.Key <= Key.D9)
+				{
+					num8 = e.Key - Key.D0;
+				}
+				if (num8 != -1)
+				{
+					foreach (object item2 in (IEnumerable)LeftFolderListing.Items)
+					{
+						FolderItem folderItem3 = item2 as FolderItem;
+						if (num5 <= selectedIndex2)
+						{
+							if (num6 == -1 && folderItem3.Folder.StartsWith(num8.ToString()))
+							{
+								num6 = num5;
+							}
+						}
+						else if (folderItem3.Folder.StartsWith(num8.ToString()))
+						{
+							num7 = num5;
+							break;
+						}
+						num5++;
+					}
+					if (num7 != -1)
+					{
+						LeftFolderListing.SelectedIndex = num7;
+						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num7]);
+					}
+					else if (num6 != -1)
+					{
+						LeftFolderListing.SelectedIndex = num6;
+						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num6]);
+					}
+				}
+			}
+		}
+	}
+
+	private void RightFolderListing_KeyDown(object sender, KeyEventArgs e)
+	{
+		App.IsWebSocket1Free = false;
+		if (e.Key == Key.Delete)
+		{
+			RightClickDelete();
+		}
+		if (e.Key == Key.F2)
+		{
+			if (RightHeader.Text != global::ObbeZa.Properties.strings.Header_Computer)
+			{
+				SetCurrentRightItemInEditMode(EditMode: true, sender);
+			}
+		}
+		else if (e.Key == Key.Return || e.Key == Key.Return)
+		{
+			if (!rightRemoteRename)
+			{
+				if (RightFolderListing.SelectedItems.Count == 1)
+				{
+					Mouse.OverrideCursor = Cursors.Wait;
+					if (!HostToViewer && !ViewerToHost && RightFolderListing.SelectedItem != null)
+					{
+						FolderItem folderItem = new FolderItem();
+						folderItem = (RightFolderListing.SelectedItem as FolderItem);
+						if (folderItem.isFolder)
+						{
+							string text = (RightFolderListing.SelectedItem as FolderItem).Path;
+							JALVERAConstants.RightSourcePath = text;
+							int num = 0;
+							bool flag = false;
+							do
+							{
+								if (SocketCommunication.GetInstance.CheckIfConnected())
+								{
+									RightHeader.Text = text;
+									RefreshRemoteFolderListing(text, refreshFileName: false);
+									PopulateRemoteFolders(text);
+									continue;
+								}
+								flag = true;
+								if (!App.suiteLaunch)
+								{
+									ClientPipe.WriteMessage("105|network break down");
+									RPCFTLog.WriteLogFile("network break down.....");
+								}
+								if (App.connType == 1 || App.connType == 3)
+								{
+									if (handler != null)
+									{
+										handler.Shutdown(SocketShutdown.Both);
+										handler.Close();
+									}
+								}
+								else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+								{
+									webSock.CloseConnection();
+								}
+								Connectionestablished = false;
+								UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
+								bool flag2 = SocketCommunication.GetInstance.CheckIfConnected();
+								if (App.TestingLogEnable)
+								{
+									RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
+                                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag2);
+								}
+								if (App.suiteLaunch && !App.SuiteReconnect && !flag2)
+								{
+									if (SuiteReconnectionThread == null)
+									{
+										RPCFTLog.WriteLogFile("Suite Reconnection...");
+										SuiteReconnectionThread = new Thread(StartSuiteReconnection);
+										if (SuiteReconnectionThread != null)
+										{
+											SuiteReconnectionThread.Start();
+										}
+									}
+									else if (!SuiteReconnectionThread.IsAlive)
+									{
+										RPCFTLog.WriteLogFile("Suite reconnection...");
+										SuiteReconnectionThread = new Thread(StartSuiteReconnection);
+										if (SuiteReconnectionThread != null)
+										{
+											SuiteReconnectionThread.Start();
+										}
+									}
+									else
+									{
+										RPCFTLog.WriteLogFile("Suite reconnection - Active");
+									}
+								}
+								if (ExecuteWithDelay(ref flag, ref num))
+								{
+									RPCFTLog.WriteLogFile("Connection failed...Retried in Listing Remote Files");
+									break;
+								}
+							}
+							while (flag);
+							Mouse.OverrideCursor = Cursors.Arrow;
+						}
+						else
+						{
+							RPCFTLog.WriteLogFile(folderItem.Path + " is a file");
+						}
+					}
+					Mouse.OverrideCursor = Cursors.Arrow;
+				}
+			}
+			else
+			{
+				rightRemoteRename = false;
+			}
+		}
+		if (!RightEdit)
+		{
+			if (e.Key >= Key.A && e.Key <= Key.Z)
+			{
+				int selectedIndex = RightFolderListing.SelectedIndex;
+				_ = RightFolderListing.Items.Count;
+				int num2 = 0;
+				int num3 = -1;
+				int num4 = -1;
+				foreach (object item in (IEnumerable)RightFolderListing.Items)
+				{
+					FolderItem folderItem2 = item as FolderItem;
+					if (num2 <= selectedIndex)
+					{
+						if (num3 == -1 && folderItem2.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
+						{
+							num3 = num2;
+						}
+					}
+					else if (folderItem2.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
+					{
+						num4 = num2;
+						break;
+					}
+					num2++;
+				}
+				if (num4 != -1)
+				{
+					RightFolderListing.SelectedIndex = num4;
+					RightFolderListing.ScrollIntoView(RightFolderListing.Items[num4]);
+				}
+				else if (num3 != -1)
+				{
+					RightFolderListing.SelectedIndex = num3;
+					RightFolderListing.ScrollIntoView(RightFolderListing.Items[num3]);
+				}
+			}
+			else if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
+			{
+				int selectedIndex2 = RightFolderListing.SelectedIndex;
+				_ = RightFolderListing.Items.Count;
+				int num5 = 0;
+				int num6 = -1;
+				int num7 = -1;
+				int num8 = -1;
+				if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
+				{
+					num8 = e.Key - Key.NumPad0;
+				}
+				else if (e.Key >= Key.D0 && e.Key <= Key.D9)
+				{
+					num8 = e.Key - Key.D0;
+				}
+				if (num8 != -1)
+				{
+					foreach (object item2 in (IEnumerable)RightFolderListing.Items)
+					{
+						FolderItem folderItem3 = item2 as FolderItem;
+						if (num5 <= selectedIndex2)
+						{
+							if (num6 == -1 && folderItem3.DisplayName.StartsWith(num8.ToString()))
+							{
+								num6 = num5;
+							}
+						}
+						else if (folderItem3.DisplayName.StartsWith(num8.ToString()))
+						{
+							num7 = num5;
+							break;
+						}
+						num5++;
+					}
+					if (num7 != -1)
+					{
+						RightFolderListing.SelectedIndex = num7;
+						RightFolderListing.ScrollIntoView(RightFolderListing.Items[num7]);
+					}
+					else if (num6 != -1)
+					{
+						RightFolderListing.SelectedIndex = num6;
+						RightFolderListing.ScrollIntoView(RightFolderListing.Items[num6]);
+					}
+				}
+			}
+		}
+		App.IsWebSocket1Free = true;
+	}
+
+	private bool SetCurrentItemInEditMode(bool EditMode, object sender)
+	{
+		bool result = false;
+		if (LeftFolderListing.SelectedItem is FolderItem)
+		{
+			LeftCurrentContextItem = (LeftFolderListing.SelectedItem as FolderItem);
+			foreach (EditableTextBlock item in this.FindVisualChildren<EditableTextBlock>(LeftFolderListing))
+			{
+				if (!(item.Text == LeftCurrentContextItem.Folder))
+				{
+					continue;
+				}
+				if (item.IsEditable)
+				{
+					item.IsInEditMode = true;
+					result = true;
+					_isFolderInRename = true;
+					previousleftColumnWidth = LeftName.Width;
+					if (!(LeftName.Width > item.ActualWidth + 30.0))
+					{
+						LeftName.Width = item.ActualWidth + 30.0;
+					}
+				}
+				break;
+			}
+		}
+		return result;
+	}
+
+	private void SetCurrentRightItemInEditMode(bool EditMode, object sender)
+	{
+		if (!(RightFolderListing.SelectedItem is FolderItem))
+		{
+			return;
+		}
+		RightCurrentContextItem = (RightFolderListing.SelectedItem as FolderItem);
+		foreach (EditableTextBlock item in this.FindVisualChildren<EditableTextBlock>(RightFolderListing))
+		{
+			if (!(item.Text == RightCurrentContextItem.Folder))
+			{
+				continue;
+			}
+			if (item.IsEditable)
+			{
+				item.IsInEditMode = true;
+				_isFolderInRename = true;
+				previousRightColumnWidth = RightName.Width;
+				if (!(RightName.Width > item.ActualWidth + 30.0))
+				{
+					RightName.Width = item.ActualWidth + 30.0;
+				}
+			}
+			break;
+		}
+	}
+
+	private void EditableTextBlock_KeyDown(object sender, KeyEventArgs e)
+	{
+		LeftEdit = true;
+		if (e.Key == Key.Return)
+		{
+			LeftEdit = false;
+			LocalRename(sender);
+			LeftName.Width = 140.0;
+			ignoreEnter = true;
+			_isFolderInRename = false;
+		}
+	}
+
+	private void LocalRename(object sender)
+	{
+		IsFolderAndFileInEditMode = false;
+		bool rename = false;
+		string sourceDirectory = string.Empty;
+		string destinationDirectory = string.Empty;
+		bool isNameChanged = false;
+		string text = (sender as EditableTextBlock).Text;
+		if (LeftCurrentContextItem.DisplayName != text)
+		{
+			isNameChanged = true;
+		}
+		if (LeftCurrentContextItem.isFolder)
+		{
+			sourceDirectory = LeftCurrentContextItem.Path;
+			int length = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+			string text2 = LeftCurrentContextItem.Path.Substring(0, length);
+			destinationDirectory = text2 + text;
+			try
+			{
+				if (sourceDirectory.Trim() != destinationDirectory.Trim())
+				{
+					Directory.Move(sourceDirectory, destinationDirectory);
+				}
+				IsFolderAndFileInEditMode = false;
+				rename = true;
+			}
+			catch (Exception ex)
+			{
+				IsFolderAndFileInEditMode = false;
+				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefolder, 1);
+				RPCFTLog.WriteLogFile("Exception in EditableTextBlock_KeyDown  " + ex.ToString());
+				try
+				{
+					RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+				}
+				catch (Exception)
+				{
+					RPCFTLog.WriteLogFile("Exception in EditableTextBlock_KeyDown refresh: " + ex.ToString());
+				}
+			}
+		}
+		else
+		{
+			sourceDirectory = LeftCurrentContextItem.Path;
+			int length2 = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+			string text3 = LeftCurrentContextItem.Path.Substring(0, length2);
+			destinationDirectory = text3 + text;
+			try
+			{
+				if (sourceDirectory.Trim() != destinationDirectory.Trim())
+				{
+					Directory.Move(sourceDirectory, destinationDirectory);
+					(LeftFolderListing.SelectedItem as FolderItem).Folder = text;
+				}
+				rename = true;
+			}
+			catch (Exception ex2)
+			{
+				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefile, 1);
+				RPCFTLog.WriteLogFile("Exeception in EditableTextBlock_KeyDown  " + ex2.ToString());
+			}
+		}
+		RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+		try
+		{
+			if (!rename)
+			{
+				FolderItem item = new FolderItem();
+				item = LeftFolderList.Cast<FolderItem>().ToList()
+					.Where((FolderItem x) => x.Path == sourceDirectory)
+					.First();
+				LeftFolderListing.SelectedItem = (LeftCurrentContextItem = item);
+				LeftFolderListing.UpdateLayout();
+				LeftFolderListing.ScrollIntoView(LeftFolderListing.SelectedItem);
+			}
+			else
+			{
+				FolderItem folderItem = new FolderItem();
+				folderItem = LeftFolderList.Cast<FolderItem>().ToList()
+					.Where((FolderItem x) => x.Path == destinationDirectory)
+					.First();
+				LeftFolderListing.SelectedItem = (LeftCurrentContextItem = folderItem);
+				LeftFolderListing.UpdateLayout();
+				LeftFolderListing.ScrollIntoView(LeftFolderListing.SelectedItem);
+				if (isNameChanged)
+				{
+					UpdateProgress(global::ObbeZa.Properties.strings.Text_Successfullyrenamedthefilefolder);
+				}
+				IsFolderAndFileInEditMode = false;
+			}
+		}
+		catch (Exception)
+		{
+		}
+		Mouse.OverrideCursor = Cursors.Arrow;
+	}
+
+	private void EditableTextBlockRight_KeyDown(object sender, KeyEventArgs e)
+	{
+        RightEdit = true;
+		if (e.Key == Key.Return)
+		{
+			App.IsWebSocket1Free = false;
+			RightEdit = false;
+			RemoteRename(sender);
+			RightName.Width = 140.0;
+			App.IsWebSocket1Free = true;
+		}
+	}
+} // class Browser
+}

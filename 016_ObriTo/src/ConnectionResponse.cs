@@ -1,0 +1,9 @@
+namespace ObriTo
+{
+    public class ConnectionResponse
+    {
+        public string status { get; set; }
+        public int code { get; set; }
+        public ConnectionMessage message { get; set; }
+    }
+}

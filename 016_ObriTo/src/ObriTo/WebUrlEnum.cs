@@ -1,0 +1,7 @@
+namespace ObriTo
+{
+    public enum WebUrlEnum
+    {
+        SendErrorReport
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObriTo
+{
+    public class ScheduleJALVERATwilioUser
+    {
+        public string twilioUserID { get; set; }
+        public string twilioUserIdentifier { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace ObriTo
+{
+    public class ScheduledData
+    {
+        //Constructors
+        public ScheduledData()
+        {
+            
+        }
+    }
+}

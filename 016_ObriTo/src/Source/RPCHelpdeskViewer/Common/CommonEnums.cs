@@ -1,0 +1,11 @@
+namespace ObriTo
+{
+    public enum NotificationType
+    {
+        Information,
+
+        Warning,
+
+        Error
+    }
+}

@@ -1,0 +1,9 @@
+namespace WebSocketClient
+{
+    enum SslProtocolsHack
+    {
+        Tls = 192,
+        Tls11 = 768,
+        Tls12 = 3072
+    }
+}
