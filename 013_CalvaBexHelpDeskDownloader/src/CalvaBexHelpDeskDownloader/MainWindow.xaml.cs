@@ -119,7 +119,10 @@ namespace RPCDownloader
                     if (System.Environment.Is64BitOperatingSystem)
                         Vcredistlink = "https://download.downloads-cdn.example/downloads/WindowsPrinter/VC_redist.x64.exe";
 
-                    DownloadPrinterVCRedist(Vcredistlink);
+                    if (string.IsNullOrEmpty(Vcredistlink))
+                        Close();
+                    else
+                        DownloadPrinterVCRedist(Vcredistlink);
                 }
                 else
                     Log.WriteErrorLog("Visual studio printer redistributable already installed. ");
@@ -137,7 +140,10 @@ namespace RPCDownloader
                     if (System.Environment.Is64BitOperatingSystem)
                         Vcredistlink = "https://download.downloads-cdn.example/downloads/redis/vcredist2008_x64.exe";
 
-                    DownloadVCR2008(Vcredistlink);
+                    if (string.IsNullOrEmpty(Vcredistlink))
+                        Close();
+                    else
+                        DownloadVCR2008(Vcredistlink);
                 }
                 else
                     Log.WriteErrorLog("Visual studio redistributable already installed. ");
@@ -2449,7 +2455,7 @@ namespace RPCDownloader
                         }
                         else if (webVersionFields.Length < LocalVersionFields.Length)
                         {
-                            if (Convert.ToInt32(webVersionFields[length]) > 0)
+                            if (Convert.ToInt32(LocalVersionFields[length]) > 0)
                                 return -1;
                         }
                     }
@@ -2674,7 +2680,7 @@ namespace RPCDownloader
                 {
                     dllDestPath = ProgramFilesx86Path + "\\CalvaBex Host\\Spire.Pdf.dll";
                     Log.WriteErrorLog("[" + dllDestPath + "][" + dllPath + "]");
-                    File.Copy(dllPath, dllDestPath);
+                    File.Copy(dllPath, dllDestPath, true);
 
                 }
                 else if (CalvaBexType == "hybrid")
@@ -2682,14 +2688,14 @@ namespace RPCDownloader
                     dllDestPath = ProgramFilesx86Path + "\\CalvaBex\\Spire.Pdf.dll";
                     string dllPath1 = ProgramDataFolder + "\\CalvaBex\\Spire.Pdf.dll";
                     Log.WriteErrorLog("[" + dllDestPath + "][" + dllPath + "]");
-                    File.Copy(dllPath, dllDestPath);
+                    File.Copy(dllPath, dllDestPath, true);
 
                 }
                 else if (CalvaBexType == "viewer")
                 {
                     dllDestPath = ProgramFilesx86Path + "\\CalvaBex Viewer\\Spire.Pdf.dll";
                     Log.WriteErrorLog("[" + dllDestPath + "][" + dllPath + "]");
-                    File.Copy(dllPath, dllDestPath);
+                    File.Copy(dllPath, dllDestPath, true);
 
                 }
                 Thread.Sleep(2000);
@@ -2987,7 +2993,7 @@ namespace RPCDownloader
             JavaScriptSerializer jscript = new JavaScriptSerializer();
             jscript.MaxJsonLength = Int32.MaxValue;
             Cloudbackup ser = jscript.Deserialize<Cloudbackup>(cloudbackupjson);
-            if (File.Exists(App.dataPath + @"BriveDor360\" + exeName))
+            if (File.Exists(App.dataPath + @"\IDrive360\" + exeName))
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 bool bConfigured = false;
@@ -2995,7 +3001,7 @@ namespace RPCDownloader
                 {
                     try
                     {
-                        string sAppPath = App.dataPath + @"BriveDor360\" + exeName;
+                        string sAppPath = App.dataPath + @"\IDrive360\" + exeName;
                         startInfo.FileName = sAppPath;
                         startInfo.WindowStyle = ProcessWindowStyle.Hidden;
                         if (!string.IsNullOrEmpty(ser.group_name))
@@ -3611,7 +3617,7 @@ namespace RPCDownloader
                     foreach (string newPath in Directory.GetFiles(ApplicationPath))
                     {
                         string sfilename = System.IO.Path.GetFileName(newPath);
-                        if (!sfilename.Contains(".ini") || !sfilename.Contains("Path.INI"))
+                        if (!sfilename.Contains(".ini") && !sfilename.Contains("Path.INI"))
                         {
                             string destFilename = System.IO.Path.Combine(App.dataPath, sfilename);
                             try
@@ -4216,8 +4222,8 @@ namespace RPCDownloader
                     webClient.DownloadFileAsync(myUri, App.dataPath + @"\HelpDesk\" + exeName);
                 else
                 {
-                    webClient.DownloadFileAsync(myUri, App.dataPath + @"CalvaBex\" + exeName);
-                    Log.WriteErrorLog(" Download Setup Path[" + App.dataPath + @"CalvaBex\" + exeName.ToString()+"]");
+                    webClient.DownloadFileAsync(myUri, App.dataPath + @"\RemotePC\" + exeName);
+                    Log.WriteErrorLog(" Download Setup Path[" + App.dataPath + @"\RemotePC\" + exeName.ToString()+"]");
                 }
             }
             catch (WebException ex)
@@ -4386,8 +4392,8 @@ namespace RPCDownloader
                 }
                 else
                 {
-                    Log.WriteErrorLog(App.dataPath + @"CalvaBex\" + exeName);
-                    if (File.Exists(App.dataPath + @"CalvaBex\" + exeName))
+                    Log.WriteErrorLog(App.dataPath + @"\RemotePC\" + exeName);
+                    if (File.Exists(App.dataPath + @"\RemotePC\" + exeName))
                     {
                         IniFile MyIniFile = new IniFile("RPCSettings.ini");
                         MyIniFile.Write("RemoteUpdate", "1", "General Settings");
