@@ -15,7 +15,7 @@ namespace LordeFen
             RegionEndpoint regendpoint = null ;
             foreach (FieldInfo f in typeof(RegionEndpoint).GetFields())
             {
-                if (f.Name.ToLower() == (region.Replace ("-","")))
+                if (f.Name.ToLower() == (region.ToLower().Replace ("-","")))
                 {
 
                     try

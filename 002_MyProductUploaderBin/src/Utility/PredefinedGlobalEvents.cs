@@ -36,11 +36,11 @@ namespace LordeFen
             }
         }
 
-        public string EVENT_AVFILTER_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avfilterEventDcompleted";
-        public string EVENT_AVFORMAT_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avformatEventDcompleted";
-        public string EVENT_AVCODE_EVENT_DCOMPLETED = @"Global\" + PrefixForGlobalEvents + "avcodeEventDcompleted";
-        public string EVENT_RPC_ZIP_DOWNLOAD_AGAIN = @"Global\" + PrefixForGlobalEvents + "RPCZipDownloadAgain";
-        public string EVENT_TO_SUITE_VM_MODIFIED = @"Global\" + PrefixForGlobalEvents + "VirtualMonitorDriverModifiedEvent";
+        public string EVENT_AVFILTER_EVENT_DCOMPLETED => @"Global\" + PrefixForGlobalEvents + "avfilterEventDcompleted";
+        public string EVENT_AVFORMAT_EVENT_DCOMPLETED => @"Global\" + PrefixForGlobalEvents + "avformatEventDcompleted";
+        public string EVENT_AVCODE_EVENT_DCOMPLETED => @"Global\" + PrefixForGlobalEvents + "avcodeEventDcompleted";
+        public string EVENT_RPC_ZIP_DOWNLOAD_AGAIN => @"Global\" + PrefixForGlobalEvents + "RPCZipDownloadAgain";
+        public string EVENT_TO_SUITE_VM_MODIFIED => @"Global\" + PrefixForGlobalEvents + "VirtualMonitorDriverModifiedEvent";
 
     }
 }

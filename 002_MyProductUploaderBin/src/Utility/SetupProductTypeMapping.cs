@@ -21,6 +21,7 @@ namespace LordeFen
                         {
                             SetupProductKey = Tuple.Create(ProductInfo.SetupType, ProductInfo.ProductType);
                             instance = new SetupProductTypeMapping();
+                            instance.Initializemappings();
                         }
                     }
                 }

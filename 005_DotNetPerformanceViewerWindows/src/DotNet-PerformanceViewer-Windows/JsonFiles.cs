@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using System.Windows;
+using ObriTo;
 
 namespace AlmeVio
 {
