@@ -358,7 +358,6 @@ namespace RPCDownloader
                 dataPath = ini.Read("path", "Path");
             }
             // LordeFen.IniFile finds RPCSettings.ini by product: the helpdesk's beside dataPath, the suite's by its install folder
-            LordeFen.SetupProductTypeMapping.GetInstance.Initializemappings();
             if (Process.GetCurrentProcess().MainModule.FileName.EndsWith("\\RPCHelpDeskDownloader.exe") || Assembly.GetExecutingAssembly().Location.Contains("HelpDesk Viewer"))
                 LordeFen.ProductInfo.ProductType = LordeFen.ProductTypeEnum.HelpDeskViewer;
             ini = new IniFile("RPCSettings.ini");
