@@ -19,15 +19,9 @@ using System.Windows.Threading;
 
 namespace ViewerHostKeyPopup
 {
-	public class AllowDenyConfirmation : Window, System.Windows.Markup.IComponentConnector
+	public partial class AllowDenyConfirmation : Window
 	{
 		private DispatcherTimer FTTimer;
-
-		internal Grid ConnectingGrid;
-
-		internal System.Windows.Controls.TextBlock TransferredFilename;
-
-		private bool _contentLoaded;
 
 		public AllowDenyConfirmation()
 		{
@@ -46,38 +40,6 @@ namespace ViewerHostKeyPopup
 			{
 				Application.Current.Shutdown();
 				System.Environment.Exit(0);
-			}
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		public void InitializeComponent()
-		{
-			if (this._contentLoaded)
-			{
-				return;
-			}
-			this._contentLoaded = true;
-			Uri resourceLocator = new Uri("/RPCHelpDeskViewerHostKeyPopup;component/allowdenyconfirmation.xaml", System.UriKind.Relative);
-			System.Windows.Application.LoadComponent(this, resourceLocator);
-		}
-
-		[DebuggerNonUserCode]
-		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-		[EditorBrowsable(EditorBrowsableState.Never)]
-		void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-		{
-			switch (connectionId)
-			{
-			case 1:
-				this.ConnectingGrid = (Grid)target;
-				return;
-			case 2:
-				this.TransferredFilename = (System.Windows.Controls.TextBlock)target;
-				return;
-			default:
-				this._contentLoaded = true;
-				return;
 			}
 		}
 	}

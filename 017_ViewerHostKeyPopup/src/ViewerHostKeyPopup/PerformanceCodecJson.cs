@@ -10,6 +10,8 @@ using System.Threading;
 
 namespace ViewerHostKeyPopup
 {
+    using CryptLib = global::CryptLib.CryptLib;
+
     public class PerformanceCodecJson
     {
         #region JsonCodec
