@@ -130,7 +130,7 @@ namespace ViewerHostKeyPopup
 							eventWaitHandle.WaitOne();
 							Log.WriteLogFile("WaitForThemeChangeEvent : Received");
 							eventWaitHandle.Reset();
-							DarkAndLightMode();
+							System.Windows.Application.Current.Dispatcher.Invoke(new Action(DarkAndLightMode));
 						}
 						catch (ThreadAbortException)
 						{

@@ -157,6 +157,10 @@ namespace ViewerHostKeyPopup
                         }
                         else
                         {
+                            if (PerformanceSettingsJsonData.sessionSettings == null)
+                            {
+                                PerformanceSettingsJsonData.sessionSettings = new List<SessionSettings>();
+                            }
                             RemoveJsonSettingAuthenticationOverride(SessionSettingsDetails.machineID, ref PerformanceSettingsJsonData);
                             if (SessionSettingsDetails.authentication.remember)
                             {

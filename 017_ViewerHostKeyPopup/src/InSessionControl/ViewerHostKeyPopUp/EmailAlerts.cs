@@ -169,6 +169,10 @@ namespace ViewerHostKeyPopup
         private void PopulateLocalProxy(ref HttpWebRequest webRequest, string proxyIp, int poxyPort)
         {
             webRequest.Proxy = new WebProxy(proxyIp, poxyPort);
+            if (!string.IsNullOrEmpty(m_proxyusername))
+            {
+                webRequest.Proxy.Credentials = new NetworkCredential(m_proxyusername, m_proxypassword);
+            }
         }
 
         private bool CheckIfThereIsLocalProxy(ref string proxyName, ref int proxyPort, ref string proxyUsername, ref string proxyPwd)

@@ -146,6 +146,7 @@ namespace ViewerHostKeyPopup
 
                 InstallPath = locationpath.Substring(0, locationpath.LastIndexOf('\\') + 1);
                 InstallPath = InstallPath.TrimEnd('\\');
+                DriverPath = Path.Combine(InstallPath, "BlankHostScreenDriver");
 
                 IniFile RPCSettingsIni = new IniFile("RPCSettings.ini");
                 string cultureName = RPCSettingsIni.Read("CultureInfo", "General Settings");
@@ -281,7 +282,7 @@ namespace ViewerHostKeyPopup
                 {
                     IsHostkeyPopup = true;
                 }
-                else
+                else if (!bLaunchForWeb)
                 {
                     cmdvalue = e.Args[0];
                 }
@@ -736,13 +737,13 @@ namespace ViewerHostKeyPopup
                 {
                     Log.WriteLogFile("BHS : 1 : Calvabex Graphics Adapter driver not installed so will install now");
                     ObjBhsDialog.DriverPath = DriverPath;
-                    ObjBhsDialog.IsUninstallDriver = true;
+                    ObjBhsDialog.IsUninstallDriver = false;
                     ObjBhsDialog.ExecuteBlankHostScreenDriverInstall(DriverPath, false);
                 }
                 else
                 {
                     Log.WriteLogFile("BHS : 1 : Skip driver installation.");
-                    ini.Write("InstallDisplayDriver", "1", "General Settings");
+                    RpcSettingsIni.Write("InstallDisplayDriver", "1", "General Settings");
                 }
                 ObjBhsDialog.Close();
                 ObjBhsDialog.Closed += delegate (object sender2, EventArgs args)
