@@ -10,6 +10,8 @@ using System.Threading;
 
 namespace ViewerHostKeyPopup
 {
+    using CryptLib = global::CryptLib.CryptLib;
+
     public class PerformanceCodecJson
     {
         #region JsonCodec
@@ -155,6 +157,10 @@ namespace ViewerHostKeyPopup
                         }
                         else
                         {
+                            if (PerformanceSettingsJsonData.sessionSettings == null)
+                            {
+                                PerformanceSettingsJsonData.sessionSettings = new List<SessionSettings>();
+                            }
                             RemoveJsonSettingAuthenticationOverride(SessionSettingsDetails.machineID, ref PerformanceSettingsJsonData);
                             if (SessionSettingsDetails.authentication.remember)
                             {
