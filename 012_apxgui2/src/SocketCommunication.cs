@@ -96,12 +96,12 @@ namespace ObbeZa
             }
             return false;
         }
-        public void Receive(ref byte[] ArrToSend, int SizeToSend, int timeOut = 0, int Con = 0)
+        public int Receive(ref byte[] ArrToSend, int SizeToSend, int timeOut = 0, int Con = 0)
         {
             int local = SizeToSend;
             if (SizeToSend <= 0)
             {
-                return;
+                return 0;
             }
 
             if (App.connType == (int)App.ConnectionTypes.LAN_FULL_MODE ||
@@ -126,17 +126,17 @@ namespace ObbeZa
                             {
                                 if (!App.TestingLogEnable)
                                 {
-                                    return;
+                                    return 0;
                                 }
                                 RPCFTLog.WriteLogFile("Error: Data Received More than Required");
-                                return;
+                                return 0;
                             }
                             int two = 0;
 
                             two = m_lanSock.Receive(ArrToSend, one, local, System.Net.Sockets.SocketFlags.None);
                             if (two <= 0)
                             {
-                                return;
+                                return 0;
                             }
                             local = local - two;
                         } while (local > 0);
@@ -165,17 +165,17 @@ namespace ObbeZa
                             {
                                 if (!App.TestingLogEnable)
                                 {
-                                    return;
+                                    return 0;
                                 }
                                 RPCFTLog.WriteLogFile("Error: Data Received More than Required");
-                                return;
+                                return 0;
                             }
                             int two = 0;
 
                             two = m_LanSocket2.Receive(ArrToSend, one, local, System.Net.Sockets.SocketFlags.None);
                             if (two <= 0)
                             {
-                                return;
+                                return 0;
                             }
                             local = local - two;
                         } while (local > 0);
@@ -206,7 +206,7 @@ namespace ObbeZa
                             if (ArrToSend == null)
                             {
                                 RPCFTLog.WriteLogFile("ArrToReceive is null");
-                                return;
+                                return 0;
                             }
                         }
                         else
@@ -231,7 +231,7 @@ namespace ObbeZa
                             if (ArrToSend == null)
                             {
                                 RPCFTLog.WriteLogFile("ArrToReceive 2 is null");
-                                return;
+                                return 0;
                             }
                         }
                         else
@@ -241,6 +241,7 @@ namespace ObbeZa
                     }
                 }
             }
+            return ArrToSend == null ? 0 : System.Math.Min(ArrToSend.Length, SizeToSend);
         }
 
         public void Send(byte[] ArrToSend, int SizeToSend, int Con = 0)

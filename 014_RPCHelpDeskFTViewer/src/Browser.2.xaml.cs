@@ -3,8 +3,8 @@ using CbtHook;
 using Etier.IconHelper;
 using GongSolutions.Wpf.DragDrop;
 using Odyssey.Controls;
-using ObbeZa.Custom;
-using SupportCenter12.Functionality;
+// using ObbeZa.Custom;
+// using SupportCenter12.Functionality;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -38,6 +38,7 @@ namespace ObbeZa
         /// </summary>
         /// <param name="path"></param>
         /// <param name="wait"></param>
+#if BROWSER_REPEATED_SLICE // repeats RefreshRemoteFolderListing of 012/WinFormsView/FileTransfer/Browser.xaml.cs
         private void RefreshRemoteFolderListing(String path, bool wait = false)
         {
             try
@@ -153,8 +154,10 @@ namespace ObbeZa
             }
 
         }
+#endif
 
         //Suite Reconnect
+#if BROWSER_REPEATED_SLICE // repeats StartSuiteReconnection of 012/WinFormsView/FileTransfer/Browser.xaml.cs
         public async void StartSuiteReconnection()
         {
             if (App.suiteLaunch == true)
@@ -164,6 +167,7 @@ namespace ObbeZa
                 await Task.Run(() => initializeGeneralFlow(true));
             }
         }
+#endif
 
         /// <summary>
         /// This function updates the local folder list

@@ -171,6 +171,7 @@ namespace ObbeZa
             }
             catch (Exception) { }
         }
+#if BROWSER_REPEATED_SLICE // repeats EnumerateFolder of 012/WinFormsView/FileTransfer/Browser.xaml.cs
         public void EnumerateFolder(string path)
         {
             int folderCount = 0;
@@ -283,6 +284,8 @@ namespace ObbeZa
                 ItemsCountMessage = global::ObbeZa.Properties.strings.Text_NoFilesorFolders;
             LeftFolderListing.SelectedItem = null;
         }
+#endif
+#if BROWSER_REPEATED_SLICE // repeats GetLocalFileImage of 012/WinFormsView/FileTransfer/Browser.xaml.cs
         private ImageSource GetLocalFileImage(string m_name, int nType)
         {
             try
@@ -333,7 +336,9 @@ namespace ObbeZa
                 return src;
             }
         }
+#endif
 
+#if BROWSER_REPEATED_SLICE // repeats PopulateFolders of 012/WinFormsView/FileTransfer/Browser.xaml.cs
         private void PopulateFolders(string item)
         {
 
@@ -633,5 +638,6 @@ namespace ObbeZa
             catch (Exception) { }
 
         }
+#endif
     }
 }

@@ -21,7 +21,7 @@ namespace ObbeZa
 	/// <summary>
 	/// Interaction logic for Browser.xaml
 	/// </summary>
-	public partial class Browser : Window, INotifyPropertyChanged, IDropTarget, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+	public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
     {
         private void StartFTLOgAPI(object obj)
         {

@@ -1,9 +1,9 @@
 using CbtHook;
-using FileOprCls;
+// using FileOprCls;
 using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json;
 using Odyssey.Controls;
-using PdfViewer;
+// using PdfViewer;
 using ObbeZa.Properties;
 using System;
 using System.Collections.Generic;
@@ -37,7 +37,7 @@ using MessageBox = System.Windows.MessageBox;
 using ProgressBar = System.Windows.Controls.ProgressBar;
 using Size = System.Windows.Size;
 using Timer = System.Timers.Timer;
-using DragAndDropListView;
+// using DragAndDropListView;
 using System.Runtime.CompilerServices;
 using Etier.IconHelper;
 using System.Runtime.Remoting;
@@ -45,11 +45,11 @@ using WebSocketClient;
 using WebSocketClient_Con2;
 using WindowsHook;
 using System.Security.Policy;
-using RPCFTViewer_PIPE;
+// using RPCFTViewer_PIPE;
 
 namespace ObbeZa
 {
-	public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
+	public partial class Browser : Window, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
 	{ 
         private bool ListFilesJson(string filePath)
         {

@@ -4,9 +4,9 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Odyssey;
-using RPCFTUtility;
+// using RPCFTUtility;
 using ObbeZa.Properties;
-using RPCUtilities;
+// using RPCUtilities;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -45,7 +45,7 @@ using System.Globalization;
 
 namespace ObbeZa
 {
-    public partial class Browser : System.Windows.Window, INotifyPropertyChanged, IDropTarget
+    public partial class Browser : System.Windows.Window, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
     {
         public void UpdateComment(string path, long currentSize, long originalSize, TimeSpan time, int con, Action<string, long, string, int> callback = null)
         {

@@ -344,7 +344,7 @@ namespace ObbeZa
             try
             {
                 bool isFirstAccess = false;
-                PerformanceCodec.PerformanceCodecJson performanceCodecJson = PerformanceCodec.PerformanceCodecJson.Instance.ReadJsonSettingsFile(out isFirstAccess);
+                PerformanceCodec.PerformanceSettingsJsonData performanceCodecJson = PerformanceCodec.PerformanceCodecJson.Instance.ReadJsonSettingsFile(out isFirstAccess);
                 return performanceCodecJson.sessionSettings;
             }
             catch (Exception)

@@ -12,7 +12,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using ObbeZa;
 using System.Windows.Media.Animation;
-using RemoteViewer;
+// using RemoteViewer;
 using System.Security.Cryptography;
 using Spire.Pdf;
 using Spire.Pdf.Graphics;

@@ -20,7 +20,7 @@ using Process = System.Diagnostics.Process;
 
 namespace ObbeZa
 {
-    public partial class Browser : System.Windows.Window, INotifyPropertyChanged, IDropTarget
+    public partial class Browser : System.Windows.Window, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
     {
         public void initializeClientSocketForWebSocket(bool Suitelaunch = false)
         {
@@ -466,7 +466,7 @@ namespace ObbeZa
                        }
                        if (App.hostOsType != "6")
                        {
-                           CommonUtilityFunctions.ShowMsgBox(incomingOwner, Properties.strings.ReconnectionMessage_Connectionfailed, MessageBoxButtons.OK, "CalvaBex");
+                           CommonUtilityFunctions.ShowMsgBox(incomingOwner, Properties.strings.ReconnectionMessage_Connectionfailed, (int)MessageBoxButtons.OK, "CalvaBex");
                            System.Windows.Application.Current.Shutdown();
                            Process.GetCurrentProcess().Kill();
                        }

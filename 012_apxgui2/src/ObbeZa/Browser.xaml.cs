@@ -15,7 +15,7 @@ using System.Windows.Forms.PropertyGridInternal;
 using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using System.Windows.Forms;
-using NetworkSpeed;
+// using NetworkSpeed;
 using Path = System.IO.Path;
 using GongSolutions.Wpf.DragDrop;
 

@@ -1,6 +1,6 @@
 using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json;
-using ObbeZa.Models;
+// using ObbeZa.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -17,9 +17,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Threading;
-using WebSocket_Tcp;
-using WebSocket_Tcp_Con2;
-using static ObbeZa.JALVERAConstants;
+// using WebSocket_Tcp;
+// using WebSocket_Tcp_Con2;
+using static ObbeZa.RPCConstants;
 using DragDrop = GongSolutions.Wpf.DragDrop.DragDrop;
 using FileAttributes = System.IO.FileAttributes;
 using MessageBox = System.Windows.MessageBox;
@@ -30,15 +30,15 @@ namespace ObbeZa
     /// <summary>
     ///     Interaction logic for Browser.xaml
     /// </summary>
-    public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
+    public partial class Browser : Window, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
     {
 
 
         private Socket handler;
         Socket LANServerSocket;
         private Socket LANSecondSocket;
-        private WebSocketClient.JALVERAWebSocketClient webSock;
-        public WebSocketClient_Con2.JALVERAWebSocketClient_Con2 webSock2;
+        private WebSocketClient.RPCWebSocketClient webSock;
+        public WebSocketClient_Con2.RPCWebSocketClient_Con2 webSock2;
         public bool IsLanConnSuccess;
         public bool IsLanSecondConnSucess;
         public bool IsWSConnSuccess;
@@ -726,7 +726,7 @@ namespace ObbeZa
                             jsonText = jsonText.TrimEnd(',') + "]";
                             IniFile ini = new IniFile("Path.INI");
                             string jsonpath = ini.Read("path", "Path");
-                            string random = RandomString(4) + "_ft.json";
+                            string random = RPCConstants.RandomString(4) + "_ft.json";
                             string filepath = jsonpath + random;
                             File.WriteAllText(filepath, jsonText);
                             Thread backUpCreationThread = new Thread(new ParameterizedThreadStart(StartFTLOgAPI));
@@ -787,7 +787,7 @@ namespace ObbeZa
             {
                 filepath = filepath.TrimStart(new char[] { ('\\') });
 
-                if ((App.strProductname == "Helpdesk"  && App.ISHostMAC == true) || (JALVERA_FT_H_OSTYPE == 7))
+                if ((App.strProductname == "Helpdesk"  && App.ISHostMAC == true) || (RPC_FT_H_OSTYPE == 7))
                 {
                     return filepath;
                 }

@@ -341,6 +341,7 @@ namespace ObbeZa
 
         [DllImport("kernel32.dll")]
         static extern bool GetVersionEx(ref OSVERSIONINFOEX osVersionInfo);
+#if BROWSER_REPEATED_SLICE // repeats the nested OSVERSIONINFOEX of 012/ZALLETRO/RDP_FT_ViewerAPP/Browser.xaml.cs
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         private struct OSVERSIONINFOEX
         {
@@ -357,6 +358,7 @@ namespace ObbeZa
             public byte wProductType;
             public byte wReserved;
         }
+#endif
 
         public static string GetOSName()
         {

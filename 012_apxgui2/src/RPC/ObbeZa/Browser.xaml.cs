@@ -12,7 +12,7 @@ using Spire.Pdf;
 using Spire.Pdf.Graphics;
 using System.Drawing.Drawing2D;
 using Odyssey;
-using EditableTextBlock;
+// using EditableTextBlock;
 using System.ComponentModel;
 using System.Linq;
 using System.Diagnostics;
@@ -27,7 +27,7 @@ using WebSocketClient;
 using Newtonsoft.Json;
 using WebSocketClient_Con2;
 using System.Windows.Input;
-using RPCFTViewer.SelfUpdate;
+// using RPCFTViewer.SelfUpdate;
 using System.Windows.Media.Media3D;
 using System.Windows.Threading;
 

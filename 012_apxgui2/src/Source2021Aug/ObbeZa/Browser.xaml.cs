@@ -13,7 +13,7 @@ using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using WindowsHook;
-using RPCFileTransfer;
+// using RPCFileTransfer;
 using Borgstrup.EditableTextBlock;
 using GongSolutions.Wpf.DragDrop;
 using System.Web.Script.Serialization;

@@ -20,7 +20,7 @@ using System.Windows.Threading;
 using Etier.IconHelper;
 using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json;
-using RemoteConsoleForm;
+// using RemoteConsoleForm;
 using Spire.Pdf;
 
 namespace ObbeZa

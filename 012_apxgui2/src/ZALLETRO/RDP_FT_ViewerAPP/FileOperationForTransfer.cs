@@ -1,4 +1,4 @@
-using RPCFTViewer.RecentFileTracker;
+// using RPCFTViewer.RecentFileTracker;
 using System.Windows;
 
 

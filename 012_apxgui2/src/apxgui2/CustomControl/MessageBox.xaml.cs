@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using RPCFTViewer.UtilityClasses;
+// using RPCFTViewer.UtilityClasses;
 
 namespace ObbeZa
 {

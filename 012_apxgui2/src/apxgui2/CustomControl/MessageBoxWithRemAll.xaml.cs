@@ -1,5 +1,5 @@
 using System;
-using RPCFTViewer.UtilityClasses;
+// using RPCFTViewer.UtilityClasses;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,11 +1,11 @@
 using System;
-using ini;
+// using ini;
 using System.IO;
 using System.Linq;
 using System.Text;
 using Microsoft.Win32;
 using System.Security.Cryptography;
-using RPCFTViewer.UtilityClasses;
+// using RPCFTViewer.UtilityClasses;
 
 namespace ObbeZa
 {

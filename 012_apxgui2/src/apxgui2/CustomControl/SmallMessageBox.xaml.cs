@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
-using RPCFTViewer.UtilityClasses;
+// using RPCFTViewer.UtilityClasses;
 
 namespace ObbeZa
 {

@@ -514,7 +514,7 @@ namespace ObbeZa
                         App.connType = 3;
                         RPCFTLog.WriteLogFile("SuiteReconnect: false");
                         App.SuiteReconnect = false;
-                        UpdateConnectionStatus();
+                        UpdateConnectionStatus("");
                         break;
                     }
                     System.Threading.Thread.Sleep(100);

@@ -146,7 +146,7 @@ namespace WebSocketClient
 
         private void ws_OnMessage(object sender, MessageEventArgs e)
         {
-            if (e.Type == Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -170,7 +170,7 @@ namespace WebSocketClient
                     }
                 }
             }
-            else if (e.Type == Opcode.Text)
+            else if (e.IsText)
             {
                 ObbeZa.RPCFTLog.WriteLogFileWSstring(index.ToString() + " -> RPC websock 1 str : " + e.Data);
 
@@ -299,10 +299,10 @@ namespace WebSocketClient
                 return false;
             }
            
-            if (!ws.Send(strData))
+            if (!SendAndCheck(strData))
             {
                 Thread.Sleep(10);
-                if (!ws.Send(strData))
+                if (!SendAndCheck(strData))
                 {
                     ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                     throw new SocketException();
@@ -323,10 +323,10 @@ namespace WebSocketClient
                 ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send: byteData is null");
                 return false;
             }
-            if (!ws.Send(byteData))
+            if (!SendAndCheck(byteData))
             {
                 Thread.Sleep(10);
-                if (!ws.Send(byteData))
+                if (!SendAndCheck(byteData))
                 {
                     ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                     throw new SocketException();
@@ -336,6 +336,10 @@ namespace WebSocketClient
 
             return true;
         }
+
+        // WebSocketSharp-netstandard sends without a result: the send went through while the socket stays open
+        private bool SendAndCheck(string data) { ws.Send(data); return ws.ReadyState == WebSocketState.Open; }
+        private bool SendAndCheck(byte[] data) { ws.Send(data); return ws.ReadyState == WebSocketState.Open; }
 
         public void CloseConnection()
         {

@@ -10,6 +10,7 @@ using System.Threading;
 
 namespace PerformanceCodec
 {
+    using CryptLib = global::CryptLib.CryptLib;
     public class PerformanceCodecJson
     {          
         private static object _lockMoveObject = new object();

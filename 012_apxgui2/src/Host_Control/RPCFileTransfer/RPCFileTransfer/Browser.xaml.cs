@@ -1,4 +1,4 @@
-using Aero;
+// using Aero;
 using Newtonsoft.Json;
 using Spire.Pdf;
 using System;
@@ -15,8 +15,8 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using System.Windows.Markup;
 using GongSolutions.Wpf.DragDrop;
-using static ObbeZa.Session;
-using static ObbeZa.SessionRequestHandler;
+// using static ObbeZa.Session;
+// using static ObbeZa.SessionRequestHandler;
 using MenuItem = System.Windows.Controls.MenuItem;
 using Application = System.Windows.Application;
 using OperatingSystem = System.OperatingSystem;
@@ -27,15 +27,15 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using System.Runtime.CompilerServices;
 using System.Windows.Interop;
-using Wpf.Controls;
-using EditableTextBlocks;
+// using Wpf.Controls;
+// using EditableTextBlocks;
 
 namespace ObbeZa
 {
     /// <summary>
     /// Interaction logic for browser.xaml
     /// </summary>
-    public partial class Browser : System.Windows.Window, INotifyPropertyChanged, IDropTarget
+    public partial class Browser : System.Windows.Window, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
     {
         #region Mouse_Over_Event
         private void Cancel_MouseEnter(object sender, MouseEventArgs e)

@@ -3,23 +3,24 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Diagnostics;
-using RPCFTViewer.ClientFileTransfer;
-using RPCFTViewer.Logger;
+// using RPCFTViewer.ClientFileTransfer;
+// using RPCFTViewer.Logger;
 using System.Runtime;
-using RPCFTViewer.Struct;
-using RPCFTViewer.Classes;
+// using RPCFTViewer.Struct;
+// using RPCFTViewer.Classes;
 using ObbeZa;
 using System.Windows.Forms;
 using System.Threading;
 using System.Net.Sockets;
 using WebSocketClient;
-using WDS.SuiteDevices.TCP;
+// using WDS.SuiteDevices.TCP;
 using System.Management;
 using System.Printing;
 using System.Printing.Interop;
 using System.Windows.Controls;
 using Spire.Pdf;
 
+namespace ObbeZa {
 internal class CFileTransfer : CFTBase
 {
     private CArchiveList m_InputList;
@@ -726,4 +727,5 @@ internal class CFileTransfer : CFTBase
     }
 
     #endregion
+}
 }

@@ -1,4 +1,4 @@
-using Diagnostic;
+// using Diagnostic;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -20,29 +20,29 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using TW;
+// using TW;
 using Newtonsoft.Json;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using static Etier.IconHelper.IconReader;
-using static Decoder;
+// using static Decoder;
 using System.Collections.ObjectModel;
 using WebSocketClient;
 using System.Windows.Shell;
 using Microsoft.Win32;
-using UACHelper;
+// using UACHelper;
 using System.Windows.Media.Effects;
 using System.Security;
 using System.Windows.Media.Animation;
 using System.Security.AccessControl;
 using System.Management;
 using System.Security.Cryptography;
-using Jitbit.Utils;
+// using Jitbit.Utils;
 using GongSolutions.Wpf.DragDrop;
 using System.Windows.Documents;
-using EditableTextBlockCtrl.Controls;
-using static ObbeZa.EncodingDetect;
+// using EditableTextBlockCtrl.Controls;
+// using static ObbeZa.EncodingDetect;
 
 namespace ObbeZa
 {
@@ -129,7 +129,7 @@ namespace ObbeZa
                         {
                             if (App.connType == 1 || App.connType == 3 || App.ISHostMAC)
                             {
-                                SocketCommunication.GetInstance.Receive(ref receiveData, 4, wait: -1);
+                                SocketCommunication.GetInstance.Receive(ref receiveData, 4, timeOut: -1);
                                 Messagelength = BitConverter.ToInt32(receiveData, 0);
                                 if (App.TestingLogEnable)
                                 {

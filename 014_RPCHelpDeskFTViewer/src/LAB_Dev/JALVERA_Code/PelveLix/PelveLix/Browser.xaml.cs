@@ -264,7 +264,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				return;
 			}
 			string newName = RemoteNewFolderForAsync(text);
-			RefreshRemoteFolderListing(RightHeader.Text.ToString(), refreshFileName: false);
+			RefreshRemoteFolderListing(RightHeader.Text.ToString(), false);
 			RPCFTLog.WriteLogFile("remote new folder name: " + newName);
 			FolderItem folderItem = new FolderItem();
 			folderItem = RightFolderList.Cast<FolderItem>().ToList().Where((FolderItem x) => x.Path == newName)
@@ -369,7 +369,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				{
 					UpdateProgress(global::ObbeZa.Properties.strings.Text_folderfiledeletedsucessfully);
 				}
-				RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+				RefreshFolderListing(RPCConstants.LeftSourcePath);
 			}
 			Mouse.OverrideCursor = Cursors.Arrow;
 		}
@@ -377,7 +377,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		{
 			if (LeftHeader.Text.ToString() != global::ObbeZa.Properties.strings.Header_Computer && !SetCurrentItemInEditMode(EditMode: true, sender))
 			{
-				RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+				RefreshFolderListing(RPCConstants.LeftSourcePath);
 			}
 		}
 		else if ((e.Key == Key.Return || e.Key == Key.Return) && LeftFolderListing.SelectedItems.Count == 1)
@@ -392,7 +392,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					if (folderItem.isFolder)
 					{
 						string text = (LeftFolderListing.SelectedItem as FolderItem).Path;
-						JALVERAConstants.LeftSourcePath = text;
+						RPCConstants.LeftSourcePath = text;
 						LeftHeader.Text = text;
 						EnumerateFolder(text);
 					}
@@ -529,7 +529,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						if (folderItem.isFolder)
 						{
 							string text = (RightFolderListing.SelectedItem as FolderItem).Path;
-							JALVERAConstants.RightSourcePath = text;
+							RPCConstants.RightSourcePath = text;
 							int num = 0;
 							bool flag = false;
 							do
@@ -537,7 +537,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 								if (SocketCommunication.GetInstance.CheckIfConnected())
 								{
 									RightHeader.Text = text;
-									RefreshRemoteFolderListing(text, refreshFileName: false);
+									RefreshRemoteFolderListing(text, false);
 									PopulateRemoteFolders(text);
 									continue;
 								}
@@ -805,7 +805,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				RPCFTLog.WriteLogFile("Exception in EditableTextBlock_KeyDown  " + ex.ToString());
 				try
 				{
-					RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+					RefreshFolderListing(RPCConstants.LeftSourcePath);
 				}
 				catch (Exception)
 				{
@@ -834,7 +834,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				RPCFTLog.WriteLogFile("Exeception in EditableTextBlock_KeyDown  " + ex2.ToString());
 			}
 		}
-		RefreshFolderListing(JALVERAConstants.LeftSourcePath);
+		RefreshFolderListing(RPCConstants.LeftSourcePath);
 		try
 		{
 			if (!rename)

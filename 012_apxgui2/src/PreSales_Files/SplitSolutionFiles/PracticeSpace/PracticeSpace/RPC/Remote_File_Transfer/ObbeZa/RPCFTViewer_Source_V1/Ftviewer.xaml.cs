@@ -2,7 +2,7 @@ using CbtHook;
 using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json;
 using Odyssey;
-using RemotePCWebHelper;
+// using RemotePCWebHelper;
 using Spire.Pdf;
 using Spire.Pdf.Bookmarks;
 using System;
