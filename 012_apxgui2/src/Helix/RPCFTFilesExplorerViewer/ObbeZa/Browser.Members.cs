@@ -30,6 +30,16 @@ namespace ObbeZa
             InitializeComponent();
             ClientPipe = new NamedPipeClient(App.strProductname == "Helpdesk" ? "RPCHDFTViewerClientPipe" : "RPCFTViewerClientPipe");
             iniPath = new IniFile("RPCSettings.ini");
+            new Thread(StopFileTransferEvent) { IsBackground = true }.Start();
+            if (App.connType == 5)
+            {
+                // Printer mode: RPCFTViewer_Loaded starts no connection, StartConnection runs the print flow
+                new Thread(initializeSocket) { IsBackground = true }.Start();
+            }
+            else
+            {
+                PopulateFolders("Computer");
+            }
         }
 
         // Files dropped on a listing from outside the window are copied like the send button does

@@ -23,6 +23,15 @@ namespace ObbeZa
         public const string FT_SUCCESS = "SUCCESS";
         public const string FT_ABORTED = "ABORTED";
 
+        // True when a host version such as "7.4" or "7.6.49" is later than minVersion; an empty or unreadable version is not
+        public static bool IsHostVersionAbove(string hostVersion, string minVersion)
+        {
+            Version host;
+            if (string.IsNullOrWhiteSpace(hostVersion) || !Version.TryParse(hostVersion.Trim().Contains(".") ? hostVersion.Trim() : hostVersion.Trim() + ".0", out host))
+                return false;
+            return host.CompareTo(new Version(minVersion)) > 0;
+        }
+
         private static readonly Random random = new Random();
 
         public static string RandomString(int length)

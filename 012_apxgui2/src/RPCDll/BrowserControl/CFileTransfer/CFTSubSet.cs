@@ -1,17 +1,379 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Net.Sockets;
-using ObbeZa;
+using System.Text;
+using System.Threading;
+using System.Windows.Threading;
 using WebSocketClient;
 
-internal class CFTSubSet : CFTBase
+namespace ObbeZa
 {
-    public CFTSubSet(Browser BrowserInstance, ref Stopwatch stopwatch, string strSource_parent_path, string strDest_parent_path, ft_type nCommandType,
-        ref List<string> fileList, Socket sock, RPCWebSocketClient WebSock, WebSocketClient_Con2.RPCWebSocketClient_Con2 WebSock2)
+    // One set (up to 100 items) of a viewer-to-host upload: announces the set, learns which files already exist on the host,
+    // creates the folders and sends every file in chunks. CFileTransfer runs one CFTSubSet per set, then sends the end marker (41).
+    internal class CFTSubSet : CFTBase
     {
+        // Command channel codes of the upload
+        public const byte RPC_FT_CMD_UPLOAD_STARTED = 16;
+        public const byte RPC_FT_CMD_UPLOADING = 17;
+        public const int RPC_FT_CMD_UPLOAD_ACK = 18;
+        public const int RPC_FT_CMD_UPLOAD_ACK_END = 19;
+        public const int RPC_FT_CMD_SKIPITEM = 48;
+        public const byte RPC_UPLOAD_COMPLETED = 53;
+        public const byte RPC_FT_CMD_CREATE_FOLDER = 1;
+        public const int RPC_FT_FOLDER_CREATED = 11;
+        public const int ERR_FT_STOPPED = -5;
+
+        private const int _bufferSize = 51200;
+
+        private readonly Browser BInstance;
+        private Stopwatch m_stopwatch;
+        private List<string> m_ftList;
+        private Socket m_sock;
+        private RPCWebSocketClient m_WebSock;
+        private WebSocketClient_Con2.RPCWebSocketClient_Con2 m_WebSock2;
+        private readonly Dictionary<string, bool> excludedFileList = new Dictionary<string, bool>();
+        private readonly Dictionary<string, bool> skipFileListV2H = new Dictionary<string, bool>();
+        private readonly AESEncryptionTool encryptTool = new AESEncryptionTool();
+        private bool isRemAllChkdForOvrride_VTH = false;
+        private bool remDlgResultForOvrride_VTH = true;
+
+        public CFTSubSet(Browser BrowserInstance, ref Stopwatch stopwatch, string strSource_parent_path, string strDest_parent_path, ft_type nCommandType,
+            ref List<string> ftList, Socket sock, RPCWebSocketClient WebSock, WebSocketClient_Con2.RPCWebSocketClient_Con2 WebSock2)
+        {
+            BInstance = BrowserInstance;
+            m_stopwatch = stopwatch;
+            m_strSource_parent_path = strSource_parent_path;
+            m_strDest_parent_path = strDest_parent_path;
+            m_nCommandType = nCommandType;
+            m_ftList = new List<string>(ftList);
+            m_sock = sock;
+            m_WebSock = WebSock;
+            m_WebSock2 = WebSock2;
+        }
+
+        public void UpdateSocketAfterReconnection(Socket sock, RPCWebSocketClient WebSock, WebSocketClient_Con2.RPCWebSocketClient_Con2 WebSock2)
+        {
+            m_sock = sock;
+            m_WebSock = WebSock;
+            m_WebSock2 = WebSock2;
+        }
+
+        // Explorer mode: items are sent under the right pane's folder, keeping their path below the left pane's folder
+        public void DoUpload()
+        {
+            Upload(true);
+        }
+
+        // Copy-paste and drag-drop: the host is given each item's own full path (the parent path is the common folder of the copied items)
+        public void DoUploadForCopyAndPaste()
+        {
+            Upload(false);
+        }
+
+        public void DoUploadForDragAndDrop()
+        {
+            Upload(false);
+        }
+
+        private void Upload(bool bMapToDestination)
+        {
+            Browser.ViewerToHost = true;
+            bool Retry = false;
+            int nRetryCount = 0;
+            do
+            {
+                try
+                {
+                    excludedFileList.Clear();
+                    SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_UPLOAD_STARTED }, 1);
+                    if (send_upload_list_info_to_host() != 1)
+                    {
+                        break;
+                    }
+                    get_upload_list_ack();
+                    Retry = false;
+                }
+                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException || Ex is NullReferenceException)
+                {
+                    RPCFTLog.WriteLogFile("CFTSubSet upload list exception: " + Ex.ToString());
+                    BInstance.Connectionestablished = false;
+                    if (ExecuteWithDelay(ref Retry, ref nRetryCount))
+                    {
+                        break;
+                    }
+                }
+            } while (Retry);
+
+            if (!App.abortFT && !App.H2VStop && !App.stopFT && !App.abortInsufficientSpace && !App.V2HDestPerIssue)
+            {
+                upload_data(bMapToDestination);
+            }
+        }
+
+        private string ToHostPath(string item)
+        {
+            string strDirectyory = item.Substring(Math.Min(m_strSource_parent_path.Length, item.Length)).TrimStart('\\');
+            return m_strDest_parent_path.EndsWith("\\") ? m_strDest_parent_path + strDirectyory : m_strDest_parent_path + "\\" + strDirectyory;
+        }
+
+        private static void SendString(string value)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(value);
+            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(data.Length), 4);
+            SocketCommunication.GetInstance.Send(data, data.Length);
+        }
+
+        private static int ReceiveInt()
+        {
+            byte[] buffer = new byte[4];
+            SocketCommunication.GetInstance.Receive(ref buffer, 4, 0);
+            return BitConverter.ToInt32(buffer, 0);
+        }
+
+        private static byte[] ReceiveBytes(int length)
+        {
+            byte[] buffer = new byte[length];
+            SocketCommunication.GetInstance.Receive(ref buffer, length, 0);
+            return buffer;
+        }
+
+        private static string LastWriteTime(string path)
+        {
+            return new FileInfo(path).LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        // Source and destination folders, the host's permission reply, then every item with its size and time; 0 ends the list (-5 when stopped)
+        public int send_upload_list_info_to_host()
+        {
+            SendString(m_strSource_parent_path);
+            SendString(m_strDest_parent_path);
+            if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1") || Browser.RPC_FT_H_OSTYPE == 7)
+            {
+                if (ReceiveInt() != 0)
+                {
+                    App.V2HDestPerIssue = true;
+                    RPCFTLog.WriteLogFile("Received permission issue for V2H transfer");
+                    return -1;
+                }
+            }
+            foreach (string item in m_ftList)
+            {
+                if (App.stopFT)
+                {
+                    break;
+                }
+                string TempItem = ToHostPath(item);
+                if (TempItem.EndsWith("\\") && !App.ISHostMAC)
+                {
+                    continue;
+                }
+                SendString(TempItem);
+                if (App.CheckForInsufficientSpace)
+                {
+                    bool isFile = !Directory.Exists(item);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(isFile ? new FileInfo(item).Length : 0L), 8);
+                    SendString(isFile ? LastWriteTime(item) : "0");
+                }
+            }
+            int ret = App.stopFT ? 0 : 1;
+            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(App.stopFT ? ERR_FT_STOPPED : 0), 4);
+            return ret;
+        }
+
+        // The host lists the files it already has (18 ... 19): the same size and time are skipped, others ask before overwriting
+        public int get_upload_list_ack()
+        {
+            int nFlag;
+            do
+            {
+                nFlag = ReceiveInt();
+                if (nFlag == RPC_FT_CMD_UPLOAD_ACK)
+                {
+                    excludedFileList.Clear();
+                    skipFileListV2H.Clear();
+                    int NameLen;
+                    do
+                    {
+                        NameLen = ReceiveInt();
+                        if (NameLen == ERR_FT_STOPPED)
+                        {
+                            App.H2VStop = true;
+                            return 0;
+                        }
+                        if (NameLen > 0)
+                        {
+                            string hostName = Encoding.UTF8.GetString(ReceiveBytes(NameLen), 0, NameLen);
+                            long remoteSize = BitConverter.ToInt64(ReceiveBytes(8), 0);
+                            int lmdLen = ReceiveInt();
+                            string remoteLmd = Encoding.UTF8.GetString(ReceiveBytes(lmdLen), 0, lmdLen);
+                            string localName = m_ftList.Find(x => string.Equals(ToHostPath(x), hostName, StringComparison.OrdinalIgnoreCase)) ?? hostName;
+                            if (File.Exists(localName) && new FileInfo(localName).Length == remoteSize && LastWriteTime(localName) == remoteLmd.Trim())
+                                skipFileListV2H[localName] = true;
+                            else
+                                excludedFileList[localName] = true;
+                        }
+                    } while (NameLen > 0);
+                }
+            } while (nFlag != RPC_FT_CMD_UPLOAD_ACK_END);
+
+            if (App.CheckForInsufficientSpace && !App.V2HDestPerIssue)
+            {
+                if (ReceiveBytes(1)[0] == 0)
+                {
+                    App.abortInsufficientSpace = true;
+                }
+            }
+            return 1;
+        }
+
+        public void upload_data(bool bMapToDestination)
+        {
+            foreach (string item in m_ftList)
+            {
+                if (App.stopFT || App.abortFT)
+                {
+                    break;
+                }
+                if (Directory.Exists(item))
+                {
+                    if (!RemoteNewFolder(bMapToDestination ? ToHostPath(item) : item))
+                    {
+                        RPCFTLog.WriteLogFile("Could not create the folder on the host: " + item);
+                        App.V2HDestPerIssue = true;
+                        break;
+                    }
+                }
+                else if (File.Exists(item))
+                {
+                    upload_file(item, bMapToDestination);
+                }
+            }
+            if (!App.abortFT)
+            {
+                SocketCommunication.GetInstance.Send(new byte[] { RPC_UPLOAD_COMPLETED }, 1);
+            }
+        }
+
+        private bool RemoteNewFolder(string folderName)
+        {
+            SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_CREATE_FOLDER }, 1);
+            SendString(folderName);
+            return ReceiveInt() == RPC_FT_FOLDER_CREATED;
+        }
+
+        private bool AskOverwrite(string strPath)
+        {
+            if (isRemAllChkdForOvrride_VTH)
+            {
+                return remDlgResultForOvrride_VTH;
+            }
+            bool bOverride = true;
+            BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+            {
+                bOverride = CommonUtilityFunctions.ShowMsgBoxWithRemAll(BInstance, strPath + " " + Properties.strings.Message_existsinRemoteComputerDoyouwanttooverwritetheexistingfile,
+                    ref isRemAllChkdForOvrride_VTH, (int)RPCConstants.MessageBoxType.YESNOBOX, "");
+            }));
+            remDlgResultForOvrride_VTH = bOverride;
+            return bOverride;
+        }
+
+        public void upload_file(string strPath, bool bMapToDestination)
+        {
+            if (skipFileListV2H.ContainsKey(strPath))
+            {
+                RPCFTLog.WriteLogFile("Skipped, the host has the same file: " + strPath);
+                return;
+            }
+            if (excludedFileList.ContainsKey(strPath) && !AskOverwrite(strPath))
+            {
+                BInstance.bOverrideCancelled = true;
+                BInstance.UpdateProgress(Properties.strings.Text_Skipped + " : " + strPath);
+                return;
+            }
+            bool Retry = false;
+            int nRetryCount = 0;
+            do
+            {
+                try
+                {
+                    SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_UPLOADING }, 1);
+                    StartFileTransfer(strPath, bMapToDestination ? ToHostPath(strPath) : strPath);
+                    Retry = false;
+                }
+                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException || Ex is NullReferenceException)
+                {
+                    RPCFTLog.WriteLogFile("CFTSubSet upload_file exception: " + Ex.ToString());
+                    BInstance.Connectionestablished = false;
+                    if (ExecuteWithDelay(ref Retry, ref nRetryCount))
+                    {
+                        break;
+                    }
+                }
+            } while (Retry);
+        }
+
+        // File header (path, size), then chunks of [length][0 = not compressed][data]; the LAN sends each chunk AES-encrypted with its length.
+        // Hosts from 7.6.24 acknowledge each chunk with one byte (from 7.6.45 every 25th chunk).
+        private void StartFileTransfer(string strSourceFilePath, string hostPath)
+        {
+            int ackEvery = Browser.VersionCheckForAckFix() < 0 ? 0 : (Browser.VersionCheckForAckAfter25Chunk() >= 0 ? 25 : 1);
+            bool bEncrypt = !(App.connType == 2 || App.connType == 4 || (App.ISHostMAC && Browser.VersionCheckForRemoveEncryption() >= 0));
+            using (FileStream sourceData = new FileStream(strSourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                long FileSize = sourceData.Length;
+                SendString(hostPath);
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FileSize), 8);
+                if (!m_stopwatch.IsRunning)
+                {
+                    m_stopwatch.Start();
+                }
+                byte[] buffer = new byte[_bufferSize];
+                long sent = 0;
+                int nIndex = 0;
+                int nReadLength;
+                while (!App.stopFT && (nReadLength = sourceData.Read(buffer, 0, _bufferSize)) > 0)
+                {
+                    byte[] chunk = new byte[nReadLength];
+                    Buffer.BlockCopy(buffer, 0, chunk, 0, nReadLength);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nReadLength), 4);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
+                    if (bEncrypt)
+                    {
+                        byte[] encrypted = encryptTool.EncryptData(chunk);
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(encrypted.Length), 4);
+                        SocketCommunication.GetInstance.Send(encrypted, encrypted.Length);
+                    }
+                    else
+                    {
+                        SocketCommunication.GetInstance.Send(chunk, chunk.Length);
+                    }
+                    nIndex++;
+                    sent += nReadLength;
+                    if (ackEvery > 0 && (nIndex % ackEvery == 0 || sent == FileSize))
+                    {
+                        ReceiveBytes(1);
+                    }
+                    long seconds = Math.Max(1, (long)m_stopwatch.Elapsed.TotalSeconds);
+                    BInstance.OnProgressBarStatusChanged(strSourceFilePath, sent / seconds, (FileSize == 0 ? 100 : sent * 100 / FileSize) + "%", 0);
+                }
+            }
+        }
+
+        private bool ExecuteWithDelay(ref bool Retry, ref int nRetryCount)
+        {
+            if (nRetryCount < 20 && !App.stopFT)
+            {
+                nRetryCount++;
+                Retry = true;
+                Thread.Sleep(5000);
+                return false;
+            }
+            Retry = false;
+            App.abortFT = true;
+            RPCFTLog.WriteLogFile("File transfer aborted due to network disconnection");
+            return true;
+        }
     }
-    public void UpdateSocketAfterReconnection(Socket sock, RPCWebSocketClient WebSock, WebSocketClient_Con2.RPCWebSocketClient_Con2 WebSock2) { }
-    public void DoUpload() { }
-    public void DoUploadForCopyAndPaste() { }
-    public void DoUploadForDragAndDrop() { }
 }

@@ -162,7 +162,7 @@ internal class CFileTransfer : CFTBase
                 {
 
                     SocketCommunication.GetInstance.Send(fin, fin.Length, 0);
-                    if (Convert.ToInt32(App.hostVersion.Replace(".", "").Trim()) > 731 || Browser.RPC_FT_H_OSTYPE == 7)
+                    if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1") || Browser.RPC_FT_H_OSTYPE == 7)
                     {
                         byte[] temp = new byte[4];
                         RPCFTLog.WriteLogFile("Waiting for ack from host (V2H)");
@@ -421,7 +421,7 @@ internal class CFileTransfer : CFTBase
         {
 
             SocketCommunication.GetInstance.Send(fin, fin.Length, 0);
-            if (Convert.ToInt32(App.hostVersion.Replace(".", "").Trim()) > 731)
+            if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1"))
             {
                 byte[] temp = new byte[4];
                 RPCFTLog.WriteLogFile("Waiting for ack from host (V2H)");
@@ -588,7 +588,7 @@ internal class CFileTransfer : CFTBase
         {
 
             SocketCommunication.GetInstance.Send(fin, fin.Length, 0);
-            if (Convert.ToInt32(App.hostVersion.Replace(".", "").Trim()) > 731)
+            if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1"))
             {
                 byte[] temp = new byte[4];
                 RPCFTLog.WriteLogFile("Waiting for ack from host (V2H)");
