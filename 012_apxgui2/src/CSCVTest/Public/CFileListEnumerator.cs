@@ -130,11 +130,13 @@ class CFileListEnumerator
             if (m_hFindFile != (IntPtr)(-1))
             {
                 bool bIterationFlag = false;
+                bool bFirstEntry = true; // FindFirstFile already read the first entry (a drive root has no "." before it)
                 
                 while (bIterationFlag == false)
                 {
-                    if (Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true)
+                    if (bFirstEntry || Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true)
                     {
+                        bFirstEntry = false;
                         if (BasicFilter(m_lpFindFileData.cFileName) == false)
                         {
                             strFirstIem = m_strParentPath + m_lpFindFileData.cFileName;
@@ -299,10 +301,12 @@ class CFileListEnumerator
             if (m_hFindFile != (IntPtr)(-1))
             {
                 bool bIterationFlag = false;
+                bool bFirstEntry = true; // FindFirstFile already read the first entry (a drive root has no "." before it)
                 while (bIterationFlag == false)
                 {
-                    if (Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true)
+                    if (bFirstEntry || Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true)
                     {
+                        bFirstEntry = false;
                         if (BasicFilter(m_lpFindFileData.cFileName) == false)
                         {
                             strItem = m_strParentPath + m_lpFindFileData.cFileName;

@@ -33,6 +33,7 @@ namespace ObbeZa
 
 
                 this.NotifyPropertyChanged("Folder");
+                this.ModifiedDate = this._modifiedDate; // sort keys follow every property they rest on
             }
 
        }
@@ -148,6 +149,7 @@ namespace ObbeZa
             {
                 this._size = value;
                 this.NotifyPropertyChanged("Size");
+                this.ModifiedDate = this._modifiedDate; // sort keys follow every property they rest on
             }
 
         }
@@ -163,6 +165,7 @@ namespace ObbeZa
             {
                 this._isFolder = value;
                 this.NotifyPropertyChanged("isFolder");
+                this.ModifiedDate = this._modifiedDate; // sort keys follow every property they rest on
             }
         }
 

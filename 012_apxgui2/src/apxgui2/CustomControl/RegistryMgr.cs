@@ -74,7 +74,7 @@ namespace ObbeZa
                                 cryptoStream.Read(cleanedBytes, 0, cleanedBytes.Length);
 
                                 var decrypted = System.Linq.Enumerable.ToArray(cleanedBytes);
-                                plainText = System.Text.Encoding.ASCII.GetString(decrypted, 0, decrypted.Length).TrimEnd('\0');
+                                plainText = System.Text.Encoding.UTF8.GetString(decrypted, 0, decrypted.Length).TrimEnd('\0');
                             }
                         }
                     }

@@ -368,12 +368,13 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Cannot distinguish between server and workstation");
             }
 
-            if (os.Version.Major >= 6 || (os.Version.Major == 6 && os.Version.Minor >= 1))
+            bool IsWindows7orAbove = false;
+            if (os.Version.Major > 6 || (os.Version.Major == 6 && os.Version.Minor >= 1))
             {
-                IsWindows8orAbove = true;
+                IsWindows7orAbove = true;
             }
 
-            return IsWindows8orAbove;
+            return IsWindows7orAbove;
         }
 
         /// <summary>
@@ -731,7 +732,7 @@ namespace ObbeZa
                     else if (int.Parse(temp2) == 8)
                     {
                         H2VCopyAndPaste = true;
-                        if (NoOfArguements >= 13)
+                        if (NoOfArguements > 13)
                         {
                             DecryptPasswords(e.Args[13].ToString(), ref CopiedItemsPath);
                             RPCFTLog.WriteLogFile("RPCFTViewer launched with CopiedItemsPath " + CopiedItemsPath.ToString());
