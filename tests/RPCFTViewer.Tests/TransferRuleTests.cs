@@ -1,0 +1,53 @@
+using System.Linq;
+using ObbeZa;
+using Xunit;
+
+namespace RPCFTViewer.Tests
+{
+    // Rules the viewer-to-host upload rests on: which hosts acknowledge the end of a transfer, the LAN chunk encryption,
+    // and the cursor list CFileListEnumerator fills and CFileTransfer walks
+    public class TransferRuleTests
+    {
+        [Theory]
+        [InlineData("7.4", true)]
+        [InlineData("8.0", true)]
+        [InlineData("7.3.2", true)]
+        [InlineData("7.6.49", true)]
+        [InlineData("7.3.1", false)]
+        [InlineData("7.2.99", false)]
+        [InlineData("", false)]
+        public void HostsAfter731AcknowledgeTheUpload(string hostVersion, bool expected)
+        {
+            Assert.Equal(expected, RPCConstants.IsHostVersionAbove(hostVersion, "7.3.1"));
+        }
+
+        [Fact]
+        public void LanChunkDecryptsToTheBytesSent()
+        {
+            byte[] chunk = Enumerable.Range(0, 51200).Select(i => (byte)(i * 7)).ToArray();
+            var tool = new AESEncryptionTool();
+            byte[] encrypted = tool.EncryptData(chunk);
+            Assert.NotEqual(chunk, encrypted);
+            Assert.Equal(chunk, tool.DecryptData(encrypted));
+        }
+
+        [Fact]
+        public void ArchiveListIsReadInOrderAndRewound()
+        {
+            var list = new CArchiveList();
+            list.add("C:\\a");
+            list.add("C:\\b");
+            string item = null;
+            Assert.Equal(1, list.get(ref item));
+            Assert.Equal("C:\\a", item);
+            Assert.Equal(1, list.get(ref item));
+            Assert.Equal("C:\\b", item);
+            Assert.Equal(0, list.get(ref item));
+            list.goto_beginning();
+            Assert.Equal(1, list.get(ref item));
+            Assert.Equal("C:\\a", item);
+            list.clear_list();
+            Assert.Equal(0, list.get(ref item));
+        }
+    }
+}
