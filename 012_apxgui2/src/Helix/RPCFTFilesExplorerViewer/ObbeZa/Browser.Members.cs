@@ -61,7 +61,7 @@ namespace ObbeZa
         public ObservableCollection<FolderItem> LeftFolderList { get { return _leftFolderList; } set { _leftFolderList = value; NotifyPropertyChanged("LeftFolderList"); } }
         private ObservableCollection<FolderItem> _rightFolderList = new ObservableCollection<FolderItem>();
         public ObservableCollection<FolderItem> RightFolderList { get { return _rightFolderList; } set { _rightFolderList = value; NotifyPropertyChanged("RightFolderList"); } }
-        public ObservableCollection<FolderItem> RemoteDropDownList = new ObservableCollection<FolderItem>();
+        public ObservableCollection<FolderItem> RemoteDropDownList { get; } = new ObservableCollection<FolderItem>();
         private ObservableCollection<FolderItem> RFoldersList = new ObservableCollection<FolderItem>();
         private ObservableCollection<FolderItem> RFilesList = new ObservableCollection<FolderItem>();
         private string _itemsCountMessage = string.Empty;
