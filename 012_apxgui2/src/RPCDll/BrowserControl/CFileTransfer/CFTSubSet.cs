@@ -16,12 +16,14 @@ namespace ObbeZa
     {
         // Command channel codes of the upload
         public const byte RPC_FT_CMD_UPLOAD_STARTED = 16;
+        public const byte RPC_FT_CMD_EXPORT_STARTED = 60;
         public const byte RPC_FT_CMD_UPLOADING = 17;
         public const int RPC_FT_CMD_UPLOAD_ACK = 18;
         public const int RPC_FT_CMD_UPLOAD_ACK_END = 19;
         public const int RPC_FT_CMD_SKIPITEM = 48;
         public const byte RPC_UPLOAD_COMPLETED = 53;
         public const byte RPC_FT_CMD_CREATE_FOLDER = 1;
+        public const byte RPC_FT_CMD_CREATE_FOLDER_OLD_HOST = 62;
         public const int RPC_FT_FOLDER_CREATED = 11;
         public const int ERR_FT_STOPPED = -5;
 
@@ -66,7 +68,7 @@ namespace ObbeZa
             Upload(true);
         }
 
-        // Copy-paste and drag-drop: the host is given each item's own full path (the parent path is the common folder of the copied items)
+        // Copy-paste and drag-drop (export): the host gets the common parent folder and each item's own full path, and places them itself
         public void DoUploadForCopyAndPaste()
         {
             Upload(false);
@@ -87,12 +89,16 @@ namespace ObbeZa
                 try
                 {
                     excludedFileList.Clear();
-                    SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_UPLOAD_STARTED }, 1);
-                    if (send_upload_list_info_to_host() != 1)
+                    SocketCommunication.GetInstance.Send(new byte[] { bMapToDestination ? RPC_FT_CMD_UPLOAD_STARTED : RPC_FT_CMD_EXPORT_STARTED }, 1);
+                    if (send_upload_list_info_to_host(bMapToDestination) != 1)
                     {
                         break;
                     }
-                    get_upload_list_ack();
+                    get_upload_list_ack(bMapToDestination);
+                    if (!bMapToDestination)
+                    {
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(BInstance.TotalBackupSetSize), 8);
+                    }
                     Retry = false;
                 }
                 catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException || Ex is NullReferenceException)
@@ -144,12 +150,16 @@ namespace ObbeZa
             return new FileInfo(path).LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // Source and destination folders, the host's permission reply, then every item with its size and time; 0 ends the list (-5 when stopped)
-        public int send_upload_list_info_to_host()
+        // Source and destination folders and the host's permission reply (export: the source folder only),
+        // then every item with its size and time; 0 ends the list (-5 when stopped)
+        public int send_upload_list_info_to_host(bool bMapToDestination)
         {
             SendString(m_strSource_parent_path);
-            SendString(m_strDest_parent_path);
-            if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1") || Browser.RPC_FT_H_OSTYPE == 7)
+            if (bMapToDestination)
+            {
+                SendString(m_strDest_parent_path);
+            }
+            if (bMapToDestination && (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1") || Browser.RPC_FT_H_OSTYPE == 7))
             {
                 if (ReceiveInt() != 0)
                 {
@@ -164,7 +174,7 @@ namespace ObbeZa
                 {
                     break;
                 }
-                string TempItem = ToHostPath(item);
+                string TempItem = bMapToDestination ? ToHostPath(item) : item;
                 if (TempItem.EndsWith("\\") && !App.ISHostMAC)
                 {
                     continue;
@@ -183,7 +193,7 @@ namespace ObbeZa
         }
 
         // The host lists the files it already has (18 ... 19): the same size and time are skipped, others ask before overwriting
-        public int get_upload_list_ack()
+        public int get_upload_list_ack(bool bMapToDestination)
         {
             int nFlag;
             do
@@ -208,7 +218,7 @@ namespace ObbeZa
                             long remoteSize = BitConverter.ToInt64(ReceiveBytes(8), 0);
                             int lmdLen = ReceiveInt();
                             string remoteLmd = Encoding.UTF8.GetString(ReceiveBytes(lmdLen), 0, lmdLen);
-                            string localName = m_ftList.Find(x => string.Equals(ToHostPath(x), hostName, StringComparison.OrdinalIgnoreCase)) ?? hostName;
+                            string localName = m_ftList.Find(x => string.Equals(bMapToDestination ? ToHostPath(x) : x, hostName, StringComparison.OrdinalIgnoreCase)) ?? hostName;
                             if (File.Exists(localName) && new FileInfo(localName).Length == remoteSize && LastWriteTime(localName) == remoteLmd.Trim())
                                 skipFileListV2H[localName] = true;
                             else
@@ -258,7 +268,8 @@ namespace ObbeZa
 
         private bool RemoteNewFolder(string folderName)
         {
-            SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_CREATE_FOLDER }, 1);
+            // Hosts before the per-chunk acknowledgement (7.6.24) know folder creation as 62
+            SocketCommunication.GetInstance.Send(new byte[] { Browser.VersionCheckForAckFix() >= 0 ? RPC_FT_CMD_CREATE_FOLDER : RPC_FT_CMD_CREATE_FOLDER_OLD_HOST }, 1);
             SendString(folderName);
             return ReceiveInt() == RPC_FT_FOLDER_CREATED;
         }

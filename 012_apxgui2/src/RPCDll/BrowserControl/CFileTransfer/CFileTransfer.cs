@@ -361,6 +361,7 @@ internal class CFileTransfer : CFTBase
         m_nCommandType = ft_type.ft_upload;
 
         m_file_lst_enum.Init_input_list(ref m_InputList);
+        calculate_total_progress_info();
 
         List<string> all_file_list_100 = new List<string>();
         long total_backup_file_count = 0;
