@@ -3,23 +3,24 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Diagnostics;
-using RPCFTViewer.ClientFileTransfer;
-using RPCFTViewer.Logger;
+// using RPCFTViewer.ClientFileTransfer;
+// using RPCFTViewer.Logger;
 using System.Runtime;
-using RPCFTViewer.Struct;
-using RPCFTViewer.Classes;
+// using RPCFTViewer.Struct;
+// using RPCFTViewer.Classes;
 using ObbeZa;
 using System.Windows.Forms;
 using System.Threading;
 using System.Net.Sockets;
 using WebSocketClient;
-using WDS.SuiteDevices.TCP;
+// using WDS.SuiteDevices.TCP;
 using System.Management;
 using System.Printing;
 using System.Printing.Interop;
 using System.Windows.Controls;
 using Spire.Pdf;
 
+namespace ObbeZa {
 internal class CFileTransfer : CFTBase
 {
     private CArchiveList m_InputList;
@@ -161,7 +162,7 @@ internal class CFileTransfer : CFTBase
                 {
 
                     SocketCommunication.GetInstance.Send(fin, fin.Length, 0);
-                    if (Convert.ToInt32(App.hostVersion.Replace(".", "").Trim()) > 731 || Browser.RPC_FT_H_OSTYPE == 7)
+                    if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1") || Browser.RPC_FT_H_OSTYPE == 7)
                     {
                         byte[] temp = new byte[4];
                         RPCFTLog.WriteLogFile("Waiting for ack from host (V2H)");
@@ -360,6 +361,7 @@ internal class CFileTransfer : CFTBase
         m_nCommandType = ft_type.ft_upload;
 
         m_file_lst_enum.Init_input_list(ref m_InputList);
+        calculate_total_progress_info();
 
         List<string> all_file_list_100 = new List<string>();
         long total_backup_file_count = 0;
@@ -420,7 +422,7 @@ internal class CFileTransfer : CFTBase
         {
 
             SocketCommunication.GetInstance.Send(fin, fin.Length, 0);
-            if (Convert.ToInt32(App.hostVersion.Replace(".", "").Trim()) > 731)
+            if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1"))
             {
                 byte[] temp = new byte[4];
                 RPCFTLog.WriteLogFile("Waiting for ack from host (V2H)");
@@ -587,7 +589,7 @@ internal class CFileTransfer : CFTBase
         {
 
             SocketCommunication.GetInstance.Send(fin, fin.Length, 0);
-            if (Convert.ToInt32(App.hostVersion.Replace(".", "").Trim()) > 731)
+            if (RPCConstants.IsHostVersionAbove(App.hostVersion, "7.3.1"))
             {
                 byte[] temp = new byte[4];
                 RPCFTLog.WriteLogFile("Waiting for ack from host (V2H)");
@@ -726,4 +728,5 @@ internal class CFileTransfer : CFTBase
     }
 
     #endregion
+}
 }
