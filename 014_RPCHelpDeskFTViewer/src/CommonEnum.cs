@@ -8,10 +8,10 @@ using System.Windows.Controls;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
-using RPCFTViewer.Tasks.Remote.ChangingDrives;
+//using RPCFTViewer.Tasks.Remote.ChangingDrives;
 using System.IO.Compression;
 using System.Globalization;
-using RPCFTViewer.Tasks.Remote.DeleteFileOrFolder;
+//using RPCFTViewer.Tasks.Remote.DeleteFileOrFolder;
 using static ObbeZa.App;
 
 namespace ObbeZa

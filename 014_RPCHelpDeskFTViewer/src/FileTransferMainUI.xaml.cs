@@ -24,11 +24,11 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Linq;
-using MessageBox = ObbeZa.JALVERAMessageBox;
+//using MessageBox = ObbeZa.JALVERAMessageBox;
 using ComboBox = System.Windows.Controls.ComboBox;
 using System.Windows.Controls.Primitives;
-using ObbeZa.ViewModels;
-using JALVERAIdleTimeNotification;
+//using ObbeZa.ViewModels;
+//using JALVERAIdleTimeNotification;
 
 #endregion
 
@@ -106,13 +106,13 @@ namespace ObbeZa
                                             {
                                                 if (!string.IsNullOrEmpty(Password))
                                                 {
-                                                    string encryptedHostkey = JALVERARegitryAPIs.AesHostKeyEncrypt(ConvertToBase64ForPK(Password));
+                                                    string encryptedHostkey = RPCRegitryAPIs.AesHostKeyEncrypt(ConvertToBase64ForPK(Password));
                                                     newhdstring = HostDes.Trim() + "|" + encryptedHostkey;
                                                 }
                                                 else if (!string.IsNullOrEmpty(WinUser) && !string.IsNullOrEmpty(WinPass))
                                                 {
-                                                    string encryptWinUserName = JALVERARegitryAPIs.AesHostKeyEncrypt(WinUser);
-                                                    string encryptWinPassword = JALVERARegitryAPIs.AesHostKeyEncrypt(WinPass);
+                                                    string encryptWinUserName = RPCRegitryAPIs.AesHostKeyEncrypt(WinUser);
+                                                    string encryptWinPassword = RPCRegitryAPIs.AesHostKeyEncrypt(WinPass);
                                                     newhdstring = HostDes.Trim() + "||" + encryptWinUserName + "|" + encryptWinPassword;
                                                 }
                                                 else
@@ -145,13 +145,13 @@ namespace ObbeZa
                                 {
                                     if (!string.IsNullOrEmpty(Password))
                                     {
-                                        string encryptedHostkey = JALVERARegitryAPIs.AesHostKeyEncrypt(ConvertToBase64ForPK(Password));
+                                        string encryptedHostkey = RPCRegitryAPIs.AesHostKeyEncrypt(ConvertToBase64ForPK(Password));
                                         HDList.Add(HostDes.Trim() + "|" + encryptedHostkey);
                                     }
                                     else if (!string.IsNullOrEmpty(WinUser) && !string.IsNullOrEmpty(WinPass))
                                     {
-                                        string encryptWinUserName = JALVERARegitryAPIs.AesHostKeyEncrypt(WinUser);
-                                        string encryptWinPassword = JALVERARegitryAPIs.AesHostKeyEncrypt(WinPass);
+                                        string encryptWinUserName = RPCRegitryAPIs.AesHostKeyEncrypt(WinUser);
+                                        string encryptWinPassword = RPCRegitryAPIs.AesHostKeyEncrypt(WinPass);
                                         HDList.Add(HostDes.Trim() + "|" + encryptWinUserName + "|" + encryptWinPassword);
                                     }
                                     else
@@ -166,13 +166,13 @@ namespace ObbeZa
                             {
                                 if (!string.IsNullOrEmpty(Password))
                                 {
-                                    string encryptedHostkey = JALVERARegitryAPIs.AesHostKeyEncrypt(ConvertToBase64ForPK(Password));
+                                    string encryptedHostkey = RPCRegitryAPIs.AesHostKeyEncrypt(ConvertToBase64ForPK(Password));
                                     HDList.Add(HostDes.Trim() + "|" + encryptedHostkey);
                                 }
                                 else if (!string.IsNullOrEmpty(WinUser) && !string.IsNullOrEmpty(WinPass))
                                 {
-                                    string encryptWinUserName = JALVERARegitryAPIs.AesHostKeyEncrypt(WinUser);
-                                    string encryptWinPassword = JALVERARegitryAPIs.AesHostKeyEncrypt(WinPass);
+                                    string encryptWinUserName = RPCRegitryAPIs.AesHostKeyEncrypt(WinUser);
+                                    string encryptWinPassword = RPCRegitryAPIs.AesHostKeyEncrypt(WinPass);
                                     HDList.Add(HostDes.Trim() + "|" + encryptWinUserName + "|" + encryptWinPassword);
                                 }
                                 else

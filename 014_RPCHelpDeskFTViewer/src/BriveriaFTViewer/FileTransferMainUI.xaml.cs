@@ -1,8 +1,8 @@
 using Etier.IconHelper;
 using GongSolutions.Wpf.DragDrop;
-using Microsoft.Communications.Connections;
+//using Microsoft.Communications.Connections;
 using Microsoft.Win32;
-using RPCFTViewer.ClipZilla;
+//using RPCFTViewer.ClipZilla;
 using ObbeZa.Properties;
 using System;
 using System.Collections;

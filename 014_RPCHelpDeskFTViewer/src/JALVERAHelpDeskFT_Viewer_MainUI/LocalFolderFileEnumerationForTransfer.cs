@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using RPCFT.Common;
+//using RPCFT.Common;
 using System.Runtime.InteropServices;
 using System.Globalization;
 using static ObbeZa.FileTransferMainUI;

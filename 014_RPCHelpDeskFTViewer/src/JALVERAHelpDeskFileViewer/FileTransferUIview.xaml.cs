@@ -92,9 +92,9 @@ namespace ObbeZa
                             bRemoteHeaderChangeFromListing = true;
                             RightHeader.Text = path;
                             bRemoteHeaderChangeFromListing = false;
-                            UpdateRightComboboxIcon(JALVERAConstants.RightSourcePath);
+                            UpdateRightComboboxIcon(RPCConstants.RightSourcePath);
                         }
-                        JALVERAConstants.RightSourcePath = path.Trim();
+                        RPCConstants.RightSourcePath = path.Trim();
                     });
                 }
                 else
@@ -115,10 +115,10 @@ namespace ObbeZa
                             {
                                 bRemoteHeaderChangeFromListing = true;
                                 RightHeader.Text = path;
-                                UpdateRightComboboxIcon(JALVERAConstants.RightSourcePath);
+                                UpdateRightComboboxIcon(RPCConstants.RightSourcePath);
                                 bRemoteHeaderChangeFromListing = false;
                             }
-                            JALVERAConstants.RightSourcePath = path.Trim();
+                            RPCConstants.RightSourcePath = path.Trim();
                         });
                     }
 
@@ -321,8 +321,8 @@ namespace ObbeZa
                             return;
                         }
                         path = (RightFolderListing.SelectedItem as FolderItem).Path;
-                        previouspath = JALVERAConstants.RightSourcePath;
-                        JALVERAConstants.RightSourcePath = path;
+                        previouspath = RPCConstants.RightSourcePath;
+                        RPCConstants.RightSourcePath = path;
                         bool IsSocketConnected = false;
                         do
                         {
@@ -367,7 +367,7 @@ namespace ObbeZa
             {
                 if (RightHeader.Text.ToString() == "Computer")
                 {
-                    JALVERAConstants.RightSourcePath = "\\";
+                    RPCConstants.RightSourcePath = "\\";
                     string RemotePath = RightHeader.Text.ToString();
                     Thread remoterefresh = new Thread(() => {
                         PopulateRemoteFolders(RemotePath);
@@ -377,10 +377,10 @@ namespace ObbeZa
                 }
                 else
                 {
-                    JALVERAConstants.RightSourcePath = RightHeader.Text.ToString();
+                    RPCConstants.RightSourcePath = RightHeader.Text.ToString();
 
                     Thread remoterefresh = new Thread(() => {
-                        RefreshRemoteFolderListing(JALVERAConstants.RightSourcePath);
+                        RefreshRemoteFolderListing(RPCConstants.RightSourcePath);
                     });
                     remoterefresh.SetApartmentState(ApartmentState.STA);
                     remoterefresh.Start();
@@ -392,7 +392,7 @@ namespace ObbeZa
                 }
 
                 RightFolderListing.UnselectAll();
-                RPCFTLog.WriteLogFile("Remote Refreshed...Path :[" + JALVERAConstants.RightSourcePath + "]");
+                RPCFTLog.WriteLogFile("Remote Refreshed...Path :[" + RPCConstants.RightSourcePath + "]");
             }
             catch (Exception exRemoteRefresh_Click)
             {
@@ -806,10 +806,10 @@ namespace ObbeZa
                         {
                             UpdateMultipleTransferLogsUI("Folder path " + RightHeader.Text.ToString() + " does not exist at remote computer");
                             CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_SpecifiedRemotePathdoesnotexist, 1, string.Empty);
-                            if (!string.IsNullOrEmpty(JALVERAConstants.RightSourcePath) && JALVERAConstants.RightSourcePath != "\\")
+                            if (!string.IsNullOrEmpty(RPCConstants.RightSourcePath) && RPCConstants.RightSourcePath != "\\")
                             {
-                                RightHeader.Text = JALVERAConstants.RightSourcePath;
-                                UpdateRightComboboxIcon(JALVERAConstants.RightSourcePath);
+                                RightHeader.Text = RPCConstants.RightSourcePath;
+                                UpdateRightComboboxIcon(RPCConstants.RightSourcePath);
                             }
                             else
                             {

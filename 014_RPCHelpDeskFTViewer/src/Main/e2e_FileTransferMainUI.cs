@@ -29,7 +29,7 @@ namespace ObbeZa
     /// Interaction logic for FileTransferMainUI.xaml
     /// </summary>
     public partial class FileTransferMainUI : Window,
-        IDragSource, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget, IComponentConnector, IStyleConnector
+        IDragSource, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
     {
         #region Global Variables
         WebSocketClient.RPCWebSocketClient newWebSockBroker;

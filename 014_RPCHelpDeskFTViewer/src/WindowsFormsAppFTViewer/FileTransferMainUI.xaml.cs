@@ -12,7 +12,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using GongSolutions.Wpf.DragDrop;
 using Newtonsoft.Json.Linq;
-using Peer2peerWebSocket;
+//using Peer2peerWebSocket;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
@@ -31,7 +31,7 @@ namespace ObbeZa
     /// <summary>
     /// FileTransferMainUI.xaml の相互作用ロジック
     /// </summary>
-    public partial class FileTransferMainUI : System.Windows.Window, IDragSource, INotifyPropertyChanged, IDropTarget, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+    public partial class FileTransferMainUI : System.Windows.Window, IDragSource, INotifyPropertyChanged, IDropTarget
     {
 
         private void LeftFolderListing_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
@@ -40,15 +40,15 @@ namespace ObbeZa
             {
                 if (e.Key == System.Windows.Input.Key.Back)
                 {
-                    if (FileTransferMainUI.IsCtlPressed)
+                    if (this.IsCtlPressed)
                         LocalHome_Click(sender, (RoutedEventArgs)e);
                 }
                 else if (e.Key == System.Windows.Input.Key.Up)
                 {
-                    if (FileTransferMainUI.IsCtlPressed)
+                    if (this.IsCtlPressed)
                         LocalFolderUp_Click(sender, (RoutedEventArgs)e);
                 }
-                else if (e.Key == System.Windows.Input.Key.Left && FileTransferMainUI.IsCtlPressed && FileTransferMainUI.PreviousLocalFolderPaths.Count > 0)
+                else if (e.Key == System.Windows.Input.Key.Left && this.IsCtlPressed && this.PreviousLocalFolderPaths.Count > 0)
                     LocalFolderPrevious_Click(sender, (RoutedEventArgs)e);
             }
             catch (Exception ex)

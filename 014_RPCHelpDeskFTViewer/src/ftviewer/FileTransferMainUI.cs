@@ -32,7 +32,7 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using TreeView = System.Windows.Controls.TreeView;
-using ZlibNET;
+//using ZlibNET;
 using GongSolutions.Wpf.DragDrop;
 using System.Resources;
 using Microsoft.Win32;
@@ -303,9 +303,9 @@ namespace ObbeZa
 
                     CreatePipeWithCoreViewer();
 
-                    LocalCalvaBexImage = GetLocalAndCalvaBexIcon();
-                    LeftComboBoxImage = LocalCalvaBexImage;
-                    RightComboBoxImage = LocalCalvaBexImage;
+                    LocalRemotePCImage = GetLocalAndRemotePCIcon();
+                    LeftComboBoxImage = LocalRemotePCImage;
+                    RightComboBoxImage = LocalRemotePCImage;
                     driveMonitor = new DriveMonitorService();
                     driveMonitor.DriveAction += OnDriveActionChanged;
                     SystemDrivers = GetSystemDrives();
@@ -756,7 +756,7 @@ namespace ObbeZa
 
         }
 
-        public static void Refresh(DependencyObject obj)
+        public void Refresh(DependencyObject obj)
         {
             obj.Dispatcher.BeginInvoke(DispatcherPriority.ApplicationIdle, new NoArgDelegate(delegate { return; }));
         }

@@ -4,9 +4,9 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using ObbeZa.Common;
-using ObbeZa.CommonToFT;
-using ObbeZa.Enum;
-using PelveLix;
+//using ObbeZa.CommonToFT;
+//using ObbeZa.Enum;
+//using PelveLix;
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -55,7 +55,7 @@ namespace ObbeZa
 						UpdateSessionEndTime(false);
 					});
 
-					string[] transferIndexKey = App.stopFTDic.Keys.ToList().ToArray();
+					int[] transferIndexKey = App.stopFTDic.Keys.ToList().ToArray();
 					foreach (var transferIndex in transferIndexKey)
 					{
 						if (App.GetstopFT(transferIndex) == false)

@@ -226,7 +226,7 @@ namespace ObbeZa
                         bIsServeractive = true;
                         System.Threading.Thread _thread = new Thread(() =>
                         {
-                            RefreshRemoteFolderListing(JALVERAConstants.RightSourcePath, false, 0, false);
+                            RefreshRemoteFolderListing(RPCConstants.RightSourcePath, false, 0, false);
                         });
                         _thread.SetApartmentState(ApartmentState.STA);
                         _thread.Start();
@@ -361,7 +361,7 @@ namespace ObbeZa
             {
                 if (e.Key == Key.Delete)
                 {
-                    if (JALVERAConstants.RightSourcePath == "Computer")
+                    if (RPCConstants.RightSourcePath == "Computer")
                     {
                         CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Text_Couldnotdeletefolderfile, 1, string.Format(Properties.strings.CalvaBexHeader, ProductInfo.Name));
                         return;
@@ -399,7 +399,7 @@ namespace ObbeZa
                                 if (selectedItem.isFolder)
                                 {
                                     string path = (RightFolderListing.SelectedItem as FolderItem).Path;
-                                    JALVERAConstants.RightSourcePath = path;
+                                    RPCConstants.RightSourcePath = path;
 
                                     bool Connectionfailed = false;
 
@@ -458,7 +458,7 @@ namespace ObbeZa
             {
                 if (e.Key == Key.Delete)
                 {
-                    if (JALVERAConstants.RightSourcePath == "Computer")
+                    if (RPCConstants.RightSourcePath == "Computer")
                     {
                         CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Text_Couldnotdeletefolderfile, 1, string.Format(Properties.strings.CalvaBexHeader, ProductInfo.Name));
                         App.IsWebSocketFreeDic[0] = true;
@@ -513,7 +513,7 @@ namespace ObbeZa
                                 if (selectedItem.isFolder)
                                 {
                                     string path = (RightFolderListing.SelectedItem as FolderItem).Path;
-                                    JALVERAConstants.RightSourcePath = path;
+                                    RPCConstants.RightSourcePath = path;
 
                                     int socketRetry = 0;
                                     bool Connectionfailed = false;

@@ -1,10 +1,10 @@
 using System;
 using System.Threading;
-using RPCFTViewer.FileTransfer;
+//using RPCFTViewer.FileTransfer;
 using System.Windows;
 using System.Windows.Forms;
 using ObbeZa.Common;
-using ObbeZa.Common.Helper;
+//using ObbeZa.Common.Helper;
 using Newtonsoft.Json.Linq;
 using System.Web;
 using System.Windows.Controls;

@@ -8,19 +8,19 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using ObbeZa.RC_License;
+//using ObbeZa.RC_License;
 using Ninja.WebSockets;
-using WebSocketStatus = WebSocketStatus.WebSocketStatus;
+//using WebSocketStatus = WebSocketStatus.WebSocketStatus;
 using GongSolutions.Wpf.DragDrop;
 using GongSolutions.Wpf.DragDrop.Utilities;
 using Newtonsoft.Json;
 using System.Windows.Threading;
 using System.Management;
 using System.Reflection;
-using LoggingServices;
+//using LoggingServices;
 using System.Media;
 using System.Web;
-using conwarehouse;
+//using conwarehouse;
 using MethodInvoker = System.Windows.Forms.MethodInvoker;
 
 namespace ObbeZa
@@ -283,7 +283,7 @@ namespace ObbeZa
 
                     IniFile greatFile = new IniFile("Path.INI");
                     string path = greatFile.Read("path", "Path");
-                    string Filename = (JALVERAConstants.RandomString(4) + "_ft.json");
+                    string Filename = (RPCConstants.RandomString(4) + "_ft.json");
                     string JsonFTPath = path + Filename;
                     File.WriteAllText(JsonFTPath , json);
 

@@ -8,7 +8,7 @@ using GongSolutions.Wpf.DragDrop.Utilities;
 
 using System;
 using System.Collections.Concurrent;
-using ObbeZa.MultipleFileTransfer;
+//using ObbeZa.MultipleFileTransfer;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Text;
@@ -21,9 +21,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Shapes;
 using System.Management;
-using ObbeZa.AttendForms.Popup;
+//using ObbeZa.AttendForms.Popup;
 using System.Windows.Threading;
-using CommonUtility;
+//using CommonUtility;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using ObbeZa.Properties;
@@ -471,7 +471,7 @@ namespace ObbeZa
                 bRefreshList = true;
                 RenameSuccess = true;
             }
-            RPCFTLog.WriteLogFile("Refresh RemoteList for   [" + JALVERAConstants.RightSourcePath + "] - " + Convert.ToString(bRefreshList));
+            RPCFTLog.WriteLogFile("Refresh RemoteList for   [" + RPCConstants.RightSourcePath + "] - " + Convert.ToString(bRefreshList));
 
             Thread worker = new System.Threading.Thread(() =>
             {
@@ -494,7 +494,7 @@ namespace ObbeZa
 
                 if (bRefreshList)
                 {
-                    RefreshRemoteFolderListing(JALVERAConstants.RightSourcePath, false);
+                    RefreshRemoteFolderListing(RPCConstants.RightSourcePath, false);
                 }
 
                 System.Windows.Application.Current.Dispatcher.Invoke((System.Action)(() =>

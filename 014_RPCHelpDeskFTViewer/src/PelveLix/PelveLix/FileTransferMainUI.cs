@@ -506,7 +506,7 @@ namespace ObbeZa
                     FileTransferH2V objFileTransferH2V = new FileTransferH2V(this);
                     objFileTransferH2V.DoDownload(m_InputList, leftpath, rightpath, itansferindex, channelnumber, con1, con2, bUDPtransfer);
                     RPCFTLog.WriteLogFile("EndFTH2V : " + itansferindex);
-                    LocalFilesFolderListing(JALVERAConstants.LeftSourcePath, true, true);
+                    LocalFilesFolderListing(RPCConstants.LeftSourcePath, true, true);
                     if (channelnumber == 0)
                     {
                         UpdateButtonVisibility();

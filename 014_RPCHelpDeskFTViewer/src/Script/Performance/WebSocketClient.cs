@@ -146,7 +146,7 @@ namespace WebSocketClient
 
         private void ws_OnMessage(object sender, MessageEventArgs e)
         {
-            if (e.Type == Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -170,7 +170,7 @@ namespace WebSocketClient
                     }
                 }
             }
-            else if (e.Type == Opcode.Text)
+            else if (e.IsText)
             {
                 ObbeZa.RPCFTLog.WriteLogFileWSstring(index.ToString() + " -> RPC websock 1 str : " + e.Data);
 
@@ -299,10 +299,10 @@ namespace WebSocketClient
                 return false;
             }
            
-            if (!ws.Send(strData))
+            if (!TrySend(() => ws.Send(strData)))
             {
                 Thread.Sleep(10);
-                if (!ws.Send(strData))
+                if (!TrySend(() => ws.Send(strData)))
                 {
                     ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                     throw new SocketException();
@@ -311,6 +311,20 @@ namespace WebSocketClient
             }
 
             return true;
+        }
+
+        // websocket-sharp's Send returns nothing: a send counts as done when it throws nothing and the socket stays open.
+        private bool TrySend(Action send)
+        {
+            try
+            {
+                send();
+                return ws.ReadyState == WebSocketState.Open;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public bool SendData(byte[] byteData)
@@ -323,10 +337,10 @@ namespace WebSocketClient
                 ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send: byteData is null");
                 return false;
             }
-            if (!ws.Send(byteData))
+            if (!TrySend(() => ws.Send(byteData)))
             {
                 Thread.Sleep(10);
-                if (!ws.Send(byteData))
+                if (!TrySend(() => ws.Send(byteData)))
                 {
                     ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                     throw new SocketException();

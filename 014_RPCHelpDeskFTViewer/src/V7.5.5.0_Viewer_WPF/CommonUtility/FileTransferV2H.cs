@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Ninja.WebSockets;
-using RPCFTViewer.IOPackage;
+//using RPCFTViewer.IOPackage;
 using ObbeZa.Properties;
 using System;
 using System.Collections;

@@ -464,6 +464,12 @@ namespace ObbeZa.Properties {
             }
         }
         
+        public static string CalvaBexHeader {
+            get {
+                return ResourceManager.GetString("CalvaBexHeader", resourceCulture);
+            }
+        }
+        
         public static string String_AdminstratorCredentials {
             get {
                 return ResourceManager.GetString("String_AdminstratorCredentials", resourceCulture);

@@ -5,7 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Diagnostics;
 using GongSolutions.Wpf.DragDrop;
-using RPCRegistry;
+//using RPCRegistry;
 
 namespace ObbeZa
 {
@@ -114,7 +114,7 @@ namespace ObbeZa
                         }
                         else
                         {
-                            Thread reconnecteAuth = new Thread(InitiateReconnectionAuthFailureForFT);
+                            Thread reconnecteAuth = new Thread(InitiateReconnectionAuthFailure);
                             reconnecteAuth.SetApartmentState(ApartmentState.STA);
                             reconnecteAuth.Start();
                         }
@@ -332,7 +332,7 @@ namespace ObbeZa
                             }
                             else
                             {
-                                Thread reconnecteAuth = new Thread(InitiateReconnectionAuthFailureForFT);
+                                Thread reconnecteAuth = new Thread(InitiateReconnectionAuthFailure);
                                 reconnecteAuth.SetApartmentState(ApartmentState.STA);
                                 reconnecteAuth.Start();
                             }

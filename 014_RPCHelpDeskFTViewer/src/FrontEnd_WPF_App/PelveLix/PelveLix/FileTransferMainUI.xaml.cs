@@ -23,7 +23,7 @@ using System.Windows.Threading;
 using System.Xml;
 using System.Xml.Linq;
 using WebSocketSharp;
-using ObbeZa.MultiMonitor;
+//using ObbeZa.MultiMonitor;
 using PerformanceCodec;
 using System.Windows.Media.Imaging;
 using System.Windows.Documents;
@@ -36,7 +36,7 @@ using System.Security.Policy;
 using System.Drawing.Imaging;
 using GongSolutions.Wpf.DragDrop;
 using System.Windows.Shell;
-using ObbeZa.RPCCUSTOMCONTROLS;
+//using ObbeZa.RPCCUSTOMCONTROLS;
 using WebSocketSharp.Net;
 using System.Net.Sockets;
 using System.Windows.Media.Effects;
@@ -44,22 +44,22 @@ using System.Reflection;
 using System.Dynamic;
 using System.Xml.Serialization;
 using Spire.Pdf;
-using ObbeZa.UserControls;
-using ObbeZa.JALVERAMessageBox;
+//using ObbeZa.UserControls;
+//using ObbeZa.JALVERAMessageBox;
 using System.Windows.Forms.VisualStyles;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Image = System.Windows.Controls.Image;
 using MessageBox = System.Windows.MessageBox;
-using ObbeZa.UserControlLeftViewFolderControls;
+//using ObbeZa.UserControlLeftViewFolderControls;
 using System.Security.AccessControl;
 using System.Web;
 using DragEventArgs = System.Windows.DragEventArgs;
 using DragEventHandler = System.Windows.DragEventHandler;
 using ListBox = System.Windows.Controls.ListBox;
 using ProgressBar = System.Windows.Controls.ProgressBar;
-using ProgressBarUserControl = ObbeZa.UserControls.ProgressBarUserControl;
+//using ProgressBarUserControl = ObbeZa.UserControls.ProgressBarUserControl;
 using Point = System.Windows.Point;
 
 
@@ -172,7 +172,7 @@ namespace ObbeZa
                                     {
                                         strWinUser = officeChildNode.Attributes.GetNamedItem("Hostwinuser").Value.Trim();
                                     }
-                                    string user = JALVERARegitryAPIs.AesHostKeyDecrypt(strWinUser);
+                                    string user = RPCRegitryAPIs.AesHostKeyDecrypt(strWinUser);
 
                                     App.hostOSUser = user.Replace("\\\\", "\\");
                                     App.EnteredUserName = user.Replace("\\\\", "\\");
@@ -181,7 +181,7 @@ namespace ObbeZa
                                     {
                                         strWinPass = officeChildNode.Attributes.GetNamedItem("Hostwinpass").Value.Trim();
                                     }
-                                    App.hostOSPass = JALVERARegitryAPIs.AesHostKeyDecrypt(strWinPass);
+                                    App.hostOSPass = RPCRegitryAPIs.AesHostKeyDecrypt(strWinPass);
                                     
                                     return true;
                                 }
@@ -250,10 +250,10 @@ namespace ObbeZa
                                 string strDomainName = hostDescription.Element("Domain").Value;
                                 string strEntdDomUserName = hostDescription.Element("EntUsername").Value;
 
-                                strUsername = JALVERARegitryAPIs.AesHostKeyDecrypt(strWinUser);
-                                strPassword = JALVERARegitryAPIs.AesHostKeyDecrypt(strWinPass);
-                                strDomain = JALVERARegitryAPIs.AesHostKeyDecrypt(strDomainName);
-                                strEnteredUsername = JALVERARegitryAPIs.AesHostKeyDecrypt(strEntdDomUserName);
+                                strUsername = RPCRegitryAPIs.AesHostKeyDecrypt(strWinUser);
+                                strPassword = RPCRegitryAPIs.AesHostKeyDecrypt(strWinPass);
+                                strDomain = RPCRegitryAPIs.AesHostKeyDecrypt(strDomainName);
+                                strEnteredUsername = RPCRegitryAPIs.AesHostKeyDecrypt(strEntdDomUserName);
 
                                 string strRememberMe = hostDescription.Element("Remember").Value;
                             }
@@ -319,20 +319,20 @@ namespace ObbeZa
 
                 bool bDomainFlag = GetDomainName(strWinUser, out strDomainName, out strUsernameFromData);
 
-                string strUserNameEncrypt = JALVERARegitryAPIs.AesHostKeyEncrypt(strUsernameFromData);
-                string strPasswordEncrypt = JALVERARegitryAPIs.AesHostKeyEncrypt(strWinPass);
+                string strUserNameEncrypt = RPCRegitryAPIs.AesHostKeyEncrypt(strUsernameFromData);
+                string strPasswordEncrypt = RPCRegitryAPIs.AesHostKeyEncrypt(strWinPass);
                 string strDomainNameEncrypt;
 
                 if (bDomainFlag)
                 {
-                    strDomainNameEncrypt = JALVERARegitryAPIs.AesHostKeyEncrypt(strDomainName);
+                    strDomainNameEncrypt = RPCRegitryAPIs.AesHostKeyEncrypt(strDomainName);
                 }
                 else
                 {
                     strDomainNameEncrypt = string.Empty;
                 }
 
-                string strEntdDomUserEncrypt = JALVERARegitryAPIs.AesHostKeyEncrypt(strEnteredUsername);
+                string strEntdDomUserEncrypt = RPCRegitryAPIs.AesHostKeyEncrypt(strEnteredUsername);
 
 
                 string strHostKey = "Host_" + App.hostMacID;

@@ -25,7 +25,7 @@ using System.Printing;
 using System.Security.Principal;
 using System.Windows.Threading;
 using System.Security.Cryptography;
-using ZlibNet;
+//using ZlibNet;
 using System.ComponentModel;
 using System.Management;
 
@@ -41,7 +41,7 @@ namespace ObbeZa
                 bIsDisconnectClicked = false;
                 this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(delegate
                 {
-                    this.EnterAdminCreds(App.hostdesc, "", out bCancel);
+                    this.EnterAdminCreds(App.hostdesc, "", ref bCancel);
                     if (bCancel)
                     {
                         RPCFTLog.WriteLogFile("User cancelled");

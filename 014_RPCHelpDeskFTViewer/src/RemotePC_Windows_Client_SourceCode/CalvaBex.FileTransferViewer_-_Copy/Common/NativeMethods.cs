@@ -147,6 +147,9 @@ namespace ObbeZa
         DirectoryExists,
         DoesNotExist,
         Error,
+        // names other files use for the same states
+        Exist = FileExists,
+        FileOrDirectoryNotFound = DoesNotExist,
     }
 
     [Flags]
@@ -189,7 +192,14 @@ namespace ObbeZa
     {
         FileTransfer,
         Printer,
-        CommandLine
+        CommandLine,
+        // names other files use for the file-transfer module
+        None = FileTransfer,
+        MultipleTransfer = FileTransfer,
+        StandAlone = FileTransfer,
+        ViewerUI = FileTransfer,
+        Normal = FileTransfer,
+        HelpDesk = FileTransfer
     }
     public enum CmdReconnect
     {

@@ -212,7 +212,7 @@ namespace ObbeZa
 
                 RPCFTLog.WriteLogFile("Lan Connection Success ConnType : " + App.connType.ToString());
 
-                if (App.ViewerModule == ViewerModule.FileTransfer)
+                if (App.ViewerModule == ModuleType.FileTransfer)
                 {
                     if (lanConnectionType == LanConnectionType.dynamicserver || lanConnectionType == LanConnectionType.dynamicclient)
                     {
@@ -661,7 +661,7 @@ namespace ObbeZa
         {
             try
             {
-                if (JALVERAConstants.LeftSourcePath == "Computer")
+                if (RPCConstants.LeftSourcePath == "Computer")
                 {
                     CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Text_Couldnotdeletefolderfile, 1, string.Format(Properties.strings.CalvaBexHeader, ProductInfo.Name));
                     return;
@@ -811,7 +811,7 @@ namespace ObbeZa
                         UpdateMultipleTransferLogsUI("Items deleted from local computer");
                     }
                 }
-                LocalFilesFolderListing(JALVERAConstants.LeftSourcePath, true, true);
+                LocalFilesFolderListing(RPCConstants.LeftSourcePath, true, true);
             }
             catch (Exception ex)
             {
@@ -851,9 +851,9 @@ namespace ObbeZa
         {
             try
             {
-                if (JALVERAConstants.LeftSourcePath != "\\" && !JALVERAConstants.LeftSourcePath.TrimEnd('\\').Equals("Computer") && JALVERAConstants.LeftSourcePath != "")
+                if (RPCConstants.LeftSourcePath != "\\" && !RPCConstants.LeftSourcePath.TrimEnd('\\').Equals("Computer") && RPCConstants.LeftSourcePath != "")
                 {
-                    if (JALVERAConstants.RightSourcePath != "" && !JALVERAConstants.RightSourcePath.TrimEnd('\\').Equals("Computer") && JALVERAConstants.RightSourcePath != "\\")
+                    if (RPCConstants.RightSourcePath != "" && !RPCConstants.RightSourcePath.TrimEnd('\\').Equals("Computer") && RPCConstants.RightSourcePath != "\\")
                     {
                         if (LeftFolderListing.SelectedItems.Count != 0)
                         {
@@ -885,8 +885,8 @@ namespace ObbeZa
                             multipleItems.TransferType = "v2h";
                             multipleItems.tansferindex = iTransferIndex;
                             multipleItems.SelectedInputList = selectedUserFileAndFolderPath;
-                            multipleItems.LeftPath = JALVERAConstants.LeftSourcePath;
-                            multipleItems.RightPath = JALVERAConstants.RightSourcePath;
+                            multipleItems.LeftPath = RPCConstants.LeftSourcePath;
+                            multipleItems.RightPath = RPCConstants.RightSourcePath;
                             if (sender == null)
                             {
                                 multipleItems.DragnDrop = true;
@@ -987,7 +987,7 @@ namespace ObbeZa
                         bool bIsInEditMode = SetCurrentItemInEditMode(true, sender);
                         if (!bIsInEditMode)
                         {
-                            LocalFilesFolderListing(JALVERAConstants.LeftSourcePath, true, true);
+                            LocalFilesFolderListing(RPCConstants.LeftSourcePath, true, true);
                         }
                     }
                 }
@@ -1066,7 +1066,7 @@ namespace ObbeZa
                         bool bIsInEditMode = SetCurrentItemInEditMode(true, sender);
                         if (!bIsInEditMode)
                         {
-                            LocalFilesFolderListing(JALVERAConstants.LeftSourcePath, true, true);
+                            LocalFilesFolderListing(RPCConstants.LeftSourcePath, true, true);
                         }
                     }
                 }
@@ -1084,7 +1084,7 @@ namespace ObbeZa
                                 if (itemSelected.isFolder)
                                 {
                                     string selectedItem = (LeftFolderListing.SelectedItem as FolderItem).Path;
-                                    JALVERAConstants.LeftSourcePath = selectedItem;
+                                    RPCConstants.LeftSourcePath = selectedItem;
                                     LeftHeader.Text = selectedItem;
                                     LocalFilesFolderListing(selectedItem, true, true);
                                     if (_lastSortedColumn != null && itemSelected.isFolder)

@@ -6,10 +6,10 @@ using System.Net;
 using System.Threading;
 using Newtonsoft.Json;
 using System.IO;
-using RPCFTViewer.Logs;
+//using RPCFTViewer.Logs;
 using ObbeZa;
 using ObbeZa.Common;
-using RPCFTViewer.IJSJsonClass;
+//using RPCFTViewer.IJSJsonClass;
 
 namespace ObbeZa
 {

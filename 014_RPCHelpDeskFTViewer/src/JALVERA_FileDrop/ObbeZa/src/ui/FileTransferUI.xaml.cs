@@ -181,7 +181,7 @@ namespace ObbeZa
                                     DeSerialize(ss, ref remoteTransStruct);
                                     if (chunk == 0)
                                     {
-                                        remoteTransStruct.nType = Common.DIRECTORY_COMPELTE_FLAG;
+                                        remoteTransStruct.nType = FileListType.DIRECTORY_COMPELTE_FLAG;
                                     }
                                     incomingOffset += chunk;
                                     if (incomingOffset > incomingData.Length)
@@ -195,7 +195,7 @@ namespace ObbeZa
                                     RPCFTLog.WriteLogFile("Exception while struct parsing " + es.ToString());
                                 }
                                 type = remoteTransStruct.nType;
-                                if (remoteTransStruct.nType == Common.TYPE_FOLDERS || remoteTransStruct.nType == Common.TYPE_FOLDERSYMLNK)
+                                if (remoteTransStruct.nType == FileListType.TYPE_FOLDERS || remoteTransStruct.nType == FileListType.TYPE_FOLDERSYMLNK)
                                 {
                                     if (!remoteTransStruct.m_name.ToString().Contains("\a") && !remoteTransStruct.m_name.ToString().Contains("\b") && !remoteTransStruct.m_name.ToString().Contains("\f") && !remoteTransStruct.m_name.ToString().Contains("\n")
                                      && !remoteTransStruct.m_name.ToString().Contains("\r") && !remoteTransStruct.m_name.ToString().Contains("\t") && !remoteTransStruct.m_name.ToString().Contains("\v") && !remoteTransStruct.m_name.ToString().Contains("\0")
@@ -207,7 +207,7 @@ namespace ObbeZa
                                         hv.isFolder = true;
                                         if (App.m_iFTHostVersion >= 1)
                                         {
-                                            if (type == Common.TYPE_FOLDERS)
+                                            if (type == FileListType.TYPE_FOLDERS)
                                             {
                                                 ImageSource imgsrc;
                                                 if (localIconCollection.ContainsKey("Folder"))
@@ -308,7 +308,7 @@ namespace ObbeZa
                                         Foldercount++;
                                     }
                                 }
-                                else if (remoteTransStruct.nType == Common.TYPE_FILES)
+                                else if (remoteTransStruct.nType == FileListType.TYPE_FILES)
                                 {
                                     if (!remoteTransStruct.m_name.ToString().Contains("\a") && !remoteTransStruct.m_name.ToString().Contains("\b") && !remoteTransStruct.m_name.ToString().Contains("\f") && !remoteTransStruct.m_name.ToString().Contains("\n")
                                      && !remoteTransStruct.m_name.ToString().Contains("\r") && !remoteTransStruct.m_name.ToString().Contains("\t") && !remoteTransStruct.m_name.ToString().Contains("\v") && !remoteTransStruct.m_name.ToString().Contains("\0")
@@ -395,7 +395,7 @@ namespace ObbeZa
                                         FileCount++;
                                     }
                                 }
-                                else if (remoteTransStruct.nType == Common.DIRECTORY_COMPELTE_FLAG)
+                                else if (remoteTransStruct.nType == FileListType.DIRECTORY_COMPELTE_FLAG)
                                 {
                                     break;
                                 }
@@ -406,7 +406,7 @@ namespace ObbeZa
                             RPCFTLog.WriteLogFile("Exception while receiving: " + ex.ToString());
                         }
                         #endregion
-                        if (remoteTransStruct.nType == Common.DIRECTORY_COMPELTE_FLAG)
+                        if (remoteTransStruct.nType == FileListType.DIRECTORY_COMPELTE_FLAG)
                         {
                             RefreshRemoteListview(remoteTransStruct.nType);
                             Dispatcher.Invoke(DispatcherPriority.Normal, new MethodInvoker(() =>
@@ -441,7 +441,7 @@ namespace ObbeZa
                                     RemoteItemsCountMsg = global::ObbeZa.Properties.strings.Text_NoFilesorFolders;
                                 }
                             }));
-                    } while (type != Common.DIRECTORY_COMPELTE_FLAG);
+                    } while (type != FileListType.DIRECTORY_COMPELTE_FLAG);
                     isSuccess = true;
                     breakout = false;
                 }
@@ -489,7 +489,7 @@ namespace ObbeZa
             {
                 Dispatcher.Invoke(DispatcherPriority.DataBind, new MethodInvoker(delegate
                 {
-                    if (type == Common.DIRECTORY_COMPELTE_FLAG)
+                    if (type == FileListType.DIRECTORY_COMPELTE_FLAG)
                     {
                         RightFolderList.Clear();
                         RightFolderList = new ObservableCollection<FolderItem>(RFoldersList.Union(RFilesList).ToList());

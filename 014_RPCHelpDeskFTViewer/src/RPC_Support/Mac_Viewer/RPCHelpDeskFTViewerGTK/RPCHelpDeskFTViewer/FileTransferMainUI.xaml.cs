@@ -817,11 +817,11 @@ namespace ObbeZa
                 {
                     if (App.connType == 1 || App.connType == 3)
                     {
-                        InitiateReconnection("CheckForSocketConnection send 75 protocol lan");
+                        InitiateReconnection("CheckForSocketConnection send 75 protocol lan", 0, "");
                     }
                     else if (App.connType == 2 || App.connType == 4)
                     {
-                        InitiateReconnection("CheckForSocketConnection send 75 protocol tcp");
+                        InitiateReconnection("CheckForSocketConnection send 75 protocol tcp", 0, "");
                     }
 
                     return false;

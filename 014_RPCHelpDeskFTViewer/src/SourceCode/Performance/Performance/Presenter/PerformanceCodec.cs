@@ -9,10 +9,11 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using Newtonsoft.Json;
 using ObbeZa;
-using static ObbeZa.PerformanceV2;
+using PerformanceV2 = ViewerHostKeyPopup.PerformanceV2;
 
 namespace PerformanceCodec
 {
+    using CryptLib = global::CryptLib.CryptLib;
     public class PerformanceCodecJson
     {
         private static object _lockMoveObject = new object();

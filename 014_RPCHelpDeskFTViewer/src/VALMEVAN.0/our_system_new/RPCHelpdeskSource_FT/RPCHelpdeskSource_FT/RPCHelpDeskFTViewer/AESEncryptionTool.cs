@@ -2,6 +2,7 @@ using System.ComponentModel;
 
 namespace ObbeZa
 {
+    using CryptLib = global::CryptLib.CryptLib;
     public class AESEncryptionTool
     {
         #region Property Changed

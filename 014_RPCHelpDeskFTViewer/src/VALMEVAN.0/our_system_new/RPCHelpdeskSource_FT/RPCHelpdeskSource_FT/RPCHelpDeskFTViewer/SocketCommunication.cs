@@ -8,6 +8,9 @@ namespace ObbeZa
     public class SocketCommunication
     {
         private static readonly object _lock = new object();
+        // Channels of the two file-transfer websockets (_ft and _ft2).
+        public const int CONNECTION_BUSY_INDEX_WS1 = 0;
+        public const int CONNECTION_BUSY_INDEX_WS2 = 1;
 
 
         private Socket m_lanSock = null;

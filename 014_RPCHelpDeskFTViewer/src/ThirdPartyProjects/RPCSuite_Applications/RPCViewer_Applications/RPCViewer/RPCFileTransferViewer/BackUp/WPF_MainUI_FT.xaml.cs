@@ -24,7 +24,7 @@ namespace ObbeZa
     /// <summary>
     /// Interaction logic for FileTransferMainUI.xaml
     /// </summary>
-    public partial class FileTransferMainUI : Window, IDragSource, INotifyPropertyChanged, System.Windows.Markup.IComponentConnector, IDropTarget
+    public partial class FileTransferMainUI : Window, IDragSource, INotifyPropertyChanged, IDropTarget
     {
         #region StartConnection
 
@@ -457,7 +457,7 @@ namespace ObbeZa
                         Window msgOwner = this;
                         if (App.ViewerModule == ModuleType.StandAlone)
                         {
-                            CommonUtilityFunctions.ShowMsgBox(msgOwner, global::ObbeZa.Properties.strings.Message_Ensurethatauserisloggedinontheremotecomputertoinitiatefiletransfer, MessageType.MessageConfirmation, String.Format(global::ObbeZa.Properties.strings.RemotePCHeader, ProductInfo.Name));
+                            CommonUtilityFunctions.ShowMsgBox(msgOwner, global::ObbeZa.Properties.strings.Message_Ensurethatauserisloggedinontheremotecomputertoinitiatefiletransfer, (int)MessageType.MessageConfirmation, String.Format(global::ObbeZa.Properties.strings.RemotePCHeader, ProductInfo.Name));
                         }
                     }));
                     this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(delegate
