@@ -158,7 +158,7 @@ namespace ObbeZa
                     if (!SendDataStopCheck(itansferindex,v2h))
                         break;
                     ArraySegment<byte> segment = new ArraySegment<byte>(bytes, i * chunkSize, chunkSize);
-                    SocketCommunication.GetInstance.SendByteArrayWithLength(segment.Array, con, bUDPtransfer);
+                    SocketCommunication.GetInstance.SendByteArrayWithLength(segment.ToArray(), con, bUDPtransfer);
                 }
                 if (SendDataStopCheck(itansferindex,v2h))
                 {
@@ -166,7 +166,7 @@ namespace ObbeZa
                     if (rem > 0)
                     {
                         ArraySegment<byte> segment = new ArraySegment<byte>(bytes, chunk * chunkSize, rem);
-                        SocketCommunication.GetInstance.SendByteArrayWithLength(segment.Array, con, bUDPtransfer);
+                        SocketCommunication.GetInstance.SendByteArrayWithLength(segment.ToArray(), con, bUDPtransfer);
                     }
                 }
 

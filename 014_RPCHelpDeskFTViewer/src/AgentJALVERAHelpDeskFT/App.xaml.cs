@@ -445,10 +445,10 @@ namespace ObbeZa
 
             if (os.Version.Major >= 6 || (os.Version.Major == 6 && os.Version.Minor >= 1))
             {
-                IsWindows8orAbove = true;
+                return true;
             }
 
-            return IsWindows8orAbove;
+            return false;
         }
 
         #endregion
@@ -681,7 +681,7 @@ namespace ObbeZa
             }
             else if (Filename.ToLower() == "obbeza.exe" || Filename.ToLower() == "rpccmdviewer.exe")
             {
-                strProductname = "JALVERA";
+                strProductname = "RPC";
             }
             else if (Filename.ToLower() == "rdftviewer.exe" || Filename.ToLower() == "rdcmdviewer.exe")
             {
@@ -853,7 +853,7 @@ namespace ObbeZa
                 }
                 else if (Int32.Parse(sIsServer) == 8)
                 {
-                    if (NoOfArguements >= 13)
+                    if (NoOfArguements > 13)
                     {
                         DecryptPasswords(e.Args[13].ToString(), ref CopiedItemsPath);
                         RPCFTLog.WriteLogFile("ObbeZa launched with CopiedItemsPath " + CopiedItemsPath.ToString());
@@ -994,7 +994,7 @@ namespace ObbeZa
                     WebSocketBroker = "broker1.example";
                 }
 
-                if (NoOfArguements > 12)
+                if (NoOfArguements > 12 && NoOfArguements != 14)
                 {
                     DecryptPasswords(e.Args[12].ToString(), ref proxy);
                 }
@@ -1127,7 +1127,7 @@ namespace ObbeZa
                         strCheckFTWithMAC = "Global\\RPCHDFTViewer" + MACID + "_" + hostMacID;
                         uniqueid = "_RPCHD_" + MACID + "_" + hostMacID;
                     }
-                    else if (strProductname == "JALVERA")
+                    else if (strProductname == "RPC")
                     {
                         strCheckFTWithMAC = "Global\\ObbeZa" + MACID + "_" + hostMacID;
                         uniqueid = "_JALVERA_" + MACID + "_" + hostMacID;
@@ -1147,7 +1147,7 @@ namespace ObbeZa
                         strCheckFTWithMAC = "Global\\PRINTRPCHDFTViewer" + MACID + "_" + hostMacID;
                         uniqueid = "_PRINTRPCHD_" + MACID + "_" + hostMacID;
                     }
-                    else if (strProductname == "JALVERA")
+                    else if (strProductname == "RPC")
                     {
                         strCheckFTWithMAC = "Global\\PRINTObbeZa" + MACID + "_" + hostMacID;
                         uniqueid = "_PRINTRPC_" + MACID + "_" + hostMacID;
@@ -1167,7 +1167,7 @@ namespace ObbeZa
                         strCheckFTWithMAC = "Global\\RPCHDFTCMDViewer" + MACID + "_" + hostMacID;
                         uniqueid = "_RPCCMDHD_" + MACID + "_" + hostMacID;
                     }
-                    else if (strProductname == "JALVERA")
+                    else if (strProductname == "RPC")
                     {
                         strCheckFTWithMAC = "Global\\RPCFTCMDViewer" + MACID + "_" + hostMacID;
                         uniqueid = "_RPCCMD_" + MACID + "_" + hostMacID;

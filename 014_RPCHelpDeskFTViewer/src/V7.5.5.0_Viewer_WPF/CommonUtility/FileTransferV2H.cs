@@ -558,7 +558,7 @@ namespace ObbeZa
 
                             if (_DestPathStrLen == -5)
                             {
-                                App.H2VStopDic[itansferindex] = true;
+                                App.stopFTDic[itansferindex] = true;
                                 nRet = 0;
                                 return nRet;
                             }
@@ -1916,6 +1916,8 @@ namespace ObbeZa
                 {
                     bytes_read = 0;
                 }
+                if (bytes_read > 0 && bytes_read < fileContents.Length)
+                    Array.Resize(ref fileContents, bytes_read); // resumed file: only the rest after the seek was read
 
                 int bufferSizeT = _bufferSize;
                 while (bytes_read > 0)

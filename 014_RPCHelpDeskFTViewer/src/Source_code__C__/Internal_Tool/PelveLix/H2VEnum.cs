@@ -315,7 +315,7 @@ namespace ObbeZa
                             bresult = CommonUtilityFunctions.ShowMsgBoxWithRemAll(null, path + " " + strings.Message_existsinthisComputerDoyouwanttooverridetheexistingfile, ref bisRemembermetick, 3, string.Format(strings.RemotePCHeader,ProductInfo.Name));
                         }));
 
-                        if (App.GetstopFT(itansferindex))
+                        if (App.GetH2VStop(itansferindex))
                             return;
 
                         if (!bisRemembermetick)

@@ -1459,7 +1459,7 @@ namespace ObbeZa
 
                         if (initialLen == -5)
                         {
-                            App.stopFTDic[itansferindex] = true;
+                            App.H2VStopDic[itansferindex] = true;
                             RPCFTLog.WriteLogFile(con.ToString() + " -> Stop FT : Restore Engine");
                         }
                         else if (initialLen == -1)
