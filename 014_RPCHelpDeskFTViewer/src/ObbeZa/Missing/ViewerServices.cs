@@ -79,25 +79,28 @@ namespace ObbeZa
         }
     }
 
-    // Watches the network: when every interface goes down it tells the window, which starts its reconnection.
+    // Watches the network for the window: availability changes are logged and kept in IsNetworkAvailable
+    // (the socket code itself notices a broken connection and starts the reconnection).
     public class NetworkMonitor
     {
         private static readonly NetworkMonitor _instance = new NetworkMonitor();
         public static NetworkMonitor GetInstance { get { return _instance; } }
         private FileTransferMainUI window;
 
+        public bool IsNetworkAvailable { get; private set; } = true;
+
         public void LaunchNetWorkMonitor(FileTransferMainUI mainWindow)
         {
             window = mainWindow;
+            IsNetworkAvailable = NetworkInterface.GetIsNetworkAvailable();
             NetworkChange.NetworkAvailabilityChanged -= OnNetworkAvailabilityChanged;
             NetworkChange.NetworkAvailabilityChanged += OnNetworkAvailabilityChanged;
         }
 
         private void OnNetworkAvailabilityChanged(object sender, NetworkAvailabilityEventArgs e)
         {
+            IsNetworkAvailable = e.IsAvailable;
             RPCFTLog.WriteLogFile("Network available : " + e.IsAvailable.ToString());
-            if (!e.IsAvailable && window != null)
-                window.CheckForReconnection("Network not available", 0);
         }
     }
 
