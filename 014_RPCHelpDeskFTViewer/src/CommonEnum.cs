@@ -8,10 +8,10 @@ using System.Windows.Controls;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography;
-using RPCFTViewer.Tasks.Remote.ChangingDrives;
+//using RPCFTViewer.Tasks.Remote.ChangingDrives;
 using System.IO.Compression;
 using System.Globalization;
-using RPCFTViewer.Tasks.Remote.DeleteFileOrFolder;
+//using RPCFTViewer.Tasks.Remote.DeleteFileOrFolder;
 using static ObbeZa.App;
 
 namespace ObbeZa
@@ -158,7 +158,7 @@ namespace ObbeZa
                     if (!SendDataStopCheck(itansferindex,v2h))
                         break;
                     ArraySegment<byte> segment = new ArraySegment<byte>(bytes, i * chunkSize, chunkSize);
-                    SocketCommunication.GetInstance.SendByteArrayWithLength(segment.Array, con, bUDPtransfer);
+                    SocketCommunication.GetInstance.SendByteArrayWithLength(segment.ToArray(), con, bUDPtransfer);
                 }
                 if (SendDataStopCheck(itansferindex,v2h))
                 {
@@ -166,7 +166,7 @@ namespace ObbeZa
                     if (rem > 0)
                     {
                         ArraySegment<byte> segment = new ArraySegment<byte>(bytes, chunk * chunkSize, rem);
-                        SocketCommunication.GetInstance.SendByteArrayWithLength(segment.Array, con, bUDPtransfer);
+                        SocketCommunication.GetInstance.SendByteArrayWithLength(segment.ToArray(), con, bUDPtransfer);
                     }
                 }
 

@@ -299,10 +299,10 @@ namespace WebSocketClient
                 return false;
             }
            
-            if (!SendAndCheck(strData))
+            if (!TrySend(() => ws.Send(strData)))
             {
                 Thread.Sleep(10);
-                if (!SendAndCheck(strData))
+                if (!TrySend(() => ws.Send(strData)))
                 {
                     ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                     throw new SocketException();
@@ -311,6 +311,20 @@ namespace WebSocketClient
             }
 
             return true;
+        }
+
+        // websocket-sharp's Send returns nothing: a send counts as done when it throws nothing and the socket stays open.
+        private bool TrySend(Action send)
+        {
+            try
+            {
+                send();
+                return ws.ReadyState == WebSocketState.Open;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
         }
 
         public bool SendData(byte[] byteData)
@@ -323,10 +337,10 @@ namespace WebSocketClient
                 ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send: byteData is null");
                 return false;
             }
-            if (!SendAndCheck(byteData))
+            if (!TrySend(() => ws.Send(byteData)))
             {
                 Thread.Sleep(10);
-                if (!SendAndCheck(byteData))
+                if (!TrySend(() => ws.Send(byteData)))
                 {
                     ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC Send Failed... readyState of socket is " + ws.ReadyState.ToString());
                     throw new SocketException();
@@ -336,10 +350,6 @@ namespace WebSocketClient
 
             return true;
         }
-
-        // WebSocketSharp-netstandard sends without a result: the send went through while the socket stays open
-        private bool SendAndCheck(string data) { ws.Send(data); return ws.ReadyState == WebSocketState.Open; }
-        private bool SendAndCheck(byte[] data) { ws.Send(data); return ws.ReadyState == WebSocketState.Open; }
 
         public void CloseConnection()
         {
