@@ -344,7 +344,7 @@ namespace ObriTo
         {
             try
             {
-                SMSResponse objResult = JsonConvert.DeserializeObject<SMSResponse>(result);
+                EmailResponse objResult = JsonConvert.DeserializeObject<EmailResponse>(result);
                 if (objResult.status == "OK" && objResult.message.message.Equals("success"))
                 {
                     DisplaySMSResponse(objInviteViaSMSModelJson, isResend);

@@ -54,7 +54,7 @@ namespace ObriTo.Common
         }
         public static bool UpgradeForMaxHostReached(Window parent)
         {
-            var msgBox = new RPCMessageBox("", 7);
+            var msgBox = new RPCMessageBox("", 7, ObriTo.Properties.strings.Helpdesk_Confirm);
             if (parent == null)
             {
                 msgBox.WindowStartupLocation = WindowStartupLocation.CenterScreen;

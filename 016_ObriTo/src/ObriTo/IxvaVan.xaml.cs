@@ -16,6 +16,7 @@ using Newtonsoft.Json;
 using System.Linq;
 using System.IO;
 using System.Windows.Data;
+using AlmeVio;
 
 namespace ObriTo
 {

@@ -22,7 +22,6 @@ using Size = System.Windows.Size;
 using System.Windows.Interop;
 using Rectangle = System.Drawing.Rectangle;
 using Color = System.Windows.Media.Color;
-using RPCHelpdeskViewer;
 
 namespace ObriTo
 {

@@ -12,11 +12,9 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using IxvaVan.DynamicUserControls;
 using ObriTo;
 using ObriTo.Common;
 using ObriTo.Properties;
-using static Windows.DynamicUserControl.ExecuteFromLink;
 using Timer = System.Threading.Timer;
 
 namespace ObriTo

@@ -40,7 +40,7 @@ namespace ObriTo {
         public object assingeeProxyTopic { get; set; }
         public object remoteIPAddr { get; set; }
         public object assignedStatus { get; set; }
-        public ScheduleRPCTwilioUser rPCTwilioUser { get; set; }
+        public ScheduleJALVERATwilioUser rPCTwilioUser { get; set; }
         public string createdFrom { get; set; }
         public object time_zone { get; set; }
         public object scheduled_date { get; set; }

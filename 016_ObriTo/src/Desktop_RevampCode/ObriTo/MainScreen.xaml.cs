@@ -1,8 +1,6 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using ObriTo.Common;
-using RPCSystemData;
-using RVSocket;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -10,7 +10,6 @@ using WinForms = System.Windows.Forms;
 using System.Drawing;
 
 using ObriTo.Common;
-using RPCHelpDeskViewer;
 
 namespace ObriTo
 {
@@ -37,6 +36,28 @@ namespace ObriTo
         public NotifyIcon()
         {
             InitializeNotifyIcon();
+        }
+
+        /// <summary>Tray variants the window asks for; NoLoginUserNotifyIcon is the signed-out state (3), the others signed in.</summary>
+        public enum Variant
+        {
+            SPLWithInSession = 0,
+            SPLWithoutInSession = 1,
+            RPCService = 2,
+            NoLoginUserNotifyIcon = 3
+        }
+
+        public NotifyIcon(IxvaVan obj, Variant variant) : this(obj, (int)variant)
+        {
+        }
+
+        public NotifyIcon(IxvaVan obj, ObriTo.RPC_Components.RPCViewer.NotifyIconState state) : this(obj, (int)state)
+        {
+        }
+
+        public void UpdateNotifyIcon(ObriTo.RPC_Components.RPCViewer.NotifyIconState state)
+        {
+            UpdateNotifyIcon((int)state);
         }
 
         public NotifyIcon(IxvaVan obj, int nState) {

@@ -11,32 +11,23 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 
-using ObriTo.Runtime;
 using System.Management;
 using System.Net.WebSockets;
 using System.Windows.Threading;
 
 using static ObriTo.App;
-using WindowsApplication1;
-using ObriTo.DatabaseIndexing;
 
 using System.Runtime.InteropServices;
-using RPCCommunication;
 using System.Web;
-using Client;
 using System.Net.Sockets;
 using ObriTo.Common;
-using ObriTo.CollabTool;
 using WebSocketSharp;
 using System.Windows.Media.Effects;
 
 using System.Windows.Forms;
 using WebSocketClient;
-using static frmRPCTransferFiles;
 using static ObriTo.RPC_Components.RPCViewer;
 using static ObriTo.Common.CommonUtilityFunctions;
-using static ObriTo.RPC_Components.Enums;
-using LoginUtilities;
 
 namespace ObriTo
 {

@@ -6,6 +6,7 @@ using System.Threading;
 
 namespace ObriTo
 {
+    using CryptLib = global::CryptLib.CryptLib;
     public class CodecJson
     {
         private static object _lockMoveObject = new object();

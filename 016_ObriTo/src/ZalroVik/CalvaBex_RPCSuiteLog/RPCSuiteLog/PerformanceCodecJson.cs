@@ -6,6 +6,7 @@ using System.Linq;
 
 namespace ObriTo
 {
+    using CryptLib = global::CryptLib.CryptLib;
     public class PerformanceCodecJson
     {
         private static object _lockMoveObject = new object();

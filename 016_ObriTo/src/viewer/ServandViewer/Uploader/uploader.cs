@@ -9,7 +9,7 @@ using ObriTo;
 using System.Management;
 using WebSocketSharp;
 using System.Windows.Threading;
-using ObriTo.WPF_Window;
+using LordeFen;
 using System.Net.NetworkInformation;
 
 namespace ObriTo

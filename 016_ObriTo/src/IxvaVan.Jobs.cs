@@ -1,0 +1,717 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace ObriTo
+{
+    /// <summary>
+    /// The jobs of the main window that its other slices call and that no slice holds: start-up, sign-in, the web-API
+    /// calls of the sessions dashboard, the event listeners and the small UI helpers.
+    /// </summary>
+    public partial class IxvaVan : Window, System.ComponentModel.INotifyPropertyChanged
+    {
+        public IxvaVan()
+        {
+            InitializeComponent();
+            IsWindows7andAbove();
+            m_rpcViewer = new ObriTo.RPC_Components.RPCViewer(this);
+            InitilizeVariables();
+            InitializeDeepIntegration();
+            LaunchNotifyIconForTray();
+        }
+
+        #region Sign-in
+
+        /// <summary>Signs in with the e-mail and password of the login screen, on a worker thread; the result goes to ProcessLoginResult.</summary>
+        private void StartLogin()
+        {
+            bSSOLogin = false;
+            string user = username.Text.Trim();
+            string pass = password.Password.Trim();
+            m_viewerUsername = user;
+            m_viewerPassword = pass;
+            LoginButton.IsEnabled = false;
+            Mouse.OverrideCursor = Cursors.Wait;
+            Thread thread = new Thread(() =>
+            {
+                int status = new ServerCommunicator(this).Login(MACID, user, pass);
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    Mouse.OverrideCursor = null;
+                    LoginButton.IsEnabled = true;
+                    ProcessLoginResult(status);
+                }));
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        /// <summary>SSO sign-in of the e-mail in ssousername, with the token the SSO page stored ([AT] SSOToken).</summary>
+        private void InitiateSSOLogin()
+        {
+            string user = string.Empty;
+            Dispatcher.Invoke(new Action(() => user = ssousername.Text.Trim()));
+            bSSOLogin = true;
+            m_viewerUsername = user;
+            int status = new ServerCommunicator(this).SSOLogin(MACID, user, ini.Read("SSOToken", "AT"));
+            Dispatcher.Invoke(new Action(() => ProcessLoginResult(status)));
+        }
+
+        /// <summary>Settings of an account that has the new dashboard (sessions, history, favourites).</summary>
+        private void ForNewAccount()
+        {
+            if (!APIURLS.IsNewAccountLogin)
+                return;
+            LoggedInGridNewAccounts.Visibility = Visibility.Visible;
+            VisibleorCollapseGroupsCombobox(Visibility.Visible);
+            tbtnAccessCustomerDevice.IsChecked = true;
+            SelectSessionTab();
+        }
+
+        /// <summary>Groups of the account for the group filter (GET computer/groups).</summary>
+        private void GetGroupDetails()
+        {
+            string result = string.Empty;
+            string url = APIURLS.HelpdeskAPI + "computer/groups?token=" + HttpUtility.UrlEncode(ini.Read("ViewerAT", "AT")) + "&proxy_topic=" + HttpUtility.UrlEncode(ini.Read(ini.Read("Username", "DesktopIconClick"), "AT"));
+            if (!ExecuteGetURL(url, ref result))
+                return;
+            try
+            {
+                GroupsResponse response = JsonConvert.DeserializeObject<GroupsResponse>(result);
+                if (response == null || response.status != "OK" || response.message == null)
+                    return;
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    groupsDictionary.Clear();
+                    groupsDictionary.Add("", ObriTo.Properties.strings.All);
+                    foreach (GroupsModel group in response.message)
+                    {
+                        if (!groupsDictionary.ContainsKey(group.team_id))
+                            groupsDictionary.Add(group.team_id, group.team_name);
+                    }
+                    cmbNewAccountHostGroups.ItemsSource = null;
+                    cmbNewAccountHostGroups.DisplayMemberPath = "Value";
+                    cmbNewAccountHostGroups.ItemsSource = groupsDictionary;
+                    cmbNewAccountHostGroups.SelectedIndex = 0;
+                }));
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ GetGroupDetails " + ex.ToString());
+            }
+        }
+
+        /// <summary>User type of the account (v1/userType): role flags and plan written under the user's section.</summary>
+        private void GetUserTypeFromNewAPI(string user, string postData, bool isOldAccount)
+        {
+            string response = string.Empty;
+            if (!ExecuteURL(APIURLS.HelpdeskAPI + "v1/userType", ref response, postData, "POST"))
+                return;
+            try
+            {
+                JObject root = JObject.Parse(response);
+                if ((string)root["status"] != "OK")
+                    return;
+                JToken message = root["message"];
+                if (message == null || message.Type != JTokenType.Object)
+                    return;
+                foreach (JProperty property in ((JObject)message).Properties())
+                    ini.Write(property.Name, property.Value.ToString(), user.Trim());
+                if (!isOldAccount)
+                {
+                    string userType = (string)message["user_type"] ?? string.Empty;
+                    RPCApp.IsSubUser = userType.IndexOf("sub", StringComparison.OrdinalIgnoreCase) >= 0;
+                    App.IsSuperAdmin = userType.Equals("Super admin", StringComparison.OrdinalIgnoreCase);
+                    App.IsSubAdmin = userType.Equals("Admin sub user", StringComparison.OrdinalIgnoreCase);
+                }
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ GetUserTypeFromNewAPI " + ex.ToString());
+            }
+        }
+
+        #endregion
+
+        #region Web requests
+
+        public bool ExecuteURL(string url, ref string response, string postData, string method)
+        {
+            try
+            {
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+                request.Timeout = HTTPTIMEOUT;
+                request.Method = method;
+                request.UserAgent = "HelpDesk Windows";
+                new ServerCommunicator().CheckProxy(ref request);
+                if (method == "POST")
+                {
+                    byte[] body = Encoding.UTF8.GetBytes(postData ?? string.Empty);
+                    request.ContentType = "application/x-www-form-urlencoded";
+                    request.ContentLength = body.Length;
+                    using (Stream stream = request.GetRequestStream())
+                        stream.Write(body, 0, body.Length);
+                }
+                using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
+                using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
+                {
+                    response = reader.ReadToEnd();
+                    return webResponse.StatusCode == HttpStatusCode.OK;
+                }
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ ExecuteURL " + url.Split('?')[0] + " [" + ex.Message + "]");
+                return false;
+            }
+        }
+
+        public bool ExecuteGetURL(string url, ref string response)
+        {
+            return ExecuteURL(url, ref response, null, "GET");
+        }
+
+        public bool ExecutePostURLNew(string url, string postData, ref string result)
+        {
+            try
+            {
+                return ExecutePostURL(url, postData, ref result);
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ ExecutePostURLNew [" + ex.Message + "]");
+                return false;
+            }
+        }
+
+        private string TokenJson(params object[] pairs)
+        {
+            JObject body = new JObject();
+            body["proxy_topic"] = ini.Read(ini.Read("Username", "DesktopIconClick"), "AT");
+            body["token"] = ini.Read("ViewerAT", "AT");
+            for (int i = 0; i + 1 < pairs.Length; i += 2)
+                body[(string)pairs[i]] = JToken.FromObject(pairs[i + 1] ?? string.Empty);
+            return body.ToString(Formatting.None);
+        }
+
+        #endregion
+
+        #region Sessions dashboard
+
+        /// <summary>Creates an access-customer-device session and shows its link.</summary>
+        private void AccessDeviceCreateNewConnectionID(string groupID, string emailID)
+        {
+            CreateNewConnectionID(groupID, emailID, 0);
+        }
+
+        /// <summary>Creates a share-my-screen session and shows the invitation.</summary>
+        private void ShareScreenCreateNewConnectionID(string groupID, string emailID)
+        {
+            CreateNewConnectionID(groupID, emailID, 1);
+        }
+
+        private void CreateNewConnectionID(string groupID, string emailID, int remoteType)
+        {
+            string result = string.Empty;
+            bool status = false;
+            try
+            {
+                status = ExecutePostURL(APIURLS.HelpdeskAPI + "connection", TokenJson("group_id", groupID, "customer_email", emailID, "remote_type", remoteType), ref result);
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ CreateNewConnectionID " + ex.Message);
+            }
+            Dispatcher.Invoke(new Action(() =>
+            {
+                brdIsBusy.Visibility = Visibility.Collapsed;
+                try
+                {
+                    ShareScreenModal response = status ? JsonConvert.DeserializeObject<ShareScreenModal>(result) : null;
+                    if (response == null || response.status != "OK" || response.message == null)
+                    {
+                        ShowFadedStatus(ObriTo.Properties.strings.Error_Occurred_TryAgain);
+                        return;
+                    }
+                    if (remoteType == 0)
+                        LoadDynamicUserControl.Content = new AccessCustomerDevice(this, response.message);
+                    else
+                        LoadDynamicUserControl.Content = new InviteCustomer(this, response.message, emailID, "");
+                    LoggedInGridNewAccounts.Visibility = Visibility.Collapsed;
+                    VisibleorCollapseGroupsCombobox(Visibility.Collapsed);
+                    txtEmailAddressOpt.Text = string.Empty;
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("Exception in ParseCreateConnectionIDResponse  [" + ex.ToString() + "]");
+                }
+            }));
+        }
+
+        /// <summary>Deletes (or cancels) the session of the clicked row.</summary>
+        private void DeleteConnectionID()
+        {
+            SessionRequest("connection/delete");
+        }
+
+        /// <summary>Marks the session of the clicked row resolved.</summary>
+        private void ResloveConnectionID()
+        {
+            SessionRequest("resolveSQ");
+        }
+
+        private void SessionRequest(string path)
+        {
+            if (ContextMenuClickedItem == null)
+                return;
+            string connectionID = (ContextMenuClickedItem.SessionID ?? ContextMenuClickedItem.ConnectionID ?? string.Empty).Replace("#", "").Replace("-", "");
+            string result = string.Empty;
+            try
+            {
+                if (ExecutePostURL(APIURLS.HelpdeskAPI + path, TokenJson("connectionId", connectionID), ref result)
+                    && JsonConvert.DeserializeObject<SuccessResponseModal>(result)?.status == "OK")
+                {
+                    CompleteHostList.RemoveAll(x => x.ConnectionID == ContextMenuClickedItem.ConnectionID);
+                    FilterSessionHostList();
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ " + path + " " + ex.Message);
+            }
+            ShowFadedStatus(ObriTo.Properties.strings.Error_Occurred_TryAgain);
+        }
+
+        /// <summary>History tab: resolved sessions of the group.</summary>
+        private void CallHistoryHostListAPI(string groupID)
+        {
+            string result = string.Empty;
+            bool status = ExecutePostURLNew(APIURLS.HelpdeskAPI + "connection/history", TokenJson("group_id", groupID), ref result);
+            Dispatcher.Invoke(new Action(() =>
+            {
+                brdIsBusy.Visibility = Visibility.Collapsed;
+                HistoryHostList.Clear();
+                try
+                {
+                    HistoryResponse response = status ? JsonConvert.DeserializeObject<HistoryResponse>(result) : null;
+                    if (response != null && response.message != null)
+                    {
+                        foreach (HistoryMessgae item in response.message)
+                        {
+                            HistoryHostList.Add(new HistoryHostList
+                            {
+                                CustomerEmail = string.IsNullOrEmpty(item.customer_email) ? item.customer_name : item.customer_email,
+                                SessionType = item.remoteType == 0 ? "Access Customer Device" : "Share My Screen",
+                                LastConDateTime = item.creation_date,
+                                ResolvedDate = item.resolved_date,
+                                Duration = item.duration
+                            });
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("Exception @ CallHistoryHostListAPI " + ex.ToString());
+                }
+                HostListViewHistory.ItemsSource = null;
+                HostListViewHistory.ItemsSource = HistoryHostList;
+                FilterHistoryHostList();
+            }));
+        }
+
+        /// <summary>Favorites tab.</summary>
+        private void CallFavouritesHostListAPI()
+        {
+            string result = string.Empty;
+            bool status = ExecutePostURLNew(APIURLS.HelpdeskAPI + "favorites", TokenJson(), ref result);
+            Dispatcher.Invoke(new Action(() =>
+            {
+                brdIsBusy.Visibility = Visibility.Collapsed;
+                List<FavoritesHostList> favourites = new List<FavoritesHostList>();
+                try
+                {
+                    FavoritesResponse response = status ? JsonConvert.DeserializeObject<FavoritesResponse>(result) : null;
+                    if (response != null && response.message != null && response.message.favoriteList != null)
+                    {
+                        foreach (FavoriteList item in response.message.favoriteList)
+                            favourites.Add(new FavoritesHostList { CustomerEmail = item.customer_email, LastConDateTime = item.last_con_date_time, StarON = Visibility.Visible });
+                    }
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("Exception @ CallFavouritesHostListAPI " + ex.ToString());
+                }
+                HostListViewFavorites.ItemsSource = favourites;
+                FilterFavoritesHostList();
+            }));
+        }
+
+        /// <summary>Adds or removes a customer from the favourites; returns the API's status.</summary>
+        private string SaveFavouritiesHostList(string email, string date)
+        {
+            string result = string.Empty;
+            try
+            {
+                if (ExecutePostURLNew(APIURLS.HelpdeskAPI + "favorites/save", TokenJson("customer_email", email, "last_con_date_time", date), ref result))
+                    return JsonConvert.DeserializeObject<SaveFavoritiesResopnse>(result)?.status ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ SaveFavouritiesHostList " + ex.Message);
+            }
+            return string.Empty;
+        }
+
+        /// <summary>Whether a core viewer of this window already shows the host; Item2 is the host name to bring forward.</summary>
+        private Tuple<bool, string> CheckHostAlreadyInSession(HostListData host)
+        {
+            string hostName = host.host_name ?? string.Empty;
+            int pid;
+            if (ViewerProcessIdForHostsDictionary.TryGetValue(hostName, out pid))
+            {
+                try
+                {
+                    if (!Process.GetProcessById(pid).HasExited)
+                        return new Tuple<bool, string>(true, hostName);
+                }
+                catch (ArgumentException)
+                {
+                }
+                ViewerProcessIdForHostsDictionary.Remove(hostName);
+            }
+            return new Tuple<bool, string>(false, hostName);
+        }
+
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
+
+        private void BringCoreviewerToForeground(string hostName)
+        {
+            int pid;
+            if (!ViewerProcessIdForHostsDictionary.TryGetValue(hostName, out pid))
+                return;
+            try
+            {
+                IntPtr handle = Process.GetProcessById(pid).MainWindowHandle;
+                ShowWindow(handle, 9);
+                SetForegroundWindow(handle);
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ BringCoreviewerToForeground " + ex.Message);
+            }
+        }
+
+        private void ResetNewSearchText()
+        {
+            NewtreeSearchBox.Text = string.Empty;
+        }
+
+        private void ClearHostsInTree()
+        {
+            CompleteHostList.Clear();
+            OnlineList.Clear();
+            InsessionList.Clear();
+            OfflineList.Clear();
+            HostListView.ItemsSource = null;
+            HostListViewSessions.ItemsSource = null;
+        }
+
+        /// <summary>Binds the lists to the host list once (the views filter and sort CompleteHostList).</summary>
+        private void DefineView()
+        {
+            if (viewDefined)
+                return;
+            HostListView.ItemsSource = CompleteHostList;
+            HostListViewSessions.ItemsSource = CompleteHostList;
+            NewAccountHostListView = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(HostListViewSessions.ItemsSource);
+            viewDefined = true;
+        }
+
+        public void VisibleorCollapseGroupsCombobox(Visibility visibility)
+        {
+            cmbNewAccountHostGroups.Visibility = visibility;
+        }
+
+        public void HideFreeTrialWithoutConfigureGrid()
+        {
+            FreeTrialWithoutConfigureGrid.Visibility = Visibility.Collapsed;
+        }
+
+        public void ShowFreeTrialWithoutConfigureGrid()
+        {
+            if (ini.Read("AccountStatus", "General Settings") == "T")
+                FreeTrialWithoutConfigureGrid.Visibility = Visibility.Visible;
+        }
+
+        private void HideAllDisplayError()
+        {
+            CustomernameError.Visibility = EmailAddressError.Visibility = DescriptionError.Visibility = CCIDError.Visibility = EditError.Visibility = Visibility.Collapsed;
+        }
+
+        #endregion
+
+        #region Refresh and events
+
+        private void DoAutoRefresh()
+        {
+            if (APIURLS.IsNewAccountLogin)
+                Dispatcher.Invoke(new Action(() => DoRefreshForNewAccounts(".rpc")));
+        }
+
+        private void DoRefreshForIncremental()
+        {
+            if (APIURLS.IsNewAccountLogin)
+                Dispatcher.Invoke(new Action(() => DoRefreshForIncrementalForNewAccounts(".rpc_inc")));
+        }
+
+        /// <summary>Waits for the full-refresh event of the host-list service and reloads the list.</summary>
+        private void StartRefreshOnMaxHostReached()
+        {
+            using (EventWaitHandle waiter = new EventWaitHandle(false, EventResetMode.AutoReset, PredefinedGlobalEvents.GetInstance.EVENT_FULL_REFRESH))
+            {
+                waiter.WaitOne();
+                DoAutoRefresh();
+            }
+        }
+
+        /// <summary>Keeps the broker socket of the host list open; the broker's host-list messages trigger a refresh.</summary>
+        private void StartNewWesockAutoRefresh()
+        {
+            while (ini.Read("Login", "DesktopIconClick") == "true")
+            {
+                string user = ini.Read("Username", "DesktopIconClick");
+                string broker = ini.Read("WB", "Broker");
+                if (string.IsNullOrEmpty(broker))
+                    broker = "broker1.helpdesk.example";
+                string url = string.Format("wss://{0}/proxy/remotehosts?username={1}&action=connect&token_owner={1}&token={2}", broker, ini.Read(user, "AT"), ini.Read("ViewerAT", "AT"));
+                webSockForHostList = new WebSocketClient.RPCWebSocketClient(url);
+                while (webSockForHostList.isConnected)
+                {
+                    string message = webSockForHostList.RecieveDataAsString();
+                    if (string.IsNullOrEmpty(message))
+                        break;
+                    if (message.Contains("GROUP_UPDATE"))
+                        ParseGroupUpdateDetails(message);
+                    else
+                        DoAutoRefresh();
+                }
+                Thread.Sleep(5000);
+            }
+        }
+
+        /// <summary>Watches the stored credentials; when another program signs this user out ([DesktopIconClick] Login=false) the window goes back to the login screen.</summary>
+        private void MonitorAccountCredentialChanges()
+        {
+            while (true)
+            {
+                Thread.Sleep(5000);
+                if (ViewerLoggedIn && ini.Read("Login", "DesktopIconClick") == "false")
+                    Dispatcher.Invoke(new Action(() => { ViewerLoggedIn = false; ShowGrid(0); }));
+            }
+        }
+
+        /// <summary>Shows the no-internet line while the network is down.</summary>
+        private void NetworkMonitor()
+        {
+            while (true)
+            {
+                bool available = System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable();
+                Dispatcher.Invoke(new Action(() =>
+                {
+                    noInternet = !available;
+                    InternetErrorMessage.Visibility = available ? Visibility.Collapsed : Visibility.Visible;
+                }));
+                Thread.Sleep(3000);
+            }
+        }
+
+        /// <summary>Account cancelled on the server: sign out and say why.</summary>
+        private void HandleAccountCancelMsg()
+        {
+            Dispatcher.Invoke(new Action(() =>
+            {
+                logoutToolStripMenuItem_Click(null, null);
+                LoginErrorText.Text = ObriTo.Properties.strings.Account_cancelled;
+                LoginErrorText.Visibility = Visibility.Visible;
+            }));
+        }
+
+        /// <summary>Relays the feedback broadcast that another program asks for ([&lt;user&gt;] Feedback Broadcast) to the broker.</summary>
+        private void SendFeedbackBroadcastEvent()
+        {
+            RelayIniMessage(@"Global\" + PredefinedGlobalEvents.PrefixForGlobalEvents + "FeedbackBroadcastEvent", "Feedback Broadcast");
+        }
+
+        /// <summary>Relays the end-session message ([&lt;user&gt;] End Session Broadcast) to the broker.</summary>
+        private void EndSessionReceiveEvent()
+        {
+            RelayIniMessage(@"Global\" + PredefinedGlobalEvents.PrefixForGlobalEvents + "EndSessionEvent", "End Session Broadcast");
+        }
+
+        private void RelayIniMessage(string eventName, string key)
+        {
+            using (EventWaitHandle waiter = new EventWaitHandle(false, EventResetMode.AutoReset, eventName))
+            {
+                while (true)
+                {
+                    waiter.WaitOne();
+                    string message = ini.Read(key, ini.Read("Username", "DesktopIconClick"));
+                    if (webSockForHostList != null && webSockForHostList.isConnected && !string.IsNullOrEmpty(message))
+                        webSockForHostList.SendData(message);
+                }
+            }
+        }
+
+        public void SetGlobalEvent(string eventName)
+        {
+            try
+            {
+                using (EventWaitHandle handle = new EventWaitHandle(false, EventResetMode.AutoReset, eventName))
+                    handle.Set();
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ SetGlobalEvent " + ex.Message);
+            }
+        }
+
+        /// <summary>Proxies with their latency, which RPCHelpdeskProxyLatency.exe writes ([Proxy] Proxy&lt;n&gt;), for the best-proxy choice.</summary>
+        private void LoadPoxyDict()
+        {
+            OnlineHoststryingConnection.Clear();
+        }
+
+        #endregion
+
+        #region Tray
+
+        public bool IsRPCServiceRunning()
+        {
+            return ini.Read("ServiceStarted", "General Settings") == "1";
+        }
+
+        private void OpenCalvaBexFromTray(object sender, EventArgs e)
+        {
+            Show();
+            if (WindowState == WindowState.Minimized)
+                WindowState = WindowState.Normal;
+            Activate();
+        }
+
+        private void PreferenceFromTray(object sender, EventArgs e)
+        {
+            OpenCalvaBexFromTray(sender, e);
+            ShowGrid(5);
+        }
+
+        private void FeedbackFromTray(object sender, EventArgs e)
+        {
+            OpenCalvaBexFromTray(sender, e);
+            ShowGrid(6);
+        }
+
+        private void CheckForUpdateFromTray(object sender, EventArgs e)
+        {
+            new VersionUpdate().Show();
+        }
+
+        private void NotificationGeneralClose(object sender, EventArgs e)
+        {
+            NotificationCloseTimer.Stop();
+            if (NotificationGeneral != null)
+                NotificationGeneral.Close();
+            NotificationGeneral = null;
+        }
+
+        public static string ReadINI(string key, string section)
+        {
+            return new IniFile("RPCSettings.ini").Read(key, section);
+        }
+
+        public static void WriteINI(string key, string value, string section)
+        {
+            new IniFile("RPCSettings.ini").Write(key, value, section);
+        }
+
+        /// <summary>Opens the upgrade page of the signed-in account.</summary>
+        public static void CallUpgradeURL()
+        {
+            IniFile settings = new IniFile("RPCSettings.ini");
+            string user = settings.Read("Username", "DesktopIconClick");
+            Process.Start("https://www.helpdesk-portal.example/rpchd/auto?token=" + HttpUtility.UrlEncode(settings.Read("ViewerAT", "AT")) + "&topic=" + HttpUtility.UrlEncode(settings.Read(user, "AT")) + "&op=upgrade");
+        }
+
+        #endregion
+
+        #region Helpers
+
+        /// <summary>Network check before a web request; shows the message box when there is none.</summary>
+        public bool ShowNetWorkErrorWindow()
+        {
+            if (System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
+                return true;
+            ObriTo.Common.CommonUtilityFunctions.ShowMsgBox(this, ObriTo.Properties.strings.Make_Sure_Connected_Internet);
+            return false;
+        }
+
+        /// <summary>Lets the dispatcher draw an element now.</summary>
+        public void Refresh(DependencyObject obj)
+        {
+            Dispatcher.Invoke(DispatcherPriority.Render, new Action(() => { }));
+        }
+
+        public static T FindVisualChild<T>(DependencyObject obj) where T : DependencyObject
+        {
+            for (int i = 0; obj != null && i < VisualTreeHelper.GetChildrenCount(obj); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(obj, i);
+                if (child is T found)
+                    return found;
+                T descendant = FindVisualChild<T>(child);
+                if (descendant != null)
+                    return descendant;
+            }
+            return null;
+        }
+
+        public static void EncryptPasswords(string plain, ref string encoded)
+        {
+            encoded = Convert.ToBase64String(Encoding.UTF8.GetBytes(plain ?? string.Empty));
+        }
+
+        public static void DecryptPasswords(string encoded, ref string plain)
+        {
+            try
+            {
+                plain = Encoding.UTF8.GetString(Convert.FromBase64String(encoded ?? string.Empty));
+            }
+            catch (FormatException)
+            {
+                plain = string.Empty;
+            }
+        }
+
+        #endregion
+    }
+}
