@@ -55,7 +55,7 @@ namespace ObriTo
 
         private void DisableSMSButtonForFreeTrailAccount()
         {
-            IniFile _iniFile = new IniFile("JALVERASettings.ini");
+            IniFile _iniFile = new IniFile("RPCSettings.ini");
             string freeTrailDays = _iniFile.Read("FreeTrailDays", _iniFile.Read("Username", "DesktopIconClick"));
             string planType = _iniFile.Read("PlanType", _iniFile.Read("Username", "DesktopIconClick"));
             string accountStatus = _iniFile.Read("AccountStatus", _iniFile.Read("Username", "DesktopIconClick"));

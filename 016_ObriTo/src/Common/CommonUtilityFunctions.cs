@@ -237,7 +237,7 @@ namespace ObriTo.Common
                         {
                             foreach (XmlNode item in chNode.ChildNodes)
                             {
-                                if (item.Attributes.Count == 2)
+                                if (item.Attributes.Count >= 2)
                                 {
                                     string keyValue=string.Empty;
                                     if (HostDes.Trim() == item.Attributes.GetNamedItem("Hostname").Value.Trim())
@@ -516,7 +516,7 @@ namespace ObriTo.Common
                         {
                             foreach (XmlNode item in chNode.ChildNodes)
                             {
-                                if (item.Attributes.Count == 2)
+                                if (item.Attributes.Count >= 2)
                                 {
                     
                                     hostname = item.Attributes.GetNamedItem("Hostname").Value.Trim();

@@ -161,7 +161,7 @@ namespace ObriTo
                         string responseFromServer = new StreamReader(webresponse.GetResponseStream()).ReadToEnd();
                         if (responseFromServer.Trim() != string.Empty && !responseFromServer.ToLower().Contains("error"))
                         {
-                            System.Diagnostics.Process.Start("https://www.helpdesk.example/rpcnew/isHelpDesk=true&auto?token=" + responseFromServer.Trim());
+                            System.Diagnostics.Process.Start("https://www.helpdesk.example/rpcnew/auto?isHelpDesk=true&token=" + responseFromServer.Trim());
                             RPCSuiteLog.WriteLogFile("Upgrade - Launched");
                         }
                         else

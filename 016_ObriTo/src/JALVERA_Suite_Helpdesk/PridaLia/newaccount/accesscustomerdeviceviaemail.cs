@@ -162,7 +162,7 @@ namespace ObriTo
             try
             {
                 Mouse.OverrideCursor = Cursors.Wait;
-                IniFile IniFileObj = new IniFile("JALVERASettings.ini");
+                IniFile IniFileObj = new IniFile("RPCSettings.ini");
                 string at = IniFileObj.Read("ViewerAT", "AT");
 
                 //Assigning the user name to a string, and reading the user name based at on that uses the reference, DesktopIconClick as the username isn't instinctly known.

@@ -172,7 +172,7 @@ namespace ObriTo
             try
             {
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-                IniFile objIniFile = new IniFile("JALVERASettings.ini");
+                IniFile objIniFile = new IniFile("RPCSettings.ini");
                 string RemoteAuthToken = objIniFile.Read("ViewerAT", "AT");
                 string QueryString = objIniFile.Read("Username", "DesktopIconClick");
                 string JALVERATopicID = objIniFile.Read(QueryString, "AT");
