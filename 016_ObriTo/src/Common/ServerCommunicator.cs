@@ -117,9 +117,18 @@ namespace ObriTo
                 ini.Write("WB", Value(data, "broker_server"), "Broker");
             int allowed;
             if (int.TryParse(Value(data, "hosts_allowed"), out allowed))
-                App.nAllowedHostCount = Program.g_allowedHosts = allowed;
-            App.UserPlantype = Value(data, "plan_type");
+                Program.g_allowedHosts = allowed;
             APIURLS.IsNewAccountLogin = Value(data, "isLegacyUser").Equals("false", StringComparison.OrdinalIgnoreCase);
+            if (objIxvaVan != null)
+                KeepInApp(data);
+        }
+
+        // The program-wide values of the signed-in account (a separate method: only the window's sign-in loads App).
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void KeepInApp(Dictionary<string, object> data)
+        {
+            App.nAllowedHostCount = Program.g_allowedHosts;
+            App.UserPlantype = Value(data, "plan_type");
         }
 
         private static int ExpiresIn(Dictionary<string, object> data)
@@ -307,7 +316,7 @@ namespace ObriTo
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = method;
                 request.Timeout = 12000;
-                request.UserAgent = AGENT + App.Version;
+                request.UserAgent = AGENT + typeof(ServerCommunicator).Assembly.GetName().Version;
                 CheckProxy(ref request);
                 if (postData != null)
                 {
