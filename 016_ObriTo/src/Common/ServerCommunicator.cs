@@ -16,7 +16,8 @@ namespace ObriTo
     /// </summary>
     public class ServerCommunicator
     {
-        private IxvaVan objIxvaVan;
+        // Made by the main window (which shows the two-step verification and keeps the account's values in App).
+        private readonly bool forWindow;
         public string AGENT = "HelpDesk Windows ";
         public string m_proxyName = string.Empty, m_proxyPort = string.Empty, m_proxyUsername = string.Empty, m_proxyPwd = string.Empty;
         private readonly IniFile ini = new IniFile("RPCSettings.ini");
@@ -27,7 +28,7 @@ namespace ObriTo
 
         public ServerCommunicator(IxvaVan obj)
         {
-            objIxvaVan = obj;
+            forWindow = obj != null;
         }
 
         public string AuthenticateURLAll_post
@@ -89,12 +90,13 @@ namespace ObriTo
         private bool VerifyTwoStep(string macID, string userName, string password, string twoFAType, string maskEmail, out Dictionary<string, object> data)
         {
             data = null;
-            if (objIxvaVan == null)
+            if (!forWindow)
                 return false;
             App.sRetun2FA = string.Empty;
             App.oReturn2FA = null;
-            objIxvaVan.Dispatcher.Invoke(new Action(() =>
+            Application.Current.Dispatcher.Invoke(new Action(() =>
             {
+                IxvaVan objIxvaVan = (IxvaVan)Application.Current.MainWindow;
                 objIxvaVan.objLogin2FAuthentication = new Login2FAuthentication(macID, userName, password, m_proxyUsername, m_proxyPwd, twoFAType, maskEmail, false, false);
                 objIxvaVan.objLogin2FAuthentication.Owner = objIxvaVan;
                 objIxvaVan.objLogin2FAuthentication.ShowDialog();
@@ -119,7 +121,7 @@ namespace ObriTo
             if (int.TryParse(Value(data, "hosts_allowed"), out allowed))
                 Program.g_allowedHosts = allowed;
             APIURLS.IsNewAccountLogin = Value(data, "isLegacyUser").Equals("false", StringComparison.OrdinalIgnoreCase);
-            if (objIxvaVan != null)
+            if (forWindow)
                 KeepInApp(data);
         }
 
