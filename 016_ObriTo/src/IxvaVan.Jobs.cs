@@ -29,6 +29,7 @@ namespace ObriTo
             InitializeComponent();
             IsWindows7andAbove();
             m_rpcViewer = new ObriTo.RPC_Components.RPCViewer(this);
+            MACID = GetMACAddress(ini.Read("ID", "General Settings"));
             InitilizeVariables();
             InitializeDeepIntegration();
             LaunchNotifyIconForTray();
