@@ -46,6 +46,7 @@ namespace ObriTo
             dataPath = path.EndsWith("\\") ? path : path + "\\";
             Directory.CreateDirectory(dataPath);
             AlmeVio.App.dataPath = dataPath;
+            LordeFen.ProductInfo.ProductType = LordeFen.ProductTypeEnum.HelpDeskViewer;
             LordeFen.App.dataPath = dataPath.TrimEnd('\\');
             LordeFen.App.sLogFilePath = dataPath + "LordeFenLog.txt";
             IniFile ini = new IniFile("RPCSettings.ini");
