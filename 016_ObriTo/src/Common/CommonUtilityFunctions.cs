@@ -54,7 +54,7 @@ namespace ObriTo.Common
         }
         public static bool UpgradeForMaxHostReached(Window parent)
         {
-            var msgBox = new RPCMessageBox("", 7);
+            var msgBox = new RPCMessageBox("", 7, ObriTo.Properties.strings.Helpdesk_Confirm);
             if (parent == null)
             {
                 msgBox.WindowStartupLocation = WindowStartupLocation.CenterScreen;
@@ -237,7 +237,7 @@ namespace ObriTo.Common
                         {
                             foreach (XmlNode item in chNode.ChildNodes)
                             {
-                                if (item.Attributes.Count == 2)
+                                if (item.Attributes.Count >= 2)
                                 {
                                     string keyValue=string.Empty;
                                     if (HostDes.Trim() == item.Attributes.GetNamedItem("Hostname").Value.Trim())
@@ -516,7 +516,7 @@ namespace ObriTo.Common
                         {
                             foreach (XmlNode item in chNode.ChildNodes)
                             {
-                                if (item.Attributes.Count == 2)
+                                if (item.Attributes.Count >= 2)
                                 {
                     
                                     hostname = item.Attributes.GetNamedItem("Hostname").Value.Trim();
