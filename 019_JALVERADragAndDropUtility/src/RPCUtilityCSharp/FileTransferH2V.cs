@@ -958,7 +958,7 @@ namespace ZalleRix
                                 SocketCommunication.GetInstance.Receive(ref compressedBlkbuf, blkLen,
                                     (int)RecvErrStatus.RECV_ERR_DONE, true);
 
-                                byte[] uncompressedBytes = compressTool.UncompressData(compressedBlkbuf);
+                                byte[] uncompressedBytes = compressTool.uncompressFileAndWriteToFile(compressedBlkbuf);
                                 if (uncompressedBytes == null)
                                 {
                                     RPCViewerDnDLog.WriteLogFile("uncompressedBytes is null");
@@ -1019,7 +1019,7 @@ namespace ZalleRix
 
                                 byte[] DecryptedBytes = encryptTool.DecryptData(encryptcompressedBlkbuf);
 
-                                byte[] uncompressedBytes = compressTool.UncompressData(DecryptedBytes);
+                                byte[] uncompressedBytes = compressTool.uncompressFileAndWriteToFile(DecryptedBytes);
                                 if (uncompressedBytes.Length != 0)
                                 {
                                     try

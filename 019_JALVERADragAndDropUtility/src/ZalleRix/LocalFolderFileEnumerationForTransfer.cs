@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Globalization;
 using static ZalleRix.Win32API.DirEnumerator;
+using ZalleRix.CommonClasses;
 
 namespace ZalleRix
 {

@@ -70,3 +70,11 @@ namespace ZalleRix
 
     }
 }
+
+namespace ZalleRix
+{
+    // The name most files of 015/019 use for the same log.
+    public class RPCViewerDnDLog : JALVERAViewerDnDLog
+    {
+    }
+}

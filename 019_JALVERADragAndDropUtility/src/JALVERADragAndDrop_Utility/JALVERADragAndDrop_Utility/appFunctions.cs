@@ -8,7 +8,7 @@ using System.Net.NetworkInformation;
 using System.IO;
 using System.Management;
 using System.Windows;
-using BelneLor.LAN;
+//using BelneLor.LAN;
 
 namespace ZalleRix
 {

@@ -1545,8 +1545,8 @@ namespace ZalleRix
                 if (readlen == 0)
                 {
                     fileStream.Dispose();
-                    byte[] TransferCompleteCode = BitConverter.GetBytes(0);
-                    SocketCommunication.GetInstance.Send(TransferCompleteCode, 4, true);
+                    byte[] TransferEmptyCode = BitConverter.GetBytes(0);
+                    SocketCommunication.GetInstance.Send(TransferEmptyCode, 4, true);
                     return isSuccess;
                 }
 
@@ -1909,7 +1909,7 @@ namespace ZalleRix
             byte[] FileContentsLength = BitConverter.GetBytes(fileContents.Length);
             SocketCommunication.GetInstance.Send(FileContentsLength, 4, true);
 
-            byte[] fileContentsCompressed = compressTool.CompressData(fileContents); // compress the file contents            
+            byte[] fileContentsCompressed = compressTool.compressFileAndWriteToFile(fileContents); // compress the file contents            
             int fileContentsCompressedLength = fileContentsCompressed.Length;
 
             if (App.connType == 2 || App.connType == 4 || (App.host_OSType == "2" && MainWindow.VersionCheckForRemoveEncryption() >= 0))  //Adding version check for removing unwanted encryption between Viewer to MAC

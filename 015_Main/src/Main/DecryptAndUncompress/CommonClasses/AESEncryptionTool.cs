@@ -5,6 +5,7 @@ using System.Runtime.CompilerServices;
 
 namespace ZalleRix.CommonClasses
 {
+    using CryptLib = global::CryptLib.CryptLib;
     public class AESEncryptionTool
     {
         public event PropertyChangedEventHandler PropertyChanged;

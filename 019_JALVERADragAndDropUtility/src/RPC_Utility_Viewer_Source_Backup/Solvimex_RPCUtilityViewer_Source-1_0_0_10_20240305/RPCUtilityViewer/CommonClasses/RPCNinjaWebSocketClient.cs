@@ -123,7 +123,7 @@ namespace ZalleRix.CommonClasses
 
         private void ws_OnMessage(object sender, WebSocketSharp.MessageEventArgs e)
         {
-            if (e.Type == WebSocketSharp.Opcode.Binary)
+            if (e.IsBinary)
             {
                 lock (_handle)
                 {
@@ -155,7 +155,7 @@ namespace ZalleRix.CommonClasses
             }
 
             // to check Authentication success
-            if (e.Type == WebSocketSharp.Opcode.Text)
+            if (e.IsText)
             {
                 RPCViewerDnDLog.WriteLogFile(index + " -> RPC msg : " + e.Data);
 
@@ -293,9 +293,9 @@ namespace ZalleRix.CommonClasses
                 RPCViewerDnDLog.WriteLogFile(index + " -> RPC Send: strData is null");
                 return false;
             }
-            if (!ws.Send(strData))
+            if (!Send(strData))
             {
-                if (!ws.Send(strData))
+                if (!Send(strData))
                 {
                     RPCViewerDnDLog.WriteLogFile(index  + " -> RPC String Send Failed... readyState of socket is " + ws.ReadyState);
                     throw new SocketException();
@@ -310,15 +310,26 @@ namespace ZalleRix.CommonClasses
                 RPCViewerDnDLog.WriteLogFile(index  + " -> RPC Send: byteData is null");
                 return false;
             }
-            if (!ws.Send(byteData))
+            if (!Send(byteData))
             {
-                if (!ws.Send(byteData))
+                if (!Send(byteData))
                 {
                     RPCViewerDnDLog.WriteLogFile(index  + " -> RPC Bytes Send Failed... readyState of socket is "+ws.ReadyState);
                     throw new SocketException();
                 }
             }
             return true;
+        }
+        // websocket-sharp's Send returns nothing: the send counts as done while the socket stays open.
+        private bool Send(string strData)
+        {
+            ws.Send(strData);
+            return ws.ReadyState == WebSocketSharp.WebSocketState.Open;
+        }
+        private bool Send(byte[] byteData)
+        {
+            ws.Send(byteData);
+            return ws.ReadyState == WebSocketSharp.WebSocketState.Open;
         }
         public void CloseConnection()
         {
