@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 
-namespace ZalleRix
+namespace ZalleRix.XUI
 {
     // Prompt window used by MessageBoxPopup: the message, a header, and Yes/No (or OK alone for displayType 0).
     // ShowDialog returns true when Yes/OK is clicked.
@@ -40,6 +40,12 @@ namespace ZalleRix
         {
             get { return RemAllChkd.IsChecked == true; }
             set { RemAllChkd.IsChecked = value; }
+        }
+
+        // The box was ticked together with "No": skip all the remaining items.
+        public bool ChkBoxForRemAll1
+        {
+            get { return RemAllChkd.IsChecked == true && DialogResult != true; }
         }
 
         public RPCMessageBoxWithRemAll(string displayString, int displayType = 1, string header = "")

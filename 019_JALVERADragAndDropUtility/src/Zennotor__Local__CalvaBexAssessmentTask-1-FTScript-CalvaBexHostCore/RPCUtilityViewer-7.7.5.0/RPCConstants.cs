@@ -4,7 +4,7 @@ using System.Linq;
 namespace ZalleRix.CommonClasses
 {
     // Values shared by the window and the transfer engines.
-    public static class RPCConstants
+    public class RPCConstants
     {
         public static int m_iFTHostVersion = 0;         // file-transfer protocol version sent by the host
         public static string LeftSourcePath = string.Empty;  // viewer-side folder
@@ -22,6 +22,35 @@ namespace ZalleRix.CommonClasses
                 return new string(Enumerable.Repeat(chars, length).Select(s => s[random.Next(s.Length)]).ToArray());
             }
         }
+    }
+
+    // The name the 015 engine uses for the same values.
+    public class JALVERAConstants : RPCConstants
+    {
+    }
+
+    // One-byte commands of the older viewer-to-host upload (015 FTSubSet); the values are those 019 FileTransferV2H sends
+    // as literals, except UPLOAD_STARTED and UPLOAD_STARTED_FOR_COPYPASTE, which no file of the first commit shows (chosen free values).
+    public static class SocketOperations
+    {
+        public const int CreateRemoteFolderV2H = 1;
+        public const int RPC_FT_CMD_UPLOAD_STARTED = 16;
+        public const int RPC_FT_CMD_UPLOADING = 17;
+        public const int RPC_FT_CMD_UPLOAD_ACK = 18;
+        public const int RPC_FT_CMD_UPLOAD_ACK_END = 19;
+        public const int RPC_FT_CMD_UPLOADING_RESUME = 35;
+        public const int RPC_FT_CMD_SKIPITEM = 48;
+        public const int RPC_UPLOAD_COMPLETED = 53;
+        public const int RPC_FT_CMD_UPLOAD_STARTED_FOR_DRAGNDROP = 60;
+        public const int RPC_FT_CMD_UPLOAD_STARTED_FOR_COPYPASTE = 61;
+        public const int CreateRemoteFolderV2HForDnD = 62;
+    }
+
+    // Four-byte answers of the host.
+    public static class SockErrors
+    {
+        public const int ERR_FT_STOPPED = -5;
+        public const int ERR_SUCCESS = 11;
     }
 }
 

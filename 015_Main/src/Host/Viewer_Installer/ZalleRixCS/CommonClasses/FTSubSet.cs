@@ -1401,7 +1401,7 @@ namespace ZalleRix.CommonClasses
             try
             {
                 var macAck = MainWindow.VersionCheckForAckFix();
-                var macAckAfter25Chunk = MainWindow.VersionCheckForAckAfter25Chunk();
+                var macAckAfter25Chunk = BInstance.VersionCheckForAckAfter25Chunk();
                 FileStream sourceData = new FileStream(strSourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 long bfSize = Math.Min(_bufferSize, sourceData.Length);
                 byte[] buffer = new byte[bfSize];
