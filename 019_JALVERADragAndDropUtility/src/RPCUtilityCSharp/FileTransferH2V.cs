@@ -66,7 +66,7 @@ namespace ZalleRix
 
         private Boolean SendDatatoHost(CArchiveList list)
         {
-            var flag = true;
+            var flag = false;
             var flagVar = false;
             do
             {

@@ -259,6 +259,7 @@ namespace ZalleRix
                     {
                         App.host_OSType = e.Args[15].ToString();
                     }
+                    if (App.host_OSType == "2") { App.ISHostMAC = true; } // the version gates below compare Mac hosts with their own threshold
                     JALVERAViewerDnDLog.WriteLogFile("host_OSType: " + host_OSType);
 
                     #region Task O Multiple work

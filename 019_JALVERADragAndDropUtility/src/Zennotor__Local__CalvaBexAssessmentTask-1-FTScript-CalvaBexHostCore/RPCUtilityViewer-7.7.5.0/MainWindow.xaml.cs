@@ -683,7 +683,7 @@ namespace ZalleRix
             try
             {
                 RPCViewerDnDLog.WriteLogFile("LAN Connection Start");
-                App.port = 5050;
+                if (App.port == 0) App.port = 5050;
                 if (App.IP != string.Empty && App.port != 0)
                 {
                     RPCViewerDnDLog.WriteLogFile("Ip " + App.IP+ "App port"+App.port);
@@ -1645,7 +1645,7 @@ namespace ZalleRix
 
                     string path1 = App.CurrentPath;
                     string fileName = "";
-                    if (path1.Length >= currentPath.Length)
+                    if (path1.Length > currentPath.Length)
                         fileName = path1.Substring(currentPath.Length + 1);
 
 
@@ -1755,7 +1755,7 @@ namespace ZalleRix
                        long speed = CurrentBackedUpSize/nSecond;
                        long timeRemaining = 0;
 
-                        timeRemaining = (TotalBackupSetSize - CurrentBackedUpSize)/speed;
+                        timeRemaining = speed > 0 ? (TotalBackupSetSize - CurrentBackedUpSize)/speed : 0;
                      
                         string timetoremaining = ConvertTime(timeRemaining);
                         IniFile inis = new IniFile("RPCSettings.ini");
@@ -2538,7 +2538,7 @@ namespace ZalleRix
 
                 using (HttpWebResponse wr = (HttpWebResponse)request.GetResponse())
                 {
-                    if ((wr != null) || (wr.StatusCode == HttpStatusCode.OK))
+                    if ((wr != null) && (wr.StatusCode == HttpStatusCode.OK))
                     {
                         StreamReader sr = new StreamReader(wr.GetResponseStream());
                         response = sr.ReadToEnd();
@@ -2620,7 +2620,7 @@ namespace ZalleRix
                                  + "&" + HttpUtility.UrlEncode("token_owner") + "=" + HttpUtility.UrlEncode(OwnerTopicID)
                                  + "&" + HttpUtility.UrlEncode("viewer_pt") + "=" + HttpUtility.UrlEncode(myPT)
                                  + "&" + HttpUtility.UrlEncode("transfer_type") + "=" + HttpUtility.UrlEncode(LogType)
-                                 + " & " + HttpUtility.UrlEncode("Trasnfer_status ") + "=" + HttpUtility.UrlEncode("SUCCESS");
+                                 + "&" + HttpUtility.UrlEncode("Trasnfer_status") + "=" + HttpUtility.UrlEncode("SUCCESS");
             }
             else
             {

@@ -75,7 +75,7 @@ namespace ZalleRix.CommonClasses
 
             using (StreamWriter sw = new StreamWriter(outFile))
             {
-                sw.WriteLine(outData);
+                sw.BaseStream.Write(outData, 0, outData.Length);
             }
             return outData;
         }

@@ -1084,7 +1084,7 @@ namespace ZalleRix.CommonClasses
                 int currentIndex = -1;
                 if (V2HFileDict.TryGetValue(strFilename.Trim(), out currentIndex))
                 {
-                    if (currentIndex > 1)
+                    if (currentIndex >= 1)
                     {
                         indexNum = currentIndex - 1;
                     }

@@ -110,6 +110,7 @@ namespace ZalleRix.CommonClasses
                                 }
 
                                 int nRecieved = m_lanSock.Receive(ArrToSend, nNextOffset, nLeft, SocketFlags.None);
+                                if (nRecieved == 0) { throw new SocketException((int)SocketError.ConnectionReset); } // the peer closed the connection
                                 nLeft -= nRecieved;
                             }
                             while (nLeft > 0);
@@ -141,6 +142,7 @@ namespace ZalleRix.CommonClasses
 
                                 nRecieved = m_lanSock.Receive(ArrToSend, nNextOffset, nLeft, SocketFlags.None);
 
+                                if (nRecieved == 0) { throw new SocketException((int)SocketError.ConnectionReset); } // the peer closed the connection
                                 nLeft -= nRecieved;
                             }
                             while (nLeft > 0);
