@@ -173,6 +173,7 @@ namespace ZalleRix
                         if (NoOfArguements > 13)
                         {
                             CopiedItemsPath = e.Args[13].ToString();
+                            dragDropPath = CopiedItemsPath; // the V2H transfer reads its list from dragDropPath
                         }
                     }
                     else if (int.Parse(server) == 8)
