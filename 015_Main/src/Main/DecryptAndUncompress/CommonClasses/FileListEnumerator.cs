@@ -5,6 +5,7 @@ using System.Linq;
 
 namespace ZalleRix.CommonClasses
 {
+    using DirEnumeratorAPI = ZalleRix.Win32API.DirEnumerator;
     class FileListEnumerator
     {
         string m_strParentPath;
