@@ -13,7 +13,7 @@ using Ninja.WebSockets;
 
 namespace ObbeZa
 {
-    public class JALVERANinjaWebSocketClient
+    public class RPCNinjaWebSocketClient
     {
         // WebSocketFactory Object
         private readonly WebSocketClientFactory _factory = new WebSocketClientFactory();
@@ -28,7 +28,7 @@ namespace ObbeZa
         // Token to client cancellation
         CancellationTokenSource token = new CancellationTokenSource();
         // Old WebSocket Object
-        public WebSocketClient.JALVERAWebSocketClient OldwebSock;
+        public WebSocketClient.RPCWebSocketClient OldwebSock;
         // Boolean Flag Member To Get Client Connection Status 
         private Boolean bIsSocketConnected;
         // Int Member To Get Connection Index 
@@ -80,7 +80,7 @@ namespace ObbeZa
         }
 
         // Constructor
-        public JALVERANinjaWebSocketClient(string url, string urlProxy, string usernameProxy, string passwordProxy, int con = 0)
+        public RPCNinjaWebSocketClient(string url, string urlProxy, string usernameProxy, string passwordProxy, int con = 0)
         {
             try
             {
@@ -107,7 +107,7 @@ namespace ObbeZa
                 else
                 {
                     // Connect To Server Old WebSocket
-                    OldwebSock = new WebSocketClient.JALVERAWebSocketClient(url, urlProxy, usernameProxy, passwordProxy, false, index);
+                    OldwebSock = new WebSocketClient.RPCWebSocketClient(url, urlProxy, usernameProxy, passwordProxy, false, index);
                 }
 
             }
@@ -115,11 +115,11 @@ namespace ObbeZa
             {
                 if (App.TestingLogEnable)
                 {
-                    RPCFTLog.WriteLogFile(index + " -> E @ JALVERANinjaWebSocketClient : " + ex.ToString());
+                    RPCFTLog.WriteLogFile(index + " -> E @ RPCNinjaWebSocketClient : " + ex.ToString());
                 }
                 else
                 {
-                    RPCFTLog.WriteLogFile(index + " -> E @ JALVERANinjaWebSocketClient");
+                    RPCFTLog.WriteLogFile(index + " -> E @ RPCNinjaWebSocketClient");
                 }
             }
 

@@ -1,9 +1,9 @@
-// RPCNinjaWebSocketClient is the Ninja.WebSockets based client of 014 (ObbeZa.JALVERANinjaWebSocketClient, compiled in
+// RPCNinjaWebSocketClient is the Ninja.WebSockets based client of 014 (ObbeZa.RPCNinjaWebSocketClient, compiled in
 // from 014): it falls back to this part's websocket-sharp RPCWebSocketClient when App.bUseOldWebsocket is set.
 // The ObbeZa names that file reads are pointed here at this program's App flags, log and old client.
 namespace ZalleRix.CommonClasses
 {
-    public class RPCNinjaWebSocketClient : ObbeZa.JALVERANinjaWebSocketClient
+    public class RPCNinjaWebSocketClient : ObbeZa.RPCNinjaWebSocketClient
     {
         public RPCNinjaWebSocketClient(string url, string urlProxy, string usernameProxy, string passwordProxy, int con = 0)
             : base(url, urlProxy, usernameProxy, passwordProxy, con)
@@ -30,9 +30,9 @@ namespace ObbeZa
 
 namespace WebSocketClient
 {
-    public class JALVERAWebSocketClient : ZalleRix.CommonClasses.RPCWebSocketClient
+    public class RPCWebSocketClient : ZalleRix.CommonClasses.RPCWebSocketClient
     {
-        public JALVERAWebSocketClient(string url, string urlProxy, string usernameProxy, string passwordProxy, bool broker, int con)
+        public RPCWebSocketClient(string url, string urlProxy, string usernameProxy, string passwordProxy, bool broker, int con)
             : base(url, urlProxy, usernameProxy, passwordProxy, con)
         {
         }
