@@ -18,7 +18,7 @@ namespace RpcDND_Console
             bool isOneInstance = false;
             string exeVariant = string.Empty;
             FileName = Process.GetCurrentProcess().MainModule.FileName;
-            Mutex mtx;
+            Mutex mtx = null;
             Logger logger = new Logger();
             logger.Write("FILE_COPYPASTE : MAIN : " + System.IO.Path.GetDirectoryName(FileName) + " " + System.IO.Path.GetFileName(FileName));
             
@@ -134,6 +134,7 @@ namespace RpcDND_Console
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
             System.Windows.Forms.Application.Run(new Form1());
+            GC.KeepAlive(mtx); // the single-instance mutex stays held while the window runs
         }
 
         // Thread that exits the process once the desktop process is no longer running
