@@ -8,7 +8,7 @@ using System.Net.NetworkInformation;
 using System.IO;
 using System.Management;
 using System.Windows;
-using BelneLor.LAN;
+//using BelneLor.LAN;
 
 namespace ZalleRix
 {
@@ -173,6 +173,7 @@ namespace ZalleRix
                         if (NoOfArguements > 13)
                         {
                             CopiedItemsPath = e.Args[13].ToString();
+                            dragDropPath = CopiedItemsPath; // the V2H transfer reads its list from dragDropPath
                         }
                     }
                     else if (int.Parse(server) == 8)
@@ -259,6 +260,7 @@ namespace ZalleRix
                     {
                         App.host_OSType = e.Args[15].ToString();
                     }
+                    if (App.host_OSType == "2") { App.ISHostMAC = true; } // the version gates below compare Mac hosts with their own threshold
                     JALVERAViewerDnDLog.WriteLogFile("host_OSType: " + host_OSType);
 
                     #region Task O Multiple work
