@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace Win32API
 {
-    // FindFirstFile / FindNextFile / FindClose of kernel32, as CFileListEnumerator walks a folder with them
+    // FindFirstFile / FindNextFile / FindClose of kernel32, as CFileListEnumerator (012) and LocalFolderFileEnumerationForTransfer (014) walk a folder with them
     public class DirEnumerator
     {
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

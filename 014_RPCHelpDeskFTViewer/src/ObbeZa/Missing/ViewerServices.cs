@@ -1,6 +1,6 @@
 // Small services and data types of the file-transfer viewer that the first commit uses but does not hold: drag state,
 // theme, web API addresses, network watch, message boxes, named pipes, throttling, the console's history and line buffer,
-// and the JSON shapes of the broker, LAN request, drive icon and start-time replies.
+// and the JSON shapes of the broker (MESSAGE_TO itself is AlmeVio's, part 005), LAN request, drive icon and start-time replies.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -448,34 +448,6 @@ namespace ObbeZa
         public string h_ver { get; set; }
         public string desc { get; set; }
         public string h_type { get; set; }
-    }
-
-    // MESSAGE_TO sent through the broker to the host (same fields as AlmeVio.FTMessageTO in part 005).
-    public class FTMessageTO
-    {
-        public string message_type { get; set; } = string.Empty;
-        public FTMessageToDetails message_details { get; set; }
-        public string to_machine_id { get; set; } = string.Empty;
-        public string to_username { get; set; } = string.Empty;
-    }
-
-    public class FTMessageToDetails
-    {
-        public string type { get; set; } = string.Empty;
-        public string hostdesc { get; set; } = string.Empty;
-        public string conntype { get; set; } = string.Empty;
-        public string vproxy { get; set; } = string.Empty;
-        public string firstname { get; set; } = string.Empty;
-        public string hostOsname { get; set; } = string.Empty;
-        public string hostOspass { get; set; } = string.Empty;
-        public string localip { get; set; } = string.Empty;
-        public string ip { get; set; } = string.Empty;
-        public string emailid { get; set; } = string.Empty;
-        public string allow_deny { get; set; } = string.Empty;
-        public string reconnect { get; set; } = string.Empty;
-        public string unicode { get; set; } = string.Empty;
-        public string viewer_u_desc { get; set; } = string.Empty;
-        public string use_old_websocket { get; set; } = string.Empty;
     }
 
     // Broker's list of hosts (host_details of the remotehosts reply).

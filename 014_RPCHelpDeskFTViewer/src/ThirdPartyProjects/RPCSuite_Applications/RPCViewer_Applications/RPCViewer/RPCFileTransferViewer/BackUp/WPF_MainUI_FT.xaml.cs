@@ -18,6 +18,8 @@ using Ninja.WebSockets;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.Net.NetworkInformation;
+using FTMessageTO = AlmeVio.FTMessageTO;
+using FTMessageToDetails = AlmeVio.FTMessageToDetails;
 
 namespace ObbeZa
 {
