@@ -1,7 +1,7 @@
 // Constants and enums of the file-transfer viewer that the first commit uses but does not hold.
-// Opcodes, acks and connection types are taken from the literals the same files send and test (maps: browser_ftmainui §10);
-// the host-version thresholds and the command-line/H2V command numbers appear nowhere in the repo: they are the host's
-// protocol numbers, set here in one place so they can be matched to the host engine.
+// Opcodes, acks and connection types are taken from the literals the same files send and test (maps: browser_ftmainui §10)
+// and from the same checks and switches written with literals in the older Browser slices of 012. Values no file of the
+// repo holds are marked "not in the repo": they are the host's protocol numbers, set here in one place.
 using System;
 using System.Text;
 
@@ -46,11 +46,14 @@ namespace ObbeZa
 
     public static class AppConstants
     {
-        // App.hostOsType, read from the INI key HostOS ("6" Android and "4" iOS as App notes, "2" Mac as ISHostMAC).
+        // App.hostOsType, read from the INI key HostOS ("2" Mac as ISHostMAC). The Chrome/Linux host is "6": the 012 Browser
+        // runs the same version checks with "6" where these files name hostOsTypeChrome (ManyToOne and SessionId 4.6.0,
+        // DualEngine, AckFix, ListJson), FileTransferMainUI.2 marks "6" bIsHostLinux, 016's OSType has Linux "6" and
+        // Android "4" (App.xaml.cs's comment calls 6 Android and 4 iOS; the code's checks follow the values here).
         public const string hostOsTypeWindows = "1";
         public const string hostOsTypeMAC = "2";
-        public const string hostOsTypeChrome = "3";
-        public const string hostOsTypeAndroid = "6";
+        public const string hostOsTypeChrome = "6";
+        public const string hostOsTypeAndroid = "4";
         // App.connType: 1 viewer LAN, 2 viewer websocket, 3 suite LAN, 4 suite websocket.
         public const int connType_viewerft = 2;
         public const int connType_suiteft = 4;
@@ -94,6 +97,9 @@ namespace ObbeZa
     }
 
     // Host FT engine versions (App.m_iFTHostVersion, sent by the host in the version exchange) from which a feature is on.
+    // Not in the repo (019's engines count another host's versions: its UDP check is Windows 3 where this part's is 5), so
+    // these stay chosen values; big chunk follows the sibling JSON-listing literals (Windows 2, Mac 6, Linux 2, here and
+    // in 012's VersionCheckForListJson).
     public enum HostDualEngineVersion
     {
         WIN_WEBRESUME = 2,
@@ -114,10 +120,11 @@ namespace ObbeZa
         WIN_LANACKAFTERCONNECTION = 4
     }
 
-    // Host product versions (digits of App.hostVersion, e.g. 7.7.5.0 -> 7750) from which a feature is on.
+    // Host product versions (digits of App.hostVersion, e.g. 7.6.6.3 -> 7663) from which a feature is on. Optimized delete is
+    // 012's VersionCheckForOptimizedDeleteSupport (Windows, >= 7663); the multiple-transfer versions are not in the repo.
     public enum HostSupportingVersion
     {
-        WIN_OPTIMIZED_DELETE = 7750,
+        WIN_OPTIMIZED_DELETE = 7663,
         ATTENDED_MULTIPLETRANSFER_WIN = 7750,
         ATTENDED_MULTIPLETRANSFER_MAC = 7750,
         UNATTENDED_MULTIPLETRANSFER_WIN = 7750,
@@ -132,13 +139,14 @@ namespace ObbeZa
         Version_1 = 1
     }
 
-    // RPC_FT_H_OSTYPE reported by the host.
+    // HOST_TYPE_* are compared with App.hostOsType (values as AppConstants); Desktop and VNCServer with RPC_FT_H_OSTYPE, the
+    // FT engine's OS type from the 224 exchange (012 Browser: 1 gets the ack after 25 chunks, 7 skips the version checks).
     public enum HostType
     {
         HOST_TYPE_WIN = 1,
         HOST_TYPE_MAC = 2,
-        HOST_TYPE_LINUX = 3,
-        HOST_TYPE_ANDROID = 6,
+        HOST_TYPE_LINUX = 6,
+        HOST_TYPE_ANDROID = 4,
         Desktop = 1,
         VNCServer = 7
     }
@@ -150,19 +158,22 @@ namespace ObbeZa
         RPC_FT_PORT_CONNECTION_FAILED = 138
     }
 
-    // Commands of the host during a download (int32 on the data channel).
+    // Commands of the host during a download (int32 on the data channel), as 012's Browser (CrossLaunch)
+    // ReceiveCommandFromHost switches on them: 22 file, 34 file exists (answered 31/32), 26 folder, 36 resume, 46 skipped,
+    // 29 and 70 nothing to do.
     public enum H2VFT
     {
-        RPCFT_H2V_NEWFILE = 1,
-        RPCFT_H2V_ASKING_PERMISSION = 2,
-        RPCFT_H2V_CREATE_FOLDER = 3,
-        RPCFT_H2V_RESUME = 4,
-        RPCFT_H2V_FILE_NOT_EXIST = 5,
-        RPCFT_H2V_STOP = 6,
-        RPCFT_FTP_CLOSE = 7
+        RPCFT_H2V_NEWFILE = 22,
+        RPCFT_H2V_ASKING_PERMISSION = 34,
+        RPCFT_H2V_CREATE_FOLDER = 26,
+        RPCFT_H2V_RESUME = 36,
+        RPCFT_H2V_FILE_NOT_EXIST = 46,
+        RPCFT_H2V_STOP = 29,
+        RPCFT_FTP_CLOSE = 70
     }
 
-    // One-byte messages of the command-line (console) and credential exchange.
+    // One-byte messages of the command-line (console) and credential exchange. 222 (credentials, 012 Browser.3) and 47
+    // (close, this part's literals) are in the repo; the console messages 150-159 are not.
     public enum MessageInfo
     {
         RPC_CREDENTIAL = 222,
@@ -179,11 +190,12 @@ namespace ObbeZa
         RPC_MAC_FDA_PERMISSION_FAILED = 159
     }
 
-    // HostDiscovery.m_msgType / m_ViewerType of the LAN request to the host service.
+    // HostDiscovery.m_msgType of the LAN request to the host service (the Browser's request sets 1 and m_ViewerType 2);
+    // MessageConfirmation is a message-box type.
     public enum MessageType
     {
         MessageConfirmation = 1,
-        CONNC_REQ_FILETRANSFER = 5
+        CONNC_REQ_FILETRANSFER = 1
     }
 
     public enum ModuleIntType
