@@ -36,7 +36,7 @@ namespace CalvaBex.Common
         public static string GetViewerRegisteredMachineID()
         {
             RegistrationData regData = null;
-            if (ViewerStorageFactory.DefaultStorage.GetRegistrationData(out regData))
+            if (ViewerStorageFactory.DefaultStorage.GetRegistrationData(ref regData))
             {
                 return "PV_" + regData.MachineID;
             }
