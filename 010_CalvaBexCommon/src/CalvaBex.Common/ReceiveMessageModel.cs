@@ -105,25 +105,29 @@ namespace CalvaBex.Common
         {
             string searchStr = "&" + key + "=";
             int foundIndex = this.msg.LastIndexOf(searchStr);
-            if (foundIndex < 0)
+            bool isFirst = foundIndex < 0;
+            if (isFirst)
             {
-                return;
+                searchStr = "?" + key + "=";
+                foundIndex = this.msg.IndexOf(searchStr);
+                if (foundIndex < 0)
+                {
+                    return;
+                }
             }
             int lastIndex = foundIndex + searchStr.Length;
-            try
+            int searchIndex = this.msg.IndexOf("&", lastIndex);
+            if (searchIndex < 0)
             {
-                int searchIndex = this.msg.IndexOf("&", lastIndex);
-                this.msg = this.msg.Remove(lastIndex, searchIndex - lastIndex);
+                this.msg = this.msg.Remove(foundIndex);
             }
-            catch
+            else if (isFirst)
             {
-                try
-                {
-                    this.msg = this.msg.Remove(lastIndex, this.msg.Length - lastIndex);
-                }
-                catch
-                {
-                }
+                this.msg = this.msg.Remove(foundIndex + 1, searchIndex - foundIndex);
+            }
+            else
+            {
+                this.msg = this.msg.Remove(foundIndex, searchIndex - foundIndex);
             }
         }
 

@@ -103,7 +103,13 @@ namespace CalvaBex.Common
                   && Equals(EnableRestart, other.EnableRestart)
                   && Equals(EnableRemoteSound, other.EnableRemoteSound)
                   && Equals(LockOnSessionEnd, other.LockOnSessionEnd)
-                  && Equals(ShowAccessDetails, other.ShowAccessDetails);
+                  && Equals(ShowAccessDetails, other.ShowAccessDetails)
+                  && Equals(EnableRemotePrint, other.EnableRemotePrint)
+                  && Equals(EnableWindowsAuthentication, other.EnableWindowsAuthentication)
+                  && Equals(DeploymentId, other.DeploymentId)
+                  && Equals(IdleTimeoutStatus, other.IdleTimeoutStatus)
+                  && Equals(IdleTimeoutMinute, other.IdleTimeoutMinute)
+                  && Equals(PolicyUniqueId, other.PolicyUniqueId);
         }
 
         public override string ToString()

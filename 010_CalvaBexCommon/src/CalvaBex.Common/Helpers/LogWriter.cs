@@ -218,7 +218,7 @@ namespace CalvaBex.Common
                     {
                         try
                         {
-                            DateTime startDate = Convert.ToDateTime(dir.Name);
+                            DateTime startDate = DateTime.ParseExact(dir.Name, "dd-MM-yyyy", CultureInfo.InvariantCulture);
                             if (startDate < DateTime.Now.AddDays(-5))
                             {
                                 forceDeleteDirectory(dir.FullName);

@@ -233,7 +233,7 @@ namespace CalvaBex.Common
 
         public bool IsLogfileExists(string machineId)
         {
-           return File.Exists(accessLogPath + "\\" + machineId + ".txt");
+           return Directory.Exists(accessLogPath) && Directory.GetFiles(accessLogPath, machineId + "_*.txt").Length > 0;
         }
 
         public bool ProcessDeleteLog(int? responseCode, int retryCount,string fileNameToDelete,int mode)

@@ -74,6 +74,7 @@ namespace CalvaBex.Common
             RegistrationData regData;
             IsRegistrationValid = getRegistrationValid(out regData);
             currentRegData = regData;
+            currentFeatureData = getFeatureData();
 
             IsShowAccessDetails = StorageFactory.DefaultStorage.GetShowAccessDetailsFeature();
 
