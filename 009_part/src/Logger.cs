@@ -32,6 +32,7 @@ namespace HelpDeskServicePreLauncher
                 maxFileSize = 10485760; // 10 MB 
             }
             StartLogThread();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Logwriting();
         }
 
         public static void SetLogLevel(LOG_LEVEL level)
@@ -145,6 +146,8 @@ namespace HelpDeskServicePreLauncher
 
         private static void Logwriting()
         {
+            lock (LogQueue)
+            {
             while (LogQueue.Count > 0)
             {
                 Tuple<string, string> log = (Tuple<string, string>)LogQueue.Dequeue();
@@ -156,12 +159,13 @@ namespace HelpDeskServicePreLauncher
                     }
                 }
             }
+            }
         }
 
         private static void QueueLog(string msg)
         {
             var time = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss:fff", DateTimeFormatInfo.InvariantInfo);
-            LogQueue.Enqueue(new Tuple<string, string>(time, msg));
+            lock (LogQueue) LogQueue.Enqueue(new Tuple<string, string>(time, msg));
             resetEvent.Set();
         }
     }

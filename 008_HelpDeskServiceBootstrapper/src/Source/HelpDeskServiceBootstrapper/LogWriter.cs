@@ -37,6 +37,7 @@ namespace HelpDeskServiceBootstrapper
             }
 
             StartLogThread();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Logwriting();
         }
 
         public static void SetLogLevel(LOG_LEVEL level) { LogLevel = level; }
@@ -135,6 +136,8 @@ namespace HelpDeskServiceBootstrapper
 
         private static void Logwriting()
         {
+            lock (LogQueue)
+            {
             while (LogQueue.Count > 0)
             {
                 var log = (Tuple<string, string>)LogQueue.Dequeue();
@@ -146,12 +149,13 @@ namespace HelpDeskServiceBootstrapper
                     }
                 }
             }
+            }
         }
 
         private static void QueueLog(string msg)
         {
             string timeStamp = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss:fff", System.Globalization.DateTimeFormatInfo.InvariantInfo);
-            LogQueue.Enqueue(new Tuple<string, string>(timeStamp, msg));
+            lock (LogQueue) LogQueue.Enqueue(new Tuple<string, string>(timeStamp, msg));
             resetEvent.Set();
         }
     }
