@@ -48,6 +48,11 @@ namespace IxvaVan
                 }
             }
             LogWriter.Info("HelpDesk Performance viewer started: " + string.Join(" ", e.Args));
+            if (!string.IsNullOrWhiteSpace(Global.SettingsPath))
+            {
+                ViewerFileStorage.SettingsPath = Global.SettingsPath;
+                ViewerStorageFactory.DefaultStorage.LoadSettings();
+            }
 
             var window = new MainWindow();
             MainWindow = window;

@@ -5,7 +5,7 @@ using System.Reflection;
 namespace CalvaBex.Common
 {
     // Version and folder of the running program.
-    public static class ApplicationUtils
+    public static partial class ApplicationUtils
     {
         public static string AssemblyDirectory
         {
