@@ -37,7 +37,7 @@ namespace ObriTo.Service
 
         protected virtual void SetBaseUrl()
         {
-            baseURL = "https://web1.helpdesk-host.example/helpdesk-api/api/";
+            baseURL = System.Configuration.ConfigurationManager.AppSettings["HelpDeskApiBaseUrl"] ?? "https://web1.helpdesk-host.example/helpdesk-api/api/";
         }
 
         public string GetBaseUrl()
