@@ -1,5 +1,6 @@
 using CalvaBex.Common;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,7 +15,7 @@ namespace IxvaVan.Common
         public string session_id { get; set; }
         public string token { get; set; }
         public string proxy_topic { get; set; }
-        public List<string> files { get; set; }
+        public List<JObject> files { get; set; }
 
         [JsonIgnore]
         public string FilePath { get; set; }
