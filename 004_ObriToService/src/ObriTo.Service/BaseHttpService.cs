@@ -37,7 +37,7 @@ namespace ObriTo.Service
 
         protected virtual void SetBaseUrl()
         {
-            baseURL = System.Configuration.ConfigurationManager.AppSettings["HelpDeskApiBaseUrl"] ?? "https://web1.helpdesk-host.example/helpdesk-api/api/";
+            baseURL = Environment.GetEnvironmentVariable("HELPDESK_API_BASE_URL") ?? "https://web1.helpdesk-host.example/helpdesk-api/api/";
         }
 
         public string GetBaseUrl()

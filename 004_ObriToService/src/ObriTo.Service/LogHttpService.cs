@@ -51,7 +51,7 @@ namespace ObriTo.Service
 
         public async Task<BaseResponse> UpdateHostDetailsAsync(HostDetails request, CancellationToken cancellationToken)
         {
-            Uri url = new Uri((System.Configuration.ConfigurationManager.AppSettings["BrokerScheme"] ?? "https") + "://" + request.BrokerServer + "/proxy/update_host_details?");
+            Uri url = new Uri((Environment.GetEnvironmentVariable("HELPDESK_BROKER_SCHEME") ?? "https") + "://" + request.BrokerServer + "/proxy/update_host_details?");
             LogRequest(url, request);
             var response = await PostTextAsync(url, request, cancellationToken);
             LogResponse(url, response);

@@ -36,7 +36,7 @@ namespace ObriTo.Service
             requestObj.UserName = encrUserName;
             requestObj.DeviceName = SystemUtils.GetDeviceName();
             requestObj.ID = SystemUtils.GetViewerLoginMachineID();
-            Uri url = new Uri((System.Configuration.ConfigurationManager.AppSettings["SsoApiBaseUrl"] ?? "https://sso.service-host.example/rpcnew/api/") + "sso/token/" + request.SsoToken + "?");
+            Uri url = new Uri((Environment.GetEnvironmentVariable("HELPDESK_SSO_BASE_URL") ?? "https://sso.service-host.example/rpcnew/api/") + "sso/token/" + request.SsoToken + "?");
             LogRequest(url, requestObj);
 
             var timeSpan = new TimeSpan(0, 5, 0);

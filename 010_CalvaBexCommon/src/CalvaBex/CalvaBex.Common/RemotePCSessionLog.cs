@@ -73,7 +73,7 @@ namespace CalvaBex.Common
                     Directory.CreateDirectory(accessLogPath);
                 }
 
-                var filePath = accessLogPath + "\\" + machineId + "_" + data.UniqueId + ".txt";
+                var filePath = Path.Combine(accessLogPath, machineId + "_" + data.UniqueId + ".txt");
                 
                 if (File.Exists(filePath))
                 {
@@ -97,7 +97,7 @@ namespace CalvaBex.Common
             Pipe pipeItem = null;
             try
             {
-                var filePath = accessLogPath + "\\" + pipe.Name + "_" + pipe.UniqueId + ".txt";
+                var filePath = Path.Combine(accessLogPath, pipe.Name + "_" + pipe.UniqueId + ".txt");
                 pipeItem = LoadAccessLogParams(filePath);
             }
             catch (Exception e)
@@ -223,7 +223,7 @@ namespace CalvaBex.Common
             try
             {
                 LogWriter.Debug("Deleting access log file for the machine: " + machineId);
-                File.Delete(accessLogPath + "\\" + machineId + ".txt");
+                File.Delete(Path.Combine(accessLogPath, machineId + ".txt"));
             }
             catch (Exception e)
             {
