@@ -16,7 +16,7 @@ namespace ObriTo.Model
         [JsonProperty("code")]
         public int Code { get; set; }
 
-        public bool IsSuccess()
+        public virtual bool IsSuccess()
         {
             return !string.IsNullOrEmpty(Status) && (Status.ToLower() == "ok" || Status.ToLower() == "success");
         }
@@ -78,6 +78,11 @@ namespace ObriTo.Model
 
         [JsonProperty("errors")]
         public List<ErrorDetail> Errors { get; set; }
+
+        public override bool IsSuccess()
+        {
+            return false;
+        }
 
         public string GetErrorDescription()
         {

@@ -1,0 +1,267 @@
+// Stand-in for the helpdesk web API, its SSO host and the broker's update_host_details (servers not in the first commit).
+// An HttpListener on 127.0.0.1 that answers the paths ObriTo.Service calls, computed from the request and the users it holds.
+// Point the client at it with HELPDESK_API_BASE_URL, HELPDESK_SSO_BASE_URL and HELPDESK_BROKER_SCHEME=http (see BaseUrl, SsoBaseUrl, BrokerServer).
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+
+namespace Stubs.HelpDeskApi
+{
+    public class HelpDeskApiUser
+    {
+        public string Email;
+        public string Password;
+        public string ProxyTopic;
+        public string FirstName = "";
+        public string PlanDesc = "";
+        public string UserType = "";
+        public bool IsSso;
+        public string TwoFAType;          // null, "sms", "email" or "google"
+        public string Passcode;
+        public string Phone = "";
+        public Dictionary<string, string> Groups = new Dictionary<string, string>();              // id -> name
+        public Dictionary<string, string> ComputerSettings = new Dictionary<string, string>();
+    }
+
+    public class HelpDeskApiStandIn : IDisposable
+    {
+        private const string KEY = "YOUR_32_CHARACTER_ENCRYPTION_KEY";   // the key ObriTo.Service.EncryptHelper uses
+        private readonly HttpListener listener = new HttpListener();
+        private readonly Dictionary<string, HelpDeskApiUser> tokens = new Dictionary<string, HelpDeskApiUser>();
+        private readonly Dictionary<string, HelpDeskApiUser> ssoTokens = new Dictionary<string, HelpDeskApiUser>();
+        private readonly Dictionary<string, HelpDeskApiUser> appPasswords = new Dictionary<string, HelpDeskApiUser>();
+        private int nextLogId = 1000;
+
+        public List<HelpDeskApiUser> Users = new List<HelpDeskApiUser>();
+        public Dictionary<string, string> SessionLogs = new Dictionary<string, string>();   // log id -> "start|end|connection type"
+        public List<string> Received = new List<string>();                                  // "METHOD path?query body"
+        public int Port { get; private set; }
+        public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/helpdesk-api/api/"; } }
+        public string SsoBaseUrl { get { return "http://127.0.0.1:" + Port + "/rpcnew/api/"; } }
+        public string BrokerServer { get { return "127.0.0.1:" + Port; } }
+
+        public HelpDeskApiStandIn Start()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+            return this;
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); } catch { return; }
+                int status = 200;
+                string body;
+                try
+                {
+                    string content = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    lock (Received) Received.Add(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " " + content);
+                    body = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString, content, ref status);
+                }
+                catch (Exception e)
+                {
+                    status = 500;
+                    body = Error(e.Message);
+                }
+                context.Response.StatusCode = status;
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                context.Response.ContentType = "application/json";
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        }
+
+        private string Answer(string path, NameValueCollection q, string content, ref int status)
+        {
+            const string api = "/helpdesk-api/api/";
+            if (path == api + "login/v3/validateLogin")
+            {
+                string email = Decrypt(q["username"], q["id"]);
+                HelpDeskApiUser user = Users.FirstOrDefault(u => u.Email == email);
+                if (user != null && user.IsSso) return Fail(ref status, 401, "SSO_USER");
+                if (user == null || user.Password != Decrypt(q["password"], q["id"])) return Fail(ref status, 401, "Invalid username or password");
+                return TwoStep(user, q, false, ref status);
+            }
+            if (path == api + "sso/token")
+            {
+                HelpDeskApiUser user = Users.FirstOrDefault(u => u.Email == Decrypt(q["email"], q["id"]));
+                if (user == null || !user.IsSso) return Fail(ref status, 401, "NON_SSO_USER");
+                string ssoToken = Guid.NewGuid().ToString("N");
+                ssoTokens[ssoToken] = user;
+                return Ok("{\"sso_token\":" + Quote(ssoToken) + "}", true);
+            }
+            if (path.StartsWith("/rpcnew/api/sso/token/"))
+            {
+                HelpDeskApiUser user;
+                string email = Decrypt(q["username"], q["id"]);
+                if (!ssoTokens.TryGetValue(path.Substring("/rpcnew/api/sso/token/".Length), out user) || user.Email != email) return Fail(ref status, 401, "Invalid SSO token");
+                if (user.TwoFAType == null) return Ok(LoginMessage(user, "LOGIN_NOW"), false);
+                string appPassword = Guid.NewGuid().ToString("N");
+                appPasswords[appPassword] = user;
+                return Ok(TwoStepMessage(user, true, appPassword), false);
+            }
+            if (path == api + "login/v1/twofa")
+            {
+                HelpDeskApiUser user;
+                if (!appPasswords.TryGetValue(q["app_password"] ?? "", out user) || user.Email != Decrypt(q["username"], q["id"])) return Fail(ref status, 401, "Invalid app password");
+                return TwoStep(user, q, true, ref status);
+            }
+            if (path == api + "computer/groups")
+            {
+                HelpDeskApiUser user = UserOf(q["token"]);
+                if (user == null) return Fail(ref status, 401, "Invalid token");
+                return Ok("[" + string.Join(",", user.Groups.Select(g => "{\"team_id\":" + Quote(g.Key) + ",\"team_name\":" + Quote(g.Value) + "}")) + "]", false);
+            }
+            if (path == api + "v1/userType")
+            {
+                HelpDeskApiUser user = UserOf(q["token"]);
+                if (user == null) return Fail(ref status, 401, "Invalid token");
+                string info = "{\"topic\":" + Quote(user.ProxyTopic) + ",\"first_name\":" + Quote(user.FirstName) + ",\"plan_desc\":" + Quote(user.PlanDesc) + ",\"userType\":" + Quote(user.UserType) + "}";
+                string settings = "{" + string.Join(",", user.ComputerSettings.Select(s => Quote(s.Key) + ":" + Quote(s.Value))) + "}";
+                return Ok("{\"user_type_info\":" + Quote(info) + ",\"computer_settings\":" + settings + "}", true);
+            }
+            if (path == api + "logs/updateStartTime" || path == api + "v1/logs/updateStartTime")
+            {
+                if (UserOf(q["token"]) == null) return Fail(ref status, 401, "Invalid token");
+                string id = (nextLogId++).ToString();
+                SessionLogs[id] = q["start_time"] + "||";
+                return Ok("{\"log_session_id\":" + Quote(id) + "}", true);
+            }
+            if (path.StartsWith(api + "v1/log/connection/add/"))
+            {
+                string id = path.Substring((api + "v1/log/connection/add/").Length);
+                if (!SessionLogs.ContainsKey(id)) return Fail(ref status, 404, "Unknown session log");
+                string[] parts = SessionLogs[id].Split('|');
+                SessionLogs[id] = parts[0] + "|" + parts[1] + "|" + q["connection_type"];
+                return "";
+            }
+            if (path == api + "v1/logs/updateEndTime")
+            {
+                string id = q["log_session_id"] ?? "";
+                if (!SessionLogs.ContainsKey(id)) return Fail(ref status, 404, "Unknown session log");
+                string[] parts = SessionLogs[id].Split('|');
+                SessionLogs[id] = parts[0] + "|" + q["end_time"] + "|" + parts[2];
+                return Ok("{\"log_session_id\":" + Quote(id) + "}", true);
+            }
+            if (path == api + "access/log/message" || path == "/proxy/update_host_details" || path == api + "v1/filetransfer/logs")
+            {
+                if (UserOf(q["token"]) == null) return Fail(ref status, 401, "Invalid token");
+                return path.EndsWith("logs") ? Ok("{\"session_id\":" + Quote(q["session_id"]) + "}", true) : "";
+            }
+            return Fail(ref status, 404, "Not found: " + path);
+        }
+
+        // A 2FA user gets the two-step answer until the right passcode comes; a resend answers the two-step again.
+        private string TwoStep(HelpDeskApiUser user, NameValueCollection q, bool sso, ref int status)
+        {
+            if (user.TwoFAType == null) return Ok(LoginMessage(user, sso ? "LOGIN_NOW" : "Login"), false);
+            if (!string.IsNullOrEmpty(q["resend_type"]))
+            {
+                return Ok(sso ? TwoStepMessage(user, true, q["app_password"], q["resend_type"]) : TwoStepMessage(user, false, null, q["resend_type"]), false);
+            }
+            if (string.IsNullOrEmpty(q["passcode"])) return Ok(TwoStepMessage(user, sso, sso ? q["app_password"] : null), false);
+            if (q["passcode"] != user.Passcode) return Fail(ref status, 401, "Invalid verification code");
+            return Ok(LoginMessage(user, sso ? "LOGIN_NOW" : "Login"), false);
+        }
+
+        private string TwoStepMessage(HelpDeskApiUser user, bool sso, string appPassword, string type = null)
+        {
+            type = type ?? user.TwoFAType;
+            string responseType = type == "google" ? (sso ? "LOGIN_2FA_GOOGLE" : "Login2FAGoogleCode")
+                : type == "email" ? (sso ? "LOGIN_2FA_EMAIL" : "Login2FAEmailCode") : (sso ? "LOGIN_2FA_PHONE" : "Login2FASecurityCode");
+            string maskEmail = user.Email.Substring(0, 1) + "***" + user.Email.Substring(user.Email.IndexOf('@'));
+            string maskPhone = user.Phone.Length > 2 ? "***" + user.Phone.Substring(user.Phone.Length - 2) : "";
+            return "{\"type\":" + Quote(responseType) + ",\"mask_email\":" + Quote(maskEmail) + ",\"mask_phone\":" + Quote(maskPhone)
+                + (appPassword != null ? ",\"app_password\":" + Quote(appPassword) : "") + "}";
+        }
+
+        private string LoginMessage(HelpDeskApiUser user, string type)
+        {
+            string token = Guid.NewGuid().ToString("N");
+            lock (tokens) tokens[token] = user;
+            return "{\"type\":" + Quote(type) + ",\"username\":" + Quote(user.Email) + ",\"proxy_topic\":" + Quote(user.ProxyTopic)
+                + ",\"broker_server\":" + Quote(BrokerServer) + ",\"access_token\":" + Quote(token) + "}";
+        }
+
+        private HelpDeskApiUser UserOf(string token)
+        {
+            HelpDeskApiUser user;
+            lock (tokens) return token != null && tokens.TryGetValue(token, out user) ? user : null;
+        }
+
+        private static string Ok(string message, bool asJson)
+        {
+            return "{\"status\":\"ok\",\"code\":200,\"message\":" + (asJson ? message : Quote(message)) + "}";
+        }
+
+        private static string Fail(ref int status, int code, string description)
+        {
+            status = code;
+            return "{\"status\":\"error\",\"code\":" + code + ",\"errorsCount\":1,\"errors\":[{\"description\":" + Quote(description) + "}]}";
+        }
+
+        private static string Error(string description)
+        {
+            int status = 500;
+            return Fail(ref status, 500, description);
+        }
+
+        private static string Quote(string text)
+        {
+            var sb = new StringBuilder("\"");
+            foreach (char c in text ?? "")
+            {
+                if (c == '"' || c == '\\') sb.Append('\\').Append(c);
+                else if (c < ' ') sb.AppendFormat("\\u{0:x4}", (int)c);
+                else sb.Append(c);
+            }
+            return sb.Append('"').ToString();
+        }
+
+        // Undoes EncryptHelper.Encrypt: AES-256-CBC (IV = first 16 chars of the sent machine id, '0'-padded),
+        // then base64 of "<hash count><10-digit zero-padded length><4-char blocks rotated right by one>".
+        public static string Decrypt(string cipherText, string machineId)
+        {
+            if (string.IsNullOrEmpty(cipherText)) return null;
+            byte[] key = new byte[32], iv = new byte[16];
+            Array.Copy(Encoding.UTF8.GetBytes(KEY), key, 32);
+            string ivText = (machineId ?? "").Length > 16 ? machineId.Substring(0, 16) : (machineId ?? "").PadRight(16, '0');
+            Array.Copy(Encoding.UTF8.GetBytes(ivText), iv, 16);
+            using (var aes = Aes.Create())
+            {
+                aes.Key = key;
+                aes.IV = iv;
+                byte[] cipher = Convert.FromBase64String(cipherText);
+                string encoded = Encoding.UTF8.GetString(aes.CreateDecryptor().TransformFinalBlock(cipher, 0, cipher.Length));
+                string text = Encoding.UTF8.GetString(Convert.FromBase64String(encoded));
+                int length = int.Parse(text.Substring(1, 10));
+                var plain = new StringBuilder();
+                for (int i = 11; i + 4 <= text.Length; i += 4)
+                {
+                    plain.Append(text.Substring(i + 1, 3)).Append(text[i]);
+                }
+                return plain.ToString().Substring(0, length);
+            }
+        }
+    }
+}
