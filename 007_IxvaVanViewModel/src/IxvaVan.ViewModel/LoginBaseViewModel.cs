@@ -187,7 +187,7 @@ namespace IxvaVan.ViewModel
             {
                 EmailAddress = loginResponse.UserName,
                 UserName = loginResponse.ProxyTopic,
-                BrokerServer = (System.Configuration.ConfigurationManager.AppSettings["BrokerScheme"] ?? "wss") + "://" + loginResponse.BrokerServer,
+                BrokerServer = (System.Environment.GetEnvironmentVariable("HELPDESK_BROKER_SCHEME") == "http" ? "ws" : "wss") + "://" + loginResponse.BrokerServer,
                 Token = loginResponse.AccessToken,
                 MachineID = SystemUtils.GetMacAddress()
             };
