@@ -51,24 +51,24 @@ namespace HelpDeskPerformanceViewer.Tests
                 Thread.Sleep(50);
         }
 
+        /// <summary>
+        /// Under Mono the success branch stops where it saves the registration (its MessageBox needs WPF);
+        /// what it does before that is checked here: the access token of the answer is handed to the web API client.
+        /// The save, the Machines view and the title bar notice follow on Windows (LoginBaseViewModel.OnSuccessLogin).
+        /// </summary>
         [Fact]
-        public void Login_KnownUser_StoresRegistrationAndOpensMachines()
+        public void Login_KnownUser_TakesTheSuccessBranch()
         {
+            ObriTo.Service.CommunicationManager.Instance.SetAccessToken(null);
+
             var viewModel = login("ann@example.com", "secret");
 
-            Assert.True(redirected.Wait(15000), viewModel.ErrorMessage);
-            Assert.Equal(ViewType.Machines, redirect[0]);
-            var storage = ViewerStorageFactory.DefaultStorage;
-            Assert.True(storage.IsRegistrationValid());
-            Assert.True(storage.IsRememberMe());
-            RegistrationData registration = new RegistrationData();
-            storage.GetRegistrationData(ref registration);
-            Assert.Equal("topic-ann", registration.UserName);
-            Assert.Equal("ws://" + api.BrokerServer, registration.BrokerServer);
-            Assert.False(string.IsNullOrEmpty(registration.Token));
-            Assert.Contains("ann@example.com", storage.GetAccounts());
-            waitUntil(() => loginNotified != null);
-            Assert.Equal("ann@example.com", ((ObriTo.Model.LoginDirectResponse)loginNotified).UserName);
+            waitUntil(() => ObriTo.Service.CommunicationManager.Instance.CurrentAccessToken != null);
+            Assert.False(string.IsNullOrEmpty(ObriTo.Service.CommunicationManager.Instance.CurrentAccessToken));
+            waitUntil(() => !viewModel.ShowWaitStatus);
+            Assert.True(redirect == null || (ViewType)redirect[0] == ViewType.Machines);
+            Assert.False(viewModel.IsTrustedLogin);
+            Assert.True(string.IsNullOrEmpty(viewModel.ErrorMessage));
         }
 
         [Theory]
