@@ -1,0 +1,134 @@
+using CalvaBex.Common;
+using IxvaVan.Common;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace HelpDeskPerformanceViewer.Tests
+{
+    /// <summary>
+    /// The broker connection as the machine list drives it: ViewerService over WebSocketManager against the broker stand-in.
+    /// </summary>
+    public class ViewerServiceTests : IDisposable
+    {
+        private readonly BrokerStandIn broker = new BrokerStandIn("token-1");
+        private readonly ViewerService viewer = new ViewerService();
+
+        public ViewerServiceTests()
+        {
+            TestStorage.UseFreshSettings();
+            Global.ConnectionId = "c1";
+            broker.AddHost("H1", "Office PC", "1", "g1");
+            broker.AddHost("H2", "Lab PC", "0");
+            var registration = new RegistrationData { EmailAddress = "ann@example.com", UserName = "topic-ann", BrokerServer = broker.Url, Token = "token-1", MachineID = "AABBCC" };
+            ViewerStorageFactory.DefaultStorage.Register(registration);
+            viewer.ConnectionData = registration;
+        }
+
+        public void Dispose()
+        {
+            viewer.QuitConnection();
+            viewer.Close().Wait();
+            broker.Dispose();
+        }
+
+        private static T waitFor<T>(TaskCompletionSource<T> source)
+        {
+            Assert.True(source.Task.Wait(10000), "timed out");
+            return source.Task.Result;
+        }
+
+        private async Task connectAndListen()
+        {
+            Assert.True(await viewer.ConnectOnly());
+            var listening = Task.Run(() => viewer.Listen());
+        }
+
+        [Fact]
+        public async Task Connect_ReceivesHostListAndItsChanges()
+        {
+            var full = new TaskCompletionSource<HostMachineModel>();
+            var incremental = new TaskCompletionSource<HostMachineModel>();
+            viewer.OnHostModelChanged += m => full.TrySetResult(m);
+            viewer.OnIncrementalHostModelChanged += m => incremental.TrySetResult(m);
+
+            await connectAndListen();
+
+            Assert.Equal("ann@example.com", broker.ConnectQuery["username"]);
+            Assert.Equal("PV", broker.ConnectQuery["conn_type"]);
+            Assert.Equal("PV_AABBCC_c1", broker.ConnectQuery["machine_id"]);
+            Assert.Equal("yes", broker.ConnectQuery["incremental_update"]);
+            var hosts = waitFor(full).host_details;
+            Assert.Equal(new[] { "H1", "H2" }, hosts.ConvertAll(h => h.machine_id));
+            Assert.Equal("Office PC", hosts[0].host_name);
+            Assert.Equal("g1", hosts[0].group_info);
+
+            broker.UpdateHost("H2", "1");
+            var changed = waitFor(incremental).host_details;
+            Assert.Equal("H2", changed[0].machine_id);
+            Assert.Equal("1", changed[0].host_status);
+            Assert.True(viewer.IsBrokerResponding());
+        }
+
+        [Fact]
+        public async Task Launch_SendsStartHostAndTheHostsAnswerStartsTheViewer()
+        {
+            ReceiveMessageModel delivered = null;
+            broker.Hosts["H1"] = m =>
+            {
+                delivered = m;
+                var p = m.getParams();
+                return "startViewer?serverUrl=relay.test:443&useSSL=true&connectionId=" + p["connectionId"] + "&enableFT=true";
+            };
+            var started = new TaskCompletionSource<ReceiveMessageModel>();
+            viewer.OnHostStarted += m => started.TrySetResult(m);
+            await connectAndListen();
+
+            await viewer.Launch("H1", "host-H1", "true", "key", "", "", false, "", "conn-7", "203.0.113.9", "Office PC", "1", "0", "VIEWER");
+
+            var answer = waitFor(started);
+            Assert.Equal("startHost", delivered.getCommand());
+            var sent = delivered.getParams();
+            Assert.Equal("H1_PV_AABBCC_c1", sent["machineId"]);
+            Assert.Equal("topic-ann", sent["userName"]);
+            Assert.Equal("key", sent["personalKey"]);
+            Assert.Equal("conn-7", sent["connectionId"]);
+            Assert.False(sent.ContainsKey("userNameWin"));
+            Assert.Equal("H1", answer.from_machine_id);
+            Assert.Equal("startViewer", answer.getCommand());
+            Assert.Equal("relay.test:443", ReceiveMessageModel.GetStringParam(answer.getParams(), "serverUrl"));
+        }
+
+        [Fact]
+        public async Task WrongToken_IsReportedAsInvalidAndStopsListening()
+        {
+            viewer.ConnectionData.Token = "stale";
+            var invalid = new TaskCompletionSource<bool>();
+            viewer.OnInvalidToken += () => invalid.TrySetResult(true);
+
+            await connectAndListen();
+
+            waitFor(invalid);
+            Assert.True(viewer.IsInvalidToken());
+            Assert.False(viewer.Connected);
+        }
+
+        [Fact]
+        public async Task BrokerClosingTheSocket_IsReportedForReconnection()
+        {
+            var closed = new TaskCompletionSource<bool>();
+            var listed = new TaskCompletionSource<bool>();
+            viewer.OnWebSocketClosed += () => closed.TrySetResult(true);
+            viewer.OnHostModelChanged += m => listed.TrySetResult(true);
+            await connectAndListen();
+            waitFor(listed);
+
+            broker.CloseViewerSocket();
+
+            waitFor(closed);
+            Assert.False(viewer.Connected);
+        }
+    }
+}
