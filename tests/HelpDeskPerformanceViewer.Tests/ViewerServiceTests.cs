@@ -56,11 +56,11 @@ namespace HelpDeskPerformanceViewer.Tests
 
             await connectAndListen();
 
+            var hosts = waitFor(full).host_details;
             Assert.Equal("ann@example.com", broker.ConnectQuery["username"]);
             Assert.Equal("PV", broker.ConnectQuery["conn_type"]);
             Assert.Equal("PV_AABBCC_c1", broker.ConnectQuery["machine_id"]);
             Assert.Equal("yes", broker.ConnectQuery["incremental_update"]);
-            var hosts = waitFor(full).host_details;
             Assert.Equal(new[] { "H1", "H2" }, hosts.ConvertAll(h => h.machine_id));
             Assert.Equal("Office PC", hosts[0].host_name);
             Assert.Equal("g1", hosts[0].group_info);
