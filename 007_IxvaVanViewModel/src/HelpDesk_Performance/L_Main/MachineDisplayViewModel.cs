@@ -1510,7 +1510,7 @@ namespace IxvaVan.ViewModel
                     string hostInvalid = ResourceLoader.Instance.LoadString("HostInvalidToken");
                     string hostPls = ResourceLoader.Instance.LoadString("HostInvalidTokenReLogin");
                     textMsg.Append(hostInvalid + " ");
-                    textMsg.Append(conn.HostDetail.host_name + ". ");
+                    textMsg.Append(conn?.HostDetail.host_name + ". ");
                     textMsg.Append(hostPls);
                     MessageBox.Show(textMsg.ToString(), "HelpDesk Performance", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
