@@ -29,14 +29,15 @@ namespace HelpDeskPerformanceViewer.Tests
             var preferences = open();
             preferences.InactivityTimeout = 15;
             preferences.InactivityTimeoutChangedCommand.Execute(null);
-            preferences.RecordingFilePath = "/tmp/recordings";
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "recordings");
+            preferences.RecordingFilePath = folder;
             preferences.SaveCommand.Execute(null);
 
             ViewerStorageFactory.DefaultStorage.LoadSettings();
             var reopened = open();
             Assert.Equal(15, ViewerStorageFactory.DefaultStorage.InactivityTimeout());
             Assert.Equal(15, reopened.InactivityTimeout);
-            Assert.Equal("/tmp/recordings", reopened.RecordingFilePath);
+            Assert.Equal(folder, reopened.RecordingFilePath);
         }
 
         [Theory]
