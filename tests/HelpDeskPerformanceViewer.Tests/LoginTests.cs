@@ -114,5 +114,25 @@ namespace HelpDeskPerformanceViewer.Tests
             Assert.Equal(expected, viewModel.ErrorMessage);
             Assert.Empty(api.Received);
         }
+
+        [Fact]
+        public void CachedAccounts_AreFilteredAsTypedAndPicked()
+        {
+            ViewerStorageFactory.DefaultStorage.AddAccount("bob@example.com");
+            ViewerStorageFactory.DefaultStorage.AddAccount("ann@example.com");
+            var viewModel = new LoginViewModel(p => redirect = p, p => { });
+            Assert.Equal(2, viewModel.CachedUsers.Count);
+
+            viewModel.EmailAddressChangeCommand.Execute("An");
+            Assert.Equal(new[] { "ann@example.com" }, viewModel.CachedUsers);
+            Assert.True(viewModel.ShowEmailAddressPopup);
+            viewModel.EmailAddressChangeCommand.Execute("carl");
+            Assert.False(viewModel.ShowEmailAddressPopup);
+
+            viewModel.CachedUserSelectionCommand.Execute("ann@example.com");
+            Assert.Equal("ann@example.com", viewModel.Model.EmailAddress);
+            Assert.False(viewModel.ShowEmailAddressPopup);
+            Assert.True(viewModel.IsPasswordBoxFocus);
+        }
     }
 }

@@ -22,14 +22,14 @@ namespace IxvaVan.Common
     }
 
     /// <summary>
-    /// Reads the file-transfer logs (%ProgramData%\HelpDesk Performance Viewer\FileTransferLogs\*.json), hands each one
+    /// Reads the file-transfer logs (%ProgramData%\CalvaBex Performance Viewer\FileTransferLogs\*.json), hands each one
     /// to FileTransferLogRead for upload, and deletes it once the upload succeeded or was refused (401).
     /// </summary>
     public class FileTransferLogUtil
     {
         public event Action<FileTransferLog> FileTransferLogRead;
 
-        public static string LogFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HelpDesk Performance Viewer", "FileTransferLogs");
+        public static string LogFolder { get; set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "CalvaBex Performance Viewer", "FileTransferLogs");
 
         public bool IsLogExists()
         {
