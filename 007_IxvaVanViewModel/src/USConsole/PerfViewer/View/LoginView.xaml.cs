@@ -13,7 +13,15 @@ namespace IxvaVan.View
             {
                 var viewModel = DataContext as LoginViewModel;
                 if (viewModel != null && viewModel.Model != null)
+                {
                     Password.Password = viewModel.Model.Password ?? string.Empty;
+                    // the shown-password text box edits the model: keep the password box in step
+                    viewModel.Model.PropertyChanged += (m, p) =>
+                    {
+                        if (p.PropertyName == "Password" && Password.Password != (viewModel.Model.Password ?? string.Empty))
+                            Password.Password = viewModel.Model.Password ?? string.Empty;
+                    };
+                }
             };
         }
 
