@@ -21,6 +21,7 @@ namespace HelpDeskServicePreLauncher
         private static LOG_LEVEL LogLevel = LOG_LEVEL.INFO;
 
         private static bool IsThreadExit = false;
+        private static Thread logThread;
 
         private static Queue LogQueue = new Queue();
 
@@ -32,7 +33,7 @@ namespace HelpDeskServicePreLauncher
                 maxFileSize = 10485760; // 10 MB 
             }
             StartLogThread();
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Logwriting();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { IsThreadExit = true; resetEvent.Set(); logThread.Join(2000); Logwriting(); };
         }
 
         public static void SetLogLevel(LOG_LEVEL level)
@@ -128,7 +129,8 @@ namespace HelpDeskServicePreLauncher
 
         public static void StartLogThread()
         {
-            new Thread(() => { Log(); }) { IsBackground = true }.Start();
+            logThread = new Thread(() => { Log(); }) { IsBackground = true };
+            logThread.Start();
         }
 
         private static void Log()

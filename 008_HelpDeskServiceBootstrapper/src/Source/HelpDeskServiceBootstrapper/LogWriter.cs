@@ -24,6 +24,7 @@ namespace HelpDeskServiceBootstrapper
         private static LOG_LEVEL LogLevel = LOG_LEVEL.INFO;
 
         private static bool IsThreadExit = false;
+        private static Thread logThread;
         private static Queue LogQueue = new Queue();
         private static AutoResetEvent resetEvent = new AutoResetEvent(false);
         private static string filePath;
@@ -37,7 +38,7 @@ namespace HelpDeskServiceBootstrapper
             }
 
             StartLogThread();
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => Logwriting();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { IsThreadExit = true; resetEvent.Set(); logThread.Join(2000); Logwriting(); };
         }
 
         public static void SetLogLevel(LOG_LEVEL level) { LogLevel = level; }
@@ -117,8 +118,8 @@ namespace HelpDeskServiceBootstrapper
 
         public static void StartLogThread()
         {
-            Thread thread = new Thread(() => Log()) { IsBackground = true };
-            thread.Start();
+            logThread = new Thread(() => Log()) { IsBackground = true };
+            logThread.Start();
         }
 
         private static void Log()
