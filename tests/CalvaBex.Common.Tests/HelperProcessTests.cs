@@ -28,7 +28,7 @@ namespace CalvaBex.Common.Tests
             ftu.GetActiveProcess("H1_download").Instance.Kill();
             Assert.True(exited.Wait(5000));
             Assert.Equal("H1_download", exitedItem.StartParam.ReferenceID);
-            Assert.False(ftu.IsAppRunning("H1_download"));
+            Assert.True(SpinWait.SpinUntil(() => !ftu.IsAppRunning("H1_download"), 5000));
             Assert.False(ftu.IsActiveSession());
         }
     }

@@ -16,6 +16,7 @@ namespace CalvaBex.Common
         private static int maxFileSize = 2 * 1024 * 1024;   // 2Mb
         private static LOG_LEVEL LogLevel = LOG_LEVEL.INFO;
         private static bool IsThreadExit = false;
+        private static Thread logThread;
         private static Queue LogQueue = new Queue();
         private static AutoResetEvent resetEvent = new AutoResetEvent(false);
         private static string filePath;
@@ -27,6 +28,7 @@ namespace CalvaBex.Common
                 maxFileSize = 10 * 1024 * 1024; // Increasing Log file size to 10 MB in debug mode
             }
             StartLogThread();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => { IsThreadExit = true; resetEvent.Set(); logThread.Join(2000); Logwriting(); };
         }
 
         public static void SetLogLevel(LOG_LEVEL level)
@@ -124,11 +126,11 @@ namespace CalvaBex.Common
         }
         public static void StartLogThread()
         {
-            Thread logthread = new Thread(() => {
+            logThread = new Thread(() => {
                 Log();
             });
-            logthread.IsBackground = true;
-            logthread.Start();
+            logThread.IsBackground = true;
+            logThread.Start();
         }
 
         private static void Log()
@@ -148,6 +150,8 @@ namespace CalvaBex.Common
 
         private static void Logwriting()
         {
+            lock (LogQueue)
+            {
             while (LogQueue.Count > 0)
             {
                 Tuple<string, string> log = (Tuple<string, string>)LogQueue.Dequeue();
@@ -160,13 +164,14 @@ namespace CalvaBex.Common
                     }
                 }
             }
+            }
         }
 
         private static void QueueLog(string msg)
         {
             string date = DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss:fff", DateTimeFormatInfo.InvariantInfo);
             Tuple<string, string> log = new Tuple<string, string>(date, msg);
-            LogQueue.Enqueue(log);
+            lock (LogQueue) LogQueue.Enqueue(log);
             resetEvent.Set();
         }
 
