@@ -12,6 +12,8 @@ namespace ObbeZa
 {
     // One set (up to 100 items) of a viewer-to-host upload: announces the set, learns which files already exist on the host,
     // creates the folders and sends every file in chunks. CFileTransfer runs one CFTSubSet per set, then sends the end marker (41).
+    // The codes are the literals of the 014 and 019 engines (015 FTSubSet names them): 16 upload, 60 export (019's drag-drop and
+    // copy-paste upload), 17 file, 18/19 existing-file list, 1 (62 on older hosts, export only) folder, 11 folder made, 53 set done.
     internal class CFTSubSet : CFTBase
     {
         // Command channel codes of the upload
@@ -20,7 +22,6 @@ namespace ObbeZa
         public const byte RPC_FT_CMD_UPLOADING = 17;
         public const int RPC_FT_CMD_UPLOAD_ACK = 18;
         public const int RPC_FT_CMD_UPLOAD_ACK_END = 19;
-        public const int RPC_FT_CMD_SKIPITEM = 48;
         public const byte RPC_UPLOAD_COMPLETED = 53;
         public const byte RPC_FT_CMD_CREATE_FOLDER = 1;
         public const byte RPC_FT_CMD_CREATE_FOLDER_OLD_HOST = 62;
@@ -34,7 +35,6 @@ namespace ObbeZa
         private List<string> m_ftList;
         private Socket m_sock;
         private RPCWebSocketClient m_WebSock;
-        private WebSocketClient_Con2.RPCWebSocketClient_Con2 m_WebSock2;
         private readonly Dictionary<string, bool> excludedFileList = new Dictionary<string, bool>();
         private readonly Dictionary<string, bool> skipFileListV2H = new Dictionary<string, bool>();
         private readonly AESEncryptionTool encryptTool = new AESEncryptionTool();
@@ -52,14 +52,12 @@ namespace ObbeZa
             m_ftList = new List<string>(ftList);
             m_sock = sock;
             m_WebSock = WebSock;
-            m_WebSock2 = WebSock2;
         }
 
         public void UpdateSocketAfterReconnection(Socket sock, RPCWebSocketClient WebSock, WebSocketClient_Con2.RPCWebSocketClient_Con2 WebSock2)
         {
             m_sock = sock;
             m_WebSock = WebSock;
-            m_WebSock2 = WebSock2;
         }
 
         // Explorer mode: items are sent under the right pane's folder, keeping their path below the left pane's folder
@@ -175,7 +173,7 @@ namespace ObbeZa
                     break;
                 }
                 string TempItem = bMapToDestination ? ToHostPath(item) : item;
-                if (TempItem.EndsWith("\\") && !App.ISHostMAC)
+                if (bMapToDestination && TempItem.EndsWith("\\") && !App.ISHostMAC)
                 {
                     continue;
                 }
@@ -248,11 +246,22 @@ namespace ObbeZa
                 }
                 if (Directory.Exists(item))
                 {
-                    if (!RemoteNewFolder(bMapToDestination ? ToHostPath(item) : item))
+                    // macOS hosts before the acknowledgement fix make no folders (Linux, type 7, does)
+                    if (App.ISHostMAC && Browser.VersionCheckForAckFix() < 0 && Browser.RPC_FT_H_OSTYPE != 7)
+                    {
+                        continue;
+                    }
+                    if (bMapToDestination && !RemoteNewFolder(RPC_FT_CMD_CREATE_FOLDER, ToHostPath(item)))
                     {
                         RPCFTLog.WriteLogFile("Could not create the folder on the host: " + item);
                         App.V2HDestPerIssue = true;
                         break;
+                    }
+                    // Export: the host makes the folder below its own drop folder from the path under the common parent
+                    if (!bMapToDestination && !RemoteNewFolder(Browser.VersionCheckForAckFix() >= 0 ? RPC_FT_CMD_CREATE_FOLDER : RPC_FT_CMD_CREATE_FOLDER_OLD_HOST,
+                        item.Substring(Math.Min(m_strSource_parent_path.Length, item.Length)).TrimStart('\\')))
+                    {
+                        RPCFTLog.WriteLogFile("Could not create the folder on the host: " + item);
                     }
                 }
                 else if (File.Exists(item))
@@ -266,10 +275,9 @@ namespace ObbeZa
             }
         }
 
-        private bool RemoteNewFolder(string folderName)
+        private bool RemoteNewFolder(byte command, string folderName)
         {
-            // Hosts before the per-chunk acknowledgement (7.6.24) know folder creation as 62
-            SocketCommunication.GetInstance.Send(new byte[] { Browser.VersionCheckForAckFix() >= 0 ? RPC_FT_CMD_CREATE_FOLDER : RPC_FT_CMD_CREATE_FOLDER_OLD_HOST }, 1);
+            SocketCommunication.GetInstance.Send(new byte[] { command }, 1);
             SendString(folderName);
             return ReceiveInt() == RPC_FT_FOLDER_CREATED;
         }
@@ -326,7 +334,7 @@ namespace ObbeZa
         }
 
         // File header (path, size), then chunks of [length][0 = not compressed][data]; the LAN sends each chunk AES-encrypted with its length.
-        // Hosts from 7.6.24 acknowledge each chunk with one byte (from 7.6.45 every 25th chunk).
+        // Hosts from 7.6.24 acknowledge each chunk with one byte (from 7.6.45 every 25th chunk). A length of 0 ends the file, -5 when stopped.
         private void StartFileTransfer(string strSourceFilePath, string hostPath)
         {
             int ackEvery = Browser.VersionCheckForAckFix() < 0 ? 0 : (Browser.VersionCheckForAckAfter25Chunk() >= 0 ? 25 : 1);
@@ -362,18 +370,22 @@ namespace ObbeZa
                     }
                     nIndex++;
                     sent += nReadLength;
-                    if (ackEvery > 0 && (nIndex % ackEvery == 0 || sent == FileSize))
+                    if (ackEvery > 0 && nIndex % ackEvery == 0)
                     {
                         ReceiveBytes(1);
                     }
                     long seconds = Math.Max(1, (long)m_stopwatch.Elapsed.TotalSeconds);
                     BInstance.OnProgressBarStatusChanged(strSourceFilePath, sent / seconds, (FileSize == 0 ? 100 : sent * 100 / FileSize) + "%", 0);
                 }
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(App.stopFT ? ERR_FT_STOPPED : 0), 4);
             }
         }
 
         private bool ExecuteWithDelay(ref bool Retry, ref int nRetryCount)
         {
+            // The broken connection is closed, so that the viewer reconnects and hands the new one on (UpdateSocketAfterReconnection)
+            m_sock?.Close();
+            m_WebSock?.CloseConnection();
             if (nRetryCount < 20 && !App.stopFT)
             {
                 nRetryCount++;
