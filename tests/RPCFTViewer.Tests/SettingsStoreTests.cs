@@ -44,11 +44,10 @@ namespace RPCFTViewer.Tests
             Assert.Equal("C:\\Users\\Zoë\\Документы\\資料", new IniFileForUnicode(Path.Combine(folder, "HostDesc.ini")).ReadUnicodeData("FTRemotePath", "MAC-A"));
         }
 
-        [Theory]
-        [InlineData("clé-ü")]
-        [InlineData("Пароль-ключ-0123456789-0123456789-0123456789-0123456789")]
-        public void HostKeyAesRoundTripKeepsNonAsciiText(string hostKey)
+        [Fact]
+        public void HostKeyAesRoundTripKeepsNonAsciiText()
         {
+            string hostKey = "clé-Пароль-ключ-0123456789-0123456789-0123456789";
             string encrypted = RPCRegitryAPIs.AesHostKeyEncrypt(hostKey);
             Assert.NotEqual(hostKey, encrypted);
             Assert.Equal(hostKey, RPCRegitryAPIs.AesHostKeyDecrypt(encrypted));

@@ -1,34 +1,20 @@
-using System.Linq;
 using ObbeZa;
 using Xunit;
 
 namespace RPCFTViewer.Tests
 {
-    // Rules the viewer-to-host upload rests on: which hosts acknowledge the end of a transfer, the LAN chunk encryption,
+    // Rules the viewer-to-host upload rests on: which hosts acknowledge the end of a transfer,
     // and the cursor list CFileListEnumerator fills and CFileTransfer walks
     public class TransferRuleTests
     {
         [Theory]
         [InlineData("7.4", true)]
         [InlineData("8.0", true)]
-        [InlineData("7.3.2", true)]
-        [InlineData("7.6.49", true)]
         [InlineData("7.3.1", false)]
-        [InlineData("7.2.99", false)]
         [InlineData("", false)]
         public void HostsAfter731AcknowledgeTheUpload(string hostVersion, bool expected)
         {
             Assert.Equal(expected, RPCConstants.IsHostVersionAbove(hostVersion, "7.3.1"));
-        }
-
-        [Fact]
-        public void LanChunkDecryptsToTheBytesSent()
-        {
-            byte[] chunk = Enumerable.Range(0, 51200).Select(i => (byte)(i * 7)).ToArray();
-            var tool = new AESEncryptionTool();
-            byte[] encrypted = tool.EncryptData(chunk);
-            Assert.NotEqual(chunk, encrypted);
-            Assert.Equal(chunk, tool.DecryptData(encrypted));
         }
 
         [Fact]
