@@ -80,35 +80,20 @@ namespace ObbeZa
         private void Upload(bool bMapToDestination)
         {
             Browser.ViewerToHost = true;
-            bool Retry = false;
-            int nRetryCount = 0;
-            do
+            Retrying("upload list", () =>
             {
-                try
+                excludedFileList.Clear();
+                SocketCommunication.GetInstance.Send(new byte[] { bMapToDestination ? RPC_FT_CMD_UPLOAD_STARTED : RPC_FT_CMD_EXPORT_STARTED }, 1);
+                if (send_upload_list_info_to_host(bMapToDestination) != 1)
                 {
-                    excludedFileList.Clear();
-                    SocketCommunication.GetInstance.Send(new byte[] { bMapToDestination ? RPC_FT_CMD_UPLOAD_STARTED : RPC_FT_CMD_EXPORT_STARTED }, 1);
-                    if (send_upload_list_info_to_host(bMapToDestination) != 1)
-                    {
-                        break;
-                    }
-                    get_upload_list_ack(bMapToDestination);
-                    if (!bMapToDestination)
-                    {
-                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(BInstance.TotalBackupSetSize), 8);
-                    }
-                    Retry = false;
+                    return;
                 }
-                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException || Ex is NullReferenceException)
+                get_upload_list_ack(bMapToDestination);
+                if (!bMapToDestination)
                 {
-                    RPCFTLog.WriteLogFile("CFTSubSet upload list exception: " + Ex.ToString());
-                    BInstance.Connectionestablished = false;
-                    if (ExecuteWithDelay(ref Retry, ref nRetryCount))
-                    {
-                        break;
-                    }
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(BInstance.TotalBackupSetSize), 8);
                 }
-            } while (Retry);
+            });
 
             if (!App.abortFT && !App.H2VStop && !App.stopFT && !App.abortInsufficientSpace && !App.V2HDestPerIssue)
             {
@@ -311,26 +296,11 @@ namespace ObbeZa
                 BInstance.UpdateProgress(Properties.strings.Text_Skipped + " : " + strPath);
                 return;
             }
-            bool Retry = false;
-            int nRetryCount = 0;
-            do
+            Retrying("upload_file", () =>
             {
-                try
-                {
-                    SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_UPLOADING }, 1);
-                    StartFileTransfer(strPath, bMapToDestination ? ToHostPath(strPath) : strPath);
-                    Retry = false;
-                }
-                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException || Ex is NullReferenceException)
-                {
-                    RPCFTLog.WriteLogFile("CFTSubSet upload_file exception: " + Ex.ToString());
-                    BInstance.Connectionestablished = false;
-                    if (ExecuteWithDelay(ref Retry, ref nRetryCount))
-                    {
-                        break;
-                    }
-                }
-            } while (Retry);
+                SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_UPLOADING }, 1);
+                StartFileTransfer(strPath, bMapToDestination ? ToHostPath(strPath) : strPath);
+            });
         }
 
         // File header (path, size), then chunks of [length][0 = not compressed][data]; the LAN sends each chunk AES-encrypted with its length.
@@ -339,46 +309,80 @@ namespace ObbeZa
         {
             int ackEvery = Browser.VersionCheckForAckFix() < 0 ? 0 : (Browser.VersionCheckForAckAfter25Chunk() >= 0 ? 25 : 1);
             bool bEncrypt = !(App.connType == 2 || App.connType == 4 || (App.ISHostMAC && Browser.VersionCheckForRemoveEncryption() >= 0));
-            using (FileStream sourceData = new FileStream(strSourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            try
             {
-                long FileSize = sourceData.Length;
-                SendString(hostPath);
-                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FileSize), 8);
-                if (!m_stopwatch.IsRunning)
+                using (FileStream sourceData = new FileStream(strSourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    m_stopwatch.Start();
+                    long FileSize = sourceData.Length;
+                    SendString(hostPath);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FileSize), 8);
+                    if (!m_stopwatch.IsRunning)
+                    {
+                        m_stopwatch.Start();
+                    }
+                    byte[] buffer = new byte[_bufferSize];
+                    long sent = 0;
+                    int nIndex = 0;
+                    int nReadLength;
+                    while (!App.stopFT && (nReadLength = sourceData.Read(buffer, 0, _bufferSize)) > 0)
+                    {
+                        byte[] chunk = new byte[nReadLength];
+                        Buffer.BlockCopy(buffer, 0, chunk, 0, nReadLength);
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nReadLength), 4);
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
+                        if (bEncrypt)
+                        {
+                            byte[] encrypted = encryptTool.EncryptData(chunk);
+                            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(encrypted.Length), 4);
+                            SocketCommunication.GetInstance.Send(encrypted, encrypted.Length);
+                        }
+                        else
+                        {
+                            SocketCommunication.GetInstance.Send(chunk, chunk.Length);
+                        }
+                        nIndex++;
+                        sent += nReadLength;
+                        if (ackEvery > 0 && nIndex % ackEvery == 0)
+                        {
+                            ReceiveBytes(1);
+                        }
+                        long seconds = Math.Max(1, (long)m_stopwatch.Elapsed.TotalSeconds);
+                        BInstance.OnProgressBarStatusChanged(strSourceFilePath, sent / seconds, (FileSize == 0 ? 100 : sent * 100 / FileSize) + "%", 0);
+                    }
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(App.stopFT ? ERR_FT_STOPPED : 0), 4);
                 }
-                byte[] buffer = new byte[_bufferSize];
-                long sent = 0;
-                int nIndex = 0;
-                int nReadLength;
-                while (!App.stopFT && (nReadLength = sourceData.Read(buffer, 0, _bufferSize)) > 0)
-                {
-                    byte[] chunk = new byte[nReadLength];
-                    Buffer.BlockCopy(buffer, 0, chunk, 0, nReadLength);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nReadLength), 4);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
-                    if (bEncrypt)
-                    {
-                        byte[] encrypted = encryptTool.EncryptData(chunk);
-                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(encrypted.Length), 4);
-                        SocketCommunication.GetInstance.Send(encrypted, encrypted.Length);
-                    }
-                    else
-                    {
-                        SocketCommunication.GetInstance.Send(chunk, chunk.Length);
-                    }
-                    nIndex++;
-                    sent += nReadLength;
-                    if (ackEvery > 0 && nIndex % ackEvery == 0)
-                    {
-                        ReceiveBytes(1);
-                    }
-                    long seconds = Math.Max(1, (long)m_stopwatch.Elapsed.TotalSeconds);
-                    BInstance.OnProgressBarStatusChanged(strSourceFilePath, sent / seconds, (FileSize == 0 ? 100 : sent * 100 / FileSize) + "%", 0);
-                }
-                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(App.stopFT ? ERR_FT_STOPPED : 0), 4);
             }
+            catch (Exception Ex) when (Ex is UnauthorizedAccessException || Ex is IOException)
+            {
+                // A file the viewer cannot read ends at once; CFileTransfer reports the read failure at the end
+                App.V2HReadFailure = true;
+                RPCFTLog.WriteLogFile("Could not read " + strSourceFilePath + ": " + Ex.Message);
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
+            }
+        }
+
+        // Runs one exchange with the host again after a broken connection
+        private void Retrying(string step, Action exchange)
+        {
+            bool Retry = false;
+            int nRetryCount = 0;
+            do
+            {
+                try
+                {
+                    exchange();
+                    Retry = false;
+                }
+                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException)
+                {
+                    RPCFTLog.WriteLogFile("CFTSubSet " + step + " exception: " + Ex.ToString());
+                    BInstance.Connectionestablished = false;
+                    if (ExecuteWithDelay(ref Retry, ref nRetryCount))
+                    {
+                        break;
+                    }
+                }
+            } while (Retry);
         }
 
         private bool ExecuteWithDelay(ref bool Retry, ref int nRetryCount)
