@@ -166,7 +166,7 @@ namespace ObbeZa
                                 RPCFTLog.WriteLogFile("CompressedData is null");
                             }
 
-                            byte[] uncompressedBytes = compressTool.uncompressFileAndWriteToFile(CompressedData);
+                            byte[] uncompressedBytes = compressTool.UncompressData(CompressedData);
                             if (uncompressedBytes == null)
                             {
                                 RPCFTLog.WriteLogFile("uncompressedBytes is null");
@@ -225,7 +225,7 @@ namespace ObbeZa
                              byte[] compressedData = encryptTool.DecryptData(encryptedCompressedData);
 
                             //decompress
-                            byte[] uncompressedBytes = compressTool.uncompressFileAndWriteToFile(compressedData);
+                            byte[] uncompressedBytes = compressTool.UncompressData(compressedData);
 
                             if (uncompressedBytes.Length != 0)
                             {
@@ -478,7 +478,7 @@ namespace ObbeZa
         public void SendChunkForReverseProcessing(byte[] finalSourceData)
         {
             byte[] plaintext = encryptTool.DecryptData(finalSourceData);
-            byte[] decompressFile = compressTool.uncompressFileAndWriteToFile(plaintext);
+            byte[] decompressFile = compressTool.UncompressData(plaintext);
 
             using (FileStream fileStream = new FileStream(finalDestination, System.IO.FileMode.Append, System.IO.FileAccess.Write))
             {

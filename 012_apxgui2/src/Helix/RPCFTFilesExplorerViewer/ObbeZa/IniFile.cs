@@ -26,14 +26,8 @@ namespace ObbeZa
             }
             else
             {
-                Path = System.IO.Path.Combine(DataFolder() ?? string.Empty, IniPath);
+                Path = System.IO.Path.Combine(App.dataPath ?? string.Empty, IniPath);
             }
-        }
-
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static string DataFolder()
-        {
-            return App.dataPath;
         }
 
         public string Read(string Key, string Section)

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 namespace ObbeZa
 {
@@ -9,7 +8,6 @@ namespace ObbeZa
     {
         private static readonly object _lockLog = new object();
         public static string LogFileName = "RPCFTViewerlogfile.txt";
-        public static string LogFolder = null;
 
         public static void WriteLogFile(string sExceptionName)
         {
@@ -21,22 +19,11 @@ namespace ObbeZa
             Write("[WS] " + sExceptionName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string AppDataFolder()
-        {
-            return App.dataPath;
-        }
-
         private static void Write(string sExceptionName)
         {
             try
             {
-                string folder = LogFolder;
-                if (folder == null)
-                {
-                    try { folder = AppDataFolder(); } catch (Exception) { folder = string.Empty; }
-                }
-                string logFile = Path.Combine(folder ?? string.Empty, LogFileName);
+                string logFile = Path.Combine(App.dataPath ?? string.Empty, LogFileName);
                 lock (_lockLog)
                 {
                     if (File.Exists(logFile))
