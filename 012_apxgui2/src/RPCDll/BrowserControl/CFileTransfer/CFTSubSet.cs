@@ -231,8 +231,8 @@ namespace ObbeZa
                 }
                 if (Directory.Exists(item))
                 {
-                    // macOS hosts before the acknowledgement fix make no folders (Linux, type 7, does)
-                    if (App.ISHostMAC && Browser.VersionCheckForAckFix() < 0 && Browser.RPC_FT_H_OSTYPE != 7)
+                    // macOS hosts before the acknowledgement fix make no folders
+                    if (App.ISHostMAC && Browser.VersionCheckForAckFix() < 0)
                     {
                         continue;
                     }
@@ -303,7 +303,7 @@ namespace ObbeZa
             });
         }
 
-        // File header (path, size), then chunks of [length][0 = not compressed][data]; the LAN sends each chunk AES-encrypted with its length.
+        // File header (path, size, for a Linux host the time), then chunks of [length][0 = not compressed][data]; the LAN sends each chunk AES-encrypted with its length.
         // Hosts from 7.6.24 acknowledge each chunk with one byte (from 7.6.45 every 25th chunk). A length of 0 ends the file, -5 when stopped.
         private void StartFileTransfer(string strSourceFilePath, string hostPath)
         {
@@ -316,6 +316,11 @@ namespace ObbeZa
                     long FileSize = sourceData.Length;
                     SendString(hostPath);
                     SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FileSize), 8);
+                    if (App.hostOsType == "6")
+                    {
+                        // A Linux host (HostOS 6 in RPCSettings.ini, as 019 reads it) also takes the file's time, as 015 and 019 send it
+                        SendString(LastWriteTime(strSourceFilePath));
+                    }
                     if (!m_stopwatch.IsRunning)
                     {
                         m_stopwatch.Start();
