@@ -133,7 +133,7 @@ namespace ObbeZa
             return new FileInfo(path).LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // Source and destination folders and the host's permission reply (export: the source folder only, without its last \\ for a Linux host),
+        // Source and destination folders and the host's permission reply (export: the source folder only, without its last backslash for a Linux host),
         // then every item with its size and time; 0 ends the list (-5 when stopped)
         public int send_upload_list_info_to_host(bool bMapToDestination)
         {
