@@ -12,6 +12,8 @@ namespace ObbeZa
 {
     // One set (up to 100 items) of a viewer-to-host upload: announces the set, learns which files already exist on the host,
     // creates the folders and sends every file in chunks. CFileTransfer runs one CFTSubSet per set, then sends the end marker (41).
+    // The codes are the literals of the 014 and 019 engines (015 FTSubSet names them): 16 upload, 60 export (019's drag-drop and
+    // copy-paste upload), 17 file, 18/19 existing-file list, 1 (62 on older hosts, export only) folder, 11 folder made, 53 set done.
     internal class CFTSubSet : CFTBase
     {
         // Command channel codes of the upload
@@ -20,7 +22,6 @@ namespace ObbeZa
         public const byte RPC_FT_CMD_UPLOADING = 17;
         public const int RPC_FT_CMD_UPLOAD_ACK = 18;
         public const int RPC_FT_CMD_UPLOAD_ACK_END = 19;
-        public const int RPC_FT_CMD_SKIPITEM = 48;
         public const byte RPC_UPLOAD_COMPLETED = 53;
         public const byte RPC_FT_CMD_CREATE_FOLDER = 1;
         public const byte RPC_FT_CMD_CREATE_FOLDER_OLD_HOST = 62;
@@ -34,7 +35,6 @@ namespace ObbeZa
         private List<string> m_ftList;
         private Socket m_sock;
         private RPCWebSocketClient m_WebSock;
-        private WebSocketClient_Con2.RPCWebSocketClient_Con2 m_WebSock2;
         private readonly Dictionary<string, bool> excludedFileList = new Dictionary<string, bool>();
         private readonly Dictionary<string, bool> skipFileListV2H = new Dictionary<string, bool>();
         private readonly AESEncryptionTool encryptTool = new AESEncryptionTool();
@@ -52,14 +52,12 @@ namespace ObbeZa
             m_ftList = new List<string>(ftList);
             m_sock = sock;
             m_WebSock = WebSock;
-            m_WebSock2 = WebSock2;
         }
 
         public void UpdateSocketAfterReconnection(Socket sock, RPCWebSocketClient WebSock, WebSocketClient_Con2.RPCWebSocketClient_Con2 WebSock2)
         {
             m_sock = sock;
             m_WebSock = WebSock;
-            m_WebSock2 = WebSock2;
         }
 
         // Explorer mode: items are sent under the right pane's folder, keeping their path below the left pane's folder
@@ -82,35 +80,20 @@ namespace ObbeZa
         private void Upload(bool bMapToDestination)
         {
             Browser.ViewerToHost = true;
-            bool Retry = false;
-            int nRetryCount = 0;
-            do
+            Retrying("upload list", () =>
             {
-                try
+                excludedFileList.Clear();
+                SocketCommunication.GetInstance.Send(new byte[] { bMapToDestination ? RPC_FT_CMD_UPLOAD_STARTED : RPC_FT_CMD_EXPORT_STARTED }, 1);
+                if (send_upload_list_info_to_host(bMapToDestination) != 1)
                 {
-                    excludedFileList.Clear();
-                    SocketCommunication.GetInstance.Send(new byte[] { bMapToDestination ? RPC_FT_CMD_UPLOAD_STARTED : RPC_FT_CMD_EXPORT_STARTED }, 1);
-                    if (send_upload_list_info_to_host(bMapToDestination) != 1)
-                    {
-                        break;
-                    }
-                    get_upload_list_ack(bMapToDestination);
-                    if (!bMapToDestination)
-                    {
-                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(BInstance.TotalBackupSetSize), 8);
-                    }
-                    Retry = false;
+                    return;
                 }
-                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException || Ex is NullReferenceException)
+                get_upload_list_ack(bMapToDestination);
+                if (!bMapToDestination)
                 {
-                    RPCFTLog.WriteLogFile("CFTSubSet upload list exception: " + Ex.ToString());
-                    BInstance.Connectionestablished = false;
-                    if (ExecuteWithDelay(ref Retry, ref nRetryCount))
-                    {
-                        break;
-                    }
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(BInstance.TotalBackupSetSize), 8);
                 }
-            } while (Retry);
+            });
 
             if (!App.abortFT && !App.H2VStop && !App.stopFT && !App.abortInsufficientSpace && !App.V2HDestPerIssue)
             {
@@ -150,10 +133,14 @@ namespace ObbeZa
             return new FileInfo(path).LastWriteTime.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        // Source and destination folders and the host's permission reply (export: the source folder only),
+        // Source and destination folders and the host's permission reply (export: the source folder only, without its last backslash for a Linux host),
         // then every item with its size and time; 0 ends the list (-5 when stopped)
         public int send_upload_list_info_to_host(bool bMapToDestination)
         {
+            if (!bMapToDestination && App.hostOsType == "6")
+            {
+                m_strSource_parent_path = m_strSource_parent_path.TrimEnd('\\');
+            }
             SendString(m_strSource_parent_path);
             if (bMapToDestination)
             {
@@ -175,7 +162,7 @@ namespace ObbeZa
                     break;
                 }
                 string TempItem = bMapToDestination ? ToHostPath(item) : item;
-                if (TempItem.EndsWith("\\") && !App.ISHostMAC)
+                if (bMapToDestination && TempItem.EndsWith("\\") && !App.ISHostMAC)
                 {
                     continue;
                 }
@@ -248,11 +235,22 @@ namespace ObbeZa
                 }
                 if (Directory.Exists(item))
                 {
-                    if (!RemoteNewFolder(bMapToDestination ? ToHostPath(item) : item))
+                    // macOS hosts before the acknowledgement fix make no folders
+                    if (App.ISHostMAC && Browser.VersionCheckForAckFix() < 0)
+                    {
+                        continue;
+                    }
+                    if (bMapToDestination && !RemoteNewFolder(RPC_FT_CMD_CREATE_FOLDER, ToHostPath(item)))
                     {
                         RPCFTLog.WriteLogFile("Could not create the folder on the host: " + item);
                         App.V2HDestPerIssue = true;
                         break;
+                    }
+                    // Export: the host makes the folder below its own drop folder from the path under the common parent
+                    if (!bMapToDestination && !RemoteNewFolder(Browser.VersionCheckForAckFix() >= 0 ? RPC_FT_CMD_CREATE_FOLDER : RPC_FT_CMD_CREATE_FOLDER_OLD_HOST,
+                        item.Substring(Math.Min(m_strSource_parent_path.Length, item.Length)).TrimStart('\\')))
+                    {
+                        RPCFTLog.WriteLogFile("Could not create the folder on the host: " + item);
                     }
                 }
                 else if (File.Exists(item))
@@ -266,10 +264,9 @@ namespace ObbeZa
             }
         }
 
-        private bool RemoteNewFolder(string folderName)
+        private bool RemoteNewFolder(byte command, string folderName)
         {
-            // Hosts before the per-chunk acknowledgement (7.6.24) know folder creation as 62
-            SocketCommunication.GetInstance.Send(new byte[] { Browser.VersionCheckForAckFix() >= 0 ? RPC_FT_CMD_CREATE_FOLDER : RPC_FT_CMD_CREATE_FOLDER_OLD_HOST }, 1);
+            SocketCommunication.GetInstance.Send(new byte[] { command }, 1);
             SendString(folderName);
             return ReceiveInt() == RPC_FT_FOLDER_CREATED;
         }
@@ -303,19 +300,91 @@ namespace ObbeZa
                 BInstance.UpdateProgress(Properties.strings.Text_Skipped + " : " + strPath);
                 return;
             }
+            Retrying("upload_file", () =>
+            {
+                SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_UPLOADING }, 1);
+                StartFileTransfer(strPath, bMapToDestination ? ToHostPath(strPath) : strPath);
+            });
+        }
+
+        // File header (path, size, for a Linux host the time), then chunks of [length][0 = not compressed][data]; the LAN sends each chunk AES-encrypted with its length.
+        // Hosts from 7.6.24 acknowledge each chunk with one byte (from 7.6.45 every 25th chunk). A length of 0 ends the file, -5 when stopped.
+        private void StartFileTransfer(string strSourceFilePath, string hostPath)
+        {
+            int ackEvery = Browser.VersionCheckForAckFix() < 0 ? 0 : (Browser.VersionCheckForAckAfter25Chunk() >= 0 ? 25 : 1);
+            bool bEncrypt = !(App.connType == 2 || App.connType == 4 || (App.ISHostMAC && Browser.VersionCheckForRemoveEncryption() >= 0));
+            try
+            {
+                using (FileStream sourceData = new FileStream(strSourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    long FileSize = sourceData.Length;
+                    SendString(hostPath);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FileSize), 8);
+                    if (App.hostOsType == "6")
+                    {
+                        // A Linux host (HostOS 6 in RPCSettings.ini, as 019 reads it) also takes the file's time, as 015 and 019 send it
+                        SendString(LastWriteTime(strSourceFilePath));
+                    }
+                    if (!m_stopwatch.IsRunning)
+                    {
+                        m_stopwatch.Start();
+                    }
+                    byte[] buffer = new byte[_bufferSize];
+                    long sent = 0;
+                    int nIndex = 0;
+                    int nReadLength;
+                    while (!App.stopFT && (nReadLength = sourceData.Read(buffer, 0, _bufferSize)) > 0)
+                    {
+                        byte[] chunk = new byte[nReadLength];
+                        Buffer.BlockCopy(buffer, 0, chunk, 0, nReadLength);
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nReadLength), 4);
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
+                        if (bEncrypt)
+                        {
+                            byte[] encrypted = encryptTool.EncryptData(chunk);
+                            SocketCommunication.GetInstance.Send(BitConverter.GetBytes(encrypted.Length), 4);
+                            SocketCommunication.GetInstance.Send(encrypted, encrypted.Length);
+                        }
+                        else
+                        {
+                            SocketCommunication.GetInstance.Send(chunk, chunk.Length);
+                        }
+                        nIndex++;
+                        sent += nReadLength;
+                        if (ackEvery > 0 && nIndex % ackEvery == 0)
+                        {
+                            ReceiveBytes(1);
+                        }
+                        long seconds = Math.Max(1, (long)m_stopwatch.Elapsed.TotalSeconds);
+                        BInstance.OnProgressBarStatusChanged(strSourceFilePath, sent / seconds, (FileSize == 0 ? 100 : sent * 100 / FileSize) + "%", 0);
+                    }
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(App.stopFT ? ERR_FT_STOPPED : 0), 4);
+                }
+            }
+            catch (Exception Ex) when (Ex is UnauthorizedAccessException || Ex is IOException)
+            {
+                // A file the viewer cannot read ends at once; CFileTransfer reports the read failure at the end
+                App.V2HReadFailure = true;
+                RPCFTLog.WriteLogFile("Could not read " + strSourceFilePath + ": " + Ex.Message);
+                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
+            }
+        }
+
+        // Runs one exchange with the host again after a broken connection
+        private void Retrying(string step, Action exchange)
+        {
             bool Retry = false;
             int nRetryCount = 0;
             do
             {
                 try
                 {
-                    SocketCommunication.GetInstance.Send(new byte[] { RPC_FT_CMD_UPLOADING }, 1);
-                    StartFileTransfer(strPath, bMapToDestination ? ToHostPath(strPath) : strPath);
+                    exchange();
                     Retry = false;
                 }
-                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException || Ex is NullReferenceException)
+                catch (Exception Ex) when (Ex is SocketException || Ex is ObjectDisposedException)
                 {
-                    RPCFTLog.WriteLogFile("CFTSubSet upload_file exception: " + Ex.ToString());
+                    RPCFTLog.WriteLogFile("CFTSubSet " + step + " exception: " + Ex.ToString());
                     BInstance.Connectionestablished = false;
                     if (ExecuteWithDelay(ref Retry, ref nRetryCount))
                     {
@@ -325,55 +394,11 @@ namespace ObbeZa
             } while (Retry);
         }
 
-        // File header (path, size), then chunks of [length][0 = not compressed][data]; the LAN sends each chunk AES-encrypted with its length.
-        // Hosts from 7.6.24 acknowledge each chunk with one byte (from 7.6.45 every 25th chunk).
-        private void StartFileTransfer(string strSourceFilePath, string hostPath)
-        {
-            int ackEvery = Browser.VersionCheckForAckFix() < 0 ? 0 : (Browser.VersionCheckForAckAfter25Chunk() >= 0 ? 25 : 1);
-            bool bEncrypt = !(App.connType == 2 || App.connType == 4 || (App.ISHostMAC && Browser.VersionCheckForRemoveEncryption() >= 0));
-            using (FileStream sourceData = new FileStream(strSourceFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                long FileSize = sourceData.Length;
-                SendString(hostPath);
-                SocketCommunication.GetInstance.Send(BitConverter.GetBytes(FileSize), 8);
-                if (!m_stopwatch.IsRunning)
-                {
-                    m_stopwatch.Start();
-                }
-                byte[] buffer = new byte[_bufferSize];
-                long sent = 0;
-                int nIndex = 0;
-                int nReadLength;
-                while (!App.stopFT && (nReadLength = sourceData.Read(buffer, 0, _bufferSize)) > 0)
-                {
-                    byte[] chunk = new byte[nReadLength];
-                    Buffer.BlockCopy(buffer, 0, chunk, 0, nReadLength);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nReadLength), 4);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4);
-                    if (bEncrypt)
-                    {
-                        byte[] encrypted = encryptTool.EncryptData(chunk);
-                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(encrypted.Length), 4);
-                        SocketCommunication.GetInstance.Send(encrypted, encrypted.Length);
-                    }
-                    else
-                    {
-                        SocketCommunication.GetInstance.Send(chunk, chunk.Length);
-                    }
-                    nIndex++;
-                    sent += nReadLength;
-                    if (ackEvery > 0 && (nIndex % ackEvery == 0 || sent == FileSize))
-                    {
-                        ReceiveBytes(1);
-                    }
-                    long seconds = Math.Max(1, (long)m_stopwatch.Elapsed.TotalSeconds);
-                    BInstance.OnProgressBarStatusChanged(strSourceFilePath, sent / seconds, (FileSize == 0 ? 100 : sent * 100 / FileSize) + "%", 0);
-                }
-            }
-        }
-
         private bool ExecuteWithDelay(ref bool Retry, ref int nRetryCount)
         {
+            // The broken connection is closed, so that the viewer reconnects and hands the new one on (UpdateSocketAfterReconnection)
+            m_sock?.Close();
+            m_WebSock?.CloseConnection();
             if (nRetryCount < 20 && !App.stopFT)
             {
                 nRetryCount++;
