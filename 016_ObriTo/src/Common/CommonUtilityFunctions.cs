@@ -249,7 +249,7 @@ namespace ObriTo.Common
                                         }
                                         isSet = true;
                                     }
-                                    else if (!string.IsNullOrEmpty(item.Attributes.GetNamedItem("Hostkey").Value.Trim()))
+                                    else if (!string.IsNullOrEmpty(item.Attributes.GetNamedItem("Hostkey")?.Value.Trim()))
                                     {
                                         keyValue = item.Attributes.GetNamedItem("Hostname").Value.Trim() + "|" + item.Attributes.GetNamedItem("Hostkey").Value.Trim(); 
                                     }
@@ -520,7 +520,7 @@ namespace ObriTo.Common
                                 {
                     
                                     hostname = item.Attributes.GetNamedItem("Hostname").Value.Trim();
-                                    hostkey = item.Attributes.GetNamedItem("Hostkey").Value.Trim();
+                                    hostkey = item.Attributes.GetNamedItem("Hostkey")?.Value.Trim();
                                     if (!string.IsNullOrEmpty(hostkey))
                                     {
                                         var deCode = Convert.FromBase64String(hostkey);
@@ -566,7 +566,7 @@ namespace ObriTo.Common
                                             {
                                                 isAvailable = true;
                                             }
-                                            else if (item.Attributes.Count > 3 && (!(string.IsNullOrEmpty(item.Attributes.GetNamedItem("Hostwinuser").Value.Trim()) || !(string.IsNullOrEmpty(item.Attributes.GetNamedItem("Hostwinpass").Value.Trim())))))
+                                            else if (item.Attributes.Count > 3 && (!(string.IsNullOrEmpty(item.Attributes.GetNamedItem("Hostwinuser").Value.Trim())) || !(string.IsNullOrEmpty(item.Attributes.GetNamedItem("Hostwinpass").Value.Trim()))))
                                             {
                                                 isAvailable = true;
                                             }

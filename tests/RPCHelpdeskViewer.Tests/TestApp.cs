@@ -1,0 +1,31 @@
+// What CommonUtilityFunctions, CodecJson and PerformanceCodecJson read of the viewer's WPF classes, which Mono cannot load
+// (nor can the test runner list a class whose methods take a WPF Window): the App setting, and the window types that the
+// message-box helpers name, found here before System.Windows. No test shows a message box.
+namespace ObriTo
+{
+    public class App
+    {
+        public static string dataPath = string.Empty;
+    }
+
+    public enum WindowState { Normal, Minimized, Maximized }
+
+    public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
+
+    public class Window
+    {
+        public WindowState WindowState;
+        public WindowStartupLocation WindowStartupLocation;
+        public Window Owner;
+        public double Opacity;
+        public bool IsHitTestVisible, ShowInTaskbar, Topmost;
+        public bool? ShowDialog() { return false; }
+        public bool Focus() { return false; }
+        public void BringIntoView() { }
+    }
+
+    public class RPCMessageBox : Window
+    {
+        public RPCMessageBox(string text, int displayType, string header) { }
+    }
+}
