@@ -274,10 +274,11 @@ namespace ObriTo
         /// <summary>Marks the session of the clicked row resolved.</summary>
         private void ResloveConnectionID()
         {
-            SessionRequest("resolveSQ");
+            SessionRequest("resolveSQ", true);
         }
 
-        private void SessionRequest(string path)
+        // asForm: the body as the service-queue resolve posts it (proxy_topic, token, connectionId as a form), else JSON.
+        private void SessionRequest(string path, bool asForm = false)
         {
             if (ContextMenuClickedItem == null)
                 return;
@@ -285,7 +286,8 @@ namespace ObriTo
             string result = string.Empty;
             try
             {
-                if (ExecutePostURL(APIURLS.HelpdeskAPI + path, TokenJson("connectionId", connectionID), ref result)
+                string form = "proxy_topic=" + HttpUtility.UrlEncode(ini.Read(ini.Read("Username", "DesktopIconClick"), "AT")) + "&token=" + HttpUtility.UrlEncode(ini.Read("ViewerAT", "AT")) + "&connectionId=" + HttpUtility.UrlEncode(connectionID);
+                if ((asForm ? ExecuteURL(APIURLS.HelpdeskAPI + path, ref result, form, "POST") : ExecutePostURL(APIURLS.HelpdeskAPI + path, TokenJson("connectionId", connectionID), ref result))
                     && JsonConvert.DeserializeObject<SuccessResponseModal>(result)?.status == "OK")
                 {
                     CompleteHostList.RemoveAll(x => x.ConnectionID == ContextMenuClickedItem.ConnectionID);

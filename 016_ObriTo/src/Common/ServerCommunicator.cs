@@ -225,7 +225,7 @@ namespace ObriTo
             result = Get(url, out response) && !response.Contains("\"error\"") ? 0 : -1;
         }
 
-        /// <summary>Removes a host from the account; res gets the answer.</summary>
+        /// <summary>Removes a host from the account (host_description is the host's machine id, as the service-queue resolve sends it); res gets the answer.</summary>
         public void DeleteHostInfo(string machineID, string userName, string password, string connectionID, string hostOwner, ref string res)
         {
             string token = string.Empty;
@@ -234,7 +234,7 @@ namespace ObriTo
                 string topic = string.Empty;
                 token = GetAccessTokenForViewer(machineID, userName, password, ref topic);
             }
-            string url = "https://www1.helpdesk-service.example/cgi-bin/helpdesk/v1/delete_host_info.cgi?token=" + HttpUtility.UrlEncode(token) + "&action=4&host_description=" + HttpUtility.UrlEncode(connectionID);
+            string url = "https://www1.helpdesk-service.example/cgi-bin/helpdesk/v1/delete_host_info.cgi?token=" + HttpUtility.UrlEncode(token) + "&action=4&host_description=" + HttpUtility.UrlEncode(machineID);
             Get(url, out res);
         }
 
