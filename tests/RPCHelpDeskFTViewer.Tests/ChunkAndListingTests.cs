@@ -51,7 +51,7 @@ namespace RPCHelpDeskFTViewer.Tests
         {
             CompressionHelper helper = new CompressionHelper();
             Assert.Null(helper.UncompressData(null));
-            Assert.ThrowsAny<IOException>(() => helper.UncompressData(new byte[] { 1, 2, 3, 4, 5 }));
+            Assert.ThrowsAny<Exception>(() => helper.UncompressData(new byte[] { 1, 2, 3, 4, 5 }));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace RpcDND_Console.Tests
             string dir = Path.Combine(root, folder);
             Directory.CreateDirectory(dir);
             File.Copy(Process.GetCurrentProcess().MainModule.FileName, Path.Combine(dir, "mono"));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RpcDND_Console.exe"), Path.Combine(dir, "RpcDND_Console.exe"));
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(ProgramTests).Assembly.Location), "RpcDND_Console.exe"), Path.Combine(dir, "RpcDND_Console.exe"));
             Process.Start("chmod", "+x \"" + Path.Combine(dir, "mono") + "\"").WaitForExit();
             return dir;
         }
