@@ -9,6 +9,15 @@ namespace ObbeZa
 {
     public static class RPCConstants
     {
+        // Kind of the viewer's own message box (RPCFTViewer's MessageBox windows).
+        public enum MessageBoxType
+        {
+            OKBOX = 0,
+            RETRYBOX = 1,
+            CANCELBOX = 2,
+            YESNOBOX = 3
+        }
+
         // Current local (left) and remote (right) folders of the window.
         public static string LeftSourcePath = string.Empty;
         public static string RightSourcePath = string.Empty;
@@ -16,17 +25,26 @@ namespace ObbeZa
         // Extensions sent without compression ("ext|" per entry: already compressed formats).
         public static string EXCLUDE_EXTN = ".zip|.rar|.7z|.gz|.tgz|.bz2|.xz|.cab|.jpg|.jpeg|.png|.gif|.mp3|.mp4|.avi|.mkv|.mov|.wmv|.docx|.xlsx|.pptx|.pdf|";
 
-        // Values of FileDetails.transfer_status / transfer_type in the web transfer log.
-        public const string FT_SUCCESS = "success";
-        public const string FT_ABORTED = "aborted";
-        public const string FT_UPLOAD = "upload";
-        public const string FT_DOWNLOAD = "download";
+        // Values of FileDetails.transfer_status / transfer_type in the web transfer log, as the first commit's literals send them.
+        public const string FT_SUCCESS = "SUCCESS";
+        public const string FT_ABORTED = "ABORTED";
+        public const string FT_UPLOAD = "UPLOAD";
+        public const string FT_DOWNLOAD = "DOWNLOAD";
 
         public static class Filetype
         {
             public const int TYPE_FILE = 0;
             public const int TYPE_FOLDER = 1;
             public const int TYPE_DRIVE = 4;
+        }
+
+        // True when a host version such as "7.4" or "7.6.49" is later than minVersion; an empty or unreadable version is not
+        public static bool IsHostVersionAbove(string hostVersion, string minVersion)
+        {
+            Version host;
+            if (string.IsNullOrWhiteSpace(hostVersion) || !Version.TryParse(hostVersion.Trim().Contains(".") ? hostVersion.Trim() : hostVersion.Trim() + ".0", out host))
+                return false;
+            return host.CompareTo(new Version(minVersion)) > 0;
         }
 
         private static readonly Random _random = new Random();
