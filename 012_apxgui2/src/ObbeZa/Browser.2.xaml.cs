@@ -45,6 +45,7 @@ using System.Globalization;
 
 namespace ObbeZa
 {
+    using NativeProgressDialog = ZalleRix.NativeProgressDialog;
     public partial class Browser : System.Windows.Window, INotifyPropertyChanged, GongSolutions.Wpf.DragDrop.IDropTarget
     {
         public void UpdateComment(string path, long currentSize, long originalSize, TimeSpan time, int con, Action<string, long, string, int> callback = null)

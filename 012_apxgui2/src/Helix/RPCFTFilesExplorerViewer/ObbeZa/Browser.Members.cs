@@ -15,6 +15,7 @@ using WebSocketClient;
 
 namespace ObbeZa
 {
+    using NativeProgressDialog = ZalleRix.NativeProgressDialog;
     // The members of the Browser window that no slice declares: constructor, PropertyChanged, the drop-target members and the state the slices share
     public partial class Browser
     {
