@@ -425,17 +425,6 @@ namespace ObbeZa
         }
     }
 
-    public class CProgressInfo
-    {
-        private long totalFiles;
-        private long totalSize;
-
-        public void inc_total_files(long count) { Interlocked.Add(ref totalFiles, count); }
-        public void add_to_total_size(long size) { Interlocked.Add(ref totalSize, size); }
-        public long get_total_files() { return Interlocked.Read(ref totalFiles); }
-        public long get_total_size() { return Interlocked.Read(ref totalSize); }
-    }
-
     // One analytics record (AnalyticsData.CaptureOperationAnalytics).
     public class AnalyticsJsonClass
     {

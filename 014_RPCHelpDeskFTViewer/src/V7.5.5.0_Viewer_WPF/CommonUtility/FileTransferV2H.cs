@@ -16,6 +16,7 @@ using System.Windows.Threading;
 
 namespace ObbeZa
 {
+    using CProgressInfo = ZalleRix.CommonClasses.ProgressInfo;
     class FileTransferV2H : IDisposable
     {
         private CArchiveList m_InputList;

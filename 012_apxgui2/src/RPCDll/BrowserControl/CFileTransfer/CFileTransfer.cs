@@ -9,6 +9,7 @@ using System.Runtime;
 // using RPCFTViewer.Struct;
 // using RPCFTViewer.Classes;
 using ObbeZa;
+using CProgressInfo = ZalleRix.CommonClasses.ProgressInfo;
 using System.Windows.Forms;
 using System.Threading;
 using System.Net.Sockets;
