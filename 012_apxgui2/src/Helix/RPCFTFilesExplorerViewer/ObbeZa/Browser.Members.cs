@@ -29,7 +29,7 @@ namespace ObbeZa
         public Browser()
         {
             InitializeComponent();
-            ClientPipe = new NamedPipeClient(App.strProductname == "Helpdesk" ? "RPCHDFTViewerClientPipe" : "RPCFTViewerClientPipe");
+            ClientPipe = new NamedPipeClient { PipeName = App.strProductname == "Helpdesk" ? @"\\.\pipe\RPCHDFTViewerClientPipe" : @"\\.\pipe\RPCFTViewerClientPipe" };
             iniPath = new IniFile("RPCSettings.ini");
             new Thread(StopFileTransferEvent) { IsBackground = true }.Start();
             if (App.connType == 5)
