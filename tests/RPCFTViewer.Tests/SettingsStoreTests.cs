@@ -1,21 +1,11 @@
-using System;
-using System.IO;
 using ObbeZa;
 using Xunit;
 
 namespace RPCFTViewer.Tests
 {
     // The host-key encryption that RPCRegitryAPIs and Browser.3 keep in the INI store (the store itself is 014's IniFile, tested there)
-    public class SettingsStoreTests : IDisposable
+    public class SettingsStoreTests
     {
-        private readonly string folder = Path.Combine(Path.GetTempPath(), "rpcft-tests-" + Guid.NewGuid().ToString("N"));
-
-        public void Dispose()
-        {
-            if (Directory.Exists(folder))
-                Directory.Delete(folder, true);
-        }
-
         [Fact]
         public void HostKeyAesRoundTripKeepsNonAsciiText()
         {
