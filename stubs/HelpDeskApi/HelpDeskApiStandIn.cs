@@ -1,6 +1,7 @@
 // Stand-in for the helpdesk web API, its SSO host and the broker's update_host_details (servers not in the first commit).
 // An HttpListener on 127.0.0.1 that answers the paths ObriTo.Service calls, computed from the request and the users it holds.
 // Point the client at it with HELPDESK_API_BASE_URL, HELPDESK_SSO_BASE_URL and HELPDESK_BROKER_SCHEME=http (see BaseUrl, SsoBaseUrl, BrokerServer).
+// 016's viewer (ServerCommunicator) signs in at AuthenticateUrl, set as RPCSettings.ini [General Settings] AuthenticateURL.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -46,6 +47,7 @@ namespace Stubs.HelpDeskApi
         public string BaseUrl { get { return "http://127.0.0.1:" + Port + "/helpdesk-api/api/"; } }
         public string SsoBaseUrl { get { return "http://127.0.0.1:" + Port + "/rpcnew/api/"; } }
         public string BrokerServer { get { return "127.0.0.1:" + Port; } }
+        public string AuthenticateUrl { get { return "http://127.0.0.1:" + Port + "/hd/api/login/validateLogin"; } }
 
         public HelpDeskApiStandIn Start()
         {
@@ -168,7 +170,31 @@ namespace Stubs.HelpDeskApi
                 if (UserOf(q["token"]) == null) return Fail(ref status, 401, "Invalid token");
                 return path.EndsWith("logs") ? Ok("{\"session_id\":" + Quote(q["session_id"]) + "}", true) : "";
             }
+            if (path == "/hd/api/login/validateLogin")
+            {
+                // 016's sign-in form (id, username, password); "error" is "0" signed in, "-1" refused, "2fa <type> enabled" asks for the code.
+                NameValueCollection form = Form(content);
+                HelpDeskApiUser user = Users.FirstOrDefault(u => u.Email == form["username"]);
+                if (user == null || user.Password != form["password"]) return "{\"error\":\"-1\"}";
+                if (user.TwoFAType != null && form["passcode"] != user.Passcode)
+                    return "{\"error\":" + Quote("2fa " + user.TwoFAType + " enabled") + ",\"mask_email\":" + Quote(user.Email.Substring(0, 1) + "***" + user.Email.Substring(user.Email.IndexOf('@'))) + "}";
+                string token = Guid.NewGuid().ToString("N");
+                lock (tokens) tokens[token] = user;
+                return "{\"error\":\"0\",\"access_token\":" + Quote(token) + ",\"proxy_topic\":" + Quote(user.ProxyTopic) + ",\"plan_type\":" + Quote(user.PlanDesc)
+                    + ",\"broker_server\":" + Quote(BrokerServer) + ",\"expires_in\":\"3600\"}";
+            }
             return Fail(ref status, 404, "Not found: " + path);
+        }
+
+        private static NameValueCollection Form(string content)
+        {
+            var form = new NameValueCollection();
+            foreach (string pair in content.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int eq = pair.IndexOf('=');
+                form[WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? "" : WebUtility.UrlDecode(pair.Substring(eq + 1));
+            }
+            return form;
         }
 
         // A 2FA user gets the two-step answer until the right passcode comes; a resend answers the two-step again.
