@@ -153,34 +153,8 @@ namespace ObriTo
 
         public bool ExecuteURL(string url, ref string response, string postData, string method)
         {
-            try
-            {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-                request.Timeout = HTTPTIMEOUT;
-                request.Method = method;
-                request.UserAgent = "HelpDesk Windows";
-                new ServerCommunicator().CheckProxy(ref request);
-                if (method == "POST")
-                {
-                    byte[] body = Encoding.UTF8.GetBytes(postData ?? string.Empty);
-                    request.ContentType = "application/x-www-form-urlencoded";
-                    request.ContentLength = body.Length;
-                    using (Stream stream = request.GetRequestStream())
-                        stream.Write(body, 0, body.Length);
-                }
-                using (HttpWebResponse webResponse = (HttpWebResponse)request.GetResponse())
-                using (StreamReader reader = new StreamReader(webResponse.GetResponseStream()))
-                {
-                    response = reader.ReadToEnd();
-                    return webResponse.StatusCode == HttpStatusCode.OK;
-                }
-            }
-            catch (Exception ex)
-            {
-                RPCSuiteLog.WriteLogFile("Exception @ ExecuteURL " + url.Split('?')[0] + " [" + ex.Message + "]");
-                return false;
-            }
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            return new ServerCommunicator().Send(url, method, method == "POST" ? postData ?? string.Empty : null, out response);
         }
 
         public bool ExecuteGetURL(string url, ref string response)

@@ -310,7 +310,7 @@ namespace ObriTo
             return Send(url, "GET", null, out response);
         }
 
-        private bool Send(string url, string method, string postData, out string response)
+        internal bool Send(string url, string method, string postData, out string response)
         {
             response = string.Empty;
             try
