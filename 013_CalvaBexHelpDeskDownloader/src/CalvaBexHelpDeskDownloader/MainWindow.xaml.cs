@@ -861,6 +861,12 @@ namespace RPCDownloader
                     }
                 } 
             }            
+            else
+            {
+                StopAndDeleteAutoUpdateWatcher();
+                this.Close();
+                System.Environment.Exit(0);
+            }
         }
 
         private void CheckMicrosoftEdgeWebview2SetupInstalled()

@@ -100,11 +100,15 @@ namespace ViewerHostKeyPopup
             else
                 ExecuteBlankHostScreenDriverInstall(DriverPath, true);
             Close();
+            Application.Current.Shutdown();
+            Environment.Exit(0);
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             Close();
+            Application.Current.Shutdown();
+            Environment.Exit(0);
         }
     }
 }

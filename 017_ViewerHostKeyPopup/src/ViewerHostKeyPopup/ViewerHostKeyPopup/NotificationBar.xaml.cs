@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 
 namespace ViewerHostKeyPopup
@@ -28,6 +29,8 @@ namespace ViewerHostKeyPopup
         private void Close_Click(object sender, RoutedEventArgs e)
         {
             Close();
+            Application.Current.Shutdown();
+            Environment.Exit(0);
         }
     }
 }
