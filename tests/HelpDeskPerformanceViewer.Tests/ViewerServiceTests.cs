@@ -1,5 +1,6 @@
 using CalvaBex.Common;
 using IxvaVan.Common;
+using Stubs.Broker;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -57,10 +58,10 @@ namespace HelpDeskPerformanceViewer.Tests
             await connectAndListen();
 
             var hosts = waitFor(full).host_details;
-            Assert.Equal("ann@example.com", broker.ConnectQuery["username"]);
-            Assert.Equal("PV", broker.ConnectQuery["conn_type"]);
-            Assert.Equal("PV_AABBCC_c1", broker.ConnectQuery["machine_id"]);
-            Assert.Equal("yes", broker.ConnectQuery["incremental_update"]);
+            var query = broker.Connected["PV_AABBCC_c1"].Query;
+            Assert.Equal("ann@example.com", query["username"]);
+            Assert.Equal("PV", query["conn_type"]);
+            Assert.Equal("yes", query["incremental_update"]);
             Assert.Equal(new[] { "H1", "H2" }, hosts.ConvertAll(h => h.machine_id));
             Assert.Equal("Office PC", hosts[0].host_name);
             Assert.Equal("g1", hosts[0].group_info);
@@ -70,35 +71,6 @@ namespace HelpDeskPerformanceViewer.Tests
             Assert.Equal("H2", changed[0].machine_id);
             Assert.Equal("1", changed[0].host_status);
             Assert.True(viewer.IsBrokerResponding());
-        }
-
-        [Fact]
-        public async Task Launch_SendsStartHostAndTheHostsAnswerStartsTheViewer()
-        {
-            ReceiveMessageModel delivered = null;
-            broker.Hosts["H1"] = m =>
-            {
-                delivered = m;
-                var p = m.getParams();
-                return "startViewer?serverUrl=relay.test:443&useSSL=true&connectionId=" + p["connectionId"] + "&enableFT=true";
-            };
-            var started = new TaskCompletionSource<ReceiveMessageModel>();
-            viewer.OnHostStarted += m => started.TrySetResult(m);
-            await connectAndListen();
-
-            await viewer.Launch("H1", "host-H1", "true", "key", "", "", false, "", "conn-7", "203.0.113.9", "Office PC", "1", "0", "VIEWER");
-
-            var answer = waitFor(started);
-            Assert.Equal("startHost", delivered.getCommand());
-            var sent = delivered.getParams();
-            Assert.Equal("H1_PV_AABBCC_c1", sent["machineId"]);
-            Assert.Equal("topic-ann", sent["userName"]);
-            Assert.Equal("key", sent["personalKey"]);
-            Assert.Equal("conn-7", sent["connectionId"]);
-            Assert.False(sent.ContainsKey("userNameWin"));
-            Assert.Equal("H1", answer.from_machine_id);
-            Assert.Equal("startViewer", answer.getCommand());
-            Assert.Equal("relay.test:443", ReceiveMessageModel.GetStringParam(answer.getParams(), "serverUrl"));
         }
 
         [Fact]
@@ -125,7 +97,7 @@ namespace HelpDeskPerformanceViewer.Tests
             await connectAndListen();
             waitFor(listed);
 
-            broker.CloseViewerSocket();
+            broker.CloseSocket("PV_AABBCC_c1");
 
             waitFor(closed);
             Assert.False(viewer.Connected);

@@ -1,33 +1,33 @@
-using CalvaBex.Common;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
+// Stand-in for the broker's /proxy/remotehosts WebSocket (a server that commands other machines, not in the first commit).
+// It listens on 127.0.0.1; the registration's broker server points at it. A client with the right token gets the account's
+// host list (gzip, as gzip_output=yes asks) and later changes; a wrong token gets error 406. A MESSAGE_TO goes to the client
+// connected under to_machine_id, with the sender's machine id and user name, as the broker hands it on.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using WebSocketSharp;
 using WebSocketSharp.Server;
 
-namespace HelpDeskPerformanceViewer.Tests
+namespace Stubs.Broker
 {
-    /// <summary>
-    /// Stand-in of the broker's /proxy/remotehosts WebSocket on 127.0.0.1 (the registration's broker server points at it).
-    /// A viewer with the right token gets the account's host list (gzip, as gzip_output=yes asks) and later changes;
-    /// a wrong token gets error 406. MESSAGE_TO messages are handed to the addressed host (Hosts[id]), whose answer
-    /// comes back to the viewer as the host's message.
-    /// </summary>
     public class BrokerStandIn : IDisposable
     {
         public class Session : WebSocketBehavior
         {
             public BrokerStandIn Broker;
+            public NameValueCollection Query;
 
             protected override void OnOpen()
             {
-                Broker.onOpen(this, Context.QueryString["token"]);
+                Query = Context.QueryString;
+                Broker.onOpen(this);
             }
 
             protected override void OnMessage(MessageEventArgs e)
@@ -41,13 +41,13 @@ namespace HelpDeskPerformanceViewer.Tests
         }
 
         private readonly WebSocketServer server;
-        private Session session;
         public readonly string Token;
         public readonly int Port;
         public readonly List<JObject> HostDetails = new List<JObject>();
-        public readonly Dictionary<string, Func<ReceiveMessageModel, string>> Hosts = new Dictionary<string, Func<ReceiveMessageModel, string>>();
+        /// <summary>The clients connected with the right token, by the machine_id they connected with.</summary>
+        public readonly Dictionary<string, Session> Connected = new Dictionary<string, Session>();
+        /// <summary>Every text the clients sent.</summary>
         public readonly List<string> Received = new List<string>();
-        public System.Collections.Specialized.NameValueCollection ConnectQuery;
 
         public BrokerStandIn(string token)
         {
@@ -61,53 +61,61 @@ namespace HelpDeskPerformanceViewer.Tests
             server.Start();
         }
 
-        public string Url { get { return "ws://127.0.0.1:" + Port; } }
+        /// <summary>The broker server as the login answer gives it (no scheme).</summary>
+        public string Server { get { return "127.0.0.1:" + Port; } }
+
+        public string Url { get { return "ws://" + Server; } }
 
         public void AddHost(string machineId, string name, string status, string group = "")
         {
             HostDetails.Add(JObject.FromObject(new { machine_id = machineId, username = "host-" + machineId, host_name = name, host_os = "1", host_status = status, group_info = group }));
         }
 
-        private void onOpen(Session opened, string token)
+        private void onOpen(Session opened)
         {
-            session = opened;
-            ConnectQuery = opened.Context.QueryString;
-            if (token != Token)
+            if (opened.Query["token"] != Token)
             {
                 opened.SendText(JsonConvert.SerializeObject(new { status = "error", error_code = "406", desc = "invalid token" }));
                 return;
             }
+            lock (Connected)
+                Connected[opened.Query["machine_id"]] = opened;
             opened.SendBytes(gzip(JsonConvert.SerializeObject(new { host_details = HostDetails })));
         }
 
-        /// <summary>A host came online or changed: the viewer gets it as an incremental update.</summary>
+        /// <summary>A host came online or changed: the connected clients get it as an incremental update.</summary>
         public void UpdateHost(string machineId, string status)
         {
             JObject host = HostDetails.Find(h => (string)h["machine_id"] == machineId);
             host["host_status"] = status;
-            session.SendBytes(gzip(JsonConvert.SerializeObject(new { incremental_host_details = new[] { host } })));
+            byte[] update = gzip(JsonConvert.SerializeObject(new { incremental_host_details = new[] { host } }));
+            lock (Connected)
+                foreach (Session session in Connected.Values)
+                    session.SendBytes(update);
         }
 
-        public void CloseViewerSocket()
+        public void CloseSocket(string machineId)
         {
-            session.CloseSocket();
+            lock (Connected)
+                Connected[machineId].CloseSocket();
         }
 
         private void onMessage(Session from, string text)
         {
             lock (Received)
                 Received.Add(text);
-            var message = JsonConvert.DeserializeObject<SendMessageModel>(text);
-            Func<ReceiveMessageModel, string> host;
-            if (message.message_type == "MESSAGE_TO" && Hosts.TryGetValue(message.to_machine_id, out host))
-            {
-                var delivered = new ReceiveMessageModel { msg = message.message_details.msg, from_machine_id = ConnectQuery["machine_id"], from_username = ConnectQuery["username"] };
-                string answer = host(delivered);
-                if (answer != null)
-                {
-                    from.SendText(JsonConvert.SerializeObject(new { msg = answer, from_machine_id = message.to_machine_id, from_username = message.to_username }));
-                }
-            }
+            JObject message = JObject.Parse(text);
+            Session to;
+            lock (Connected)
+                Connected.TryGetValue((string)message["to_machine_id"] ?? "", out to);
+            if ((string)message["message_type"] != "MESSAGE_TO" || to == null)
+                return;
+            JObject details = (JObject)message["message_details"] ?? new JObject();
+            var delivered = new JObject { ["msg"] = details["msg"], ["from_machine_id"] = from.Query["machine_id"], ["from_username"] = from.Query["username"] };
+            foreach (string key in new[] { "viewer_username", "viewer_topicid" })
+                if (details[key] != null)
+                    delivered[key] = details[key];
+            to.SendText(delivered.ToString(Formatting.None));
         }
 
         private static byte[] gzip(string text)
