@@ -1,14 +1,33 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
 using CalvaBex.Common;
+using CalvaBex.WebSockets;
+using Newtonsoft.Json;
 
 namespace CalvaBex.Host
 {
     // The performance host service as run by HelpDeskPerformanceServiceUAC (user mode, UAC): loads the host settings,
-    // follows settings.json changes, and closes the codec processes it started when it is stopped.
+    // connects to the broker as this machine while the registration is valid and the host enabled (again when the
+    // registration changes), answers the viewers' startHost, startChatServer, startFTUServer and restartHost, and
+    // closes the socket, the pipe servers and the processes it started when it is stopped.
     public class MainService
     {
+        private const string connectUrl = "{0}/proxy/remotehosts?username={1}&action=connect&conn_type=PH&gzip_output=yes&machine_id={2}&token={3}&p_version={4}&p_os_version={5}&helpdesk=yes";
+        public static string HostMachineIdPrefix { get; set; } = "PH_";
+
         private readonly RpcAppConnect rpcAppConnect = new RpcAppConnect();
+        private readonly RpcAppChatConnect rpcAppChatConnect = new RpcAppChatConnect();
+        private readonly RpcAppFTUConnect rpcAppFTUConnect = new RpcAppFTUConnect();
         private readonly NamedPipe namedPipe = new NamedPipe();
+        private readonly RemotePCSessionLog sessionLog = new RemotePCSessionLog();
+        private readonly object brokerLock = new object();
+        private WebSocketManager commManager;
+        private CancellationTokenSource cancelSource;
+        private RegistrationData connectionData;
 
         public void Start(string[] args)
         {
@@ -17,10 +36,12 @@ namespace CalvaBex.Host
 
             StorageFactory.DefaultStorage.LoadSettings();
             namedPipe.PipeNotify += OnPipeNotify;
+            rpcAppConnect.OnProcessExit += OnCodecExit;
             CalvaBexNotifier.Instance.RegistrationStatusUpdated += OnRegistrationStatusUpdated;
             CalvaBexNotifier.Instance.FeatureStatusUpdated += OnFeatureStatusUpdated;
             SettingsFileMonitor.Instance.Start();
             LogWriter.Info("Registration valid: " + SettingsFileMonitor.Instance.IsRegistrationValid + ", host enabled: " + StorageFactory.DefaultStorage.IsHostEnabled());
+            ConnectToBroker();
         }
 
         public void StopService()
@@ -29,8 +50,20 @@ namespace CalvaBex.Host
             SettingsFileMonitor.Instance.Stop();
             CalvaBexNotifier.Instance.RegistrationStatusUpdated -= OnRegistrationStatusUpdated;
             CalvaBexNotifier.Instance.FeatureStatusUpdated -= OnFeatureStatusUpdated;
+            CloseBroker();
             namedPipe.PipeNotify -= OnPipeNotify;
+            foreach (Pipe pipe in namedPipe.Pipes.ToArray())
+            {
+                namedPipe.ClosePipeServer(pipe);
+            }
             rpcAppConnect.CloseAllApps();
+            rpcAppChatConnect.CloseAllApps();
+            rpcAppFTUConnect.CloseAllApps();
+        }
+
+        public string GetMachineId()
+        {
+            return HostMachineIdPrefix + connectionData.MachineID;
         }
 
         private void OnRegistrationStatusUpdated()
@@ -40,6 +73,7 @@ namespace CalvaBex.Host
             {
                 rpcAppConnect.CloseAllApps();
             }
+            ConnectToBroker();
         }
 
         private void OnFeatureStatusUpdated()
@@ -53,7 +87,298 @@ namespace CalvaBex.Host
             if (pipe.CodecConnectionStatus == CodecConnectionStatus.AdminCredential)
             {
                 rpcAppConnect.ProcessAdminCredentialsReceived(pipe.AdminCredentials);
+                return;
+            }
+            if (pipe.CodecConnectionStatus == CodecConnectionStatus.SessionQualityStatistic)
+            {
+                sessionLog.ProcessSessionQualityStatistics(pipe, pipe.SessionQualityStatistics);
+            }
+            sessionLog.SaveAccessLogData(pipe, pipe.Name);
+        }
+
+        private void OnCodecExit(ProcessItem item)
+        {
+            Pipe pipe = namedPipe.GetPipeItem(item.StartParam.MachineId);
+            if (pipe != null)
+            {
+                pipe.EndTime = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
+                sessionLog.SaveAccessLogData(pipe, pipe.Name);
+                namedPipe.ClosePipeServer(pipe);
             }
         }
+
+        #region Broker
+
+        // Connects (again) as this machine when the stored registration is valid and the host enabled.
+        private void ConnectToBroker()
+        {
+            lock (brokerLock)
+            {
+                CloseBroker();
+                RegistrationData regData;
+                if (!SettingsFileMonitor.Instance.IsRegistrationValid || !StorageFactory.DefaultStorage.IsHostEnabled()
+                    || !StorageFactory.DefaultStorage.GetRegistrationDataHost(out regData))
+                {
+                    return;
+                }
+
+                connectionData = regData;
+                string brokerServer = (Environment.GetEnvironmentVariable("HELPDESK_BROKER_SCHEME") == "http" ? "ws" : "wss") + "://" + regData.BrokerServer;
+                string connectionUrl = string.Format(connectUrl, brokerServer, regData.GetTokenOwner(), GetMachineId(), regData.Token,
+                    ApplicationUtils.GetProductVersion(), HttpUtility.UrlEncode(SystemUtils.GetOSVersion()));
+                cancelSource = new CancellationTokenSource();
+                commManager = new WebSocketManager();
+                commManager.SetCancelSource(cancelSource);
+                WebSocketManager manager = commManager;
+                CancellationToken token = cancelSource.Token;
+                Task.Run(() => Listen(manager, connectionUrl, token));
+            }
+        }
+
+        private void CloseBroker()
+        {
+            lock (brokerLock)
+            {
+                if (commManager != null)
+                {
+                    cancelSource.Cancel();
+                    commManager.CloseAsync().Wait();
+                    commManager = null;
+                }
+            }
+        }
+
+        // Receives until the service stops or the registration changes; a lost connection is made again after 5 seconds.
+        private async Task Listen(WebSocketManager manager, string connectionUrl, CancellationToken token)
+        {
+            while (!token.IsCancellationRequested)
+            {
+                try
+                {
+                    if (await manager.ConnectAsync(connectionUrl))
+                    {
+                        LogWriter.Info("Connected to the broker as " + GetMachineId());
+                        while (true)
+                        {
+                            HandleMessage(await manager.Receive());
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    LogWriter.Error("Broker connection: " + ex.Message);
+                }
+                token.WaitHandle.WaitOne(5000);
+            }
+        }
+
+        private void HandleMessage(string response)
+        {
+            try
+            {
+                var message = JsonConvert.DeserializeObject<ReceiveMessageModel>(response);
+                if (message == null || !message.isValid())
+                {
+                    return;
+                }
+
+                string command = message.getCommand();
+                LogWriter.Info(command + " command received from machine id: " + message.from_machine_id);
+                Dictionary<string, string> msgParams = message.getParams();
+                switch (command)
+                {
+                    case "startHost":
+                        StartHost(message, msgParams);
+                        break;
+                    case "startChatServer":
+                        StartChatServer(message, msgParams);
+                        break;
+                    case "startFTUServer":
+                        StartFTUServer(message, msgParams);
+                        break;
+                    case "restartHost":
+                        rpcAppConnect.restartHost(ReceiveMessageModel.GetStringParam(msgParams, "restartMode", "0"), Process.GetCurrentProcess().SessionId);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Error("Handling broker message failed - " + ex.Message);
+            }
+        }
+
+        // Answers the viewer that sent the message, through the broker.
+        private void Reply(ReceiveMessageModel to, string command, Dictionary<string, string> msgParams)
+        {
+            SendMessageModel msg = new SendMessageModel()
+            {
+                message_type = "MESSAGE_TO",
+                message_details = new MessageDetails(),
+                to_machine_id = to.from_machine_id,
+                to_username = to.getReplyToUserName()
+            };
+            msg.message_details.Set(command, msgParams);
+            LogWriter.Info("Sending " + command + " to machine id: " + to.from_machine_id);
+            commManager.Send(JsonConvert.SerializeObject(msg)).Wait();
+        }
+
+        #endregion
+
+        #region Viewer commands
+
+        // The relay the codec, chat and file-transfer servers meet the viewer on: the preferred one, else the nearest.
+        private ProxyServerModel GetRelayServer()
+        {
+            ProxyServers servers = StorageFactory.DefaultStorage.NearestServers();
+            if (servers == null || servers.Count == 0)
+            {
+                LogWriter.Error("No relay server in the proxy settings");
+                return null;
+            }
+            servers.Sort();
+            string preferred = StorageFactory.DefaultStorage.PrefferedRelayServer();
+            return servers.Find(s => !string.IsNullOrWhiteSpace(preferred) && (s.Name == preferred || s.Domain == preferred)) ?? servers[0];
+        }
+
+        private void StartHost(ReceiveMessageModel message, Dictionary<string, string> msgParams)
+        {
+            ProxyServerModel relay = GetRelayServer();
+            if (relay == null)
+            {
+                Reply(message, "hostNotReady", new Dictionary<string, string>());
+                return;
+            }
+
+            RpcAppFeatures features = StorageFactory.DefaultStorage.GetFeatures() ?? new RpcAppFeatures();
+            string sessionKey = ReceiveMessageModel.GetStringParam(msgParams, "sessionKey");
+            RpcAppStartParam param = new RpcAppStartParam
+            {
+                ReferenceID = message.from_machine_id,
+                Url = relay.Domain,
+                UseSSL = relay.UseSSL,
+                MachineId = ReceiveMessageModel.GetStringParam(msgParams, "machineId"),
+                ConnectionId = ReceiveMessageModel.GetStringParam(msgParams, "connectionId"),
+                MachineDescription = ReceiveMessageModel.GetStringParam(msgParams, "hostName"),
+                HostName = ReceiveMessageModel.GetStringParam(msgParams, "hostName"),
+                RemoteVersion = ReceiveMessageModel.GetStringParam(msgParams, "viewerVersion"),
+                RemoteOS = ReceiveMessageModel.GetStringParam(msgParams, "remoteOS"),
+                UserName = ReceiveMessageModel.GetStringParam(msgParams, "userName"),
+                ViewerName = ReceiveMessageModel.GetStringParam(msgParams, "viewerName"),
+                ViewerIP = ReceiveMessageModel.GetStringParam(msgParams, "viewerIp"),
+                BrowserId = ReceiveMessageModel.GetStringParam(msgParams, "browserId"),
+                ViewerEmailId = ReceiveMessageModel.GetStringParam(msgParams, "registeredEmailId"),
+                RemoteUserName = ReceiveMessageModel.GetStringParam(msgParams, "registeredEmailId", message.from_username),
+                SessionKey = sessionKey,
+                TokenOwner = connectionData.GetTokenOwner(),
+                Token = connectionData.Token,
+                UdpSwitchingDelay = StorageFactory.DefaultStorage.GetUDPSwitchingDelay(),
+                ProxyServerDomain = relay.Domain,
+                ProxyServerLatency = relay.ResponseTime.ToString(),
+                FromMachineId = message.from_machine_id,
+                ToUserName = message.getReplyToUserName(),
+                AppFeatures = features,
+                AccessControlSettings = StorageFactory.DefaultStorage.GetAccessControlSettings()
+            };
+
+            namedPipe.StartPipeServer(param);
+            if (!rpcAppConnect.startHostApp(param))
+            {
+                LogWriter.Error("The host codec did not start for machine id: " + param.MachineId);
+            }
+
+            Dictionary<string, string> answer = new Dictionary<string, string>()
+            {
+                {"serverUrl", relay.Domain},
+                {"useSSL", relay.UseSSL.ToString()},
+                {"serverLatency", relay.ResponseTime.ToString()},
+                {"connectionId", param.ConnectionId},
+                {"hostVersion", ApplicationUtils.GetProductVersion()},
+                {"enableUDP", features.EnableUDP.ToString()},
+                {"enableChat", features.EnableChat.ToString()},
+                {"enableTakeScreenshot", features.EnableTakeScreenshot.ToString()},
+                {"enableWhiteboard", features.EnableWhiteboard.ToString()},
+                {"enableClipboard", features.EnableClipboard.ToString()},
+                {"enableBlockInput", features.EnableBlockInput.ToString()},
+                {"enableRemoteSound", features.EnableRemoteSound.ToString()},
+                {"enableBHS", features.EnableBHS.ToString()},
+                {"lockOnSessionEnd", features.LockOnSessionEnd.ToString()},
+                {"enableFT", features.EnableFileTransfer.ToString()},
+                {"enableRestart", features.EnableRestart.ToString()},
+                {"enableRecording", features.EnableRecording.ToString()},
+                {"enableRemotePrint", features.EnableRemotePrint.ToString()},
+                {"deploymentId", features.DeploymentId},
+                {"policyUniqueId", features.PolicyUniqueId}
+            };
+            if (!string.IsNullOrWhiteSpace(sessionKey))
+            {
+                answer.Add("sessionKey", CredentialManager.Instance.encrypt(sessionKey));
+            }
+            Reply(message, "startViewer", answer);
+        }
+
+        private RpcAppChatFTUStartParam GetChatFTUStartParam(ReceiveMessageModel message, Dictionary<string, string> msgParams, ProxyServerModel relay, string suffix)
+        {
+            string machineId = ReceiveMessageModel.GetStringParam(msgParams, "machineId");
+            return new RpcAppChatFTUStartParam
+            {
+                ReferenceID = machineId,
+                MachineId = machineId + suffix,
+                Server = relay.Domain,
+                Token = connectionData.Token,
+                TokenOwner = connectionData.GetTokenOwner(),
+                ConnectionId = ReceiveMessageModel.GetStringParam(msgParams, "connectionId"),
+                UserName = message.from_username,
+                RemoteVersion = ReceiveMessageModel.GetStringParam(msgParams, "viewerVersion"),
+                RemoteOS = ReceiveMessageModel.GetStringParam(msgParams, "remoteOS"),
+                ViewerName = ReceiveMessageModel.GetStringParam(msgParams, "viewerName")
+            };
+        }
+
+        // What the viewer's chat or file-transfer client needs to meet the server on the relay.
+        private Dictionary<string, string> GetChatFTUAnswer(RpcAppChatFTUStartParam param)
+        {
+            return new Dictionary<string, string>()
+            {
+                {"serverUrl", param.Server},
+                {"machineId", param.ReferenceID},
+                {"connectionId", param.ConnectionId},
+                {"hostVersion", ApplicationUtils.GetProductVersion()}
+            };
+        }
+
+        private void StartChatServer(ReceiveMessageModel message, Dictionary<string, string> msgParams)
+        {
+            ProxyServerModel relay = GetRelayServer();
+            if (relay == null)
+            {
+                Reply(message, "hostNotReadyChat", new Dictionary<string, string>());
+                return;
+            }
+
+            RpcAppChatFTUStartParam param = GetChatFTUStartParam(message, msgParams, relay, "_Chat");
+            rpcAppChatConnect.SetCurrentSessionId(Process.GetCurrentProcess().SessionId);
+            rpcAppChatConnect.startChatAppServer(param);
+            Reply(message, "startChatClient", GetChatFTUAnswer(param));
+        }
+
+        private void StartFTUServer(ReceiveMessageModel message, Dictionary<string, string> msgParams)
+        {
+            ProxyServerModel relay = GetRelayServer();
+            if (relay == null)
+            {
+                Reply(message, "hostNotReadyFileTransfer", new Dictionary<string, string>());
+                return;
+            }
+
+            RpcAppChatFTUStartParam param = GetChatFTUStartParam(message, msgParams, relay, "_download");
+            rpcAppFTUConnect.SetCurrentSessionId(Process.GetCurrentProcess().SessionId);
+            if (!rpcAppFTUConnect.startFTUAppServer(param))
+            {
+                LogWriter.Error("The file-transfer server did not start for machine id: " + param.MachineId);
+            }
+            Reply(message, "startFTUClient", GetChatFTUAnswer(param));
+        }
+
+        #endregion
     }
 }
