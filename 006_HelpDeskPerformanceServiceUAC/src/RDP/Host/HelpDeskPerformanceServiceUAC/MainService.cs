@@ -17,7 +17,7 @@ namespace CalvaBex.Host
     public class MainService
     {
         private const string connectUrl = "{0}/proxy/remotehosts?username={1}&action=connect&conn_type=PH&gzip_output=yes&machine_id={2}&token={3}&p_version={4}&p_os_version={5}&helpdesk=yes";
-        public static string HostMachineIdPrefix { get; set; } = "PH_";
+        private const string HostMachineIdPrefix = "PH_";
 
         private readonly RpcAppConnect rpcAppConnect = new RpcAppConnect();
         private readonly RpcAppChatConnect rpcAppChatConnect = new RpcAppChatConnect();
