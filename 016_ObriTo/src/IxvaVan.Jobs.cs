@@ -256,7 +256,7 @@ namespace ObriTo
         {
             if (ContextMenuClickedItem == null)
                 return;
-            string connectionID = (ContextMenuClickedItem.SessionID ?? ContextMenuClickedItem.ConnectionID ?? string.Empty).Replace("#", "").Replace("-", "");
+            string connectionID = (string.IsNullOrEmpty(ContextMenuClickedItem.SessionID) ? ContextMenuClickedItem.ConnectionID ?? string.Empty : ContextMenuClickedItem.SessionID).Replace("#", "").Replace("-", "");
             string result = string.Empty;
             try
             {
