@@ -225,6 +225,7 @@ namespace ObriTo
             {
                 return;
             }
+            CCIDError.Visibility = Visibility.Collapsed;
             string body = TokenJson("group_id", CCIDGroupCombobox.SelectedValue, "customer_name", Customername.Text.Trim(), "customer_email", email,
                 "description", Description.Text.Trim(), "remote_type", 0);
             brdIsBusy.Visibility = Visibility.Visible;
