@@ -135,5 +135,130 @@ namespace ObriTo
         }
 
         #endregion
+
+        #region Preferences
+
+        private void BackFromPreference_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            ShowGrid(4);
+        }
+
+        /// <summary>Writes a setting changed by the user; Preferences_Loaded's own filling of the controls writes nothing.</summary>
+        private void WritePreference(string key, string value, string section)
+        {
+            if (PreferenceLoaded)
+                ini.Write(key, value, section);
+        }
+
+        private void ShowHidechkBox_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("MinimizeTray", "0", "General Settings");
+            if (PreferenceLoaded && notifyIcon != null)
+                notifyIcon.ShowNotifyIcon();
+        }
+
+        private void ShowHidechkBox_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("MinimizeTray", "1", "General Settings");
+            if (PreferenceLoaded && notifyIcon != null)
+                notifyIcon.HideNotifyIcon();
+        }
+
+        private void ShowNotifications_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("Notify", "1", "General Settings");
+        }
+
+        private void ShowNotifications_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("Notify", "0", "General Settings");
+        }
+
+        private void KeyCombination_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("KeyC", "1", "General Settings");
+        }
+
+        private void KeyCombination_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("KeyC", "0", "General Settings");
+        }
+
+        private void enableLanCombo_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("EnableLan", "1", "Network Settings");
+        }
+
+        private void enableLanCombo_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("EnableLan", "0", "Network Settings");
+        }
+
+        private void chkEnableUDP_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("disable_p2p", "0", "General Settings");
+        }
+
+        private void chkEnableUDP_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("disable_p2p", "1", "General Settings");
+        }
+
+        private void chkEnableAutoSessionRecording_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("RecordingAutomatically", "1", ini.Read("Username", "DesktopIconClick"));
+        }
+
+        private void chkEnableAutoSessionRecording_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("RecordingAutomatically", "0", ini.Read("Username", "DesktopIconClick"));
+        }
+
+        private void LockOnSessionEnd_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("OnCloseLock", "1", "Advanced Settings");
+        }
+
+        private void LockOnSessionEnd_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("OnCloseLock", "0", "Advanced Settings");
+        }
+
+        /// <summary>Viewer and host hardware acceleration, the two keys Preferences_Loaded fills this box from.</summary>
+        private void HWAcclr_Checked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("ViewerHW", "1", "Advanced Settings");
+            WritePreference("HostHW", "1", "Advanced Settings");
+        }
+
+        private void HWAcclr_Unchecked(object sender, RoutedEventArgs e)
+        {
+            WritePreference("ViewerHW", "0", "Advanced Settings");
+            WritePreference("HostHW", "0", "Advanced Settings");
+        }
+
+        /// <summary>Items: automatic, quality, speed (Preferences_Loaded selects 1 for "quality", 2 for "speed", else 0).</summary>
+        private void QualityComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            string[] qualities = { "automatic", "quality", "speed" };
+            if (QualityComboBox.SelectedIndex >= 0)
+                WritePreference("SelectedQuality", qualities[QualityComboBox.SelectedIndex], "General Settings");
+        }
+
+        /// <summary>The slider stands on the positions of INA_Slider_Dic; its minutes go to [General Settings] Inactivity and the codec settings (1440: off, 0).</summary>
+        private void InactivitySlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            if (!PreferenceLoaded)
+                return;
+            int position = (int)Math.Round(e.NewValue);
+            string minutes = INA_Slider_Dic.FirstOrDefault(x => x.Value == position).Key;
+            if (minutes == null)
+                return;
+            UpdateInactivitySlider(position);
+            WritePreference("Inactivity", minutes, "General Settings");
+            PerformanceCodecJson.Instance.UpdateJsonSettingInactiveTimeOut(minutes == "1440" ? 0 : int.Parse(minutes));
+        }
+
+        #endregion
     }
 }
