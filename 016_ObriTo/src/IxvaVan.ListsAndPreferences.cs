@@ -260,5 +260,24 @@ namespace ObriTo
         }
 
         #endregion
+
+        #region Feedback
+
+        private void fbContactNo_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            e.Handled = !e.Text.All(char.IsDigit);
+        }
+
+        private void fbConnectionID_PreviewTextInput(object sender, TextCompositionEventArgs e)
+        {
+            e.Handled = !e.Text.All(char.IsDigit);
+        }
+
+        private void fbClose_Click_1(object sender, RoutedEventArgs e)
+        {
+            ShowGrid(4);
+        }
+
+        #endregion
     }
 }
