@@ -683,7 +683,7 @@ namespace ObriTo
         private void FilterFavoritesHostList()
         {
             this.filterCount = 0;
-            if (HostListViewHistory.ItemsSource != null)
+            if (HostListViewFavorites.ItemsSource != null)
             {
                 FavoritesFilter(FilterFavoritesPredicate);
                 UpdateFavoritesFilerCountAndUI();
