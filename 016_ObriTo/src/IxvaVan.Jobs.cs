@@ -62,15 +62,22 @@ namespace ObriTo
             thread.Start();
         }
 
-        /// <summary>SSO sign-in of the e-mail in ssousername, with the token the SSO page stored ([AT] SSOToken).</summary>
+        /// <summary>SSO sign-in of the e-mail in ssousername: the SSO API gives the token ([AT] SSOToken), the SSO page opens with it, and the sign-in sends it.</summary>
         private void InitiateSSOLogin()
         {
             string user = string.Empty;
             Dispatcher.Invoke(new Action(() => user = ssousername.Text.Trim()));
             bSSOLogin = true;
             m_viewerUsername = user;
+            string ssoToken = new ServerCommunicator(this).GetSSOToken(MACID, user);
+            if (ssoToken.Length > 0)
+                Process.Start("https://sso.vendor.example/rpcnew/sso/token/" + ssoToken);
             int status = new ServerCommunicator(this).SSOLogin(MACID, user, ini.Read("SSOToken", "AT"));
-            Dispatcher.Invoke(new Action(() => ProcessLoginResult(status)));
+            Dispatcher.Invoke(new Action(() =>
+            {
+                if (SSOConnectingPanel.Visibility == Visibility.Visible)  // else closed by btnSSOConnectionClose
+                    ProcessLoginResult(status);
+            }));
         }
 
         /// <summary>Settings of an account that has the new dashboard (sessions, history, favourites).</summary>
@@ -145,44 +152,6 @@ namespace ObriTo
             {
                 RPCSuiteLog.WriteLogFile("Exception @ GetUserTypeFromNewAPI " + ex.ToString());
             }
-        }
-
-        #endregion
-
-        #region Web requests
-
-        public bool ExecuteURL(string url, ref string response, string postData, string method)
-        {
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            return new ServerCommunicator().Send(url, method, method == "POST" ? postData ?? string.Empty : null, out response);
-        }
-
-        public bool ExecuteGetURL(string url, ref string response)
-        {
-            return ExecuteURL(url, ref response, null, "GET");
-        }
-
-        public bool ExecutePostURLNew(string url, string postData, ref string result)
-        {
-            try
-            {
-                return ExecutePostURL(url, postData, ref result);
-            }
-            catch (Exception ex)
-            {
-                RPCSuiteLog.WriteLogFile("Exception @ ExecutePostURLNew [" + ex.Message + "]");
-                return false;
-            }
-        }
-
-        private string TokenJson(params object[] pairs)
-        {
-            JObject body = new JObject();
-            body["proxy_topic"] = ini.Read(ini.Read("Username", "DesktopIconClick"), "AT");
-            body["token"] = ini.Read("ViewerAT", "AT");
-            for (int i = 0; i + 1 < pairs.Length; i += 2)
-                body[(string)pairs[i]] = JToken.FromObject(pairs[i + 1] ?? string.Empty);
-            return body.ToString(Formatting.None);
         }
 
         #endregion
@@ -280,7 +249,7 @@ namespace ObriTo
         private void CallHistoryHostListAPI(string groupID)
         {
             string result = string.Empty;
-            bool status = ExecutePostURLNew(APIURLS.HelpdeskAPI + "connection/history", TokenJson("group_id", groupID), ref result);
+            bool status = PostJson(APIURLS.HelpdeskAPI + "connection/history", TokenJson("group_id", groupID), ref result);
             Dispatcher.Invoke(new Action(() =>
             {
                 brdIsBusy.Visibility = Visibility.Collapsed;
@@ -317,7 +286,7 @@ namespace ObriTo
         private void CallFavouritesHostListAPI()
         {
             string result = string.Empty;
-            bool status = ExecutePostURLNew(APIURLS.HelpdeskAPI + "favorites", TokenJson(), ref result);
+            bool status = PostJson(APIURLS.HelpdeskAPI + "favorites", TokenJson(), ref result);
             Dispatcher.Invoke(new Action(() =>
             {
                 brdIsBusy.Visibility = Visibility.Collapsed;
@@ -338,22 +307,6 @@ namespace ObriTo
                 HostListViewFavorites.ItemsSource = favourites;
                 FilterFavoritesHostList();
             }));
-        }
-
-        /// <summary>Adds or removes a customer from the favourites; returns the API's status.</summary>
-        private string SaveFavouritiesHostList(string email, string date)
-        {
-            string result = string.Empty;
-            try
-            {
-                if (ExecutePostURLNew(APIURLS.HelpdeskAPI + "favorites/save", TokenJson("customer_email", email, "last_con_date_time", date), ref result))
-                    return JsonConvert.DeserializeObject<SaveFavoritiesResopnse>(result)?.status ?? string.Empty;
-            }
-            catch (Exception ex)
-            {
-                RPCSuiteLog.WriteLogFile("Exception @ SaveFavouritiesHostList " + ex.Message);
-            }
-            return string.Empty;
         }
 
         /// <summary>Whether a core viewer of this window already shows the host; Item2 is the host name to bring forward.</summary>
@@ -414,13 +367,23 @@ namespace ObriTo
             HostListViewSessions.ItemsSource = null;
         }
 
-        /// <summary>Binds the lists to the host list once (the views filter and sort CompleteHostList).</summary>
+        /// <summary>
+        /// Defines the view of the host lists when they are first bound after sign-in (filters at "All", the service queue
+        /// filtered by FullFilter, the sessions newest first); the lists' callers re-apply it to each new binding.
+        /// </summary>
         private void DefineView()
         {
-            if (viewDefined)
-                return;
-            HostListView.ItemsSource = CompleteHostList;
-            HostListViewSessions.ItemsSource = CompleteHostList;
+            if (!viewDefined)
+            {
+                GroupCombo.ItemsSource = new[] { ObriTo.Properties.strings.All }.Concat(CompleteHostList.Select(x => x.GroupInfoName).Where(x => !string.IsNullOrEmpty(x)).Distinct()).ToList();
+                StatusCombo.ItemsSource = new List<string> { ObriTo.Properties.strings.All, ObriTo.Properties.strings.Online, ObriTo.Properties.strings.InSession, ObriTo.Properties.strings.Offline };
+                AssigneeCombo.ItemsSource = new List<string> { ObriTo.Properties.strings.All };
+                GroupCombo.SelectedIndex = StatusCombo.SelectedIndex = AssigneeCombo.SelectedIndex = 0;
+                imgDateTimeSort.Visibility = Visibility.Visible;
+                HostListViewSessions.ItemsSource = new System.Collections.ObjectModel.ObservableCollection<HostListData>(CompleteHostList);
+            }
+            if (HostListView.ItemsSource != null)
+                System.Windows.Data.CollectionViewSource.GetDefaultView(HostListView.ItemsSource).Filter = FullFilter;
             NewAccountHostListView = (System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(HostListViewSessions.ItemsSource);
             viewDefined = true;
         }

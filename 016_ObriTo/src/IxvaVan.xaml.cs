@@ -236,6 +236,7 @@ namespace ObriTo
                         serverCommunicator.GetHostList(str1, ssousername.Text.Trim(), password.Password.Trim(), ref PublishTopic, ref Hostlist, ref strParent);
 
                     bool RefreshViewers = false;
+                    DefineView();
 
                     if (APIURLS.IsNewAccountLogin == false)
                         m_rpcViewer.PopulateAndDisplayHostList(Hostlist, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, strParent, ref RefreshViewers, ref dStatus, ref bSelfCompterOnline);
@@ -325,7 +326,7 @@ namespace ObriTo
                     // Display the Service Queue list
                     SelectedListName.Text = ObriTo.Properties.strings.Service_Queue;
                     DisplayServiceQueueList(CompleteHostList, false);
-                    ShowGrid(10);
+                    ShowGrid(1);
                     ResetNewSearchText();
                     if (notifyIcon != null)
                     {

@@ -45,43 +45,44 @@ namespace ObriTo
         #region Sign-in and tokens
 
         /// <summary>
-        /// Signs in. Returns 1 when signed in; the server's negative error code otherwise (-1 wrong e-mail or password,
-        /// -11 no connection). With two-step verification on, the Login2FAuthentication window asks for the code first.
+        /// Signs in. Returns the code that the window's ProcessLoginResult shows: 1 signed in, 0 wrong e-mail or password
+        /// (the server's -1), -1 no connection, -7 two-step window closed, -15 two-step failed, else the server's negative
+        /// code. With two-step verification on, the Login2FAuthentication window asks for the code first.
         /// </summary>
         public int Login(string macID, string userName, string password)
         {
             Dictionary<string, object> data;
             if (!Authenticate(macID, userName, password, null, out data))
-                return -11;
+                return -1;
             string error = Value(data, "error");
             if (error.StartsWith("2fa", StringComparison.OrdinalIgnoreCase))
             {
                 if (!VerifyTwoStep(macID, userName, password, error, Value(data, "mask_email"), out data))
-                    return -15;
+                    return data == null ? -15 : -7;
                 error = Value(data, "error");
             }
             if (error != "0")
             {
                 int code;
-                return int.TryParse(error, out code) && code < 0 ? code : -1;
+                return int.TryParse(error, out code) && code < -1 ? code : 0;
             }
             StoreSignIn(userName, data);
             return 1;
         }
 
-        /// <summary>SSO sign-in with the token of the SSO page; same result codes as Login (-12 SSO not enabled).</summary>
+        /// <summary>SSO sign-in with the token of the SSO page; codes as Login (-12 SSO not enabled, -11 token refused or expired).</summary>
         public int SSOLogin(string macID, string userName, string ssoToken)
         {
             if (string.IsNullOrEmpty(ssoToken))
                 return -12;
             Dictionary<string, object> data;
             if (!Authenticate(macID, userName, string.Empty, "sso_token=" + HttpUtility.UrlEncode(ssoToken), out data))
-                return -11;
+                return -1;
             string error = Value(data, "error");
             if (error != "0")
             {
                 int code;
-                return int.TryParse(error, out code) && code < 0 ? code : -12;
+                return int.TryParse(error, out code) && code < -1 ? code : -11;
             }
             StoreSignIn(userName, data);
             return 1;
@@ -104,7 +105,11 @@ namespace ObriTo
             }));
             data = App.oReturn2FA as Dictionary<string, object>;
             if (data == null)
+            {
+                // closed by the user: an empty answer (Login returns -7); any other failure leaves data null (-15)
+                data = App.sRetun2FA == "CLOSE_2FA_WIN" ? new Dictionary<string, object>() : null;
                 return false;
+            }
             data["error"] = App.sRetun2FA;
             return true;
         }
@@ -115,6 +120,8 @@ namespace ObriTo
             ini.Write("ViewerATExpiry", DateTime.UtcNow.AddSeconds(ExpiresIn(data)).ToString("o"), "AT");
             ini.Write(userName, Value(data, "proxy_topic"), "AT");
             ini.Write("PlanType", Value(data, "plan_type"), "General Settings");
+            ini.Write("AccountStatus", Value(data, "account_status"), "General Settings");
+            ini.Write("FreeTrailDays", Value(data, "trialDaysLeft"), userName);
             if (Value(data, "broker_server").Length > 0)
                 ini.Write("WB", Value(data, "broker_server"), "Broker");
             int allowed;
@@ -188,6 +195,30 @@ namespace ObriTo
             if (!Authenticate(macID, userName, password, "host_description=" + HttpUtility.UrlEncode(hostDescription), out data) || Value(data, "error") != "0")
                 return string.Empty;
             return Value(data, "access_token");
+        }
+
+        /// <summary>
+        /// SSO token of the account (POST sso/token, form email / id; answer UserSSODetailsJson), kept in [AT] SSOToken for
+        /// the SSO sign-in; empty when the account has no SSO or the server is not reached.
+        /// </summary>
+        public string GetSSOToken(string macID, string userName)
+        {
+            string response, token = string.Empty;
+            if (Post(APIURLS.HelpdeskAPI + "sso/token", "email=" + HttpUtility.UrlEncode(userName) + "&id=" + HttpUtility.UrlEncode(macID), out response))
+            {
+                try
+                {
+                    UserSSODetailsJson answer = new JavaScriptSerializer().Deserialize<UserSSODetailsJson>(response);
+                    if (answer != null && answer.status == "OK" && answer.message != null)
+                        token = answer.message.ssoToken ?? string.Empty;
+                }
+                catch (Exception ex)
+                {
+                    RPCSuiteLog.WriteLogFile("GetSSOToken: unreadable answer [" + ex.Message + "]");
+                }
+            }
+            ini.Write("SSOToken", token, "AT");
+            return token;
         }
 
         #endregion
@@ -310,7 +341,7 @@ namespace ObriTo
             return Send(url, "GET", null, out response);
         }
 
-        internal bool Send(string url, string method, string postData, out string response)
+        internal bool Send(string url, string method, string postData, out string response, string contentType = "application/x-www-form-urlencoded")
         {
             response = string.Empty;
             try
@@ -323,7 +354,7 @@ namespace ObriTo
                 if (postData != null)
                 {
                     byte[] body = Encoding.UTF8.GetBytes(postData);
-                    request.ContentType = "application/x-www-form-urlencoded";
+                    request.ContentType = contentType;
                     request.ContentLength = body.Length;
                     using (Stream stream = request.GetRequestStream())
                         stream.Write(body, 0, body.Length);

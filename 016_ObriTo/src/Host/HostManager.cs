@@ -339,6 +339,8 @@ namespace ObriTo
                 App.m_bRememberAutoLogin = false;
                 App.m_bRememberCheck = false;
             }
+            if (ini.Read("Login", "DesktopIconClick") == "true")
+                AutoSignIn();
       
             Thread th = new Thread(new ThreadStart(NetworkMonitor));
             th.SetApartmentState(ApartmentState.STA);

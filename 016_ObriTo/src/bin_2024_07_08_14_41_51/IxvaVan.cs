@@ -176,12 +176,12 @@ namespace ObriTo
 
             if (ini.Read("MinimizeTray", "General Settings") == "1")
             {
-                notifyIcon.HideNotifyIcon();
+                notifyIcon?.HideNotifyIcon();
                 RPCSuiteLog.WriteLogFile("MinimizeTray value true, so hiding tray 12");
             }
             else
             {
-                notifyIcon.ShowNotifyIcon();
+                notifyIcon?.ShowNotifyIcon();
                 RPCSuiteLog.WriteLogFile("MinimizeTray value false, so showing tray 12");
             }
         }
