@@ -43,7 +43,7 @@ namespace ObriTo
         }
 
         /// <summary>Adds or removes a customer from the favourites; returns the server's answer (SaveFavoritiesResopnse JSON), empty when there is none.</summary>
-        private string SaveFavouritiesHostList(string email, string date)
+        internal string SaveFavouritiesHostList(string email, string date)
         {
             string result = string.Empty;
             return PostJson(APIURLS.HelpdeskAPI + "favorites/save", TokenJson("customer_email", email, "last_con_date_time", date), ref result) ? result : string.Empty;

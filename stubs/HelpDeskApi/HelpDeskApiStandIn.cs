@@ -27,6 +27,9 @@ namespace Stubs.HelpDeskApi
         public string TwoFAType;          // null, "sms", "email" or "google"
         public string Passcode;
         public string Phone = "";
+        public string AccountStatus = "Y";     // 016's sign-in answer: "S" suspended, "T" trial
+        public string TrialDaysLeft = "";      // "0": the trial has ended
+        public List<string> Favorites = new List<string>();                                      // customer e-mails
         public Dictionary<string, string> Groups = new Dictionary<string, string>();              // id -> name
         public Dictionary<string, string> ComputerSettings = new Dictionary<string, string>();
     }
@@ -78,7 +81,7 @@ namespace Stubs.HelpDeskApi
                 {
                     string content = new StreamReader(context.Request.InputStream).ReadToEnd();
                     lock (Received) Received.Add(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " " + content);
-                    body = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString, content, ref status);
+                    body = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString, content, context.Request.ContentType ?? "", ref status);
                 }
                 catch (Exception e)
                 {
@@ -93,7 +96,7 @@ namespace Stubs.HelpDeskApi
             }
         }
 
-        private string Answer(string path, NameValueCollection q, string content, ref int status)
+        private string Answer(string path, NameValueCollection q, string content, string contentType, ref int status)
         {
             const string api = "/helpdesk-api/api/";
             if (path == api + "login/v3/validateLogin")
@@ -106,11 +109,33 @@ namespace Stubs.HelpDeskApi
             }
             if (path == api + "sso/token")
             {
-                HelpDeskApiUser user = Users.FirstOrDefault(u => u.Email == Decrypt(q["email"], q["id"]));
+                // ObriTo.Service asks with the e-mail encrypted in the query; 016's viewer posts it as a form and reads UserSSODetailsJson.
+                bool viewer = q["email"] == null;
+                string email = viewer ? Form(content)["email"] : Decrypt(q["email"], q["id"]);
+                HelpDeskApiUser user = Users.FirstOrDefault(u => u.Email == email);
                 if (user == null || !user.IsSso) return Fail(ref status, 401, "NON_SSO_USER");
                 string ssoToken = Guid.NewGuid().ToString("N");
                 ssoTokens[ssoToken] = user;
+                if (viewer)
+                    return "{\"status\":\"OK\",\"code\":200,\"message\":{\"email\":" + Quote(email) + ",\"ssoToken\":" + Quote(ssoToken) + ",\"from\":\"sso\",\"legacyUser\":\"true\"}}";
                 return Ok("{\"sso_token\":" + Quote(ssoToken) + "}", true);
+            }
+            if (path == api + "favorites/save")
+            {
+                // 016's favourite star: a JSON body; the customer is added, or removed when already a favourite.
+                HelpDeskApiUser user = UserOf(JsonField(content, "token"));
+                string customer = JsonField(content, "customer_email");
+                if (user == null || string.IsNullOrEmpty(customer)) return Fail(ref status, 401, "Invalid token");
+                bool removed = user.Favorites.Remove(customer);
+                if (!removed) user.Favorites.Add(customer);
+                return "{\"status\":\"OK\",\"code\":200,\"message\":" + Quote(removed ? "Removed from favorites" : "Added to favorites") + "}";
+            }
+            if (path.StartsWith(api + "sharescreen/user/invite/"))
+            {
+                // 016's e-mail invitation: a form (proxy_topic, token, remote_type, cust_email).
+                NameValueCollection form = contentType.StartsWith("application/x-www-form-urlencoded") ? Form(content) : new NameValueCollection();
+                if (UserOf(form["token"]) == null || string.IsNullOrEmpty(form["cust_email"])) return Fail(ref status, 400, "Invalid invitation");
+                return "{\"status\":\"OK\",\"code\":200,\"message\":{\"message\":\"success\",\"email\":" + Quote(form["cust_email"]) + "}}";
             }
             if (path.StartsWith("/rpcnew/api/sso/token/"))
             {
@@ -173,15 +198,19 @@ namespace Stubs.HelpDeskApi
             if (path == "/hd/api/login/validateLogin")
             {
                 // 016's sign-in form (id, username, password); "error" is "0" signed in, "-1" refused, "2fa <type> enabled" asks for the code.
+                // With sso_token (016's SSO sign-in) the token that sso/token gave the same user stands for the password.
                 NameValueCollection form = Form(content);
-                HelpDeskApiUser user = Users.FirstOrDefault(u => u.Email == form["username"]);
-                if (user == null || user.Password != form["password"]) return "{\"error\":\"-1\"}";
+                HelpDeskApiUser user = Users.FirstOrDefault(u => u.Email == form["username"]), ssoUser;
+                bool ssoSignIn = form["sso_token"] != null;
+                if (ssoSignIn && !(ssoTokens.TryGetValue(form["sso_token"], out ssoUser) && ssoUser == user)) user = null;
+                if (user == null || (!ssoSignIn && user.Password != form["password"])) return "{\"error\":\"-1\"}";
                 if (user.TwoFAType != null && form["passcode"] != user.Passcode)
                     return "{\"error\":" + Quote("2fa " + user.TwoFAType + " enabled") + ",\"mask_email\":" + Quote(user.Email.Substring(0, 1) + "***" + user.Email.Substring(user.Email.IndexOf('@'))) + "}";
                 string token = Guid.NewGuid().ToString("N");
                 lock (tokens) tokens[token] = user;
                 return "{\"error\":\"0\",\"access_token\":" + Quote(token) + ",\"proxy_topic\":" + Quote(user.ProxyTopic) + ",\"plan_type\":" + Quote(user.PlanDesc)
-                    + ",\"broker_server\":" + Quote(BrokerServer) + ",\"expires_in\":\"3600\"}";
+                    + ",\"broker_server\":" + Quote(BrokerServer) + ",\"expires_in\":\"3600\",\"account_status\":" + Quote(user.AccountStatus)
+                    + ",\"trialDaysLeft\":" + Quote(user.TrialDaysLeft) + "}";
             }
             return Fail(ref status, 404, "Not found: " + path);
         }
@@ -195,6 +224,13 @@ namespace Stubs.HelpDeskApi
                 form[WebUtility.UrlDecode(eq < 0 ? pair : pair.Substring(0, eq))] = eq < 0 ? "" : WebUtility.UrlDecode(pair.Substring(eq + 1));
             }
             return form;
+        }
+
+        // The string value of a key of a flat JSON body.
+        private static string JsonField(string json, string key)
+        {
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(json ?? "", "\"" + key + "\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
+            return m.Success ? System.Text.RegularExpressions.Regex.Unescape(m.Groups[1].Value) : null;
         }
 
         // A 2FA user gets the two-step answer until the right passcode comes; a resend answers the two-step again.

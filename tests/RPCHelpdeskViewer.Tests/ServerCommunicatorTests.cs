@@ -36,18 +36,34 @@ namespace RPCHelpdeskViewer.Tests
             }
         }
 
-        // A rejected password gives the server's code and stores no token; no server at all gives -11 (no connection).
+        // The codes that the window's ProcessLoginResult shows: a rejected password 0 (invalid e-mail or password, no token
+        // stored), no server at all -1 (unable to connect).
         [Fact]
         public void RejectedOrUnreachableSignIn()
         {
             using (Start())
             {
-                Assert.Equal(-1, new ServerCommunicator().Login("MAC1", "tech@example.com", "wrong"));
+                Assert.Equal(0, new ServerCommunicator().Login("MAC1", "tech@example.com", "wrong"));
                 string token = null;
                 Assert.False(new ServerCommunicator().CheckIfATValid(ref token));
             }
             new IniFile("RPCSettings.ini").Write("AuthenticateURL", "http://127.0.0.1:9/none", "General Settings");
-            Assert.Equal(-11, new ServerCommunicator().Login("MAC1", "tech@example.com", "right"));
+            Assert.Equal(-1, new ServerCommunicator().Login("MAC1", "tech@example.com", "right"));
+        }
+
+        // A trial-ended account signs in, and the keys that the window checks before a connection say so.
+        [Fact]
+        public void SignInStoresTheAccountStatusForTheTrialCheck()
+        {
+            using (HelpDeskApiStandIn api = Start())
+            {
+                api.Users.Add(new HelpDeskApiUser { Email = "ended@example.com", Password = "pw", ProxyTopic = "TOPIC-2", AccountStatus = "T", TrialDaysLeft = "0" });
+                Assert.Equal(1, new ServerCommunicator().Login("MAC1", "ended@example.com", "pw"));
+
+                var ini = new IniFile("RPCSettings.ini");
+                Assert.Equal("T", ini.Read("AccountStatus", "General Settings"));
+                Assert.Equal("0", ini.Read("FreeTrailDays", "ended@example.com"));
+            }
         }
     }
 }

@@ -28,4 +28,10 @@ namespace ObriTo
     {
         public RPCMessageBox(string text, int displayType, string header) { }
     }
+
+    // The main window's web requests (its slice IxvaVan.Requests.cs) with the settings field of the window that they read.
+    public partial class IxvaVan
+    {
+        public IniFile ini = new IniFile("RPCSettings.ini");
+    }
 }
