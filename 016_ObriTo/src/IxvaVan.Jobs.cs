@@ -140,6 +140,11 @@ namespace ObriTo
                     return;
                 foreach (JProperty property in ((JObject)message).Properties())
                     ini.Write(property.Name, property.Value.ToString(), user.Trim());
+                // what the trial and suspension check reads (UserTypeAPIMessage.account_Status, subscription_info.trialDaysLeft)
+                if (!string.IsNullOrEmpty((string)message["account_Status"]))
+                    ini.Write("AccountStatus", (string)message["account_Status"], "General Settings");
+                if (message["subscription_info"] is JObject subscription && !string.IsNullOrEmpty((string)subscription["trialDaysLeft"]))
+                    ini.Write("FreeTrailDays", (string)subscription["trialDaysLeft"], user.Trim());
                 if (!isOldAccount)
                 {
                     string userType = (string)message["user_type"] ?? string.Empty;

@@ -125,6 +125,7 @@ namespace ObriTo
                                                 if (keyValue_1.Key.ToLower() == "account_status")
                                                 {
                                                     AccountStatus = keyValue_1.Value.ToString();
+                                                    iniFile.Write("AccountStatus", AccountStatus, "General Settings");
                                                 }
                                                 if (keyValue_1.Key.ToLower() == "usertype")
                                                 {
