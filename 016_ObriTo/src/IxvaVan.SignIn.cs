@@ -21,6 +21,7 @@ namespace ObriTo
             DecryptPasswords(ini.Read("Password", "DesktopIconClick"), ref storedPassword);
             if (!App.m_bRememberAutoLogin || string.IsNullOrEmpty(storedPassword))
             {
+                ini.Write("Login", "false", "DesktopIconClick");
                 ShowGrid(0);
                 return;
             }
@@ -112,7 +113,7 @@ namespace ObriTo
 
         private void UsernameIntellisense_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (Intellisense && UsernameIntellisense.SelectedItem != null)
+            if (Intellisense && UsernameIntellisense.IsMouseOver && UsernameIntellisense.SelectedItem != null)
                 TakeIntellisenseUsername();
         }
 
