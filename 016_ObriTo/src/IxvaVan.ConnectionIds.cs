@@ -106,6 +106,11 @@ namespace ObriTo
             FilterWindow.Visibility = Visibility.Hidden;
         }
 
+        private void Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            FilterWindow.Visibility = Visibility.Hidden;
+        }
+
         /// <summary>Reloads the filter lists from the current host list, each set to All.</summary>
         private void SQWindowRefreshIcon_MouseDown(object sender, MouseButtonEventArgs e)
         {

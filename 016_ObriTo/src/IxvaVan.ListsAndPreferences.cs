@@ -263,6 +263,12 @@ namespace ObriTo
 
         #region Feedback
 
+        /// <summary>Send feedback in the account menu opens the feedback screen, as the tray's item does.</summary>
+        private void helpToolStripMenuItem_Click(object sender, RoutedEventArgs e)
+        {
+            ShowGrid(6);
+        }
+
         private void fbContactNo_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             e.Handled = !e.Text.All(char.IsDigit);
