@@ -3,6 +3,7 @@
 // host list (gzip, as gzip_output=yes asks) and later changes; a wrong token gets error 406. A MESSAGE_TO goes to the client
 // connected under to_machine_id, with the sender's machine id and user name, as the broker hands it on.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
@@ -45,7 +46,7 @@ namespace Stubs.Broker
         public readonly int Port;
         public readonly List<JObject> HostDetails = new List<JObject>();
         /// <summary>The clients connected with the right token, by the machine_id they connected with.</summary>
-        public readonly Dictionary<string, Session> Connected = new Dictionary<string, Session>();
+        public readonly ConcurrentDictionary<string, Session> Connected = new ConcurrentDictionary<string, Session>();
         /// <summary>Every text the clients sent.</summary>
         public readonly List<string> Received = new List<string>();
 

@@ -170,6 +170,7 @@ namespace CalvaBex.Host
                 }
                 token.WaitHandle.WaitOne(5000);
             }
+            await manager.CloseAsync();
         }
 
         private void HandleMessage(string response)
