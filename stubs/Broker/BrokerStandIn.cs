@@ -79,8 +79,7 @@ namespace Stubs.Broker
                 opened.SendText(JsonConvert.SerializeObject(new { status = "error", error_code = "406", desc = "invalid token" }));
                 return;
             }
-            lock (Connected)
-                Connected[opened.Query["machine_id"]] = opened;
+            Connected[opened.Query["machine_id"]] = opened;
             opened.SendBytes(gzip(JsonConvert.SerializeObject(new { host_details = HostDetails })));
         }
 
@@ -90,15 +89,13 @@ namespace Stubs.Broker
             JObject host = HostDetails.Find(h => (string)h["machine_id"] == machineId);
             host["host_status"] = status;
             byte[] update = gzip(JsonConvert.SerializeObject(new { incremental_host_details = new[] { host } }));
-            lock (Connected)
-                foreach (Session session in Connected.Values)
-                    session.SendBytes(update);
+            foreach (Session session in Connected.Values)
+                session.SendBytes(update);
         }
 
         public void CloseSocket(string machineId)
         {
-            lock (Connected)
-                Connected[machineId].CloseSocket();
+            Connected[machineId].CloseSocket();
         }
 
         private void onMessage(Session from, string text)
@@ -107,8 +104,7 @@ namespace Stubs.Broker
                 Received.Add(text);
             JObject message = JObject.Parse(text);
             Session to;
-            lock (Connected)
-                Connected.TryGetValue((string)message["to_machine_id"] ?? "", out to);
+            Connected.TryGetValue((string)message["to_machine_id"] ?? "", out to);
             if ((string)message["message_type"] != "MESSAGE_TO" || to == null)
                 return;
             JObject details = (JObject)message["message_details"] ?? new JObject();
