@@ -1,6 +1,7 @@
 // What CommonUtilityFunctions, CodecJson and PerformanceCodecJson read of the viewer's WPF classes, which Mono cannot load
 // (nor can the test runner list a class whose methods take a WPF Window): the App setting, and the window types that the
-// message-box helpers name, found here before System.Windows. No test shows a message box.
+// message-box helpers name, found here before System.Windows, and the main window's settings field `ini` that its request
+// slice reads. No test shows a message box.
 namespace ObriTo
 {
     public class App

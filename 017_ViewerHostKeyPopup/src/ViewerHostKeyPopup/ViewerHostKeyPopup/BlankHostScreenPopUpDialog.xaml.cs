@@ -100,13 +100,17 @@ namespace ViewerHostKeyPopup
             else
                 ExecuteBlankHostScreenDriverInstall(DriverPath, true);
             Close();
-            Application.Current.Shutdown();
-            Environment.Exit(0);
         }
 
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             Close();
+        }
+
+        // However the dialog is closed (its buttons or the title bar), the process ends, as the program's other windows end it.
+        protected override void OnClosed(EventArgs e)
+        {
+            base.OnClosed(e);
             Application.Current.Shutdown();
             Environment.Exit(0);
         }
