@@ -1,7 +1,9 @@
 // Stand-in for the helpdesk web API, its SSO host and the broker's update_host_details (servers not in the first commit).
 // An HttpListener on 127.0.0.1 that answers the paths ObriTo.Service calls, computed from the request and the users it holds.
 // Point the client at it with HELPDESK_API_BASE_URL, HELPDESK_SSO_BASE_URL and HELPDESK_BROKER_SCHEME=http (see BaseUrl, SsoBaseUrl, BrokerServer).
-// 016's viewer (ServerCommunicator) signs in at AuthenticateUrl, set as RPCSettings.ini [General Settings] AuthenticateURL.
+// 016's viewer (ServerCommunicator) signs in at AuthenticateUrl, set as RPCSettings.ini [General Settings] AuthenticateURL; its host
+// list, host records (HostInfoUrl, HostDeleteUrl), connection IDs, favourites, history, user type and groups are answered from the
+// hosts, favourites and session logs held here, in the shapes of 016's own models.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -29,9 +31,18 @@ namespace Stubs.HelpDeskApi
         public string Phone = "";
         public string AccountStatus = "Y";     // 016's sign-in answer: "S" suspended, "T" trial
         public string TrialDaysLeft = "";      // "0": the trial has ended
-        public List<string> Favorites = new List<string>();                                      // customer e-mails
+        public bool IsLegacy = true;           // 016's sign-in answer isLegacyUser; false: the new sessions dashboard
+        public List<HelpDeskApiHost> Hosts = new List<HelpDeskApiHost>();                        // 016's host list
+        public Dictionary<string, string> Favorites = new Dictionary<string, string>();          // customer e-mail -> last connection time
         public Dictionary<string, string> Groups = new Dictionary<string, string>();              // id -> name
         public Dictionary<string, string> ComputerSettings = new Dictionary<string, string>();
+    }
+
+    // A host record of 016's host list, its fields named as the API's host_details (HostListProperties).
+    public class HelpDeskApiHost
+    {
+        public string host_name, machine_id, host_status = "0", host_os = "1", host_type = "0", customer_name, customer_email, comments, title,
+            group_info, group_info_str, assignee_username, assignee_username_str, created_username, created_at, scheduled_date;
     }
 
     public class HelpDeskApiStandIn : IDisposable
@@ -41,7 +52,10 @@ namespace Stubs.HelpDeskApi
         private readonly Dictionary<string, HelpDeskApiUser> tokens = new Dictionary<string, HelpDeskApiUser>();
         private readonly Dictionary<string, HelpDeskApiUser> ssoTokens = new Dictionary<string, HelpDeskApiUser>();
         private readonly Dictionary<string, HelpDeskApiUser> appPasswords = new Dictionary<string, HelpDeskApiUser>();
-        private int nextLogId = 1000;
+        private readonly Dictionary<string, HelpDeskApiUser> logUsers = new Dictionary<string, HelpDeskApiUser>();   // log id -> account
+        private readonly Dictionary<string, string> logHosts = new Dictionary<string, string>();                     // log id -> host name
+        private int nextLogId = 1000, nextConnectionId = 100000000;
+        private readonly Random random = new Random();
 
         public List<HelpDeskApiUser> Users = new List<HelpDeskApiUser>();
         public Dictionary<string, string> SessionLogs = new Dictionary<string, string>();   // log id -> "start|end|connection type"
@@ -51,6 +65,8 @@ namespace Stubs.HelpDeskApi
         public string SsoBaseUrl { get { return "http://127.0.0.1:" + Port + "/rpcnew/api/"; } }
         public string BrokerServer { get { return "127.0.0.1:" + Port; } }
         public string AuthenticateUrl { get { return "http://127.0.0.1:" + Port + "/hd/api/login/validateLogin"; } }
+        public string HostInfoUrl { get { return "http://127.0.0.1:" + Port + "/cgi-bin/helpdesk/v1/update_host_info.cgi"; } }
+        public string HostDeleteUrl { get { return "http://127.0.0.1:" + Port + "/cgi-bin/helpdesk/v1/delete_host_info.cgi"; } }
 
         public HelpDeskApiStandIn Start()
         {
@@ -81,7 +97,7 @@ namespace Stubs.HelpDeskApi
                 {
                     string content = new StreamReader(context.Request.InputStream).ReadToEnd();
                     lock (Received) Received.Add(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery + " " + content);
-                    body = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString, content, context.Request.ContentType ?? "", ref status);
+                    body = Answer(context.Request.Url.AbsolutePath, context.Request.QueryString, content, context.Request.ContentType ?? "", context.Request.UserAgent ?? "", ref status);
                 }
                 catch (Exception e)
                 {
@@ -96,9 +112,12 @@ namespace Stubs.HelpDeskApi
             }
         }
 
-        private string Answer(string path, NameValueCollection q, string content, string contentType, ref int status)
+        private string Answer(string path, NameValueCollection q, string content, string contentType, string userAgent, ref int status)
         {
             const string api = "/helpdesk-api/api/";
+            string viewerAnswer = ViewerAnswer(path.StartsWith(api) ? path.Substring(api.Length) : path, q, content, userAgent, ref status);
+            if (viewerAnswer != null)
+                return viewerAnswer;
             if (path == api + "login/v3/validateLogin")
             {
                 string email = Decrypt(q["username"], q["id"]);
@@ -127,7 +146,7 @@ namespace Stubs.HelpDeskApi
                 string customer = JsonField(content, "customer_email");
                 if (user == null || string.IsNullOrEmpty(customer)) return Fail(ref status, 401, "Invalid token");
                 bool removed = user.Favorites.Remove(customer);
-                if (!removed) user.Favorites.Add(customer);
+                if (!removed) user.Favorites[customer] = JsonField(content, "last_con_date_time") ?? "";
                 return "{\"status\":\"OK\",\"code\":200,\"message\":" + Quote(removed ? "Removed from favorites" : "Added to favorites") + "}";
             }
             if (path.StartsWith(api + "sharescreen/user/invite/"))
@@ -172,6 +191,8 @@ namespace Stubs.HelpDeskApi
                 if (UserOf(q["token"]) == null) return Fail(ref status, 401, "Invalid token");
                 string id = (nextLogId++).ToString();
                 SessionLogs[id] = q["start_time"] + "||";
+                logUsers[id] = UserOf(q["token"]);
+                logHosts[id] = q["host_name"] ?? "";
                 return Ok("{\"log_session_id\":" + Quote(id) + "}", true);
             }
             if (path.StartsWith(api + "v1/log/connection/add/"))
@@ -210,9 +231,91 @@ namespace Stubs.HelpDeskApi
                 lock (tokens) tokens[token] = user;
                 return "{\"error\":\"0\",\"access_token\":" + Quote(token) + ",\"proxy_topic\":" + Quote(user.ProxyTopic) + ",\"plan_type\":" + Quote(user.PlanDesc)
                     + ",\"broker_server\":" + Quote(BrokerServer) + ",\"expires_in\":\"3600\",\"account_status\":" + Quote(user.AccountStatus)
-                    + ",\"trialDaysLeft\":" + Quote(user.TrialDaysLeft) + "}";
+                    + ",\"trialDaysLeft\":" + Quote(user.TrialDaysLeft) + ",\"isLegacyUser\":" + Quote(user.IsLegacy ? "true" : "false") + "}";
             }
             return Fail(ref status, 404, "Not found: " + path);
+        }
+
+        // 016's viewer calls (JSON or form bodies, or the token in the query of its host-record scripts); null for any other call.
+        private string ViewerAnswer(string call, NameValueCollection q, string content, string userAgent, ref int status)
+        {
+            string[] calls = { "v1/hostList", "v1/userType", "computer/groups", "connection", "connection/schedule", "connection/delete", "resolveSQ",
+                "connection/history", "favorites", "/cgi-bin/helpdesk/v1/update_host_info.cgi", "/cgi-bin/helpdesk/v1/delete_host_info.cgi" };
+            // 004's ObriTo.Service asks for the user type and the groups with the token in the query; so does 016 for the groups,
+            // known by its user agent (HelpDesk Windows and the viewer's version)
+            if (!calls.Contains(call) || (call == "v1/userType" && q["token"] != null) || (call == "computer/groups" && !userAgent.StartsWith("HelpDesk Windows ")))
+                return null;
+            NameValueCollection form = Form(content);
+            HelpDeskApiUser user = UserOf(q["token"] ?? JsonField(content, "token") ?? form["token"]);
+            if (user == null) return Fail(ref status, 401, "Invalid token");
+            string id = (JsonField(content, "connection_id") ?? JsonField(content, "connectionId") ?? form["connectionId"] ?? "").Replace("-", "");
+            HelpDeskApiHost host = user.Hosts.FirstOrDefault(h => h.host_name == id || (call.EndsWith(".cgi") && h.machine_id == q["host_description"]));
+            switch (call)
+            {
+                case "v1/hostList":
+                    return "{\"type\":\"host_details\",\"publish_topic\":" + Quote(user.ProxyTopic) + ",\"host_details\":[" + string.Join(",", user.Hosts.Select(HostJson)) + "]}";
+                case "v1/userType":
+                    return Ok("{\"account_Status\":" + Quote(user.AccountStatus) + ",\"subscription_info\":{\"plan_name\":" + Quote(user.PlanDesc) + ",\"trialDaysLeft\":" + Quote(user.TrialDaysLeft)
+                        + "},\"topic\":" + Quote(user.ProxyTopic) + ",\"first_name\":" + Quote(user.FirstName) + ",\"userType\":" + Quote(user.UserType) + "}", true);
+                case "computer/groups":
+                    return Ok("[" + string.Join(",", user.Groups.Select(g => "{\"team_id\":" + Quote(g.Key) + ",\"team_name\":" + Quote(g.Value) + "}")) + "]", true);
+                case "connection":
+                case "connection/schedule":
+                    // a new connection ID, or the one named by connection_id edited
+                    if (id.Length > 0 && host == null) return Fail(ref status, 404, "Unknown connection ID");
+                    if (host == null)
+                    {
+                        host = new HelpDeskApiHost { host_name = (++nextConnectionId).ToString(), created_username = user.Email, created_at = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") };
+                        user.Hosts.Add(host);
+                    }
+                    host.host_type = JsonField(content, "remote_type") ?? host.host_type;
+                    host.customer_name = JsonField(content, "customer_name") ?? host.customer_name;
+                    host.customer_email = JsonField(content, "customer_email") ?? host.customer_email;
+                    host.comments = JsonField(content, "description") ?? host.comments;
+                    host.title = JsonField(content, "title") ?? host.title;
+                    host.group_info = JsonField(content, "group_id") ?? host.group_info;
+                    host.group_info_str = user.Groups.ContainsKey(host.group_info ?? "") ? user.Groups[host.group_info] : null;
+                    if (JsonField(content, "scheduled_date") != null)
+                        host.scheduled_date = JsonField(content, "scheduled_date") + " " + JsonField(content, "scheduled_time");
+                    string link = "https://app.helpdesk.example/hd-app/help?id=" + host.host_name.Substring(0, 3) + "-" + host.host_name.Substring(3, 3) + "-" + host.host_name.Substring(6);
+                    return Ok("{\"connectionID\":" + Quote(host.host_name) + ",\"remote_type\":" + host.host_type + ",\"con_link\":" + Quote(link)
+                        + ",\"host_key\":" + Quote(random.Next(100000, 1000000).ToString()) + "}", true);
+                case "connection/delete":
+                case "resolveSQ":
+                case "/cgi-bin/helpdesk/v1/delete_host_info.cgi":
+                    if (host == null) return Fail(ref status, 404, "Unknown connection ID");
+                    user.Hosts.Remove(host);
+                    return Ok(call == "resolveSQ" ? "Resolved" : "Deleted", false);
+                case "/cgi-bin/helpdesk/v1/update_host_info.cgi":
+                    // action 1 registers this PC (its description stands as its name and machine id), 2 updates it; it is online
+                    if (host == null && q["action"] == "1") user.Hosts.Add(host = new HelpDeskApiHost { host_name = q["host_description"], machine_id = q["host_description"] });
+                    if (host == null) return Fail(ref status, 404, "Unknown host");
+                    host.host_status = "1";
+                    return Ok("Updated", false);
+                case "connection/history":
+                    // the account's ended sessions, from the session logs, of the group asked for (all when none)
+                    string group = JsonField(content, "group_id") ?? "";
+                    var rows = new List<string>();
+                    foreach (string log in logUsers.Where(l => l.Value == user).Select(l => l.Key))
+                    {
+                        string[] times = SessionLogs[log].Split('|');
+                        HelpDeskApiHost logged = user.Hosts.FirstOrDefault(h => h.host_name == logHosts[log] || h.machine_id == logHosts[log]) ?? new HelpDeskApiHost { host_name = logHosts[log] };
+                        DateTime start, end;
+                        if (times[1].Length == 0 || (group.Length > 0 && logged.group_info != group)) continue;
+                        string duration = DateTime.TryParse(times[0], out start) && DateTime.TryParse(times[1], out end) ? (end - start).ToString("hh\\:mm\\:ss") : "";
+                        rows.Add("{\"connection_id\":" + Quote(logged.host_name) + ",\"customer_name\":" + Quote(logged.customer_name) + ",\"customer_email\":" + Quote(logged.customer_email)
+                            + ",\"creation_date\":" + Quote(times[0]) + ",\"resolved_date\":" + Quote(times[1]) + ",\"remoteType\":" + logged.host_type + ",\"duration\":" + Quote(duration) + "}");
+                    }
+                    return Ok("[" + string.Join(",", rows) + "]", true);
+                default:
+                    return Ok("{\"favoriteList\":[" + string.Join(",", user.Favorites.Select(f => "{\"customer_email\":" + Quote(f.Key) + ",\"last_con_date_time\":" + Quote(f.Value) + ",\"status\":1}"))
+                        + "],\"total_count\":" + user.Favorites.Count + "}", true);
+            }
+        }
+
+        private static string HostJson(HelpDeskApiHost host)
+        {
+            return "{" + string.Join(",", typeof(HelpDeskApiHost).GetFields().Where(f => f.GetValue(host) != null).Select(f => Quote(f.Name) + ":" + Quote((string)f.GetValue(host)))) + "}";
         }
 
         private static NameValueCollection Form(string content)
@@ -226,11 +329,11 @@ namespace Stubs.HelpDeskApi
             return form;
         }
 
-        // The string value of a key of a flat JSON body.
+        // The string (or number) value of a key of a flat JSON body.
         private static string JsonField(string json, string key)
         {
-            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(json ?? "", "\"" + key + "\"\\s*:\\s*\"((?:[^\"\\\\]|\\\\.)*)\"");
-            return m.Success ? System.Text.RegularExpressions.Regex.Unescape(m.Groups[1].Value) : null;
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(json ?? "", "\"" + key + "\"\\s*:\\s*(?:\"((?:[^\"\\\\]|\\\\.)*)\"|(-?\\d+))");
+            return m.Success ? System.Text.RegularExpressions.Regex.Unescape(m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value) : null;
         }
 
         // A 2FA user gets the two-step answer until the right passcode comes; a resend answers the two-step again.
@@ -273,7 +376,7 @@ namespace Stubs.HelpDeskApi
 
         private static string Ok(string message, bool asJson)
         {
-            return "{\"status\":\"ok\",\"code\":200,\"message\":" + (asJson ? message : Quote(message)) + "}";
+            return "{\"status\":\"OK\",\"code\":200,\"message\":" + (asJson ? message : Quote(message)) + "}";
         }
 
         private static string Fail(ref int status, int code, string description)
