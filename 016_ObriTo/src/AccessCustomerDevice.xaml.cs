@@ -57,8 +57,8 @@ namespace ObriTo
         {
             IniFile _iniFile = new IniFile("RPCSettings.ini");
             string freeTrailDays = _iniFile.Read("FreeTrailDays", _iniFile.Read("Username", "DesktopIconClick"));
-            string planType = _iniFile.Read("PlanType", _iniFile.Read("Username", "DesktopIconClick"));
-            string accountStatus = _iniFile.Read("AccountStatus", _iniFile.Read("Username", "DesktopIconClick"));
+            string planType = _iniFile.Read("PlanType", "General Settings");
+            string accountStatus = _iniFile.Read("AccountStatus", "General Settings");
             string ecomflag = _iniFile.Read("ecomflag", _iniFile.Read("Username", "DesktopIconClick"));
             if (!string.IsNullOrWhiteSpace(freeTrailDays) && planType.ToLower() != "paid user" && accountStatus == "Y")
             {

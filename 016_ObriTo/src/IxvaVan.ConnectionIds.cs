@@ -93,10 +93,7 @@ namespace ObriTo
 
         private void ServiceQueueOpen_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (GroupCombo.Items.Count == 0)
-            {
-                FillServiceQueueFilters();
-            }
+            FillServiceQueueFilters();
             SQError.Visibility = Visibility.Collapsed;
             FilterWindow.Visibility = Visibility.Visible;
         }

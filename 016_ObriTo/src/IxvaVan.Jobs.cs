@@ -147,7 +147,7 @@ namespace ObriTo
                     ini.Write("FreeTrailDays", (string)subscription["trialDaysLeft"], user.Trim());
                 if (!isOldAccount)
                 {
-                    string userType = (string)message["user_type"] ?? string.Empty;
+                    string userType = (string)message["userType"] ?? string.Empty;
                     RPCApp.IsSubUser = userType.IndexOf("sub", StringComparison.OrdinalIgnoreCase) >= 0;
                     App.IsSuperAdmin = userType.Equals("Super admin", StringComparison.OrdinalIgnoreCase);
                     App.IsSubAdmin = userType.Equals("Admin sub user", StringComparison.OrdinalIgnoreCase);
@@ -418,16 +418,29 @@ namespace ObriTo
 
         #region Refresh and events
 
+        /// <summary>Shows the server's current host list (v1/hostList): the service queue of an old account, the sessions of a new one.</summary>
         private void DoAutoRefresh()
         {
-            if (APIURLS.IsNewAccountLogin)
-                Dispatcher.Invoke(new Action(() => DoRefreshForNewAccounts(".rpc")));
+            string publishTopic = string.Empty, hostList = string.Empty, parent = string.Empty;
+            if (!new ServerCommunicator().GetHostList(ini.Read("ViewerAT", "AT"), ini.Read("Username", "DesktopIconClick"), m_viewerPassword, ref publishTopic, ref hostList, ref parent))
+                return;
+            Dispatcher.Invoke(new Action(() =>
+            {
+                if (APIURLS.IsNewAccountLogin)
+                {
+                    m_rpcViewer.PopulateAndDisplayNewAccountHostList(parent, ref CompleteHostList, true);
+                    return;
+                }
+                bool refreshViewers = false;
+                Dictionary<string, string> status = new Dictionary<string, string>();
+                m_rpcViewer.PopulateAndDisplayHostList(hostList, ref OnlineList, ref InsessionList, ref OfflineList, ref CompleteHostList, parent, ref refreshViewers, ref status, ref bSelfCompterOnline);
+                DisplayServiceQueueList(CompleteHostList, false);
+            }));
         }
 
         private void DoRefreshForIncremental()
         {
-            if (APIURLS.IsNewAccountLogin)
-                Dispatcher.Invoke(new Action(() => DoRefreshForIncrementalForNewAccounts(".rpc_inc")));
+            DoAutoRefresh();
         }
 
         /// <summary>Waits for the full-refresh event of the host-list service and reloads the list.</summary>
@@ -449,7 +462,8 @@ namespace ObriTo
                 string broker = ini.Read("WB", "Broker");
                 if (string.IsNullOrEmpty(broker))
                     broker = "broker1.helpdesk.example";
-                string url = string.Format("wss://{0}/proxy/remotehosts?username={1}&action=connect&token_owner={1}&token={2}", broker, ini.Read(user, "AT"), ini.Read("ViewerAT", "AT"));
+                string url = string.Format("{3}://{0}/proxy/remotehosts?username={1}&action=connect&token_owner={1}&token={2}", broker, ini.Read(user, "AT"), ini.Read("ViewerAT", "AT"),
+                    Environment.GetEnvironmentVariable("HELPDESK_BROKER_SCHEME") == "http" ? "ws" : "wss");
                 webSockForHostList = new WebSocketClient.RPCWebSocketClient(url);
                 while (webSockForHostList.isConnected)
                 {

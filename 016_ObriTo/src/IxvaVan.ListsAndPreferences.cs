@@ -75,6 +75,7 @@ namespace ObriTo
             if (!ShowNetWorkErrorWindow())
                 return;
             refreshButton_Click(sender, e);
+            new System.Threading.Thread(DoAutoRefresh) { IsBackground = true }.Start();
         }
 
         private void CNHeadGrid_MouseDown(object sender, MouseButtonEventArgs e)

@@ -27,12 +27,12 @@ namespace ObriTo
         }
 
         /// <summary>Posts a JSON body; false when the server is not reached or refuses it.</summary>
-        private bool PostJson(string url, string json, ref string result)
+        internal bool PostJson(string url, string json, ref string result)
         {
             return new ServerCommunicator().Send(url, "POST", json, out result, "application/json; charset=utf-8");
         }
 
-        private string TokenJson(params object[] pairs)
+        internal string TokenJson(params object[] pairs)
         {
             JObject body = new JObject();
             body["proxy_topic"] = ini.Read(ini.Read("Username", "DesktopIconClick"), "AT");

@@ -202,7 +202,7 @@ namespace ObriTo
                     LoggedInOptionsStrip.Visibility = Visibility.Visible;
                     optionsToolStripMenuItem.Visibility = Visibility.Visible;
                     LogoutMenu.Visibility = Visibility.Visible;
-                    iniFile.Write("Username", username.Text.Trim(), "DesktopIconClick");
+                    iniFile.Write("Username", Username, "DesktopIconClick");
                     string crypt = string.Empty;
                     EncryptPasswords(password.Password, ref crypt);
                     iniFile.Write("Password", crypt, "DesktopIconClick");

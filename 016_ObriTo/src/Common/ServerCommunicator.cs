@@ -12,7 +12,7 @@ namespace ObriTo
     /// <summary>
     /// The viewer's calls to the account server: sign-in and access tokens (AuthenticateURLAll_post, form id / username /
     /// password), the host list, host records and the proxy of this PC. Every URL comes from RPCSettings.ini when set
-    /// ([General Settings] AuthenticateURL, HostListURL, HostInfoURL, HelpdeskAPIURL), else the product's own.
+    /// ([General Settings] AuthenticateURL, HostListURL, HostInfoURL, HostDeleteURL, HelpdeskAPIURL), else the product's own.
     /// </summary>
     public class ServerCommunicator
     {
@@ -265,7 +265,7 @@ namespace ObriTo
                 string topic = string.Empty;
                 token = GetAccessTokenForViewer(machineID, userName, password, ref topic);
             }
-            string url = "https://www1.helpdesk-service.example/cgi-bin/helpdesk/v1/delete_host_info.cgi?token=" + HttpUtility.UrlEncode(token) + "&action=4&host_description=" + HttpUtility.UrlEncode(machineID);
+            string url = Setting("HostDeleteURL", "https://www1.helpdesk-service.example/cgi-bin/helpdesk/v1/delete_host_info.cgi") + "?token=" + HttpUtility.UrlEncode(token) + "&action=4&host_description=" + HttpUtility.UrlEncode(machineID);
             Get(url, out res);
         }
 
