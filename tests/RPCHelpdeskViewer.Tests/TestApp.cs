@@ -10,6 +10,8 @@ namespace ObriTo
 
     public enum WindowState { Normal, Minimized, Maximized }
 
+    public enum Visibility { Visible, Hidden, Collapsed }
+
     public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
 
     public class Window
@@ -29,9 +31,12 @@ namespace ObriTo
         public RPCMessageBox(string text, int displayType, string header) { }
     }
 
-    // The main window's web requests (its slice IxvaVan.Requests.cs) with the settings field of the window that they read.
+    // The main window's web requests (its slice IxvaVan.Requests.cs) with the settings field of the window that they read,
+    // and the sessions view that RPCViewer hands a new account's list to.
     public partial class IxvaVan
     {
         public IniFile ini = new IniFile("RPCSettings.ini");
+
+        public void RefreshViewForNewAccounts(System.Collections.Generic.List<HostListData> hostList) { }
     }
 }
