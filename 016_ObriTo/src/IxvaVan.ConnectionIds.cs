@@ -93,7 +93,12 @@ namespace ObriTo
 
         private void ServiceQueueOpen_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // the lists of the list shown, keeping the choices that filter it
+            object group = GroupCombo.SelectedItem, status = StatusCombo.SelectedItem, assignee = AssigneeCombo.SelectedValue;
             FillServiceQueueFilters();
+            GroupCombo.SelectedIndex = Math.Max(0, GroupCombo.Items.IndexOf(group));
+            StatusCombo.SelectedIndex = Math.Max(0, StatusCombo.Items.IndexOf(status));
+            AssigneeCombo.SelectedIndex = Math.Max(0, ((List<KeyValuePair<string, string>>)AssigneeCombo.ItemsSource).FindIndex(a => Equals(a.Key, assignee)));
             SQError.Visibility = Visibility.Collapsed;
             FilterWindow.Visibility = Visibility.Visible;
         }
