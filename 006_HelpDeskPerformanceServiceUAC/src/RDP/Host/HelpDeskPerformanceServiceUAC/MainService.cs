@@ -7,13 +7,18 @@ using System.Web;
 using CalvaBex.Common;
 using CalvaBex.WebSockets;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using ObriTo.Model;
+using ObriTo.Service;
 
 namespace CalvaBex.Host
 {
     // The performance host service as run by HelpDeskPerformanceServiceUAC (user mode, UAC): loads the host settings,
     // connects to the broker as this machine while the registration is valid and the host enabled (again when the
-    // registration changes), answers the viewers' startHost, startChatServer, startFTUServer and restartHost, and
-    // closes the socket, the pipe servers and the processes it started when it is stopped.
+    // registration changes), answers the viewers' startHost (after the personal key), startChatServer, startFTUServer,
+    // restartHost, closeFTUServer, codecHostExit, viewerPingResult and userWebSettingChange, tells the viewer when its session's
+    // codec exits, reports the sessions' access logs to the web API, and closes the socket, the pipe servers and the
+    // processes it started when it is stopped.
     public class MainService
     {
         private const string connectUrl = "{0}/proxy/remotehosts?username={1}&action=connect&conn_type=PH&gzip_output=yes&machine_id={2}&token={3}&p_version={4}&p_os_version={5}&helpdesk=yes";
@@ -37,6 +42,9 @@ namespace CalvaBex.Host
             StorageFactory.DefaultStorage.LoadSettings();
             namedPipe.PipeNotify += OnPipeNotify;
             rpcAppConnect.OnProcessExit += OnCodecExit;
+            sessionLog.StartEndApiCallNotify = OnAccessLogReport;
+            sessionLog.DeleteOldAccessLog();
+            sessionLog.StartAccessLogChecking();
             CalvaBexNotifier.Instance.RegistrationStatusUpdated += OnRegistrationStatusUpdated;
             CalvaBexNotifier.Instance.FeatureStatusUpdated += OnFeatureStatusUpdated;
             SettingsFileMonitor.Instance.Start();
@@ -59,6 +67,7 @@ namespace CalvaBex.Host
             rpcAppConnect.CloseAllApps();
             rpcAppChatConnect.CloseAllApps();
             rpcAppFTUConnect.CloseAllApps();
+            sessionLog.RegisterEvents(false);
         }
 
         public string GetMachineId()
@@ -98,13 +107,98 @@ namespace CalvaBex.Host
 
         private void OnCodecExit(ProcessItem item)
         {
-            Pipe pipe = namedPipe.GetPipeItem(item.StartParam.MachineId);
+            EndSession(item.StartParam.MachineId);
+            try
+            {
+                Reply(new ReceiveMessageModel { from_machine_id = item.StartParam.FromMachineId, from_username = item.StartParam.ToUserName }, "codecViewerExit", new Dictionary<string, string>());
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Error("Sending codecViewerExit failed - " + ex.Message);
+            }
+        }
+
+        // The session's end time goes into its access log and its pipe server is closed.
+        private void EndSession(string machineId)
+        {
+            Pipe pipe = namedPipe.GetPipeItem(machineId);
             if (pipe != null)
             {
                 pipe.EndTime = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
                 sessionLog.SaveAccessLogData(pipe, pipe.Name);
                 namedPipe.ClosePipeServer(pipe);
             }
+        }
+
+        // Reports a saved session to the web API: its start (the log id it answers goes to the session's pipe), a changed
+        // connection type, its end. The reported end removes the file, as do a session that never started, a refused token
+        // and the third failed try.
+        private void OnAccessLogReport(Pipe pipe, string fileName)
+        {
+            Pipe live = namedPipe.GetPipeItem(pipe.Name);
+            bool start = string.IsNullOrWhiteSpace(pipe.LogSessionId);
+            bool end = !start && !string.IsNullOrWhiteSpace(pipe.EndTime);
+            if (start && string.IsNullOrWhiteSpace(pipe.StartTime))
+            {
+                sessionLog.DeleteAccessLogData(fileName);
+                return;
+            }
+            if (pipe.ApiCallInProgress || !(start || end || sessionLog.IsConnectionTypeChanged(pipe)))
+            {
+                return;
+            }
+
+            sessionLog.MarkApiCallProgress(pipe, true);
+            try
+            {
+                BaseResponse response;
+                if (start)
+                {
+                    response = CommunicationManager.Instance.UpdateStartTimeAsync(new LogStartTimeInput { Token = connectionData.Token, MachineId = GetMachineId(),
+                        HostName = pipe.HostName, ViewerName = live?.ViewerName, StartTime = pipe.StartTime }, CancellationToken.None).Result;
+                    if (response.IsSuccess())
+                    {
+                        pipe.LogSessionId = (string)JObject.Parse(((SuccessResponse)response).Message)["log_session_id"];
+                        namedPipe.SetLogSessionId(pipe, pipe.LogSessionId);
+                    }
+                }
+                else if (end)
+                {
+                    response = CommunicationManager.Instance.UpdateEndTimeAsync(new LogEndTimeInput { LogSesionID = pipe.LogSessionId, EndTime = pipe.EndTime, Latency = pipe.Latency }, CancellationToken.None).Result;
+                    if (response.IsSuccess())
+                    {
+                        sessionLog.DeleteAccessLogData(fileName);
+                        return;
+                    }
+                }
+                else
+                {
+                    response = CommunicationManager.Instance.UpdateConnectionTypeAsync(new LogConnectionTypeInput { SessionLogId = pipe.LogSessionId, Token = connectionData.Token, ConnectionType = pipe.ConnectionType }, CancellationToken.None).Result;
+                    if (response.IsSuccess())
+                    {
+                        pipe.CanProceedWithConnectionTypeApi = false;
+                        if (live != null)
+                        {
+                            live.CanProceedWithConnectionTypeApi = false;
+                        }
+                    }
+                }
+
+                if (!response.IsSuccess())
+                {
+                    LogWriter.Error("Session log report failed for " + fileName + ": " + response);
+                    pipe.RetryCount++;
+                    if (sessionLog.ProcessDeleteLog(response.Code, pipe.RetryCount, fileName, 1) || sessionLog.ProcessDeleteLog(response.Code, pipe.RetryCount, fileName, 2))
+                    {
+                        return;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                LogWriter.Error("Reporting the session log failed - " + ex.Message);
+            }
+            sessionLog.MarkApiCallProgress(pipe, false);
         }
 
         #region Broker
@@ -200,6 +294,19 @@ namespace CalvaBex.Host
                     case "restartHost":
                         rpcAppConnect.restartHost(ReceiveMessageModel.GetStringParam(msgParams, "restartMode", "0"), Process.GetCurrentProcess().SessionId);
                         break;
+                    case "closeFTUServer":
+                        rpcAppFTUConnect.CloseFTUServer(ReceiveMessageModel.GetStringParam(msgParams, "machineId"));
+                        break;
+                    case "codecHostExit":
+                        rpcAppConnect.TermintaeRpcAppProcess(ReceiveMessageModel.GetStringParam(msgParams, "machineId"));
+                        EndSession(ReceiveMessageModel.GetStringParam(msgParams, "machineId"));
+                        break;
+                    case "viewerPingResult":
+                        namedPipe.SetViewerPingResult(ReceiveMessageModel.GetStringParam(msgParams, "viewerPingValue"), message.from_machine_id);
+                        break;
+                    case "userWebSettingChange":
+                        namedPipe.SetRemotePrintStatus(ReceiveMessageModel.GetStringParam(msgParams, "enableRemotePrint") == "1", message.from_machine_id);
+                        break;
                 }
             }
             catch (Exception ex)
@@ -241,8 +348,37 @@ namespace CalvaBex.Host
             return servers.Find(s => !string.IsNullOrWhiteSpace(preferred) && (s.Name == preferred || s.Domain == preferred)) ?? servers[0];
         }
 
+        // When the host's settings ask for a personal key (enabled, with a key stored), the viewer's key, encrypted as the viewer
+        // sends it, must match it; otherwise the viewer is told to ask its user for the key.
+        private bool IsAuthenticated(ReceiveMessageModel message, Dictionary<string, string> msgParams)
+        {
+            HostAccessControlSettings access = StorageFactory.DefaultStorage.GetAccessControlSettings();
+            string personalKey = ReceiveMessageModel.GetStringParam(msgParams, "personalKey");
+            if (access == null || !access.EnablePersonalKeyAuthentication || string.IsNullOrWhiteSpace(access.PersonalKey)
+                || (!string.IsNullOrWhiteSpace(personalKey) && CredentialManager.Instance.decrypt(personalKey) == access.PersonalKey))
+            {
+                return true;
+            }
+
+            LogWriter.Warning("Personal key authentication failed for machine id: " + message.from_machine_id);
+            Reply(message, "authenticateHostResponse", new Dictionary<string, string>()
+            {
+                {"isAuthenticated", false.ToString()},
+                {"authenticatedType", "personalKey"},
+                {"enablePersonalKeyAuth", true.ToString()},
+                {"enableWindowsAuth", false.ToString()},
+                {"fileTransferAuth", ReceiveMessageModel.GetStringParam(msgParams, "fileTransferAuth", false.ToString())}
+            });
+            return false;
+        }
+
         private void StartHost(ReceiveMessageModel message, Dictionary<string, string> msgParams)
         {
+            if (!IsAuthenticated(message, msgParams))
+            {
+                return;
+            }
+
             ProxyServerModel relay = GetRelayServer();
             if (relay == null)
             {
@@ -364,6 +500,11 @@ namespace CalvaBex.Host
 
         private void StartFTUServer(ReceiveMessageModel message, Dictionary<string, string> msgParams)
         {
+            if (!IsAuthenticated(message, msgParams))
+            {
+                return;
+            }
+
             ProxyServerModel relay = GetRelayServer();
             if (relay == null)
             {
