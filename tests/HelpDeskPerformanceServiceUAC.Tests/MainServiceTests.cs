@@ -4,7 +4,6 @@ using IxvaVan.Common;
 using Newtonsoft.Json;
 using Stubs.Broker;
 using System;
-using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -24,7 +23,7 @@ namespace HelpDeskPerformanceServiceUAC.Tests
         public MainServiceTests()
         {
             Environment.SetEnvironmentVariable("HELPDESK_BROKER_SCHEME", "http");
-            Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), RpcAppDef.GetProductName()));
+            TestStorage.UseFreshSettings(host);
             var hostSettings = new FileStorage();
             hostSettings.RegisterHost(new RegistrationData { EmailAddress = "ann@example.com", UserName = "topic-ann", BrokerServer = broker.Server, Token = "token-1", MachineID = "HOSTMAC" });
             hostSettings.RegisterAsHost(true);
@@ -32,12 +31,8 @@ namespace HelpDeskPerformanceServiceUAC.Tests
             hostSettings.SetRegistrationValidHost(true);
             hostSettings.SetUDPEnabled(false);
             hostSettings.SetNearestServers(new ProxyServers { new ProxyServerModel { Name = "relay1", Domain = "relay.test:443", UseSSL = true, ResponseTime = 20 } });
+            hostSettings.SetPersonalKey("1234");
 
-            string folder = Path.Combine(Path.GetTempPath(), "PerfHostTests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            ViewerFileStorage.SettingsPath = Path.Combine(folder, "settings.json");
-            File.WriteAllText(ViewerFileStorage.SettingsPath, "{}");
-            ViewerStorageFactory.DefaultStorage.LoadSettings();
             Global.ConnectionId = "c1";
             var registration = new RegistrationData { EmailAddress = "ann@example.com", UserName = "topic-ann", BrokerServer = broker.Url, Token = "token-1", MachineID = "AABBCC" };
             ViewerStorageFactory.DefaultStorage.Register(registration);
@@ -53,9 +48,11 @@ namespace HelpDeskPerformanceServiceUAC.Tests
         }
 
         [Fact]
-        public async Task StartHost_ReachesTheHostWhoseAnswerStartsTheViewer()
+        public async Task StartHost_WithTheHostsPersonalKeyReachesTheHostWhoseAnswerStartsTheViewer()
         {
+            var refused = new TaskCompletionSource<ReceiveMessageModel>();
             var started = new TaskCompletionSource<ReceiveMessageModel>();
+            viewer.OnAuthenticateHostResponse += m => refused.TrySetResult(m);
             viewer.OnHostStarted += m => started.TrySetResult(m);
             host.Start(new string[0]);
             Assert.True(await viewer.ConnectOnly());
@@ -64,15 +61,23 @@ namespace HelpDeskPerformanceServiceUAC.Tests
             Assert.Equal("PH", broker.Connected["PH_HOSTMAC"].Query["conn_type"]);
             Assert.Equal("ann@example.com", broker.Connected["PH_HOSTMAC"].Query["username"]);
 
-            await viewer.Launch("PH_HOSTMAC", "topic-ann", "true", "key", "", "", false, "", "conn-7", "203.0.113.9", "Office PC", "1", "0", "VIEWER");
+            await viewer.Launch("PH_HOSTMAC", "topic-ann", "true", CredentialManager.Instance.encrypt("4321"), "", "", false, "", "conn-7", "203.0.113.9", "Office PC", "1", "0", "VIEWER");
+            Assert.True(refused.Task.Wait(10000), "no authenticateHostResponse");
+            var auth = refused.Task.Result.getParams();
+            Assert.False(ReceiveMessageModel.GetBoolParam(auth, "isAuthenticated", true));
+            Assert.True(ReceiveMessageModel.GetBoolParam(auth, "enablePersonalKeyAuth"));
+            Assert.False(started.Task.IsCompleted);
+
+            string personalKey = CredentialManager.Instance.encrypt("1234");
+            await viewer.Launch("PH_HOSTMAC", "topic-ann", "true", personalKey, "", "", false, "", "conn-7", "203.0.113.9", "Office PC", "1", "0", "VIEWER");
 
             Assert.True(started.Task.Wait(10000), "no startViewer");
-            var sent = JsonConvert.DeserializeObject<SendMessageModel>(broker.Received[0]).message_details;
+            var sent = JsonConvert.DeserializeObject<SendMessageModel>(broker.Received[2]).message_details;
             Assert.Equal("startHost", sent.getCommand());
             var delivered = sent.getParams();
             Assert.Equal("PH_HOSTMAC_PV_AABBCC_c1", delivered["machineId"]);
             Assert.Equal("topic-ann", delivered["userName"]);
-            Assert.Equal("key", delivered["personalKey"]);
+            Assert.Equal(personalKey, delivered["personalKey"]);
             Assert.False(delivered.ContainsKey("userNameWin"));
 
             var answer = started.Task.Result;
