@@ -139,7 +139,7 @@ namespace ObriTo
                 if (message == null || message.Type != JTokenType.Object)
                     return;
                 foreach (JProperty property in ((JObject)message).Properties())
-                    ini.Write(property.Name, property.Value.ToString(), user.Trim());
+                    ini.Write(property.Name, property.Value is JValue ? property.Value.ToString() : property.Value.ToString(Formatting.None), user.Trim());
                 // what the trial and suspension check reads (UserTypeAPIMessage.account_Status, subscription_info.trialDaysLeft)
                 if (!string.IsNullOrEmpty((string)message["account_Status"]))
                     ini.Write("AccountStatus", (string)message["account_Status"], "General Settings");

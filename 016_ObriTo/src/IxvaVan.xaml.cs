@@ -82,6 +82,7 @@ namespace ObriTo
                     {
                         GetUserTypeFromNewAPI(username.Text.Trim(), str2, true);
                         string currentURL = "https://web1.helpdesk-service.example/rpchd/api/userType";
+                        if (!string.IsNullOrEmpty(iniFile.Read("UserTypeURL", "General Settings"))) currentURL = iniFile.Read("UserTypeURL", "General Settings");
                         if (ExecuteURL(currentURL, ref response, str2, "POST"))
                         {
                             try

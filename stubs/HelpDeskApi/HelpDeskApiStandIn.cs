@@ -3,7 +3,7 @@
 // Point the client at it with HELPDESK_API_BASE_URL, HELPDESK_SSO_BASE_URL and HELPDESK_BROKER_SCHEME=http (see BaseUrl, SsoBaseUrl, BrokerServer).
 // 016's viewer (ServerCommunicator) signs in at AuthenticateUrl, set as RPCSettings.ini [General Settings] AuthenticateURL; its host
 // list, host records (HostInfoUrl, HostDeleteUrl), connection IDs, favourites, history, user type and groups are answered from the
-// hosts, favourites and session logs held here, in the shapes of 016's own models.
+// hosts, favourites and session logs held here, in the shapes of 016's own models; an old account's role at UserTypeUrl.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -25,6 +25,7 @@ namespace Stubs.HelpDeskApi
         public string FirstName = "";
         public string PlanDesc = "";
         public string UserType = "";
+        public string GroupId = "", ParentProxyTopic = "";   // an old account's group (a key of Groups) and its parent account's topic
         public bool IsSso;
         public string TwoFAType;          // null, "sms", "email" or "google"
         public string Passcode;
@@ -67,6 +68,7 @@ namespace Stubs.HelpDeskApi
         public string AuthenticateUrl { get { return "http://127.0.0.1:" + Port + "/hd/api/login/validateLogin"; } }
         public string HostInfoUrl { get { return "http://127.0.0.1:" + Port + "/cgi-bin/helpdesk/v1/update_host_info.cgi"; } }
         public string HostDeleteUrl { get { return "http://127.0.0.1:" + Port + "/cgi-bin/helpdesk/v1/delete_host_info.cgi"; } }
+        public string UserTypeUrl { get { return "http://127.0.0.1:" + Port + "/rpchd/api/userType"; } }
 
         public HelpDeskApiStandIn Start()
         {
@@ -216,6 +218,14 @@ namespace Stubs.HelpDeskApi
                 if (UserOf(q["token"]) == null) return Fail(ref status, 401, "Invalid token");
                 return path.EndsWith("logs") ? Ok("{\"session_id\":" + Quote(q["session_id"]) + "}", true) : "";
             }
+            if (path == "/rpchd/api/userType")
+            {
+                // 016's old-account role at sign-in: a form with the token; message is a JSON text of the account's group, parent, status and role
+                HelpDeskApiUser user = UserOf(Form(content)["token"]);
+                if (user == null) return Fail(ref status, 401, "Invalid token");
+                return Ok("{\"groupid\":" + Quote(user.GroupId) + ",\"groupname\":" + Quote(user.Groups.ContainsKey(user.GroupId) ? user.Groups[user.GroupId] : "") + ",\"parent_proxytopic\":"
+                    + Quote(user.ParentProxyTopic) + ",\"account_status\":" + Quote(user.AccountStatus) + ",\"usertype\":" + Quote(user.UserType) + "}", false);
+            }
             if (path == "/hd/api/login/validateLogin")
             {
                 // 016's sign-in form (id, username, password); "error" is "0" signed in, "-1" refused, "2fa <type> enabled" asks for the code.
@@ -277,7 +287,7 @@ namespace Stubs.HelpDeskApi
                     host.group_info_str = user.Groups.ContainsKey(host.group_info ?? "") ? user.Groups[host.group_info] : null;
                     if (JsonField(content, "scheduled_date") != null)
                         host.scheduled_date = JsonField(content, "scheduled_date") + " " + JsonField(content, "scheduled_time");
-                    string link = "https://app.helpdesk.example/hd-app/help?id=" + host.host_name.Substring(0, 3) + "-" + host.host_name.Substring(3, 3) + "-" + host.host_name.Substring(6);
+                    string link = "https://app.helpdesk.example/hd-app/help?id=" + System.Text.RegularExpressions.Regex.Replace(host.host_name, "(?<=^.{3}|^.{6})(?=.)", "-");
                     return Ok("{\"connectionID\":" + Quote(host.host_name) + ",\"remote_type\":" + host.host_type + ",\"con_link\":" + Quote(link)
                         + ",\"host_key\":" + Quote(random.Next(100000, 1000000).ToString()) + "}", true);
                 case "connection/delete":
