@@ -2,8 +2,11 @@ using CalvaBex.Common;
 using CalvaBex.Host;
 using IxvaVan.Common;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Stubs.Broker;
 using System;
+using System.IO;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
@@ -91,6 +94,35 @@ namespace HelpDeskPerformanceServiceUAC.Tests
             Assert.Equal(20, ReceiveMessageModel.GetIntParam(read, "serverLatency"));
             Assert.False(ReceiveMessageModel.GetBoolParam(read, "enableUDP", true));
             Assert.True(ReceiveMessageModel.GetBoolParam(read, "enableChat"));
+        }
+
+        [Fact]
+        public async Task StartFTUServer_OnAHostWhosePolicyTurnsFileTransferOffIsAnsweredWithTheFTUPolicyResponse()
+        {
+            string settingsPath = (string)typeof(FileStorage).GetField("settingsPath", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            JObject settings = JObject.Parse(File.ReadAllText(settingsPath));
+            settings["features"]["policy_unique_id"] = "policy-7";
+            settings["features"]["enableFileTransfer"] = false;
+            File.WriteAllText(settingsPath, settings.ToString());
+
+            var blocked = new TaskCompletionSource<ReceiveMessageModel>();
+            var started = new TaskCompletionSource<ReceiveMessageModel>();
+            viewer.OnFTUPolicyResponse += m => blocked.TrySetResult(m);
+            viewer.OnStartFTUClient += m => started.TrySetResult(m);
+            host.Start(new string[0]);
+            Assert.True(await viewer.ConnectOnly());
+            var listening = Task.Run(() => viewer.Listen());
+            Assert.True(SpinWait.SpinUntil(() => broker.Connected.ContainsKey("PH_HOSTMAC"), 10000), "host not on the broker");
+
+            await viewer.SendStartFileTransfer("PH_HOSTMAC", "topic-ann", "true", CredentialManager.Instance.encrypt("1234"), "", "", true, "", "conn-7", "203.0.113.9", "Office PC", "1");
+
+            Assert.True(blocked.Task.Wait(10000), "no ftuPolicyResponse");
+            var sent = JsonConvert.DeserializeObject<SendMessageModel>(broker.Received[0]).message_details;
+            Assert.Equal("startFTUServer", sent.getCommand());
+            Assert.Equal("1", sent.getParams()["enableFT"]);
+            Assert.Equal("PH_HOSTMAC", blocked.Task.Result.from_machine_id);
+            Assert.Equal("ftuPolicyResponse", blocked.Task.Result.getCommand());
+            Assert.False(started.Task.IsCompleted);
         }
     }
 }

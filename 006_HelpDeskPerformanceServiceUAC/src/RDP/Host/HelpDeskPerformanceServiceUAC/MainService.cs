@@ -15,10 +15,10 @@ namespace CalvaBex.Host
 {
     // The performance host service as run by HelpDeskPerformanceServiceUAC (user mode, UAC): loads the host settings,
     // connects to the broker as this machine while the registration is valid and the host enabled (again when the
-    // registration changes), answers the viewers' startHost (after the personal key), startChatServer, startFTUServer,
-    // restartHost, closeFTUServer, codecHostExit, viewerPingResult and userWebSettingChange, tells the viewer when its session's
-    // codec exits, reports the sessions' access logs to the web API, and closes the socket, the pipe servers and the
-    // processes it started when it is stopped.
+    // registration changes), answers the viewers' startHost (after the personal key or Windows credentials), startChatServer,
+    // startFTUServer (unless a policy blocks file transfer), restartHost, closeFTUServer, codecHostExit, viewerPingResult and
+    // userWebSettingChange, tells the viewer when its session's codec exits or switches session, reports the sessions' access
+    // logs to the web API, and closes the socket, the pipe servers and the processes it started when it is stopped.
     public class MainService
     {
         private const string connectUrl = "{0}/proxy/remotehosts?username={1}&action=connect&conn_type=PH&gzip_output=yes&machine_id={2}&token={3}&p_version={4}&p_os_version={5}&helpdesk=yes";
@@ -101,6 +101,17 @@ namespace CalvaBex.Host
             if (pipe.CodecConnectionStatus == CodecConnectionStatus.SessionQualityStatistic)
             {
                 sessionLog.ProcessSessionQualityStatistics(pipe, pipe.SessionQualityStatistics);
+            }
+            if (pipe.CodecConnectionStatus == CodecConnectionStatus.RDPSwitchSession)
+            {
+                try
+                {
+                    Reply(new ReceiveMessageModel { from_machine_id = pipe.FromMachineId, from_username = pipe.ToUserName }, "passSessionId", new Dictionary<string, string>() { {"sessionId", pipe.RDPSessionId} });
+                }
+                catch (Exception ex)
+                {
+                    LogWriter.Error("Sending passSessionId failed - " + ex.Message);
+                }
             }
             sessionLog.SaveAccessLogData(pipe, pipe.Name);
         }
@@ -348,25 +359,32 @@ namespace CalvaBex.Host
             return servers.Find(s => !string.IsNullOrWhiteSpace(preferred) && (s.Name == preferred || s.Domain == preferred)) ?? servers[0];
         }
 
-        // When the host's settings ask for a personal key (enabled, with a key stored), the viewer's key, encrypted as the viewer
-        // sends it, must match it; otherwise the viewer is told to ask its user for the key.
+        // When the host's settings ask for a personal key (enabled, with a key stored) or Windows authentication, the viewer's key
+        // or Windows user and password, encrypted as the viewer sends them, must pass one of them; otherwise the viewer is told to
+        // ask its user for them.
         private bool IsAuthenticated(ReceiveMessageModel message, Dictionary<string, string> msgParams)
         {
             HostAccessControlSettings access = StorageFactory.DefaultStorage.GetAccessControlSettings();
             string personalKey = ReceiveMessageModel.GetStringParam(msgParams, "personalKey");
-            if (access == null || !access.EnablePersonalKeyAuthentication || string.IsNullOrWhiteSpace(access.PersonalKey)
-                || (!string.IsNullOrWhiteSpace(personalKey) && CredentialManager.Instance.decrypt(personalKey) == access.PersonalKey))
+            string userNameWin = ReceiveMessageModel.GetStringParam(msgParams, "userNameWin");
+            string password = ReceiveMessageModel.GetStringParam(msgParams, "password");
+            bool personalKeyAuth = access != null && access.EnablePersonalKeyAuthentication && !string.IsNullOrWhiteSpace(access.PersonalKey);
+            bool windowsAuth = access != null && access.EnableWindowsAuthentication;
+            if ((!personalKeyAuth && !windowsAuth)
+                || (personalKeyAuth && !string.IsNullOrWhiteSpace(personalKey) && CredentialManager.Instance.decrypt(personalKey) == access.PersonalKey)
+                || (windowsAuth && !string.IsNullOrWhiteSpace(userNameWin) && !string.IsNullOrWhiteSpace(password)
+                    && SystemUtils.AuthenticateWindowsCredentials(CredentialManager.Instance.decrypt(userNameWin), CredentialManager.Instance.decrypt(password))))
             {
                 return true;
             }
 
-            LogWriter.Warning("Personal key authentication failed for machine id: " + message.from_machine_id);
+            LogWriter.Warning("Authentication failed for machine id: " + message.from_machine_id);
             Reply(message, "authenticateHostResponse", new Dictionary<string, string>()
             {
                 {"isAuthenticated", false.ToString()},
-                {"authenticatedType", "personalKey"},
-                {"enablePersonalKeyAuth", true.ToString()},
-                {"enableWindowsAuth", false.ToString()},
+                {"authenticatedType", string.IsNullOrWhiteSpace(userNameWin) ? "personalKey" : "windows"},
+                {"enablePersonalKeyAuth", personalKeyAuth.ToString()},
+                {"enableWindowsAuth", windowsAuth.ToString()},
                 {"fileTransferAuth", ReceiveMessageModel.GetStringParam(msgParams, "fileTransferAuth", false.ToString())}
             });
             return false;
@@ -502,6 +520,13 @@ namespace CalvaBex.Host
         {
             if (!IsAuthenticated(message, msgParams))
             {
+                return;
+            }
+
+            RpcAppFeatures features = StorageFactory.DefaultStorage.GetFeatures() ?? new RpcAppFeatures();
+            if (SystemUtils.PolicyPackageBlockFTU(features.PolicyUniqueId, ReceiveMessageModel.GetStringParam(msgParams, "enableFT") == "1", features.EnableFileTransfer))
+            {
+                Reply(message, "ftuPolicyResponse", new Dictionary<string, string>());
                 return;
             }
 
