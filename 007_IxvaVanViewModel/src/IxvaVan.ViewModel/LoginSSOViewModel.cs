@@ -92,6 +92,8 @@ namespace IxvaVan.ViewModel
                 catch (Exception ex)
                 {
                     LogWriter.Error("Exception in sso/token api call: " + ex.Message);
+                    ErrorMessage = SetErrorMessage(ex.Message);
+                    ShowWaitStatus = false;
                 }
             }
             else
@@ -150,6 +152,8 @@ namespace IxvaVan.ViewModel
             catch (Exception ex)
             {
                 LogWriter.Error("Exception in sso/token api call: " + ex.Message);
+                activateWindow();
+                ErrorMessage = SetErrorMessage(ex.Message);
             }
         }
 
