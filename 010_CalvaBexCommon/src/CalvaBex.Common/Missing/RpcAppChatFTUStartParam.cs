@@ -60,8 +60,27 @@ namespace CalvaBex.Common
         {
             if (!string.IsNullOrWhiteSpace(value))
             {
-                command.Append(" --" + name + "=\"" + value.Replace("\"", "\\\"") + "\"");
+                command.Append(" --" + name + "=\"" + Escape(value) + "\"");
             }
+        }
+
+        internal static string Escape(string value)
+        {
+            var result = new StringBuilder();
+            int backslashes = 0;
+            foreach (char c in value)
+            {
+                if (c == '\\')
+                {
+                    backslashes++;
+                    continue;
+                }
+                result.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes);
+                backslashes = 0;
+                result.Append(c);
+            }
+            result.Append('\\', backslashes * 2);
+            return result.ToString();
         }
     }
 }
