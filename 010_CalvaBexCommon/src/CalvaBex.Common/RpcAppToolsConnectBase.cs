@@ -29,7 +29,10 @@ namespace CalvaBex.Common
 
             item.StartParam = new RpcAppStartParam();
             item.StartParam.ReferenceID = referenceID;
-            activeProcessList.Add(item);
+            lock (activeProcessList)
+            {
+                activeProcessList.Add(item);
+            }
 
         }
 
@@ -45,7 +48,10 @@ namespace CalvaBex.Common
 
             item.StartParam = new RpcAppStartParam();
             item.StartParam.ReferenceID = referenceID;
-            activeProcessList.Add(item);
+            lock (activeProcessList)
+            {
+                activeProcessList.Add(item);
+            }
         }
 
         public void Process_Exited(object sender, EventArgs e)
@@ -60,7 +66,11 @@ namespace CalvaBex.Common
             {
                 LogWriter.Debug("Rpc " + this.ServerName + " app process exited: Id : " + process.Id + ", Exit Code : " + process.ExitCode);
 
-                ProcessItem existingItem = activeProcessList.Find(x => x.Id == process.Id);
+                ProcessItem existingItem;
+                lock (activeProcessList)
+                {
+                    existingItem = activeProcessList.Find(x => x.Id == process.Id);
+                }
                 if (existingItem != null)
                 {
                     existingItem.ExitCode = process.ExitCode;
@@ -73,8 +83,11 @@ namespace CalvaBex.Common
                         OnProcessExit.Invoke(existingItem);
                     }
 
-                    activeProcessList.Remove(existingItem);
-                    LogWriter.Debug("Rpc " + this.ServerName + " app process removed from list. Current list count is :" + activeProcessList.Count);
+                    lock (activeProcessList)
+                    {
+                        activeProcessList.Remove(existingItem);
+                        LogWriter.Debug("Rpc " + this.ServerName + " app process removed from list. Current list count is :" + activeProcessList.Count);
+                    }
                 }
             }
             catch (Exception ex)
@@ -98,10 +111,14 @@ namespace CalvaBex.Common
         {
             LogWriter.Debug("Closing All RpcApp instances - start");
 
-            List<ProcessItem> processListCopy = new List<ProcessItem>(activeProcessList);
+            List<ProcessItem> processListCopy;
 
             //First clear the list and then close all processes
-            activeProcessList.Clear();
+            lock (activeProcessList)
+            {
+                processListCopy = new List<ProcessItem>(activeProcessList);
+                activeProcessList.Clear();
+            }
 
             foreach (ProcessItem item in processListCopy)
             {
@@ -145,7 +162,10 @@ namespace CalvaBex.Common
         public virtual bool IsAppRunning(string machineId)
         {
            LogWriter.Debug(this.ServerName + " Proces exists checking with machineId : "+ machineId);
-            return activeProcessList.Exists(x => x.StartParam.ReferenceID == machineId);
+            lock (activeProcessList)
+            {
+                return activeProcessList.Exists(x => x.StartParam.ReferenceID == machineId);
+            }
         }
 
         public void TerminateProcessByName(string processName)
@@ -175,13 +195,19 @@ namespace CalvaBex.Common
 
         public bool IsActiveSession()
         {
-            return activeProcessList.Any();
+            lock (activeProcessList)
+            {
+                return activeProcessList.Any();
+            }
         }
 
         public List<string> GetConnectedMachineIds()
         {
             List<string> ids = new List<string>();
-            activeProcessList.ForEach(p => ids.Add(p.StartParam.ReferenceID));
+            lock (activeProcessList)
+            {
+                activeProcessList.ForEach(p => ids.Add(p.StartParam.ReferenceID));
+            }
             return ids;
         }
 
@@ -197,19 +223,31 @@ namespace CalvaBex.Common
 
         public ProcessItem GetActiveProcess(string machineId)
         {
-            return activeProcessList.Find(x => x.StartParam.ReferenceID == machineId);
+            lock (activeProcessList)
+            {
+                return activeProcessList.Find(x => x.StartParam.ReferenceID == machineId);
+            }
         }
         public void CloseApp(string referenceId)
         {
             LogWriter.Info("Close App - " + referenceId);
             try
             {
-                foreach (ProcessItem item in activeProcessList)
+                List<ProcessItem> processListCopy;
+                lock (activeProcessList)
+                {
+                    processListCopy = new List<ProcessItem>(activeProcessList);
+                }
+                foreach (ProcessItem item in processListCopy)
                 {
                     if (item != null && item.Instance != null)
                     {
                         if (item.StartParam.ReferenceID == referenceId)
                         {
+                            lock (activeProcessList)
+                            {
+                                activeProcessList.Remove(item);
+                            }
                             TerminateProcess(item.Instance);
                         }
                     }
