@@ -10,6 +10,7 @@ namespace CalvaBex.Common
     {
         string accessLogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), RpcAppDef.GetProductName(),"AccessLogs");
         private bool isNetworkAvailable = true;
+        private int accessLogScanRunning = 0;
 
         public Action<Pipe, string> StartEndApiCallNotify { get; set; }
         Timer accessLogTimer = new Timer();
@@ -54,9 +55,20 @@ namespace CalvaBex.Common
 
         private void AccessLogTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (isNetworkAvailable)
+            if (System.Threading.Interlocked.CompareExchange(ref accessLogScanRunning, 1, 0) != 0)
             {
-                GetAccessLogDataOnSessionLogon();
+                return;
+            }
+            try
+            {
+                if (isNetworkAvailable)
+                {
+                    GetAccessLogDataOnSessionLogon();
+                }
+            }
+            finally
+            {
+                System.Threading.Interlocked.Exchange(ref accessLogScanRunning, 0);
             }
         }
 
