@@ -7,6 +7,7 @@ class CFTEventLog
 {
     private bool m_bevent_flag;
     private List<string> m_strList;
+    private readonly object m_lock = new object();
 
     public CFTEventLog()
     {
@@ -24,8 +25,11 @@ class CFTEventLog
 
     public void Add(string strItem)
     {
-        m_strList.Add(strItem);
-        m_bevent_flag = true;
+        lock (m_lock)
+        {
+            m_strList.Add(strItem);
+            m_bevent_flag = true;
+        }
     }
     public bool Wait_for_event()
     {
@@ -41,6 +45,8 @@ class CFTEventLog
         int nRet = 1;
         evtOutLst.Clear(); 
 
+        lock (m_lock)
+        {
         if (m_strList != null)
         {
             if (m_strList.Count() > 0)
@@ -62,6 +68,7 @@ class CFTEventLog
         }
 
         m_bevent_flag = false;
+        }
 
         return nRet;
     }
