@@ -199,6 +199,7 @@ class CFileListEnumerator
                 {
                     if (Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true)
                     {
+                        if (BasicFilter(m_lpFindFileData.cFileName) == true) { continue; }
                         strNextItem = m_strParentPath + m_lpFindFileData.cFileName;
                         bIterationFlag = true;
                         if (Directory.Exists(strNextItem) == true)
@@ -353,6 +354,7 @@ class CFileListEnumerator
                 {
                     if (Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true)
                     {
+                        if (BasicFilter(m_lpFindFileData.cFileName) == true) { continue; }
                         strNextItem = m_strParentPath + m_lpFindFileData.cFileName;
                         lFileSize = Calculate_FileSize(ref m_lpFindFileData);
                         bIterationFlag = true;
