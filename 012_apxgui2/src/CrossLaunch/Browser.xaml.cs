@@ -39,7 +39,7 @@ namespace ObbeZa
                 string post_parameters = (HttpUtility.UrlEncode("session_id") + "=" + HttpUtility.UrlEncode(sessionId) + "&"
                                     + HttpUtility.UrlEncode("token") + "=" + HttpUtility.UrlEncode(viewerAccessToken) + "&"
                                     + HttpUtility.UrlEncode("proxy_topic") + "=" + HttpUtility.UrlEncode(strChannel) + "&"
-                                    + HttpUtility.UrlEncode("transfer_type") + "=" + HttpUtility.UrlEncode("DOWNLOAD") + " & " + HttpUtility.UrlEncode("Trasnfer_status ") + "=" + HttpUtility.UrlEncode("SUCCESS"));
+                                    + HttpUtility.UrlEncode("transfer_type") + "=" + HttpUtility.UrlEncode("DOWNLOAD") + "&" + HttpUtility.UrlEncode("Trasnfer_status") + "=" + HttpUtility.UrlEncode("SUCCESS"));
 
                 try
                 {
@@ -256,6 +256,7 @@ namespace ObbeZa
                     if (bMsgResult == true)
                     {
                         bool retry1 = false;
+                        int nRetryCount = 0;
                         do
                         {
                             try
@@ -265,7 +266,8 @@ namespace ObbeZa
                             }
                             catch (Exception ex)
                             {
-                                retry1 = true;
+                                if (ExecuteWithDelay(ref retry1, ref nRetryCount))
+                                    return;
                             }
                         }
                         while (retry1);
@@ -279,6 +281,7 @@ namespace ObbeZa
                     else
                     {
                         bool retry1 = false;
+                        int nRetryCount = 0;
                         do
                         {
                             try
@@ -288,7 +291,8 @@ namespace ObbeZa
                             }
                             catch (Exception ex)
                             {
-                                retry1 = true;
+                                if (ExecuteWithDelay(ref retry1, ref nRetryCount))
+                                    return;
                             }
                         }
                         while (retry1);
@@ -411,7 +415,12 @@ namespace ObbeZa
             bool bCreateDir = false;
             try
             {
-                if (!Directory.Exists(destDirPath))
+                string rootFull = Path.GetFullPath(RPCConstants.LeftSourcePath).TrimEnd('\\') + "\\";
+                if (!(Path.GetFullPath(destDirPath).TrimEnd('\\') + "\\").StartsWith(rootFull, StringComparison.OrdinalIgnoreCase))
+                {
+                    bCreateDir = true;
+                }
+                else if (!Directory.Exists(destDirPath))
                 {
                     Directory.CreateDirectory(destDirPath);
                 }
@@ -510,6 +519,12 @@ namespace ObbeZa
             else
             {
                 destFilePath = RPCConstants.LeftSourcePath + "\\" + remoteItemRelativePath;
+            }
+            if (!IsUnderViewerRoot(destFilePath))
+            {
+                App.abortFT = true;
+                UpdateProgress(destFilePath + " " + Properties.strings.Message_couldnotbecreatedAbortingfiletransfer);
+                return;
             }
 
             FileInfo fi = new FileInfo(destFilePath);
@@ -775,7 +790,8 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Could not load file or assembly 'Spire.Pdf, Opening pdf file with default viewer [" + pe.ToString() + "]");
                 ProcessStartInfo pInfo = new ProcessStartInfo { FileName = tempFile.Trim() };
                 Process pro = new Process { StartInfo = pInfo };
-                pro.Start();
+                if (IsPrintedDocument(tempFile))
+                    pro.Start();
             }
         }
 		public string GenerateRandomName()
