@@ -527,6 +527,7 @@ namespace ObbeZa
 
                             bProgressDailog = false;
                             pd.CloseDialog();
+                            break;
                         }
                     }
 
