@@ -165,7 +165,7 @@ namespace ObbeZa
                     {
                         PrimaryAuthFlowIndication = 1;
 
-                        if (i == authRetryCount - 1 && authRetryCount != 1)
+                        if (i == authRetryCount - 1)
                         {
                             AddToHostDescriptionXML(App.decodedhostdesc, "");
                             if (App.strProductname == "RPC")
@@ -488,6 +488,11 @@ namespace ObbeZa
                                             string PK = string.Empty;
                                             hdString = HostDes.Trim() + "|" + PK;
                                         }
+                                        XmlNode winUser = hostDescNode.Attributes.GetNamedItem("Hostwinuser");
+                                        if (winUser != null)
+                                        {
+                                            hdString += "|" + winUser.Value + "|" + hostDescNode.Attributes.GetNamedItem("Hostwinpass")?.Value;
+                                        }
                                         value = true;
                                     }
                                     else if (hostDescNode.Attributes.Count == 3)
@@ -696,7 +701,7 @@ namespace ObbeZa
                 }
             }
 
-            int FieldLength = temp.Length;
+            int FieldLength = temp == null ? 0 : temp.Length;
 
             XmlDocument xmlDocument = new XmlDocument();
             xmlDocument.XmlResolver = null;
