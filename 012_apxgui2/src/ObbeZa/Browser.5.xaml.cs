@@ -334,7 +334,7 @@ namespace ObbeZa
                 }
 
                 RPCFTLog.WriteLogFile("Waiting for websocket connection.");
-                new System.Threading.Timer(TimeOutForWS_Con2, null, 20000, -1);
+                System.Threading.Timer timerwsCon2 = new System.Threading.Timer(TimeOutForWS_Con2, null, 20000, -1);
                 while (!webSock2.isConnected_Con2)
                 {
                     if (WSFailed)
@@ -343,6 +343,7 @@ namespace ObbeZa
                     }
                     Thread.Sleep(150);
                 }
+                GC.KeepAlive(timerwsCon2);
 
                 if (WSFailed == false)
                 {
