@@ -107,6 +107,7 @@ namespace ObbeZa
                             }
                             else
                             {
+                                remDlgResultForOvrride = true;
                                 bOverrideCancelled = false;
                             }
                         }));
@@ -149,6 +150,7 @@ namespace ObbeZa
                             }
                             else
                             {
+                                remDlgResultForskip = true;
                                 bOverrideCancelled = false;
                             }
                         }));
