@@ -154,6 +154,10 @@ namespace ObbeZa
                     {
                         isCompressionUsed = true;
                     }
+                    else
+                    {
+                        isCompressionUsed = false;
+                    }
                     if (App.connType == 2 || App.connType == 4 || (App.ISHostMAC && VersionCheckForRemoveEncryption() >= 0))
                     {
                         if (!isCompressionUsed)
@@ -775,7 +779,7 @@ namespace ObbeZa
                     viewerPathForSpecialChars = System.Web.HttpUtility.UrlEncode(viewerPath);
                 }
 
-                if (viewerPathForSpecialChars.Length >= 256)
+                if (viewerPathForSpecialChars.Length >= 256 || !IsUnderViewerRoot(viewerPath))
                 {
                     skipFileListH2V.Add(itemPath, true);
                     UpdateProgress("Skip the particular File " + remotePath);
@@ -867,6 +871,21 @@ namespace ObbeZa
                 }
             }
             return status;
+        }
+
+        private static bool IsUnderViewerRoot(string path)
+        {
+            try
+            {
+                string root = System.IO.Path.GetFullPath(RPCConstants.LeftSourcePath);
+                if (!root.EndsWith("\\"))
+                    root += "\\";
+                return System.IO.Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return true;
+            }
         }
 
         private void CloseFT_Click(object sender, RoutedEventArgs e)
