@@ -474,7 +474,7 @@ internal class CFileTransfer : CFTBase
             BInstance.RightFolderListing.IsHitTestVisible = true;
             BInstance.LeftFolderListing.IsHitTestVisible = true;
         }));
-        if (!App.abortInsufficientSpace)
+        if (!App.abortInsufficientSpace && !App.V2HPartialTransferFailure)
         {
             if (App.abortFT == false && App.stopFT == false && App.H2VStop == false)
             {
@@ -644,7 +644,7 @@ internal class CFileTransfer : CFTBase
             BInstance.RightFolderListing.IsHitTestVisible = true;
             BInstance.LeftFolderListing.IsHitTestVisible = true;
         }));
-        if (!App.abortInsufficientSpace)
+        if (!App.abortInsufficientSpace && !App.V2HPartialTransferFailure)
         {
             if (App.abortFT == false && App.stopFT == false && App.H2VStop == false)
             {
