@@ -308,6 +308,11 @@ namespace ObbeZa
                             {
                                 OffSet = 1 - totalBytesToRecv;
                                 int currentRecvBytes = LANSecondSocket.Receive(msg1, OffSet, totalBytesToRecv, SocketFlags.None);
+                                if (currentRecvBytes == 0)
+                                {
+                                    RPCFTLog.WriteLogFile("LAN Second connection closed by host.");
+                                    return;
+                                }
                                 totalBytesToRecv -= currentRecvBytes;
                                 if (App.TestingLogEnable) RPCFTLog.WriteLogFile("LAN : R: " + currentRecvBytes.ToString() +
                                                                                 " TBR: " + totalBytesToRecv.ToString());
@@ -519,10 +524,9 @@ namespace ObbeZa
 
                 if (sListener != null)
                 {
-                    sListener.Bind(ipEnd);
-
                     try
                     {
+                        sListener.Bind(ipEnd);
                         RPCFTLog.WriteLogFile("Listening for LAN Connection");
                         sListener.Listen(10);
                         AsyncCallback callback = new AsyncCallback(AcceptCallback);
@@ -658,7 +662,12 @@ namespace ObbeZa
                 {
                     if (handler != null)
                     {
-                        handler.Shutdown(SocketShutdown.Both);
+                        try
+                        {
+                            handler.Shutdown(SocketShutdown.Both);
+                        }
+                        catch (Exception)
+                        { }
                         handler.Close();
                     }
                 }
@@ -719,7 +728,12 @@ namespace ObbeZa
                 {
                     if (handler != null)
                     {
-                        handler.Shutdown(SocketShutdown.Both);
+                        try
+                        {
+                            handler.Shutdown(SocketShutdown.Both);
+                        }
+                        catch (Exception)
+                        { }
                         handler.Close();
                     }
                 }
