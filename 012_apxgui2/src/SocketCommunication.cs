@@ -144,6 +144,7 @@ namespace ObbeZa
                     else
                     {
                         RPCFTLog.WriteLogFile("LAN: Socket null");
+                        return 0;
                     }
                 }
                 else
@@ -183,6 +184,7 @@ namespace ObbeZa
                     else
                     {
                         RPCFTLog.WriteLogFile("LAN: Socket null");
+                        return 0;
                     }
                 }
             }
@@ -212,6 +214,7 @@ namespace ObbeZa
                         else
                         {
                             RPCFTLog.WriteLogFile("WEBSOCK 1: Socket null");
+                            return 0;
                         }
                     }
                 }
@@ -237,11 +240,23 @@ namespace ObbeZa
                         else
                         {
                             RPCFTLog.WriteLogFile("WEBSOCK 2: Socket null");
+                            return 0;
                         }
                     }
                 }
             }
             return ArrToSend == null ? 0 : System.Math.Min(ArrToSend.Length, SizeToSend);
+        }
+
+        private static byte[] TrimToSize(byte[] arr, int size)
+        {
+            if (arr.Length <= size)
+            {
+                return arr;
+            }
+            byte[] result = new byte[size];
+            System.Array.Copy(arr, result, size);
+            return result;
         }
 
         public void Send(byte[] ArrToSend, int SizeToSend, int Con = 0)
@@ -285,7 +300,7 @@ namespace ObbeZa
                     if (m_WebSock != null)
                     {
                         System.Threading.Thread.Sleep(1);
-                        m_WebSock.SendData(ArrToSend);
+                        m_WebSock.SendData(TrimToSize(ArrToSend, SizeToSend));
                     }
                 }
                 else
@@ -293,7 +308,7 @@ namespace ObbeZa
                     if (m_WebSock2 != null)
                     {
                         System.Threading.Thread.Sleep(1);
-                        m_WebSock2.SendData(ArrToSend);
+                        m_WebSock2.SendData(TrimToSize(ArrToSend, SizeToSend));
                     }
                 }
 
