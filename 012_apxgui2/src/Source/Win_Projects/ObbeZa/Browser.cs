@@ -315,7 +315,12 @@ namespace ObbeZa
                                     if (handler != null)
                                     {
                                         // shutdown and close new handler socket
-                                        handler.Shutdown(SocketShutdown.Both);
+                                        try
+                                        {
+                                            handler.Shutdown(SocketShutdown.Both);
+                                        }
+                                        catch (Exception)
+                                        { }
                                         handler.Close();
                                     }
                                     Connectionestablished = false;
@@ -357,7 +362,12 @@ namespace ObbeZa
                                     if (handler != null)
                                     {
                                         // shutdown and close new handler socket
-                                        handler.Shutdown(SocketShutdown.Both);
+                                        try
+                                        {
+                                            handler.Shutdown(SocketShutdown.Both);
+                                        }
+                                        catch (Exception)
+                                        { }
                                         handler.Close();
                                     }
                                     Connectionestablished = false;
