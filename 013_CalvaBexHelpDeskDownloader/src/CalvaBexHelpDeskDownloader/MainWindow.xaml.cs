@@ -345,14 +345,11 @@ namespace RPCDownloader
 
                     try
                     {
-                        Process[] RPCUIPRocess = Process.GetProcessesByName("cmd");
-                        if (RPCUIPRocess.Length != 0)
+                        foreach (int id in ProcessIDList)
                         {
-                            foreach (Process process in RPCUIPRocess)
-                            {
-                                process.Kill();
-                            }
+                            KillProcess(id);
                         }
+                        ProcessIDList.Clear();
 
                     }
                     catch (Exception ex)
@@ -2408,16 +2405,19 @@ namespace RPCDownloader
                     try
                     {
                         //stop
-                        svis.Stop();
+                        if (svis.Status != ServiceControllerStatus.Stopped)
+                        {
+                            svis.Stop();
 
-                        //wait untill it is really stopped
-                        svis.WaitForStatus(ServiceControllerStatus.Stopped);
+                            //wait untill it is really stopped
+                            svis.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(60000));
+                        }
 
                         //start service
                         svis.Start();
 
                         //wait untill it is really running
-                        svis.WaitForStatus(ServiceControllerStatus.Running);
+                        svis.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(60000));
                     }
                     catch (Exception strException)
                     {
