@@ -636,12 +636,25 @@ namespace ObbeZa
         #endregion Exception
         #endregion methods
 
+        private static bool languageMetadataOverridden = false;
+
         public static void ChangeLanguage(string cultureCode)
         {
             var culture = new CultureInfo(cultureCode);
             Thread.CurrentThread.CurrentCulture = culture;
             Thread.CurrentThread.CurrentUICulture = culture;
-            FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
+            if (!languageMetadataOverridden)
+            {
+                FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(XmlLanguage.GetLanguage(culture.IetfLanguageTag)));
+                languageMetadataOverridden = true;
+            }
+            else if (Current != null)
+            {
+                foreach (Window window in Current.Windows)
+                {
+                    window.Language = XmlLanguage.GetLanguage(culture.IetfLanguageTag);
+                }
+            }
         
             MessageBox.Show("Language changed to: " + culture.DisplayName);
         }
@@ -1101,7 +1114,7 @@ namespace ObbeZa
                 {
                     ViewerEmailAddress = inifile.Read("Username", "DesktopIconClick");
                 }
-                RPCFTLog.WriteLogFile("Viewer Email Address : " + ViewerEmailAddress);
+                RPCFTLog.WriteLogFile("Viewer Email Address read");
                 if (ViewerModule == ModuleType.FileTransfer || ViewerModule == ModuleType.CommandLine)
                 {
                     this.ParseSchedulerHostDetails();
