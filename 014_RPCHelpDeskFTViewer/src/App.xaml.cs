@@ -20,6 +20,8 @@ namespace ObbeZa
             }
             set
             {
+                base.Remove(this.orderedBackupStore[index]);
+                base.Add(value);
                 this.orderedBackupStore[index] = value;
             }
         }
@@ -36,13 +38,13 @@ namespace ObbeZa
 
         public PseudoOrderedHashSet(IEnumerable<TItem> collection) : base(collection)
         {
-            this.orderedBackupStore = new List<TItem>(collection);
+            this.orderedBackupStore = new List<TItem>(collection.Distinct(this.Comparer));
         }
 
         public PseudoOrderedHashSet(IEnumerable<TItem> collection, IEqualityComparer<TItem> comparer) : base(
             collection, comparer)
         {
-            this.orderedBackupStore = new List<TItem>(collection);
+            this.orderedBackupStore = new List<TItem>(collection.Distinct(this.Comparer));
         }
 
         protected PseudoOrderedHashSet(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : 
@@ -60,6 +62,11 @@ namespace ObbeZa
                 return true;
             }
             return false;
+        }
+
+        void ICollection<TItem>.Add(TItem item)
+        {
+            this.Add(item);
         }
 
         public new void Clear()
@@ -98,7 +105,7 @@ namespace ObbeZa
                 // Using this syntax (i.e. not overridden 'RemoveAt') because it cannot reliably be determined
                 // what the expected index of the to-be-removed item is.
                 // Without explicitly specifying an index we have to assume the item passed is in the list.
-                this.orderedBackupStore.Remove(item);
+                this.orderedBackupStore.RemoveAll(x => this.Comparer.Equals(x, item));
                 if (item.Equals(lastStoredItem))
                 {
                     lastStoredItem = default;
@@ -134,6 +141,10 @@ namespace ObbeZa
                 item = this.orderedBackupStore.Last();
                 this.orderedBackupStore.RemoveAt(this.orderedBackupStore.Count - 1);
                 var anyItemWasRemoved = base.Remove(item);
+                if (this.Comparer.Equals(item, lastStoredItem))
+                {
+                    lastStoredItem = default;
+                }
                 return true;
             }
             return false;
