@@ -345,6 +345,7 @@ namespace ObbeZa
                     // Check if the list is sorted or not
                     if (_lastSortedColumn != null)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
                     LeftFolderListing.SelectedItem = LeftCurrentContextItem = newFolder;
@@ -464,6 +465,7 @@ namespace ObbeZa
                     //To Sort the currently sorting column:
                     if (_lastSortedColumn != null)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
                     LeftFolderListing.SelectedItem = newItem;
@@ -559,6 +561,7 @@ namespace ObbeZa
                     // Check if the list is sorted or not
                     if (_lastSortedColumn != null)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
 
