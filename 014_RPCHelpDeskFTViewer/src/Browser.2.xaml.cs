@@ -334,6 +334,7 @@ namespace ObbeZa
                             bool _socketconnected = SocketCommunication.GetInstance.CheckIfConnected();
                             if (_socketconnected == true)
                             {
+                                execute = false;
                                 Thread reconnectThread = new Thread(() => PopulateRemoteFolders(path));
                                 reconnectThread.SetApartmentState(ApartmentState.STA);
                                 reconnectThread.Start();
@@ -525,7 +526,12 @@ namespace ObbeZa
                 {
                     strParentFolder = LeftHeader.Text.ToString();
                 }
-                if (string.IsNullOrEmpty(strParentFolder)) return;
+                if (string.IsNullOrEmpty(strParentFolder))
+                {
+                    Mouse.OverrideCursor = Cursors.Arrow;
+                    App.IsWebSocket1Free = true;
+                    return;
+                }
 
                 var newDirectory = CreateNewDirectory(strParentFolder);
                 if (newDirectory != null)
