@@ -99,7 +99,7 @@ namespace ObbeZa
                                 Folder = stfileinfo.name.ToString(),
                                 Path = path,
                                 isFolder = true,
-                                ModifiedDate = System.IO.File.GetLastWriteTime(current).ToString(),
+                                ModifiedDate = stfileinfo.date.ToString(),
                             };
                             ImageSource src;
                             if (localIconCollection.ContainsKey("Folder"))
