@@ -42,8 +42,8 @@ namespace ObbeZa
             string encodePostData = HttpUtility.UrlEncode("session_id") + "=" + HttpUtility.UrlEncode(sessionId) + "&"
                                   + HttpUtility.UrlEncode("token") + "=" + HttpUtility.UrlEncode(viewerAuthToken) + "&"
                                   + HttpUtility.UrlEncode("proxy_topic") + "=" + HttpUtility.UrlEncode(authToken) + "&"
-                                  + HttpUtility.UrlEncode("transfer_type") + "=" + HttpUtility.UrlEncode("UPLOAD") + " & "
-                                  + HttpUtility.UrlEncode("Trasnfer_status ") + "=" + HttpUtility.UrlEncode("SUCCESS");
+                                  + HttpUtility.UrlEncode("transfer_type") + "=" + HttpUtility.UrlEncode("UPLOAD") + "&"
+                                  + HttpUtility.UrlEncode("Trasnfer_status") + "=" + HttpUtility.UrlEncode("SUCCESS");
 
             try
             {
