@@ -401,7 +401,7 @@ namespace ObbeZa
             paperSize_name = ps_paperSize.PaperName;
             int paper_width = ps_paperSize.Width;
             int paper_height = ps_paperSize.Height;
-            isColor = printerSettings.SupportsColor;
+            isColor = ps_pageSettings.Color;
             System.Drawing.RectangleF ps_printableBounds = ps_pageSettings.PrintableArea;
             int hardMarginX = (int)ps_pageSettings.HardMarginX;
             int hardMarginY = (int)ps_pageSettings.HardMarginY;
