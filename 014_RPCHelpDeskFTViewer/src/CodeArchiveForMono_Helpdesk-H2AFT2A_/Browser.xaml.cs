@@ -125,7 +125,7 @@ namespace ObbeZa
 
         private void TimeOutForWS_Con2(object state)
         {
-            if (IsWSConnSuccess == false)
+            if (webSock2 == null || !webSock2.isConnected_Con2)
             {
                 RPCFTLog.WriteLogFile("WebSock Timeout");
                 WSFailed = true;
@@ -446,7 +446,7 @@ namespace ObbeZa
                 LeftFolderListing.IsHitTestVisible = false;
 
 
-                viewerToHost.IsEnabled = true;
+                viewerToHost.IsEnabled = false;
                 hostToViewer.IsEnabled = false;
 
                 Stop.Visibility = Visibility.Visible;
