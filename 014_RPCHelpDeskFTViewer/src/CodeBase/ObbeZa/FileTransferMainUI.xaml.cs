@@ -186,7 +186,7 @@ namespace ObbeZa
                         }
                         string sPathErrorMessage = string.Empty;
                         PathStatus status = LongFilePathHandler.LongPathFileStatus(Folder.Path, out sPathErrorMessage);
-                        bPathExists = true;
+                        bPathExists = status != PathStatus.FileOrDirectoryNotFound;
 
                         if (status == PathStatus.DirectoryExists)
                         {
@@ -239,6 +239,7 @@ namespace ObbeZa
 
                     if (_lastSortedColumn != null && Folder._isFolder)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
                 }
@@ -346,8 +347,10 @@ namespace ObbeZa
 
         private ImageSource GetDefaulrFolderImageSourceIcon()
         {
-            BitmapSource folderIcon = Imaging.CreateBitmapSourceFromHBitmap(IconReader.GetDefaultFolderIcon(IconReader.IconSize.Small).ToBitmap().GetHbitmap(),
+            IntPtr hFolderBitmap = IconReader.GetDefaultFolderIcon(IconReader.IconSize.Small).ToBitmap().GetHbitmap();
+            BitmapSource folderIcon = Imaging.CreateBitmapSourceFromHBitmap(hFolderBitmap,
               IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            DeleteObject(hFolderBitmap);
             folderIcon.Freeze();
             return folderIcon;
         }
@@ -394,6 +397,7 @@ namespace ObbeZa
                 }
                 if (_lastSortedColumn != null)
                 {
+                    _lastSortedColumn.SortDirection = null;
                     DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                 }
                 LeftFolderListing.UnselectAll();
@@ -437,6 +441,7 @@ namespace ObbeZa
                 LocalFilesFolderListing("Computer");
                 if (_lastSortedColumn != null)
                 {
+                    _lastSortedColumn.SortDirection = null;
                     DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                 }
             }
@@ -506,6 +511,7 @@ namespace ObbeZa
                         }
                         if (_lastSortedColumn != null)
                         {
+                            _lastSortedColumn.SortDirection = null;
                             DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                         }
                     }
@@ -641,6 +647,7 @@ namespace ObbeZa
                     }
                     if (_lastSortedColumn != null)
                     {
+                        _lastSortedColumn.SortDirection = null;
                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                     }
                 }
@@ -686,7 +693,6 @@ namespace ObbeZa
                     {
                         string sErroMessage = string.Empty;
                         PathStatus isPathNotFound = LongFilePathHandler.LongPathFileStatus(LeftHeader.Text.ToString(), out sErroMessage);
-                        if (isPathNotFound != PathStatus.FileOrDirectoryNotFound)
                         {
                             if (isPathNotFound == PathStatus.DirectoryExists)
                             {
