@@ -200,6 +200,7 @@ namespace ObbeZa
                 {
                     RPCFTLog.WriteLogFile(index + " -> E @ SendTextAsync");
                 }
+                bIsSocketConnected = false;
             }
             finally
             {
@@ -367,9 +368,21 @@ namespace ObbeZa
 
             if (!App.bUseOldWebsocket)
             {
+                int nWaited = 0;
                 while (_textMessageQueue.Count <= 0)
                 {
                     System.Threading.Thread.Sleep(50);
+                    nWaited += 50;
+                    if (websocket != null && websocket.State != WebSocketState.Open)
+                    {
+                        RPCFTLog.WriteLogFile(index + " -> websocket disconnected @ RecieveDataAsString");
+                        throw new System.Net.Sockets.SocketException();
+                    }
+                    if (nTimeout > 0 && nWaited > nTimeout)
+                    {
+                        RPCFTLog.WriteLogFile(index + " -> timeout exception in RDAS " + nWaited + " > " + nTimeout);
+                        throw new System.Net.Sockets.SocketException();
+                    }
                 }
                 _textMessageQueue.TryDequeue(out strData);
             }
