@@ -79,7 +79,7 @@ namespace ObbeZa
             {
                 attempt = 0;
             }
-            attempt = attempt % 3;
+            attempt = attempt % AUTH_LIMIT;
             RPCFTLog.WriteLogFile(string.Format("Attempts at start =  {0}, preveerror = {1} blocktime = {2} Start time = {3}", attempt, preverror, BlockTime, StartTime));
 
             for (int i = attempt; i < AUTH_LIMIT; i++)
@@ -214,7 +214,7 @@ namespace ObbeZa
                         {
                             UpdateHostKeyAtCodecJson(App.hostMacID, "");
                         }
-                        if (i == AUTH_LIMIT - 1 && AUTH_LIMIT != 1)
+                        if (i == AUTH_LIMIT - 1)
                         {
                             SendAuthExitCommand();
                             App.AuthFailed = true;
@@ -689,6 +689,11 @@ namespace ObbeZa
                                         {
                                             string emptyhostkey = string.Empty;
                                             data = HostDes.Trim() + "|" + emptyhostkey;
+                                        }
+                                        var winUser = objChildNode.Attributes.GetNamedItem("Hostwinuser");
+                                        if (winUser != null)
+                                        {
+                                            data += "|" + winUser.Value.Trim() + "|" + objChildNode.Attributes.GetNamedItem("Hostwinpass")?.Value.Trim();
                                         }
 
                                         found = true;
