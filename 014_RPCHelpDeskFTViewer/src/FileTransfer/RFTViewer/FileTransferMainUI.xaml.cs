@@ -522,6 +522,7 @@ namespace ObbeZa
                                     {
                                         if (SocketCommunication.GetInstance.CheckIfConnected())
                                         {
+                                            Connectionfailed = false;
                                             bRemoteHeaderChangeFromListing = true;
                                             RightHeader.Text = path;
                                             bRemoteHeaderChangeFromListing = false;
