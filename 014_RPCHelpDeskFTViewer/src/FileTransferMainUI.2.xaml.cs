@@ -187,6 +187,7 @@ namespace ObbeZa
                             RightFolderListing.SelectedItem = null;
                             if (_RightlastSortedColumn != null)
                             {
+                                _RightlastSortedColumn.SortDirection = null;
                                 RightFolderListing_Sorting(RightFolderListing, new DataGridSortingEventArgs(_RightlastSortedColumn));
                             }
 
@@ -637,7 +638,19 @@ namespace ObbeZa
             ImageSource imgsrc;
             if (ImageBytes == null)
             {
-                imgsrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(Etier.IconHelper.IconReader.GetDefaultDriveIcon(Etier.IconHelper.IconReader.IconSize.Small, "", "").ToBitmap().GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                using (var driveIcon = Etier.IconHelper.IconReader.GetDefaultDriveIcon(Etier.IconHelper.IconReader.IconSize.Small, "", ""))
+                using (var driveBitmap = driveIcon.ToBitmap())
+                {
+                    IntPtr hDriveBitmap = driveBitmap.GetHbitmap();
+                    try
+                    {
+                        imgsrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hDriveBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        DeleteObject(hDriveBitmap);
+                    }
+                }
                 return imgsrc;
             }
             using (var ms = new MemoryStream(ImageBytes))
@@ -645,7 +658,14 @@ namespace ObbeZa
                 using (var icon = new System.Drawing.Bitmap(ms))
                 {
                     var source = icon.GetHbitmap();
-                    imgsrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(source, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    try
+                    {
+                        imgsrc = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(source, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                    }
+                    finally
+                    {
+                        DeleteObject(source);
+                    }
                 }
             }
             imgsrc.Freeze();
@@ -818,7 +838,7 @@ namespace ObbeZa
             set
             {
                 remoteDropDownList = value;
-                NotifyPropertyChanged("remoteDropDownList");
+                NotifyPropertyChanged("RemoteDropDownList");
             }
         }
     }
