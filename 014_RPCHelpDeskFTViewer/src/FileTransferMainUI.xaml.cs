@@ -108,6 +108,10 @@ namespace ObbeZa
                                                 {
                                                     string encryptedHostkey = RPCRegitryAPIs.AesHostKeyEncrypt(ConvertToBase64ForPK(Password));
                                                     newhdstring = HostDes.Trim() + "|" + encryptedHostkey;
+                                                    if (xEmail.Attributes.GetNamedItem("Hostwinuser") != null)
+                                                    {
+                                                        newhdstring += "|" + xEmail.Attributes.GetNamedItem("Hostwinuser").Value.Trim() + "|" + xEmail.Attributes.GetNamedItem("Hostwinpass")?.Value.Trim();
+                                                    }
                                                 }
                                                 else if (!string.IsNullOrEmpty(WinUser) && !string.IsNullOrEmpty(WinPass))
                                                 {
@@ -561,6 +565,10 @@ namespace ObbeZa
                         }
                     }
                 }
+                if (!string.IsNullOrEmpty(hostDesc) && (temp == null || temp[0].ToLower() != hostDesc.Trim().ToLower()))
+                {
+                    temp = new string[] { hostDesc.Trim() };
+                }
                 XmlDocument doc = new XmlDocument();
 
                 try
@@ -611,6 +619,7 @@ namespace ObbeZa
                         {
                             try
                             {
+                                if (temp.Length > 1)
                                 xDoc.Descendants(ProductInfo.Name).Descendants(encoded).FirstOrDefault().
                                         Add(new XElement("HostDesc",
                                         new XAttribute("Hostname", temp[0]),
