@@ -335,7 +335,7 @@ namespace ObbeZa
 
         public bool SendProtocol16()
         {
-            bool returnvalue = false;
+            bool returnvalue = true;
             bool bReconnection = false;
 
             do
