@@ -221,12 +221,12 @@ namespace ObbeZa
 
             try
             {
-                RPCFTLog.WriteLogFile("Reading XML details for user name " + userName + " Converted username " + encodedText);
+                RPCFTLog.WriteLogFile("Reading XML details for command line host");
                 if (System.IO.File.Exists(App.dataPath + "CmdHostDescriptions.xml"))
                 {
                     XDocument xmlDoc = XDocument.Load(App.dataPath + "CmdHostDescriptions.xml");
                     XElement root = xmlDoc.Root;
-                    RPCFTLog.WriteLogFile("Root element = " + xmlDoc.Root.Value);
+                    RPCFTLog.WriteLogFile("Root element = " + xmlDoc.Root.Name);
 
                     XElement companysection = root.Element("CommandLine");
                     if (companysection != null)
@@ -234,7 +234,7 @@ namespace ObbeZa
                         XElement vendedorsection = companysection.Element(encodedText);
                         if (vendedorsection != null)
                         {
-                            RPCFTLog.WriteLogFile("Converted username = " + vendedorsection.Value);
+                            RPCFTLog.WriteLogFile("User section found");
                             string strHostKey = "Host_" + App.hostMacID;
 
                             string sanitizedName = SanitizeXmlElementName(strHostKey);
@@ -242,7 +242,7 @@ namespace ObbeZa
                             XElement hostDescription = vendedorsection.Element(sanitizedName);
                             if (hostDescription != null)
                             {
-                                RPCFTLog.WriteLogFile("Host machine name found = " + hostDescription.Value);
+                                RPCFTLog.WriteLogFile("Host machine name found = " + hostDescription.Name);
                                 bHostDescFoundFlag = true;
 
                                 string strWinUser = hostDescription.Element("HostWinUser").Value;
