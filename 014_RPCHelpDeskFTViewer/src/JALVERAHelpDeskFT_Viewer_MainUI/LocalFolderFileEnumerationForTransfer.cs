@@ -239,8 +239,10 @@ namespace ObbeZa
                 {
                     Boolean bItemFound = false;
 
-                    while (!(bItemFound) && (Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true))
+                    Boolean bFirstEntry = true;
+                    while (!(bItemFound) && (bFirstEntry || Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData) == true))
                     {
+                        bFirstEntry = false;
                         if (!App.GetstopFT(itansferindex))
                         {
                             if (!BasicFilter(m_lpFindFileData.cFileName))
@@ -317,6 +319,10 @@ namespace ObbeZa
 
                         if (!App.GetstopFT(itansferindex))
                         {
+                            if (BasicFilter(m_lpFindFileData.cFileName))
+                            {
+                                continue;
+                            }
 
                             String strPropoerItemPath = m_strParentPath +
                                   m_lpFindFileData.cFileName;
