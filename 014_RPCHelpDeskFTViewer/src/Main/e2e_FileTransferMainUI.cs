@@ -765,8 +765,15 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Could not load file or assembly 'Spire.Pdf, Opening pdf file with default viewer [" + pe.ToString() + "]");
                 System.Diagnostics.Process proc = new System.Diagnostics.Process();
                 proc.StartInfo.FileName = filePath.Trim();
-                proc.Start();
+                if (IsPrintedDocument(proc.StartInfo.FileName))
+                    proc.Start();
             }
+        }
+        // The print formats that PrintImage handles (.tif/.tiff, .pdf, else XPS); only these are opened through the shell.
+        private static bool IsPrintedDocument(string filePath)
+        {
+            string ext = Path.GetExtension(filePath.Trim()).ToLower();
+            return ext == ".pdf" || ext == ".tif" || ext == ".tiff" || ext == ".xps";
         }
         public string GenerateRandomName()
         {
