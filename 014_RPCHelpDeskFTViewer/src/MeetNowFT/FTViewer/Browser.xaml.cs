@@ -274,7 +274,8 @@ namespace ObbeZa
                                 catch (Exception res)
                                 {
                                     RPCFTLog.WriteLogFile("[Rpc-Printing] Unable to print TIF: " + res.ToString());
-                                    System.Diagnostics.Process.Start(strFilePath);
+                                    if (IsPrintedDocument(strFilePath))
+                                        System.Diagnostics.Process.Start(strFilePath);
                                 }
                             }
                             else
@@ -314,7 +315,8 @@ namespace ObbeZa
                                         RPCFTLog.WriteLogFile("Opening the printed file since current OS is Windows 7 and below [" + strFilePath.Trim() + "]");
                                         Process p = new Process();
                                         p.StartInfo.FileName = @strFilePath.Trim();
-                                        p.Start();
+                                        if (IsPrintedDocument(strFilePath))
+                                            p.Start();
                                     }
 
                                 }
@@ -323,7 +325,8 @@ namespace ObbeZa
                                     RPCFTLog.WriteLogFile("[Rpc-Printing] Unable to print: " + ex.ToString() + Environment.NewLine + "Opening file to be printed...");
                                     Process p = new Process();
                                     p.StartInfo.FileName = @strFilePath.Trim();
-                                    p.Start();
+                                    if (IsPrintedDocument(strFilePath))
+                                        p.Start();
                                 }
                             }
                         }
@@ -335,7 +338,8 @@ namespace ObbeZa
                         RPCFTLog.WriteLogFile("User selected Open Document Option, printed file opened with default viewer");
                         Process p = new Process();
                         p.StartInfo.FileName = @strFilePath.Trim();
-                        p.Start();
+                        if (IsPrintedDocument(strFilePath))
+                            p.Start();
                     }
                 }
                 else
@@ -350,8 +354,15 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Exception in PrintImage: "+ex.ToString());
                 Process p = new Process();
                 p.StartInfo.FileName = @strFilePath.Trim();
-                p.Start();
+                if (IsPrintedDocument(strFilePath))
+                    p.Start();
             }
+        }
+        // The print formats that PrintImage handles (.tif/.tiff, .pdf, else XPS); only these are opened through the shell.
+        private static bool IsPrintedDocument(string filePath)
+        {
+            string ext = Path.GetExtension(filePath.Trim()).ToLower();
+            return ext == ".pdf" || ext == ".tif" || ext == ".tiff" || ext == ".xps";
         }
         public Boolean IsAdobeInstalled()
         {
@@ -853,6 +864,7 @@ namespace ObbeZa
             if (Localip == string.Empty)
             {
                 RPCFTLog.WriteLogFile("IP not found");
+                LANFailed = true;
                 return;
             }
             if (Localip == "127.0.0.1")
@@ -945,6 +957,7 @@ namespace ObbeZa
                 catch (Exception ex)
                 {
                     RPCFTLog.WriteLogFile("Exception in LanConnection.... " + ex.ToString());
+                    LANFailed = true;
                 }
             }
         }
