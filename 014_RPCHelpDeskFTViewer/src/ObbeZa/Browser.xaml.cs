@@ -287,17 +287,6 @@ namespace ObbeZa
         private void RPCFTViewer_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             RPCFTLog.WriteLogFile("Start Closing");
-            App.IsFTUIOpen = false;
-            SaveDirectory();
-			#region [Suite]
-            if (VersionCheckForSessionId() >= 0)
-            {
-                if (App.suiteLaunch)
-                {
-                    UpdateSessionEndTime(false);
-                }
-            }
-			#endregion
 
             if (!App.stopFT)
             {
@@ -312,6 +301,7 @@ namespace ObbeZa
                         (int)CBTHook.MessageBoxType.MBOK_MBCANCEL_MBICONQUESTION, "") == true)
                     {
                         Mouse.OverrideCursor = Cursors.Arrow;
+                        PrepareClose();
                         UserClose();
                     }
                     else
@@ -323,15 +313,32 @@ namespace ObbeZa
                 else
                 {
                     Mouse.OverrideCursor = Cursors.Arrow;
+                    PrepareClose();
                     UserClose();
                 }
             }
             else
             {
                 Mouse.OverrideCursor = Cursors.Arrow;
+                PrepareClose();
                 UserClose();
             }
             RPCFTLog.WriteLogFile("end Closing");
+        }
+
+        private void PrepareClose()
+        {
+            App.IsFTUIOpen = false;
+            SaveDirectory();
+			#region [Suite]
+            if (VersionCheckForSessionId() >= 0)
+            {
+                if (App.suiteLaunch)
+                {
+                    UpdateSessionEndTime(false);
+                }
+            }
+			#endregion
         }
 
         private void RightBar_MouseDown(object sender, MouseButtonEventArgs e)
@@ -740,6 +747,7 @@ namespace ObbeZa
 
                 if (string.IsNullOrEmpty(tag))
                 {
+                    Mouse.OverrideCursor = Cursors.Arrow;
                     return;
                 }
                 FolderItem newItem = CreateNewDirectory(tag);
@@ -778,6 +786,9 @@ namespace ObbeZa
                 string tag = RightHeader.Text;
                 if (string.IsNullOrEmpty(tag))
                 {
+                    waitBeforeClose = false;
+                    Mouse.OverrideCursor = Cursors.Arrow;
+                    App.IsWebSocket1Free = true;
                     return;
                 }
 
