@@ -628,7 +628,7 @@ namespace ObbeZa
 
         private void TimeOutForWS_Con2(object state)
         {
-            if (!IsWSConnSuccess)
+            if (webSock2 == null || !webSock2.isConnected)
             {
                 RPCFTLog.WriteLogFile("WebSock Timeout");
                 WSFailed = true;
