@@ -129,7 +129,7 @@ namespace ObbeZa
                 {
                     IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
                     byte[] data = client.Receive(ref from);
-                    if (IsPunch(data))
+                    if (IsPunch(data) || !from.Equals(remote))
                         continue;
                     lock (received)
                     {
