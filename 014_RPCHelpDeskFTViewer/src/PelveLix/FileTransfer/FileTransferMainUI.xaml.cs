@@ -63,6 +63,12 @@ namespace ObbeZa
             catch (Exception ex)
             {
                 RPCFTLog.WriteLogFile("E @ CreateNewFolderRemoteListingAsync : " + ex.ToString());
+                waitBeforeClose = false;
+                App.IsWebSocketFreeDic[0] = true;
+                System.Windows.Application.Current.Dispatcher.Invoke((System.Action)(() =>
+                {
+                    System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Arrow;
+                }));
             }
         }
         #endregion
