@@ -1007,7 +1007,7 @@ namespace ObbeZa
                                 RPCFTLog.WriteLogFile("LAN: H2V FileTransfer aborted by user");
                             }
                         }
-                        else if (App.connType == ConnectionChoice.WebSocket || App.connType == ConnectionChoice.WebSocketSSL)
+                        else if (App.connType == ConnectionChoice.WebSocket || App.connType == ConnectionChoice.WebSocketSSL || App.connType == ConnectionChoice.WebSocket_Via_Proxy)
                         {
                             if (webSock != null && webSock.isConnected)
                             {
@@ -1034,7 +1034,7 @@ namespace ObbeZa
                                 RPCFTLog.WriteLogFile("LAN: V2H FileTransfer aborted by user");
                             }
                         }
-                        else if (App.connType == ConnectionChoice.WebSocket || App.connType == ConnectionChoice.WebSocketSSL)
+                        else if (App.connType == ConnectionChoice.WebSocket || App.connType == ConnectionChoice.WebSocketSSL || App.connType == ConnectionChoice.WebSocket_Via_Proxy)
                         {
                             if (webSock != null && webSock.isConnected)
                             {
