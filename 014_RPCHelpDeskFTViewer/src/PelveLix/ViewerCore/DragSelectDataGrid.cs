@@ -117,7 +117,7 @@ namespace ObbeZa
                 Interval = DragSelectDataGrid.AutoSAscrollTimerInterval
             };
 
-            // Enable listen to the global static events defined by WPF to signal outside capturing
+            // Enable listen on the window (OnLoaded) to the preview events (including handled ones) to signal
             // the mouse button release event to stop this DataGrid active drag-selecting.
             // This can happen when the grid temporarily loses mouse capture and the button release event will not reach 
             // this control and is not handled. This leaves this control in drag-select mode servicing the OnMouseMove event forever.
@@ -125,11 +125,6 @@ namespace ObbeZa
             // Rows might jump form selected to unselected state depending on the MouseMove event firing frequency.
             // The effect typically occurs when selecting a row and than move sharply towards the left to deselect a previously selected row.
             // We must make sure, that whenever a button is released, the grid stops drag-selecting regardless if it had lost mouse capture or not.
-            EventManager.RegisterClassHandler(
-                            typeof(DataGrid),
-                            DataGrid.PreviewMouseLeftButtonUpEvent,
-                            new MouseButtonEventHandler(OnWindowPreviewMouseLeftButtonUp), 
-                            true);
             this.Loaded += this.OnLoaded;
             this.Unloaded += this.OnUnloaded;
         }
@@ -142,6 +137,12 @@ namespace ObbeZa
         /// <param name="e"></param>
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            Window window = Window.GetWindow(this);
+            if (window != null)
+            {
+                window.RemoveHandler(UIElement.PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(OnWindowPreviewMouseLeftButtonUp));
+                window.AddHandler(UIElement.PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(OnWindowPreviewMouseLeftButtonUp), true);
+            }
             try
             {
                 if (App.ViewerModule == 0)
