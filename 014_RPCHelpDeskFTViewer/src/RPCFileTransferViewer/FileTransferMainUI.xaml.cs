@@ -145,6 +145,7 @@ namespace ObbeZa
                     return false;
                 }
 
+                return false;
             }
             else if (iNoOfBytes == INVALIDCREDENTIALS)
             {
@@ -191,6 +192,7 @@ namespace ObbeZa
                     }));
                     return false;
                 }
+                return false;
             }
             else if (iNoOfBytes == OSCREDENTIAL || iNoOfBytes == ACKTIMEOUTCREDENTIAL)
             {
