@@ -447,6 +447,7 @@ public partial class Browser : System.Windows.Window, INotifyPropertyChanged
                                             });
 
                                             UpdateProgress(Properties.strings.Text_FiletransferabortedduetoLowdiskspaceindestination);
+                                            App.abortFT = true;
                                             if (stopwatch.IsRunning)
                                             {
                                                 //stopwatch
@@ -530,7 +531,10 @@ public partial class Browser : System.Windows.Window, INotifyPropertyChanged
                 }
                 catch (SocketException ex)
                 {
-                    startresumefunctionality = false;
+                    if (con == 0)
+                    {
+                        startresumefunctionality = false;
+                    }
                     RPCFTLog.WriteLogFile("Connection Error " + ex.ToString());
                     if (stopwatch.IsRunning)
                     {
