@@ -359,6 +359,11 @@ namespace ObbeZa
                                 {
                                     int offsetByte = (1 - m);
                                     int i32BytesRead = LANStringSocket.Receive(readBytes, offsetByte, m, SocketFlags.None);
+                                    if (i32BytesRead <= 0)
+                                    {
+                                        RPCFTLog.WriteLogFile("LAN Second closed by remote.");
+                                        return;
+                                    }
                                     m -= i32BytesRead;
                                 } while (m > 0);
                                 n = readBytes[0];
