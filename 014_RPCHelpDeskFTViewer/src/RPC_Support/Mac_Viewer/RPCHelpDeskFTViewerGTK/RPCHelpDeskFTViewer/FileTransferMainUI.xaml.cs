@@ -122,6 +122,7 @@ namespace ObbeZa
                                         else
                                         {
                                             b = File.ReadAllBytes(strFilePath.Trim());
+                                            temppath = strFilePath.Trim();
                                         }
                                         RPCFTLog.WriteLogFile("rpc xps path [" + strFilePath.Trim() + "]");
                                         string printerName = App.SelectedPrinter;
@@ -230,7 +231,8 @@ namespace ObbeZa
                                         RPCFTLog.WriteLogFile("Opening the printed file since current OS is Windows 7 and below [" + strFilePath.Trim() + "]");
                                         System.Diagnostics.Process objProcess = new System.Diagnostics.Process();
                                         objProcess.StartInfo.FileName = strFilePath.Trim();
-                                        objProcess.Start();
+                                        if (IsPrintedDocument(strFilePath))
+                                            objProcess.Start();
                                     }
                                 }
                                 catch (Exception excpt)
@@ -238,7 +240,8 @@ namespace ObbeZa
                                     RPCFTLog.WriteLogFile("[Rpc-Printing] Unable to print: " + excpt.ToString() + Environment.NewLine + "Opening file to be printed...");
                                     System.Diagnostics.Process objProcess = new System.Diagnostics.Process();
                                     objProcess.StartInfo.FileName = strFilePath.Trim();
-                                    objProcess.Start();
+                                    if (IsPrintedDocument(strFilePath))
+                                        objProcess.Start();
                                 }
                             }
                         }
@@ -252,7 +255,8 @@ namespace ObbeZa
                         RPCFTLog.WriteLogFile("User selected Open Document Option, printed file opened with default viewer");
                         System.Diagnostics.Process objProcess = new System.Diagnostics.Process();
                         objProcess.StartInfo.FileName = strFilePath.Trim();
-                        objProcess.Start();
+                        if (IsPrintedDocument(strFilePath))
+                            objProcess.Start();
                     }
                 }
                 else
@@ -265,7 +269,8 @@ namespace ObbeZa
                 RPCFTLog.WriteLogFile("Exception in PrintImage: " + e.ToString());
                 System.Diagnostics.Process objProcess = new System.Diagnostics.Process();
                 objProcess.StartInfo.FileName = strFilePath.Trim();
-                objProcess.Start();
+                if (IsPrintedDocument(strFilePath))
+                    objProcess.Start();
             }
         }
 
@@ -648,6 +653,8 @@ namespace ObbeZa
                                 {
                                     con1 = channelnumber;
                                     con2 = channelnumber + 1;
+                                }
+                                {
                                     var SelectedProgressBarViewModelQuery = from x in this.MultipleFTList
                                                                             where x.TransferIndex == itansferindex
                                                                             select x;
@@ -660,7 +667,7 @@ namespace ObbeZa
                                         SelectedProgressBarViewModel.ChannelNumber = channelnumber;
                                         RPCFTLog.WriteLogFile("ReadTransferWaitMessages SelectedProgressBarViewModel path : " + SelectedProgressBarViewModel.ProgressBarDisplayFilePath);
 
-                                        StartV2HOrH2VTransfer(channelnumber, con1, con2, sTransferMsg, itansferindex, true);
+                                        StartV2HOrH2VTransfer(channelnumber, con1, con2, sTransferMsg, itansferindex, channelnumber != 0);
                                     }
                                     else
                                     {
