@@ -248,6 +248,7 @@ namespace ObbeZa
             else
                 ajcObj.desc = "The file transfer connection was successful.";
             ajcObj.h_type = App.hostOsType;
+            CreateAnalyticsJson(ajcObj);
             
 
         }
