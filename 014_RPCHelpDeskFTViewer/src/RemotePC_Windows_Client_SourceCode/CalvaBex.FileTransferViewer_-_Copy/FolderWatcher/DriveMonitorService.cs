@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Management;
 using System.Windows.Threading;
+using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
 
@@ -16,6 +17,7 @@ namespace ObbeZa.FolderWatcher
         private Dispatcher dispatcher;
         private DispatcherTimer networkTimer;
         private Dictionary<string, bool> previousNetworkStates;
+        private int pollInProgress;
 
         public DriveMonitorService()
         {
@@ -84,6 +86,9 @@ namespace ObbeZa.FolderWatcher
         // 🔥 Network Drive Polling (ONLY NETWORK DRIVES)
         private void CheckNetworkDrives(object sender, EventArgs e)
         {
+            if (Interlocked.CompareExchange(ref pollInProgress, 1, 0) != 0)
+                return;
+
             Task.Run(() =>
             {
                 // ✅ ONLY NETWORK DRIVES
@@ -124,7 +129,7 @@ namespace ObbeZa.FolderWatcher
                         DriveAction?.Invoke(missingDrive, "Offline", DriveType.Network, "Local");
                     });
                 }
-            });
+            }).ContinueWith(t => Interlocked.Exchange(ref pollInProgress, 0));
         }
 
         private bool IsDriveAccessible(string drive)
