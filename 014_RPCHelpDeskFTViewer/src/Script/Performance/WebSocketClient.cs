@@ -279,9 +279,21 @@ namespace WebSocketClient
         public string RecieveDataAsString(int nTimeout = 0)
         {
             String result = string.Empty;
+            int waited = 0;
             while (_textMessageQueue.Count <= 0)
             {
+                if (ws.ReadyState != WebSocketState.Open)
+                {
+                    ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> websocket disconnected @ RPC RecieveDataAsString");
+                    throw new SocketException();
+                }
+                if (nTimeout > 0 && waited >= nTimeout)
+                {
+                    ObbeZa.RPCFTLog.WriteLogFile(index.ToString() + " -> RPC timeout exception in RDAS " + waited.ToString() + " >= " + nTimeout.ToString());
+                    throw new SocketException();
+                }
                 Thread.Sleep(50);
+                waited += 50;
             }
             _textMessageQueue.TryDequeue(out result);
 
