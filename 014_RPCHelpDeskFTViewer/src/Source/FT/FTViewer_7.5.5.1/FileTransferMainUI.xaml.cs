@@ -299,6 +299,10 @@ namespace ObbeZa
 
                     int iRecv = 0;
                     iRecv = LANMainSocket.Receive(oMessageBuff, iLeftToRecv, byteRecvFlag, SocketFlags.None);
+                    if (iRecv <= 0)
+                    {
+                        break;
+                    }
                     byteRecvFlag -= iRecv;
                     if (byteRecvFlag <= 0)
                     {
@@ -693,6 +697,7 @@ namespace ObbeZa
                                        {
                                            if (_lastSortedColumn != null)
                                            {
+                                               _lastSortedColumn.SortDirection = null;
                                                DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                                            }
                                        }));
@@ -1089,6 +1094,7 @@ namespace ObbeZa
                                     LocalFilesFolderListing(selectedItem, true, true);
                                     if (_lastSortedColumn != null && itemSelected.isFolder)
                                     {
+                                        _lastSortedColumn.SortDirection = null;
                                         DataGrid_Sorting(LeftFolderListing, new DataGridSortingEventArgs(_lastSortedColumn));
                                     }
                                 }
