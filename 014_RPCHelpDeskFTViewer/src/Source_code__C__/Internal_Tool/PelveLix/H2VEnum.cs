@@ -443,7 +443,7 @@ namespace ObbeZa
         
         public void AddFilesInFolder(string folderPath)
         {
-            List<TransferFileDetails> filesInfolder = fileFolderList.Where(x => x.filepath.StartsWith(folderPath)).ToList();
+            List<TransferFileDetails> filesInfolder = fileFolderList.Where(x => x.filepath.StartsWith(folderPath.TrimEnd('\\') + @"\")).ToList();
             filesToTransfer.AddRange(filesInfolder);
             fileFolderList = fileFolderList.Except(filesInfolder).ToList();
         }
