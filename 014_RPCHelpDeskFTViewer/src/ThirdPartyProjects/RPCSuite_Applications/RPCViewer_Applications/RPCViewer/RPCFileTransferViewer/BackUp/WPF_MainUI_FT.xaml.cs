@@ -204,21 +204,20 @@ namespace ObbeZa
                             catch (Exception)
                             {
                             }
-                            tlogoff = new Thread(LogoffFlow);
-                            tlogoff.SetApartmentState(System.Threading.ApartmentState.STA);
-                            tlogoff.Start();
-
                             if (!string.IsNullOrEmpty(vproxy))
                             {
                                 App.proxy = vproxy;
                                 RPCFTLog.WriteLogFile("Connected proxy : [" + vproxy + "]");
                                 iniFile.Write("Connected Best Proxy", vproxy, "General Settings");
-                                return true;
+                                bGetBestProxy = true;
                             }
                             else
                             {
                                 bGetBestProxy = GentrateBestProxyUsingWebSocketCall();
                             }
+                            tlogoff = new Thread(LogoffFlow);
+                            tlogoff.SetApartmentState(System.Threading.ApartmentState.STA);
+                            tlogoff.Start();
                         }
                     }
                 }
@@ -441,7 +440,7 @@ namespace ObbeZa
             try
             {
                 string brokerResponce = null;
-                if (newWebSockBroker.isConnected)
+                if (!IsHostLogOffState && newWebSockBroker.isConnected)
                 {
                     if(VersionCheckForlogOut()>=0)
                         IsHostLogOffState = HostlogoffState(brokerResponce);
@@ -558,6 +557,15 @@ namespace ObbeZa
                                     case "host_details":
                                         break;
                                     case "connect":
+                                        break;
+                                    case "error":
+                                        FTBrokerResponse hostmessage = JsonConvert.DeserializeObject<FTBrokerResponse>(brokerResponce);
+                                        if (hostmessage.from_machine_id == App.hostMacID && hostmessage.desc == "Host is logged out state")
+                                        {
+                                            RPCFTLog.WriteLogFile("Remote computer on logoff state");
+                                            IsHostLogOffState = true;
+                                            return bGetBestProxy;
+                                        }
                                         break;
                                     case "bestproxy":
                                         {
