@@ -20,6 +20,7 @@ namespace ObbeZa
         public Socket LanSocket = null;
         public bool IsLanConnSuccess = false;
         Thread LanSockDummyThread = null;
+        Socket LanListener = null;
         #endregion
         #region UDP
         RPCUDPSocket udpsocket = null;
@@ -410,6 +411,17 @@ namespace ObbeZa
                 acceptThread.Start();
 
                 WaitForLanConnection();
+                try
+                {
+                    if (LanListener != null)
+                    {
+                        LanListener.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                }
+                LanListener = null;
                 if (IsLanConnSuccess)
                 {
                     RPCFTLog.WriteLogFile(index.ToString() + " -> Lan Connection Success.");
@@ -455,6 +467,7 @@ namespace ObbeZa
             try
             {
                 Socket listener = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.IP);
+                LanListener = listener;
                 int Port = 0;
 
                 if (FreePort > 0)
