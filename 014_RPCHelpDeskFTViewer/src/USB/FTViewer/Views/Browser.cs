@@ -192,6 +192,8 @@ namespace ObbeZa
 								{
 									RPCFTLog.WriteLogFile("incomingOffset " + receivedBytesOffset + " length: " + receivedBytes.Length);
 									RPCFTLog.WriteLogFile("Exception while struct parsing " + excep.ToString());
+									receivedBytesOffset += 792;
+									continue;
 								}
 								nType = hStruct.nType;
 								if (1 == hStruct.nType || 4 == hStruct.nType)
@@ -459,7 +461,14 @@ namespace ObbeZa
 					{
 						if (handler != null)
 						{
-							handler.Shutdown(SocketShutdown.Both);
+							try
+							{
+								handler.Shutdown(SocketShutdown.Both);
+							}
+							catch (Exception exShut)
+							{
+								RPCFTLog.WriteLogFile("Socket shutdown in ListFiles.... " + exShut.Message);
+							}
 							handler.Close();
 						}
 					}
@@ -520,7 +529,14 @@ namespace ObbeZa
 					{
 						if (handler != null)
 						{
-							handler.Shutdown(SocketShutdown.Both);
+							try
+							{
+								handler.Shutdown(SocketShutdown.Both);
+							}
+							catch (Exception exShut)
+							{
+								RPCFTLog.WriteLogFile("Socket shutdown in ListFiles.... " + exShut.Message);
+							}
 							handler.Close();
 						}
 					}
