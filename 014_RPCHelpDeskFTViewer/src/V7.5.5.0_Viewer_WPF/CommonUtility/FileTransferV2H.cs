@@ -1909,13 +1909,17 @@ namespace ObbeZa
                 byte[] fileContents = new byte[bufferSize];
                 upload_len = (int)bufferSize;
 
+                bool readFailed = false;
                 try
                 {
                     bytes_read = fsource_file.Read(fileContents, 0, upload_len);
                 }
-                catch (Exception)
+                catch (Exception readEx)
                 {
                     bytes_read = 0;
+                    readFailed = true;
+                    App.V2HReadFailureDic[itansferindex] = true;
+                    RPCFTLog.WriteLogFile(con.ToString() + " -> Read failed for " + strSourceFilePath + " : " + readEx.ToString());
                 }
                 if (bytes_read > 0 && bytes_read < fileContents.Length)
                     Array.Resize(ref fileContents, bytes_read); // resumed file: only the rest after the seek was read
@@ -1980,9 +1984,12 @@ namespace ObbeZa
                     {
                         bytes_read = fsource_file.Read(fileContents, 0, upload_len);
                     }
-                    catch (Exception)
+                    catch (Exception readEx)
                     {
                         bytes_read = 0;
+                        readFailed = true;
+                        App.V2HReadFailureDic[itansferindex] = true;
+                        RPCFTLog.WriteLogFile(con.ToString() + " -> Read failed for " + strSourceFilePath + " : " + readEx.ToString());
                     }
 
                     if (bytes_read < _bufferSize && bytes_read > 0)
@@ -2034,7 +2041,7 @@ namespace ObbeZa
                     WaitforAckFromHost(con, itansferindex, bBigChuckTransfer, bSingleAckTransfer, b25AckTransfer, ref AckCounter, ref AdvancePacketCount, blockCount, ref ReceiveblockCount, ref TransferStopwatch, ref bufferSizeT, ref SentDataTimeQueue);
                 }//while
 
-                bool isAborted = App.GetstopFT(itansferindex);
+                bool isAborted = App.GetstopFT(itansferindex) || readFailed;
 
                 int remLen = 0;
                 filewebdetsils.transferred_size = BInstance.SizeConvertor(totalSentBytes.ToString());
