@@ -396,6 +396,11 @@ namespace ObbeZa
                                     }
 
                                     int ReceivedSize = m_lanSock.Receive(ArrToSend, Size, SizeToReceive, SocketFlags.None);
+                                    if (ReceivedSize == 0)
+                                    {
+                                        RPCFTLog.WriteLogFile("LAN: Connection closed by peer");
+                                        throw new SocketException((int)SocketError.ConnectionReset);
+                                    }
                                     SizeToReceive -= ReceivedSize;
 
                                 }
@@ -420,6 +425,11 @@ namespace ObbeZa
 
                                     int ReceivedSize = 0;
                                     ReceivedSize = m_lanSock.Receive(ArrToSend, Size, SizeToReceive, SocketFlags.None);
+                                    if (ReceivedSize == 0)
+                                    {
+                                        RPCFTLog.WriteLogFile("LAN: Connection closed by peer");
+                                        throw new SocketException((int)SocketError.ConnectionReset);
+                                    }
                                     SizeToReceive -= ReceivedSize;
 
                                 }
@@ -451,6 +461,11 @@ namespace ObbeZa
                                     }
 
                                     int ReceivedSize = m_LanSocket2.Receive(ArrToSend, Size, SizeToReceive, SocketFlags.None);
+                                    if (ReceivedSize == 0)
+                                    {
+                                        RPCFTLog.WriteLogFile("LAN: Connection closed by peer");
+                                        throw new SocketException((int)SocketError.ConnectionReset);
+                                    }
                                     SizeToReceive -= ReceivedSize;
 
                                 }
@@ -475,6 +490,11 @@ namespace ObbeZa
 
                                     int ReceivedSize = 0;
                                     ReceivedSize = m_LanSocket2.Receive(ArrToSend, Size, SizeToReceive, SocketFlags.None);
+                                    if (ReceivedSize == 0)
+                                    {
+                                        RPCFTLog.WriteLogFile("LAN: Connection closed by peer");
+                                        throw new SocketException((int)SocketError.ConnectionReset);
+                                    }
                                     SizeToReceive -= ReceivedSize;
 
                                 }
@@ -506,6 +526,11 @@ namespace ObbeZa
                                     }
 
                                     int ReceivedSize = m_LanSockDic[Con].Receive(ArrToSend, Size, SizeToReceive, SocketFlags.None);
+                                    if (ReceivedSize == 0)
+                                    {
+                                        RPCFTLog.WriteLogFile("LAN: Connection closed by peer");
+                                        throw new SocketException((int)SocketError.ConnectionReset);
+                                    }
                                     SizeToReceive -= ReceivedSize;
 
                                 }
@@ -530,6 +555,11 @@ namespace ObbeZa
 
                                     int ReceivedSize = 0;
                                     ReceivedSize = m_LanSockDic[Con].Receive(ArrToSend, Size, SizeToReceive, SocketFlags.None);
+                                    if (ReceivedSize == 0)
+                                    {
+                                        RPCFTLog.WriteLogFile("LAN: Connection closed by peer");
+                                        throw new SocketException((int)SocketError.ConnectionReset);
+                                    }
                                     SizeToReceive -= ReceivedSize;
 
                                 }
