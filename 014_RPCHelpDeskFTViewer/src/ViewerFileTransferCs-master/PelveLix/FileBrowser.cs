@@ -103,7 +103,7 @@ namespace ObbeZa
                                 string[] stringdateandtime = oldDatestr[2].Split(null);
                                 string[] timeestr = stringdateandtime[1].Split(':');
                                 DateTime current_date = new DateTime(Convert.ToInt32(stringdateandtime[0]), Convert.ToInt32(oldDatestr[0]), Convert.ToInt32(oldDatestr[1]), Convert.ToInt32(timeestr[0]), Convert.ToInt32(timeestr[1]), Convert.ToInt32(timeestr[2]));
-                                modifiedDate = current_date.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                modifiedDate = current_date.ToString("s", CultureInfo.InvariantCulture);
                             }
                             try
                             {
@@ -144,7 +144,7 @@ namespace ObbeZa
                                 string[] stringdateandtime = oldDatestr[2].Split(null);
                                 string[] timeestr = stringdateandtime[1].Split(':');
                                 DateTime current_date = new DateTime(Convert.ToInt32(stringdateandtime[0]), Convert.ToInt32(oldDatestr[0]), Convert.ToInt32(oldDatestr[1]), Convert.ToInt32(timeestr[0]), Convert.ToInt32(timeestr[1]), Convert.ToInt32(timeestr[2]));
-                                modifiedDate = current_date.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                                modifiedDate = current_date.ToString("s", CultureInfo.InvariantCulture);
                             }
                             try
                             {
