@@ -171,13 +171,15 @@ namespace ObbeZa
 
                         if ((existingFileSize == filesize) && (filelmd.Trim() == existingFileLastModifiedDate.Trim()))
                         {
-                            TotalSizeToSkipH2V += existingFileSize;
                             if (!skipFileListH2V.Keys.Contains(filepath))
+                            {
+                                TotalSizeToSkipH2V += existingFileSize;
                                 skipFileListH2V.Add(filepath, false);
+                            }
                         }
                         else
                         {
-                            ExistingItemDictionary.Add(filepath, true);
+                            ExistingItemDictionary[filepath] = true;
                             if (!FileSizeArray.ContainsKey(filepath))
                                 FileSizeArray.Add(filepath, filesize);
                         }
@@ -957,7 +959,7 @@ namespace ObbeZa
                                 catch (Exception ex)
                                 {
                                     bRetry = true;
-
+                                    throw;
                                 }
                             } while (bRetry == true);
                             if (!stopwatch.IsRunning)
@@ -980,7 +982,7 @@ namespace ObbeZa
                                 catch (Exception ex)
                                 {
                                     bRetry = true;
-
+                                    throw;
                                 }
                             } while (bRetry == true);
                         }
@@ -1055,6 +1057,7 @@ namespace ObbeZa
             string backupPath = string.Empty;
             if (newdir.StartsWith("\\"))
                 newdir = newdir.TrimStart('\\');
+            newdir = string.Join("\\", newdir.Split('\\').Where(s => s.Length == 0 || s.Trim('.', ' ').Length > 0));
 
             if (LeftSourcePath.EndsWith("\\"))
                 backupPath = LeftSourcePath + newdir;
@@ -1119,6 +1122,7 @@ namespace ObbeZa
             string backupPath = string.Empty;
             if (filepath.StartsWith("\\"))
                 filepath = filepath.TrimStart('\\');
+            filepath = string.Join("\\", filepath.Split('\\').Where(s => s.Length == 0 || s.Trim('.', ' ').Length > 0));
 
             if (LeftSourcePath.EndsWith("\\"))
                 backupPath = LeftSourcePath + filepath;
@@ -1206,6 +1210,7 @@ namespace ObbeZa
             string newSelectedItems = tempFilePath.Substring(RightSourcePath.Length).TrimStart(':');
             if (newSelectedItems.StartsWith("\\"))
                 newSelectedItems = newSelectedItems.TrimStart('\\');
+            newSelectedItems = string.Join("\\", newSelectedItems.Split('\\').Where(s => s.Length == 0 || s.Trim('.', ' ').Length > 0));
 
             if (LeftSourcePath.EndsWith("\\"))
                 leftExpandedPath = LeftSourcePath + newSelectedItems;
