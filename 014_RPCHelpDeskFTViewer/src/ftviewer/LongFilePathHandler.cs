@@ -253,7 +253,7 @@ namespace ObbeZa
                         // Skip . and .. entries
                         if (findData.cFileName == "." || findData.cFileName == "..")
                             continue;
-                        string filePath = directoryPath + "\\" + findData.cFileName; // Use original path for GetFileDetails
+                        string filePath = directoryPath.TrimEnd('\\') + "\\" + findData.cFileName; // Use original path for GetFileDetails
 
                         // Get file details
                         if (LongFilePathHandler.GetLongFileItemDetailsFileInfo(filePath, out var details, out errorMessage))
@@ -404,7 +404,7 @@ namespace ObbeZa
                         lmdDateTime = DateTime.Parse(lmdFileReceived, CultureInfo.InvariantCulture);
                     }
 
-                    long fileTime = lmdDateTime.ToFileTimeUtc();
+                    long fileTime = lmdDateTime.ToFileTime();
                     FILETIME lmd = new FILETIME
                     {
                         dwLowDateTime = (uint)(fileTime & 0xFFFFFFFF),
@@ -466,7 +466,7 @@ namespace ObbeZa
                     if (originalPath.StartsWith(@"UNC\"))
                     {
                         isUnc = true;
-                        originalPath = originalPath.Substring(3); // Remove UNC\
+                        originalPath = originalPath.Substring(4); // Remove UNC\
                         originalPath = @"\\" + originalPath; // Restore UNC prefix
                     }
                 }
@@ -993,7 +993,8 @@ namespace ObbeZa
                 if (fileAttributes.HasValue)
                 {
                     uint attrValue = fileAttributes.Value;
-                    if (!Enum.IsDefined(typeof(FileAttributes), (int)attrValue) && attrValue != FILE_ATTRIBUTE_NORMAL)
+                    uint definedMask = Enum.GetValues(typeof(FileAttributes)).Cast<FileAttributes>().Aggregate(0u, (m, a) => m | (uint)a);
+                    if ((attrValue & ~definedMask) != 0 && attrValue != FILE_ATTRIBUTE_NORMAL)
                     {
                         errorMessage = $"Invalid file attributes value: {attrValue}";
                         RPCFTLog.WriteLogFile("E @ SetLongPathFileProperties: " + errorMessage);
