@@ -935,7 +935,7 @@ namespace ZalleRix.CommonClasses
                         }
                       ));
                 }
-                if (isRemAllChkdForSkip_VTH == true)
+                if ((bskip == true) && (isRemAllChkdForSkip_VTH == true))
                 {
                     bOverride = false;
                 }
@@ -1126,6 +1126,10 @@ namespace ZalleRix.CommonClasses
                 {
                     nReadLength = 0;
                 }
+                if (nReadLength < buffer.Length)
+                {
+                    Array.Resize(ref buffer, nReadLength);
+                }
                 if (nReadLength != 0)
                 {
                     do
@@ -1156,7 +1160,7 @@ namespace ZalleRix.CommonClasses
                         {
                             BInstance.UpdateProgress(strResumeFilePath, buffer.Length, FileSize, stopwatch.Elapsed, false);
                         }
-                        nReadLength = sourceData.Read(buffer, 0, _bufferSize);
+                        nReadLength = sourceData.Read(buffer, 0, buffer.Length);
                         
                         if (nReadLength < _bufferSize && nReadLength > 0)
                         {
