@@ -366,7 +366,7 @@ namespace ZalleRix.CommonClasses
             }
             catch (Exception ex)
             {
-
+                JALVERAViewerDnDLog.WriteLogFile("DoUploadForCopyAndPaste..... + Exception [" + ex.ToString() + "]");
                 try
                 {
                     Environment.Exit(1);
@@ -494,7 +494,7 @@ namespace ZalleRix.CommonClasses
             }
             catch (Exception ex)
             {
-
+                JALVERAViewerDnDLog.WriteLogFile("DoUploadForDragAndDrop..... + Exception [" + ex.ToString() + "]");
                 try
                 {
                     Environment.Exit(1);
