@@ -97,8 +97,10 @@ namespace ZalleRix.CommonClasses
                 if (m_hFindFile != new IntPtr(-1))
                 {
                     bool bSkip = false;
-                    while (!bSkip && DirEnumeratorAPI.FindNextFile(m_hFindFile, ref m_lpFindFileData))
+                    bool bFirst = true;
+                    while (!bSkip && (bFirst || DirEnumeratorAPI.FindNextFile(m_hFindFile, ref m_lpFindFileData)))
                     {
+                        bFirst = false;
                         if (!BasicFilter(m_lpFindFileData.cFileName))
                         {
                             strFirstIem = m_strParentPath + m_lpFindFileData.cFileName;
@@ -154,6 +156,10 @@ namespace ZalleRix.CommonClasses
                     bool bSkip = false;
                     while (!bSkip && DirEnumeratorAPI.FindNextFile(m_hFindFile, ref m_lpFindFileData))
                     {
+                        if (BasicFilter(m_lpFindFileData.cFileName))
+                        {
+                            continue;
+                        }
                         strNextItem = m_strParentPath + m_lpFindFileData.cFileName;
                         bSkip = true;
                         if (Directory.Exists(strNextItem))
@@ -247,8 +253,10 @@ namespace ZalleRix.CommonClasses
                 if (m_hFindFile != new IntPtr(-1))
                 {
                     bool bSkip = false;
-                    while (!bSkip && DirEnumeratorAPI.FindNextFile(m_hFindFile, ref m_lpFindFileData))
+                    bool bFirst = true;
+                    while (!bSkip && (bFirst || DirEnumeratorAPI.FindNextFile(m_hFindFile, ref m_lpFindFileData)))
                     {
+                        bFirst = false;
                         if (!BasicFilter(m_lpFindFileData.cFileName))
                         {
                             strFirstIem = m_strParentPath + m_lpFindFileData.cFileName;
@@ -304,6 +312,10 @@ namespace ZalleRix.CommonClasses
                     bool bSkip = false;
                     while (!bSkip && DirEnumeratorAPI.FindNextFile(m_hFindFile, ref m_lpFindFileData))
                     {
+                        if (BasicFilter(m_lpFindFileData.cFileName))
+                        {
+                            continue;
+                        }
                         strNextItem = m_strParentPath + m_lpFindFileData.cFileName;
                         lFileSize = Calculate_FileSize(ref m_lpFindFileData);
                         bSkip = true;
