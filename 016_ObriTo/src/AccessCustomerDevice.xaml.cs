@@ -167,7 +167,7 @@ namespace ObriTo
         #region Invite Via Email
         private void btnInviteViaEmail_Click(object sender, RoutedEventArgs e)
         {
-            if (!objIxvaVan.ShowNetWorkErrorWindow())
+            if (_ssMessage == null || !objIxvaVan.ShowNetWorkErrorWindow())
                 return;
 
             Application.Current.MainWindow.Opacity = 0.3;
@@ -220,7 +220,7 @@ namespace ObriTo
         #region Invite Via SMS
         private void btnInviteViaSMS_Click(object sender, RoutedEventArgs e)
         {
-            if (!objIxvaVan.ShowNetWorkErrorWindow())
+            if (_ssMessage == null || !objIxvaVan.ShowNetWorkErrorWindow())
                 return;
 
             Application.Current.MainWindow.Opacity = 0.3;
