@@ -242,10 +242,16 @@ namespace ObriTo.Common
                                     string keyValue=string.Empty;
                                     if (HostDes.Trim() == item.Attributes.GetNamedItem("Hostname").Value.Trim())
                                     {
+                                        keyValue = HostDes.Trim();
                                         if (!string.IsNullOrEmpty(Password))
                                         {
                                             var pass = Convert.ToBase64String(Encoding.UTF8.GetBytes(Password), Base64FormattingOptions.None);
-                                            keyValue = HostDes.Trim() + "|" + pass;
+                                            keyValue += "|" + pass;
+                                        }
+                                        var winUser = item.Attributes.GetNamedItem("Hostwinuser");
+                                        if (winUser != null)
+                                        {
+                                            keyValue += "|" + winUser.Value + "|" + item.Attributes.GetNamedItem("Hostwinpass")?.Value;
                                         }
                                         isSet = true;
                                     }
@@ -346,11 +352,13 @@ namespace ObriTo.Common
 
             if (modifyValue == "modifyUser")
             {
+                strarrResult = new string[] { hostDesc };
                 foreach (string val in hDList)
                 {
-                    strarrResult = val.Split('|');
-                    if (!string.IsNullOrEmpty(hostDesc) && strarrResult[0].ToLower() == hostDesc.ToLower())
+                    string[] parts = val.Split('|');
+                    if (!string.IsNullOrEmpty(hostDesc) && parts[0].ToLower() == hostDesc.ToLower())
                     {
+                        strarrResult = parts;
                         break;
                     }
                 }
