@@ -402,6 +402,9 @@ namespace ObriTo
                     ContextMenuClickedItem.ClientName = CustnameTB.Text.Trim();
                     ContextMenuClickedItem.customer_email = email;
                     ContextMenuClickedItem.comments = EditdescriptionTB.Text.Trim();
+                    ContextMenuClickedItem.group_info = Convert.ToString(EditGroupCombobox.SelectedValue);
+                    string groupName;
+                    ContextMenuClickedItem.GroupInfoName = ContextMenuClickedItem.group_info != string.Empty && groupsDictionary.TryGetValue(ContextMenuClickedItem.group_info, out groupName) ? groupName : string.Empty;
                     BackFromCCID_MouseDown(sender, null);
                     DisplayServiceQueueList(CompleteHostList, false);
                     return;
