@@ -72,15 +72,15 @@ namespace ObriTo
                         iniFile.Write("SSOLOgin", "0", username.Text.Trim());
                     }
                     string str1 = iniFile.Read("ViewerAT", "AT");
-                    string str2 = "token=" + str1 + "&proxy_topic=" + iniFile.Read(username.Text.Trim(), "AT") + "&isHelpDesk=true&ip_location=yes";
+                    string str2 = "token=" + str1 + "&proxy_topic=" + iniFile.Read(Username, "AT") + "&isHelpDesk=true&ip_location=yes";
                     string response = string.Empty;
                     if (APIURLS.IsNewAccountLogin)
                     {
-                        GetUserTypeFromNewAPI(username.Text, str2, false);
+                        GetUserTypeFromNewAPI(bSSOLogin ? ssousername.Text : username.Text, str2, false);
                     }
                     else
                     {
-                        GetUserTypeFromNewAPI(username.Text.Trim(), str2, true);
+                        GetUserTypeFromNewAPI(Username, str2, true);
                         string currentURL = "https://web1.helpdesk-service.example/rpchd/api/userType";
                         if (!string.IsNullOrEmpty(iniFile.Read("UserTypeURL", "General Settings"))) currentURL = iniFile.Read("UserTypeURL", "General Settings");
                         if (ExecuteURL(currentURL, ref response, str2, "POST"))
@@ -110,17 +110,17 @@ namespace ObriTo
                                                 if (keyValue_1.Key.ToLower() == "groupid")
                                                 {
                                                     App.strGroup_ID = keyValue_1.Value.ToString();
-                                                    iniFile.Write("SubuserGroupID", keyValue_1.Value.ToString(), username.Text.Trim());
+                                                    iniFile.Write("SubuserGroupID", keyValue_1.Value.ToString(), Username);
                                                 }
                                                 if (keyValue_1.Key.ToLower() == "parent_proxytopic")
                                                 {
                                                     strParent_PT = keyValue_1.Value.ToString();
-                                                    iniFile.Write("Parent_proxytopic", strParent_PT, username.Text.Trim());
+                                                    iniFile.Write("Parent_proxytopic", strParent_PT, Username);
                                                 }
                                                 if (keyValue_1.Key.ToLower() == "groupname")
                                                 {
                                                     strSubuser = keyValue_1.Value.ToString();
-                                                    iniFile.Write("SubuserGroup", strSubuser, username.Text.Trim());
+                                                    iniFile.Write("SubuserGroup", strSubuser, Username);
                                                     SubUserGroup = strSubuser;
                                                 }
                                                 if (keyValue_1.Key.ToLower() == "account_status")
@@ -137,10 +137,10 @@ namespace ObriTo
                                                         App.EntUser = false;
                                                         App.IsSubAdmin = false;
                                                         App.IsSuperAdmin = false;
-                                                        iniFile.Write("SubUser", "1", username.Text.Trim());
-                                                        iniFile.Write("SuperAdmin", "0", username.Text.Trim());
-                                                        iniFile.Write("User", "0", username.Text.Trim());
-                                                        iniFile.Write("SubAdmin", "0", username.Text.Trim());
+                                                        iniFile.Write("SubUser", "1", Username);
+                                                        iniFile.Write("SuperAdmin", "0", Username);
+                                                        iniFile.Write("User", "0", Username);
+                                                        iniFile.Write("SubAdmin", "0", Username);
                                                     }
                                                     else if (Usertype.ToLower() == "user")
                                                     {
@@ -148,10 +148,10 @@ namespace ObriTo
                                                         RPCApp.IsSubUser = false;
                                                         App.IsSubAdmin = false;
                                                         App.IsSuperAdmin = false;
-                                                        iniFile.Write("User", "1", username.Text.Trim());
-                                                        iniFile.Write("SubUser", "0", username.Text.Trim());
-                                                        iniFile.Write("SuperAdmin", "0", username.Text.Trim());
-                                                        iniFile.Write("SubAdmin", "0", username.Text.Trim());
+                                                        iniFile.Write("User", "1", Username);
+                                                        iniFile.Write("SubUser", "0", Username);
+                                                        iniFile.Write("SuperAdmin", "0", Username);
+                                                        iniFile.Write("SubAdmin", "0", Username);
                                                     }
                                                     else if (Usertype.ToLower() == "admin sub user")
                                                     {
@@ -159,10 +159,10 @@ namespace ObriTo
                                                         App.EntUser = false;
                                                         RPCApp.IsSubUser = false;
                                                         App.IsSuperAdmin = false;
-                                                        iniFile.Write("SubAdmin", "1", username.Text.Trim());
-                                                        iniFile.Write("SubUser", "0", username.Text.Trim());
-                                                        iniFile.Write("User", "0", username.Text.Trim());
-                                                        iniFile.Write("SuperAdmin", "0", username.Text.Trim());
+                                                        iniFile.Write("SubAdmin", "1", Username);
+                                                        iniFile.Write("SubUser", "0", Username);
+                                                        iniFile.Write("User", "0", Username);
+                                                        iniFile.Write("SuperAdmin", "0", Username);
                                                     }
                                                     else if (Usertype.ToLower() == "super admin")
                                                     {
@@ -170,10 +170,10 @@ namespace ObriTo
                                                         App.EntUser = false;
                                                         App.IsSubAdmin = false;
                                                         RPCApp.IsSubUser = false;
-                                                        iniFile.Write("SuperAdmin", "1", username.Text.Trim());
-                                                        iniFile.Write("SubUser", "0", username.Text.Trim());
-                                                        iniFile.Write("User", "0", username.Text.Trim());
-                                                        iniFile.Write("SubAdmin", "0", username.Text.Trim());
+                                                        iniFile.Write("SuperAdmin", "1", Username);
+                                                        iniFile.Write("SubUser", "0", Username);
+                                                        iniFile.Write("User", "0", Username);
+                                                        iniFile.Write("SubAdmin", "0", Username);
                                                     }
                                                 }
                                             }
@@ -535,7 +535,10 @@ namespace ObriTo
                 }
             }
             catch (Exception E)
-            { }
+            {
+                RPCSuiteLog.WriteLogFile("Exception @ ProcessLoginResult [" + E.ToString() + "]");
+                LoginErrorText.Text = ObriTo.Properties.strings.String_ErrorOccurredTry;
+            }
         }
 
 
