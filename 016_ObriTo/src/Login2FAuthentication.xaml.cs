@@ -441,7 +441,7 @@ namespace ObriTo
             sendVieEmail = true;
             otp2fav.Password = "";
             otp2fav.Tag = ObriTo.Properties.strings.Enter_Code;
-            HttpWebResponseHandler(RESEND, String.Empty, String.Empty);
+            HttpWebResponseHandler(RESEND, String.Empty, sendVieEmail ? "email" : String.Empty);
         }
 
         void ResetTextInUI(object sender, EventArgs e)
