@@ -119,7 +119,7 @@ namespace ObriTo
             {
                 if (window.GetType().Name.Equals(name) && !ReferenceEquals(window, this))
                 {
-                    if (left == System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - this.Width)
+                    if (left == SystemParameters.WorkArea.Width - this.ActualWidth - 30)
                         return true;
                 }
             }
