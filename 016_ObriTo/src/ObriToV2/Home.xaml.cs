@@ -267,7 +267,8 @@ public partial class IxvaVan : Window, System.ComponentModel.INotifyPropertyChan
                 try
                 {
                     string Current_dir = AppDomain.CurrentDomain.BaseDirectory;
-                    XmlTextReader reader = new XmlTextReader(@App.dataPath + "StoredValues.xml");
+                    using (XmlTextReader reader = new XmlTextReader(@App.dataPath + "StoredValues.xml"))
+                    {
                     reader.XmlResolver = null;
                     reader.Read();
                     int count = 1;
@@ -300,6 +301,7 @@ public partial class IxvaVan : Window, System.ComponentModel.INotifyPropertyChan
                         }
 
                         #endregion
+                    }
                     }
                 }
                 catch
@@ -485,10 +487,10 @@ public partial class IxvaVan : Window, System.ComponentModel.INotifyPropertyChan
                 Stream os = req.GetRequestStream();
                 os.Write(bytes, 0, bytes.Length);
                 os.Close();
-                HttpWebResponse resp = (HttpWebResponse)req.GetResponse();
+                using (HttpWebResponse resp = (HttpWebResponse)req.GetResponse())
                 if (resp != null && resp.StatusCode == HttpStatusCode.OK)
                 {
-                    StreamReader sr = new StreamReader(resp.GetResponseStream());
+                    using (StreamReader sr = new StreamReader(resp.GetResponseStream()))
                     if (sr != null)
                     {
                         string streamResult = sr.ReadToEnd();
