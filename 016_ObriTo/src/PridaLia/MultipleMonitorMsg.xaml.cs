@@ -21,6 +21,8 @@ namespace ObriTo
 
         public string Message = string.Empty;
 
+        ManualResetEvent m_StopEvent = new ManualResetEvent(false);
+
         public MultipleMonitorMsg(string sMessage)
         {
             this.InitializeComponent();
@@ -41,6 +43,8 @@ namespace ObriTo
             this.m_nMonitorNo = NoMonitor;
             this.MultiplMonWindowName.Content = HostD;
            Thread thrd = new Thread(WaitForCloseEvent);
+            thrd.IsBackground = true;
+            this.Closed += (s, e) => m_StopEvent.Set();
             thrd.Start();
             this.MoniterMsg.Text = ObriTo.Properties.strings.This_RC_has + " " + NoMonitor + " " + ObriTo.Properties.strings.Multiple_Screens;
         }
@@ -180,7 +184,11 @@ namespace ObriTo
                     {
                         try
                         {
-                            objCloseEvent.WaitOne(); // Wait for close monitor msg event.
+                            if (WaitHandle.WaitAny(new WaitHandle[] { objCloseEvent, m_StopEvent }) == 1) // Wait for close monitor msg event.
+                            {
+                                objCloseEvent.Close();
+                                return;
+                            }
 
                             objCloseEvent.Reset();
 
