@@ -356,6 +356,7 @@ namespace ObriTo
                 {
                     JALVERASuiteLog.WriteLogFile("e.Error [ " + e.Error?.ToString() + "]");
                     System.Windows.Input.Mouse.OverrideCursor = null;
+                    this.Cursor = null;
                     return;
                 }
 
@@ -383,6 +384,7 @@ namespace ObriTo
                 string statusMsg = "Run the downloaded file " + targetFile + " to install HelpDesk screen share setup";
                 objIxvaVan.ShowFadedStatus(statusMsg, System.Windows.TextAlignment.Left);
                 Mouse.OverrideCursor = null;
+                this.Cursor = null;
             }
             catch (WebException ex)
             {
