@@ -81,6 +81,7 @@ namespace ObriTo
         private IniFile json = new IniFile("RPCWhiteboard.txt");
 
         private volatile object lockObject = new object();
+        private Thread whiteBoardToolThread;
         private string WhiteBoardToolEvent = string.Empty;
         private string cursor = string.Empty;
         private string toolSelected = string.Empty;
@@ -728,6 +729,8 @@ namespace ObriTo
             this.Top = workingArea.Bottom - 130;
             this.WhiteBoardToolEvent = @"Global\WH_RPCHDWhiteboardToolEvent";
             var thread = new Thread(this.WaitForWhiteBoardToolEvent);
+            thread.IsBackground = true;
+            this.whiteBoardToolThread = thread;
             thread.Start();
         }
 
@@ -914,6 +917,8 @@ namespace ObriTo
         {
             if (Whiteboard != null)
                 Whiteboard.Close();
+            if (whiteBoardToolThread != null && whiteBoardToolThread.IsAlive)
+                whiteBoardToolThread.Abort();
         }
 
         private void HostToolbarClose_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
