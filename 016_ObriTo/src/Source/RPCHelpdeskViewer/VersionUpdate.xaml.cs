@@ -114,7 +114,23 @@ namespace ObriTo
 
         private void UpdateBtn_Click(object sender, RoutedEventArgs e)
         {
-            Process.Start("RPCDownloader.exe");
+            try
+            {
+                Process.Start("RPCDownloader.exe");
+            }
+            catch (Exception ex)
+            {
+                RPCSuiteLog.WriteLogFile("Exception launching downloader: " + ex.ToString());
+                string strPath = System.Reflection.Assembly.GetExecutingAssembly().Location;
+                try
+                {
+                    Process.Start(strPath.Substring(0, strPath.LastIndexOf('\\') + 1) + "RPCDownloader.exe");
+                }
+                catch (Exception ex1)
+                {
+                    RPCSuiteLog.WriteLogFile("Exception launching downloader(2) at " + strPath + ": " + ex1.ToString());
+                }
+            }
             Close();
         }
 
