@@ -655,6 +655,7 @@ namespace ObriTo
                         iniUnicode.WriteUnicode("RecFilePath", Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\", currentProfileName);
                         iniUnicode.WriteUnicode(Environment.UserName + "_" + currentProfileName + "_RecFilePath", Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\", currentProfileName);
                         RPCSuiteLog.WriteLogFile("RecFilePath is not accessable for this profile, keeping default one only [" + Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\" + "]");
+                        PerformanceCodecJson.Instance.UpdateJsonSettingRecordingFilePath(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\");
                     }
                     else
                         RPCSuiteLog.WriteLogFile("RecFilePath is accessable for this profile, keeping existing one only [" + storedRecFilePath + "]");
@@ -664,12 +665,13 @@ namespace ObriTo
                     try
                     {
                         System.IO.Directory.CreateDirectory(storedRecFilePath);
-                        iniUnicode.WriteUnicode("RecFilePath", Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\", currentProfileName);
-                        iniUnicode.WriteUnicode(Environment.UserName + "_" + currentProfileName + "_RecFilePath", Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\", currentProfileName);
+                        iniUnicode.WriteUnicode("RecFilePath", storedRecFilePath, currentProfileName);
+                        iniUnicode.WriteUnicode(Environment.UserName + "_" + currentProfileName + "_RecFilePath", storedRecFilePath, currentProfileName);
                     }
                     catch (Exception exp)
                     {
                         RPCSuiteLog.WriteLogFile("E @ - [" + exp.ToString() + "]");
+                        PerformanceCodecJson.Instance.UpdateJsonSettingRecordingFilePath(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\");
                         iniUnicode.WriteUnicode("RecFilePath", Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\", currentProfileName);
                         iniUnicode.WriteUnicode(Environment.UserName + "_" + currentProfileName + "_RecFilePath", Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\HelpDesk Viewer\", currentProfileName);
                     }
