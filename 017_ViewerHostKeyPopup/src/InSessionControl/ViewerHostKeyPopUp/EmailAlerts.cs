@@ -132,7 +132,7 @@ namespace ViewerHostKeyPopup
                 System.IO.Stream stream = webRequest.GetRequestStream();
                 stream.Write(data, 0, data.Length);
                 stream.Close();
-                HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                using (HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse())
 
                 if (httpWebResponse != null)
                 {
