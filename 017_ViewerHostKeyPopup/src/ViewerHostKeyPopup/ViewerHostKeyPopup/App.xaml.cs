@@ -384,6 +384,7 @@ namespace ViewerHostKeyPopup
                 if (createdNew)
                 {
                     Thread hostkeypopupbringfront = new Thread(new ThreadStart(HostKeyPopUpBringFrontThread));
+                    hostkeypopupbringfront.IsBackground = true;
                     hostkeypopupbringfront.SetApartmentState(ApartmentState.STA);
                     hostkeypopupbringfront.Start();
                     StartProcess(e, mutex);
