@@ -619,8 +619,7 @@ namespace ZalleRix
                             }
                             catch (Exception ex)
                             {
-                                flagBool = true;
-                                continue;
+                                throw;
                             }
                         } while (flagBool);
 
@@ -647,8 +646,7 @@ namespace ZalleRix
                             }
                             catch (Exception ex)
                             {
-                                retrySend = true;
-                                continue;
+                                throw;
                             }
 
 
@@ -1298,7 +1296,11 @@ namespace ZalleRix
             bool flag = false;
             try
             {
-                if (!Directory.Exists(path))
+                if (HasParentSegment(rightFile))
+                {
+                    flag = true;
+                }
+                else if (!Directory.Exists(path))
                 {
                     Directory.CreateDirectory(path);
                 }
@@ -1325,6 +1327,11 @@ namespace ZalleRix
 
 
 
+        }
+
+        private static bool HasParentSegment(string relativePath)
+        {
+            return relativePath.Split('\\', '/').Any(s => s.Contains("..") && s.Trim(' ', '.').Length == 0);
         }
 
         public static string SizeConvertor(string value)
@@ -1479,6 +1486,12 @@ namespace ZalleRix
                 else
                 {
                     relativeFileName = filepath.Substring(ZalleRix.CommonClasses.RPCConstants.RightSourcePath.Length);
+                }
+                if (HasParentSegment(relativeFileName))
+                {
+                    H2VBackupList.RemoveAt(H2VBackupList.Count - 1);
+                    RPCViewerDnDLog.WriteLogFile("Skipped item outside destination : [" + filepath + "]");
+                    continue;
                 }
                 var fileName = string.Empty;
                 if (relativeFileName.StartsWith("\\"))
