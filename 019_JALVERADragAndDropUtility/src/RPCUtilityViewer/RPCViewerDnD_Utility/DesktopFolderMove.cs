@@ -50,6 +50,8 @@ namespace ZalleRix
         [DllImport("user32.DLL")]
         private static extern int SendMessage(IntPtr hWnd, uint Msg, int wParam, int lParam);
         [DllImport("user32.DLL")]
+        private static extern int SendMessage(IntPtr hWnd, uint Msg, int wParam, IntPtr lParam);
+        [DllImport("user32.DLL")]
         private static extern IntPtr FindWindow(string lpszClass, string lpszWindow);
         [DllImport("user32.DLL")]
         private static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
@@ -148,24 +150,30 @@ namespace ZalleRix
                 {
                     byte[] text = new byte[256];
                     LVITEM[] item = new LVITEM[1];
+                    GCHandle textHandle = GCHandle.Alloc(text, GCHandleType.Pinned);
+                    GCHandle itemHandle = GCHandle.Alloc(item, GCHandleType.Pinned);
                     item[0].mask = LVIF_TEXT;
                     item[0].iItem = i;
                     item[0].iSubItem = 0;
                     item[0].cchTextMax = text.Length;
-                    item[0].pszText = (IntPtr)((int)remoteAddress + Marshal.SizeOf(typeof(LVITEM)));
+                    item[0].pszText = IntPtr.Add(remoteAddress, Marshal.SizeOf(typeof(LVITEM)));
                     UInt32 bytesWritten = 0;
                     WriteProcessMemory(procHandle, remoteAddress, Marshal.UnsafeAddrOfPinnedArrayElement(item, 0), Marshal.SizeOf(typeof(LVITEM)), ref bytesWritten);
-                    SendMessage(listView, LVM_GETITEMW, i, remoteAddress.ToInt32());
-                    ReadProcessMemory(procHandle, (IntPtr)((int)remoteAddress + Marshal.SizeOf(typeof(LVITEM))), Marshal.UnsafeAddrOfPinnedArrayElement(text, 0), text.Length, ref bytesWritten);
+                    SendMessage(listView, LVM_GETITEMW, i, remoteAddress);
+                    ReadProcessMemory(procHandle, IntPtr.Add(remoteAddress, Marshal.SizeOf(typeof(LVITEM))), Marshal.UnsafeAddrOfPinnedArrayElement(text, 0), text.Length, ref bytesWritten);
+                    itemHandle.Free();
+                    textHandle.Free();
                     string itemText = Encoding.Unicode.GetString(text, 0, (int)bytesWritten);
                     if (itemText.IndexOf('\0') > -1)
                     {
                         itemText = itemText.Remove(itemText.IndexOf('\0'));
                     }
 
-                    SendMessage(listView, LVM_GETITEMPOSITION, i, remoteAddress.ToInt32());
+                    SendMessage(listView, LVM_GETITEMPOSITION, i, remoteAddress);
                     System.Windows.Point[] p = new System.Windows.Point[1];
+                    GCHandle pHandle = GCHandle.Alloc(p, GCHandleType.Pinned);
                     ReadProcessMemory(procHandle, remoteAddress, Marshal.UnsafeAddrOfPinnedArrayElement(p, 0), Marshal.SizeOf(typeof(System.Windows.Point)), ref bytesWritten);
+                    pHandle.Free();
                     string postion = p[0].ToString();
 
 
