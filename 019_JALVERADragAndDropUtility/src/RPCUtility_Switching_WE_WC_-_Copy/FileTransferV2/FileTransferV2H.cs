@@ -1552,6 +1552,10 @@ namespace ZalleRix
 
                 int iIsVersionCheckForAckFix = MainWindow.VersionCheckForAckFix();
                 bool bIsVersionCheckForAckAfter25Chunk = MInstance.VersionCheckForAckAfter25ChunkForResume();
+                if (readlen < FileContents.Length)
+                {
+                    Array.Resize(ref FileContents, readlen);
+                }
                 int iAck1 = 1;
                 Stopwatch bigStopWatch = new Stopwatch();
 
