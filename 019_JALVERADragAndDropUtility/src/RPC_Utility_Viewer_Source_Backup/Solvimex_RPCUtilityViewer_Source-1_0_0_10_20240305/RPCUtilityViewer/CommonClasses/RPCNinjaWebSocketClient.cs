@@ -279,6 +279,11 @@ namespace ZalleRix.CommonClasses
             while (_textMessageQueue.Count <= 0)
             {
                 System.Threading.Thread.Sleep(50);
+                if (ws.ReadyState != WebSocketSharp.WebSocketState.Open && _textMessageQueue.Count <= 0)
+                {
+                    RPCViewerDnDLog.WriteLogFile(index + " -> websocket disconnected @ RPC RecieveDataAsString");
+                    throw new SocketException();
+                }
             }
 
             _textMessageQueue.TryDequeue(out retVal);
