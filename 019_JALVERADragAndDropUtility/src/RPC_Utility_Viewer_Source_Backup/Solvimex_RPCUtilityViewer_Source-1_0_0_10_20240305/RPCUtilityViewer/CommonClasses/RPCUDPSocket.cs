@@ -99,10 +99,15 @@ namespace ZalleRix.CommonClasses
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                if (IsConnected)
+                {
+                    RPCViewerDnDLog.WriteLogFile("E @ ReceiveLoop : " + ex.ToString());
+                }
                 IsConnected = false;
             }
+            received.CompleteAdding();
         }
 
         public void SendData(byte[] data, int size)
