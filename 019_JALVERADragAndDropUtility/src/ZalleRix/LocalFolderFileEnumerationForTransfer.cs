@@ -182,7 +182,7 @@ namespace ZalleRix
                 if (m_hFindFile != hHandle)
                 {
                     bool bFoundItem = false;
-                    while (!bFoundItem && Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData))
+                    do
                     {
                         if (!App.stopFT)
                         {
@@ -205,7 +205,7 @@ namespace ZalleRix
                         }
                         else
                             return 0;
-                    }
+                    } while (!bFoundItem && Win32API.DirEnumerator.FindNextFile(m_hFindFile, ref m_lpFindFileData));
                     if (!bFoundItem)
                     {
                         iOut = 0;
@@ -243,6 +243,8 @@ namespace ZalleRix
                     {
                         if (!App.stopFT)
                         {
+                            if (BasicFilter(m_lpFindFileData.cFileName))
+                                continue;
                             string strRealPath = m_strParentPath + m_lpFindFileData.cFileName;
                             bFoundItem = true;
                             if (Directory.Exists(strRealPath))
