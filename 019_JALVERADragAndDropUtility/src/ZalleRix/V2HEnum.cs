@@ -180,7 +180,7 @@ namespace ZalleRix
                             if (MInstance.ExecuteWithDelay(ref bretry, ref attempt))
                             {
                                 RPCViewerDnDLog.WriteLogFile("Connection failed...Retried in DoUpload");
-                                break;
+                                return false;
                             }
                             continue;
                         }
@@ -192,7 +192,7 @@ namespace ZalleRix
                             if (MInstance.ExecuteWithDelay(ref bretry, ref attempt))
                             {
                                 RPCViewerDnDLog.WriteLogFile("Connection failed...Retried in DoUpload");
-                                break;
+                                return false;
                             }
                             continue;
                         }
@@ -365,7 +365,7 @@ namespace ZalleRix
 
             if ((CommonEnum.GetInstance.ReadJsonDataChuckWise(ref jsonString, false)))
             {
-                ExistingList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<TransferFileDetails>>(jsonString);
+                ExistingList = Newtonsoft.Json.JsonConvert.DeserializeObject<List<TransferFileDetails>>(jsonString) ?? new List<TransferFileDetails>();
 
                 if (ExistingList != null)
                 {
@@ -415,7 +415,7 @@ namespace ZalleRix
                         RPCViewerDnDLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch.ToString() + " IsReconnecting: " + App.SuiteReconnect.ToString() + " SocketConnected: " + bsocconn.ToString());
                         if (MInstance.ExecuteWithDelay(ref bretry, ref attempt))
                         {
-                            break;
+                            return false;
                         }
                     }
                 } while (bretry);
