@@ -72,7 +72,7 @@ namespace ZalleRix
 
         #region Properties
         public int APILOgCount = 0;
-        public Dictionary<string, Thread> StartFTLOgAPIDict = null;
+        public Dictionary<string, Thread> StartFTLOgAPIDict = new Dictionary<string, Thread>();
 
 
         public static readonly object FTLogAPICall_lock = new object();
@@ -229,6 +229,10 @@ namespace ZalleRix
                         RPCViewerDnDLog.WriteLogFile("Initiator Connection Failed by LAN");
                         Thread.Sleep(500);
                         RPCViewerDnDLog.WriteLogFile("FT-Initiator : Connection trying through TCP.");
+                        if (sListener != null)
+                        {
+                            sListener.Close();
+                        }
                         lanSuccess = false;
                     }
                 }
@@ -276,7 +280,10 @@ namespace ZalleRix
         private void StartTransferPostConnection()
         {
             ProtocolExchange();
-            StartV2HorH2VTransfer();
+            if (!App.AuthFailed)
+            {
+                StartV2HorH2VTransfer();
+            }
         }
 
         private void ConnectionCheck()
@@ -495,10 +502,13 @@ namespace ZalleRix
                     DnDFile.Text = string.Empty;
                 });
 
-                System.Windows.Threading.DispatcherTimer timerHostFileTransferTime = new System.Windows.Threading.DispatcherTimer();
-                timerHostFileTransferTime.Interval = TimeSpan.FromSeconds(10); // configured for 10 seconds
-                timerHostFileTransferTime.Tick += new EventHandler(timer_Tick);
-                timerHostFileTransferTime.Start();
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, (MethodInvoker)delegate()
+                {
+                    System.Windows.Threading.DispatcherTimer timerHostFileTransferTime = new System.Windows.Threading.DispatcherTimer();
+                    timerHostFileTransferTime.Interval = TimeSpan.FromSeconds(10); // configured for 10 seconds
+                    timerHostFileTransferTime.Tick += new EventHandler(timer_Tick);
+                    timerHostFileTransferTime.Start();
+                });
                 authSuccss = false;
             }
             else
