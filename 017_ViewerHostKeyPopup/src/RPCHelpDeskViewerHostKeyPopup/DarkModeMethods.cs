@@ -21,6 +21,7 @@ namespace ViewerHostKeyPopup
 				ThemeChangeEventThread.Abort();
 			}
 			ThemeChangeEventThread = new Thread(WaitForThemeChangeEvent);
+			ThemeChangeEventThread.IsBackground = true;
 			ThemeChangeEventThread.SetApartmentState(ApartmentState.STA);
 			ThemeChangeEventThread.Start();
 		}
