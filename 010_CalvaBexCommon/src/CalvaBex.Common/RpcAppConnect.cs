@@ -93,8 +93,11 @@ namespace CalvaBex.Common
                         item.IsHost = true;
                         item.SessionStarted = sessionId;
 
-                        activeProcessList.Add(item);
-                        allProcessList.Add(item);
+                        lock (activeProcessList)
+                        {
+                            activeProcessList.Add(item);
+                            allProcessList.Add(item);
+                        }
 
                         process.Exited += Process_Exited;
                     }
@@ -172,8 +175,11 @@ namespace CalvaBex.Common
                     item.StartTime = DateTime.Now;
                     item.IsHost = false;
 
-                    activeProcessList.Add(item);
-                    allProcessList.Add(item);
+                    lock (activeProcessList)
+                    {
+                        activeProcessList.Add(item);
+                        allProcessList.Add(item);
+                    }
 
                     process.Exited += Process_Exited;
                 }
@@ -225,7 +231,11 @@ namespace CalvaBex.Common
                 Process process = sender as Process;
                 LogWriter.Info("RpcApp process exited: Id : " + process.Id + ", Exit Code : " + process.ExitCode);
 
-                ProcessItem existingItem = activeProcessList.Find(x => x.Id == process.Id);
+                ProcessItem existingItem;
+                lock (activeProcessList)
+                {
+                    existingItem = activeProcessList.Find(x => x.Id == process.Id);
+                }
                 if (existingItem != null)
                 {
                     try
@@ -251,7 +261,10 @@ namespace CalvaBex.Common
                             OnProcessExit.Invoke(existingItem);
                         }
 
-                        activeProcessList.Remove(existingItem);
+                        lock (activeProcessList)
+                        {
+                            activeProcessList.Remove(existingItem);
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -269,11 +282,14 @@ namespace CalvaBex.Common
         {
             try
             {
-                foreach(ProcessItem item in activeProcessList)
+                lock (activeProcessList)
                 {
-                    if (item != null && item.StartParam.ReferenceID == referenceId)
+                    foreach(ProcessItem item in activeProcessList)
                     {
-                        return true;
+                        if (item != null && item.StartParam.ReferenceID == referenceId)
+                        {
+                            return true;
+                        }
                     }
                 }
             }
@@ -331,10 +347,14 @@ namespace CalvaBex.Common
         {
             LogWriter.Debug("Closing All RpcApp instances - start");
 
-            List<ProcessItem> processListCopy = new List<ProcessItem>(activeProcessList);
+            List<ProcessItem> processListCopy;
 
             //First clear the list and then close all processes
-            activeProcessList.Clear();
+            lock (activeProcessList)
+            {
+                processListCopy = new List<ProcessItem>(activeProcessList);
+                activeProcessList.Clear();
+            }
 
             foreach (ProcessItem item in processListCopy)
             {
@@ -421,8 +441,11 @@ namespace CalvaBex.Common
             {
                 try
                 {
-                    allProcessList.Remove(processItem);
-                    activeProcessList.Remove(processItem);
+                    lock (activeProcessList)
+                    {
+                        allProcessList.Remove(processItem);
+                        activeProcessList.Remove(processItem);
+                    }
                     LogWriter.Debug("Terminating process: " + processItem.Instance.Id + ", session id: " + processItem.Instance.SessionId);
                     TerminateProcess(processItem.Instance);
 
@@ -470,10 +493,13 @@ namespace CalvaBex.Common
         {
             try
             {
-                ProcessItem item = activeProcessList.Find(p => p.StartParam.ReferenceID == referenceId);
-                if (item != null)
+                lock (activeProcessList)
                 {
-                    activeProcessList.Remove(item);
+                    ProcessItem item = activeProcessList.Find(p => p.StartParam.ReferenceID == referenceId);
+                    if (item != null)
+                    {
+                        activeProcessList.Remove(item);
+                    }
                 }
             }
             catch (Exception ex)
@@ -490,7 +516,10 @@ namespace CalvaBex.Common
         /// </returns>
         public bool IsActiveSession()
         {
-            return activeProcessList.Any();
+            lock (activeProcessList)
+            {
+                return activeProcessList.Any();
+            }
         }
 
         public bool IsCodecFileExists()
@@ -541,8 +570,11 @@ namespace CalvaBex.Common
             {
                 try
                 {
-                    allProcessList.Remove(processItem);
-                    activeProcessList.Remove(processItem);
+                    lock (activeProcessList)
+                    {
+                        allProcessList.Remove(processItem);
+                        activeProcessList.Remove(processItem);
+                    }
                     LogWriter.Info("Waiting for the process to exit: " + processItem.Instance.Id + ", session id: " + processItem.Instance.SessionId);
                     {
                         int count = 0;
@@ -603,8 +635,11 @@ namespace CalvaBex.Common
             {
                 try
                 {
-                    allProcessList.Remove(processItem);
-                    activeProcessList.Remove(processItem);
+                    lock (activeProcessList)
+                    {
+                        allProcessList.Remove(processItem);
+                        activeProcessList.Remove(processItem);
+                    }
                     LogWriter.Info("Waiting for the process to exit: " + processItem.Instance.Id + ", session id: " + processItem.Instance.SessionId);
                     {
                         int count = 0;
