@@ -31,5 +31,13 @@ namespace CalvaBex.Common.Tests
             Assert.True(SpinWait.SpinUntil(() => !ftu.IsAppRunning("H1_download"), 5000));
             Assert.False(ftu.IsActiveSession());
         }
+
+        [Fact]
+        public void HelperArgumentEndingInBackslashKeepsItsClosingQuote()
+        {
+            var param = new RpcAppChatFTUStartParam { Server = "relay1", UserName = @"CORP\", MachineId = "H1" };
+
+            Assert.Equal(@"--appMode=client --url=""relay1"" --machineId=""H1"" --userName=""CORP\\""", param.GetAppFTUCommandClient());
+        }
     }
 }
