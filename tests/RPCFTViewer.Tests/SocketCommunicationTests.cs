@@ -60,5 +60,14 @@ namespace RPCFTViewer.Tests
                 listener.Stop();
             }
         }
+
+        [Fact]
+        public void ReceiveWithoutAConnectedSocketReadsNothing()
+        {
+            App.connType = (int)App.ConnectionTypes.LAN_FULL_MODE;
+            SocketCommunication.GetInstance.SetSocketObject((Socket)null);
+            byte[] reply = new byte[4];
+            Assert.Equal(0, SocketCommunication.GetInstance.Receive(ref reply, 4));
+        }
     }
 }
