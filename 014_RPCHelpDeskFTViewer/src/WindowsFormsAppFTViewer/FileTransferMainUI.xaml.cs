@@ -283,7 +283,7 @@ namespace ObbeZa
             set
             {
                 this.localDropDownList = value;
-                this.NotifyPropertyChanged("localDropDownList");
+                this.NotifyPropertyChanged("LocalDropDownList");
             }
         }
 
