@@ -68,6 +68,13 @@ namespace RPCHelpDeskFTViewer.Tests
         }
 
         [Fact]
+        public void Parent_of_a_long_unc_path_keeps_one_separator_after_the_prefix()
+        {
+            string error;
+            Assert.Equal(@"\\?\UNC\server\share\dir", LongFilePathHandler.GetLongPathDirectoryName(@"\\?\UNC\server\share\dir\file.txt", out error));
+        }
+
+        [Fact]
         public void Listing_that_is_not_gzip_reads_as_empty()
         {
             Assert.Equal(string.Empty, CommonEnum.GetInstance.UnZipByteArrayToString(Encoding.UTF8.GetBytes("[]")));
