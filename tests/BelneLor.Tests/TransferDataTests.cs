@@ -1,8 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using ZalleRix.CommonClasses;
 
@@ -96,6 +99,27 @@ namespace BelneLor.Tests
             Assert.Equal(@"D:\Drop\Sub\a.txt", (string)Call("LocalToRemotePath", @"C:\Data\Sub\a.txt", @"D:\Drop\", @"C:\Data"));
             Assert.Equal(@"C:\Data\ab.txt", (string)Call("ValidateFilePath", "C:\\Data\\a<b>\t.txt"));
             Assert.Equal(@"C:\Data\plain.txt", (string)Call("ValidateFilePath", @"C:\Data\plain.txt"));
+        }
+
+        [Fact]
+        public async Task UdpReaderWithoutTimeLimitIsReleasedWhenTheReceiveLoopEnds()
+        {
+            using (var host = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var viewer = new RPCUDPSocket { remotepairinfo = "127.0.0.1:" + ((IPEndPoint)host.Client.LocalEndPoint).Port };
+                Task connect = Task.Run(() => viewer.ConnectToHostUDP());
+                IPEndPoint from = null;
+                host.Receive(ref from);
+                host.Send(new byte[] { 0xFF }, 1, from);
+                Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(10000)));
+                Assert.True(viewer.IsConnected);
+
+                Task read = Task.Run(() => { byte[] data = new byte[1]; viewer.RecieveDataAsBinary(ref data, 1, -1); });
+                viewer.CloseConnection();
+
+                Assert.Same(read, await Task.WhenAny(read, Task.Delay(5000)));
+                await Assert.ThrowsAsync<SocketException>(() => read);
+            }
         }
     }
 }
