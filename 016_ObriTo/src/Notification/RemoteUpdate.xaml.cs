@@ -205,7 +205,7 @@ namespace Notification
             {
                 if ((window.GetType().Name.Equals(name)) && (window != this))
                 {
-                    if (left == System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width - this.Width)
+                    if (left == System.Windows.SystemParameters.WorkArea.Width - this.ActualWidth - 30)
                     {
                         return true;
                     }
