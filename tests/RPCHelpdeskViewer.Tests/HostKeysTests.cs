@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
 using ObriTo;
 using ObriTo.Common;
 using Xunit;
@@ -55,6 +57,19 @@ namespace RPCHelpdeskViewer.Tests
             Assert.Equal("sk", keys["Server"]);
             Assert.Equal("key-1", keys["Reception"]);
             Assert.False(keys.ContainsKey("Desk"));
+        }
+
+        // A new key for a host with a Windows log-in keeps the log-in.
+        [Fact]
+        public void NewKeyKeepsWindowsLogIn()
+        {
+            string folder = DataFolder.Use();
+            SignedIn("tech@example.com");
+            CommonUtilityFunctions.WriteHostDescriptionsXML(new List<string> { "Server|c2s=|admin|pw" }, "modifyUser", "Server");
+            CommonUtilityFunctions.AddToHostDescriptionXML("Server", "key-2");
+
+            Assert.Equal("key-2", Saved()["Server"]);
+            Assert.Equal("admin", (string)XDocument.Load(folder + "HostDescriptions.xml").Descendants("HostDesc").Single().Attribute("Hostwinuser"));
         }
 
         // Keys belong to the user who saved them; deleteUser drops only the signed-in user's keys.
