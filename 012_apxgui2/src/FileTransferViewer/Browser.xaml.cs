@@ -275,7 +275,12 @@ namespace ObbeZa
 					{
 						if (handler != null)
 						{
-							handler.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+							try
+							{
+								handler.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+							}
+							catch (Exception)
+							{ }
 							handler.Close();
 						}
 					}
@@ -336,7 +341,12 @@ namespace ObbeZa
 					{
 						if (handler != null)
 						{
-							handler.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+							try
+							{
+								handler.Shutdown(System.Net.Sockets.SocketShutdown.Both);
+							}
+							catch (Exception)
+							{ }
 							handler.Close();
 						}
 					}
