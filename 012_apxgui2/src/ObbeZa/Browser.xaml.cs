@@ -98,7 +98,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -165,7 +170,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -306,7 +316,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -373,7 +388,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
