@@ -327,7 +327,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -386,7 +391,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -484,7 +494,12 @@ namespace ObbeZa
                 {
                     if (handler != null)
                     {
-                        handler.Shutdown(SocketShutdown.Both);
+                        try
+                        {
+                            handler.Shutdown(SocketShutdown.Both);
+                        }
+                        catch (Exception)
+                        { }
                         handler.Close();
                     }
                 }
@@ -508,7 +523,12 @@ namespace ObbeZa
                 {
                     if (handler != null)
                     {
-                        handler.Shutdown(SocketShutdown.Both);
+                        try
+                        {
+                            handler.Shutdown(SocketShutdown.Both);
+                        }
+                        catch (Exception)
+                        { }
                         handler.Close();
                     }
                 }
@@ -583,7 +603,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -643,7 +668,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -752,7 +782,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -812,7 +847,12 @@ namespace ObbeZa
                     {
                         if (handler != null)
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
