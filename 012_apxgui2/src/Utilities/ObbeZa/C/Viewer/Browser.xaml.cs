@@ -507,7 +507,12 @@ namespace ObbeZa
                     {
                         if (handler != null)//Added in Beta
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
@@ -569,7 +574,12 @@ namespace ObbeZa
                     {
                         if (handler != null)//Added in Beta
                         {
-                            handler.Shutdown(SocketShutdown.Both);
+                            try
+                            {
+                                handler.Shutdown(SocketShutdown.Both);
+                            }
+                            catch (Exception)
+                            { }
                             handler.Close();
                         }
                     }
