@@ -73,7 +73,12 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				{
 					if (handler != null)
 					{
-						handler.Shutdown(SocketShutdown.Both);
+						try
+						{
+							handler.Shutdown(SocketShutdown.Both);
+						}
+						catch (Exception)
+						{ }
 						handler.Close();
 					}
 				}
@@ -134,7 +139,12 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				{
 					if (handler != null)
 					{
-						handler.Shutdown(SocketShutdown.Both);
+						try
+						{
+							handler.Shutdown(SocketShutdown.Both);
+						}
+						catch (Exception)
+						{ }
 						handler.Close();
 					}
 				}
@@ -536,6 +546,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 							{
 								if (SocketCommunication.GetInstance.CheckIfConnected())
 								{
+									flag = false;
 									RightHeader.Text = text;
 									RefreshRemoteFolderListing(text, false);
 									PopulateRemoteFolders(text);
