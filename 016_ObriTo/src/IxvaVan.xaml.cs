@@ -62,7 +62,7 @@ namespace ObriTo
                     }
                     iniFile.Write("Login", "true", "DesktopIconClick");
                     UsernameForDisplayLabel.Text = Username.Substring(0, 1).ToUpper();
-                    UsernameForDisplayLabel.ToolTip = (object)Username;
+                    UsernameForDisplayLabel.ToolTip = Username;
                     if (bSSOLogin)
                     {
                         iniFile.Write("SSOLOgin", "1", ssousername.Text.Trim());
@@ -71,19 +71,19 @@ namespace ObriTo
                     {
                         iniFile.Write("SSOLOgin", "0", username.Text.Trim());
                     }
-                    string str1 = iniFile.Read("ViewerAT", "AT");
-                    string str2 = "token=" + str1 + "&proxy_topic=" + iniFile.Read(Username, "AT") + "&isHelpDesk=true&ip_location=yes";
+                    string accessToken = iniFile.Read("ViewerAT", "AT");
+                    string userTypeRequest = "token=" + accessToken + "&proxy_topic=" + iniFile.Read(Username, "AT") + "&isHelpDesk=true&ip_location=yes";
                     string response = string.Empty;
                     if (APIURLS.IsNewAccountLogin)
                     {
-                        GetUserTypeFromNewAPI(bSSOLogin ? ssousername.Text : username.Text, str2, false);
+                        GetUserTypeFromNewAPI(bSSOLogin ? ssousername.Text : username.Text, userTypeRequest, false);
                     }
                     else
                     {
-                        GetUserTypeFromNewAPI(Username, str2, true);
+                        GetUserTypeFromNewAPI(Username, userTypeRequest, true);
                         string currentURL = "https://web1.helpdesk-service.example/rpchd/api/userType";
                         if (!string.IsNullOrEmpty(iniFile.Read("UserTypeURL", "General Settings"))) currentURL = iniFile.Read("UserTypeURL", "General Settings");
-                        if (ExecuteURL(currentURL, ref response, str2, "POST"))
+                        if (ExecuteURL(currentURL, ref response, userTypeRequest, "POST"))
                         {
                             try
                             {
@@ -231,11 +231,11 @@ namespace ObriTo
                     string PublishTopic = "";
                     string Hostlist = "";
                     string strParent = "";
-                    str1 = iniFile.Read("ViewerAT", "AT");
+                    accessToken = iniFile.Read("ViewerAT", "AT");
                     if (!bSSOLogin)
-                        serverCommunicator.GetHostList(str1, username.Text.Trim(), password.Password.Trim(), ref PublishTopic, ref Hostlist, ref strParent);
+                        serverCommunicator.GetHostList(accessToken, username.Text.Trim(), password.Password.Trim(), ref PublishTopic, ref Hostlist, ref strParent);
                     else
-                        serverCommunicator.GetHostList(str1, ssousername.Text.Trim(), password.Password.Trim(), ref PublishTopic, ref Hostlist, ref strParent);
+                        serverCommunicator.GetHostList(accessToken, ssousername.Text.Trim(), password.Password.Trim(), ref PublishTopic, ref Hostlist, ref strParent);
 
                     bool RefreshViewers = false;
                     DefineView();
