@@ -100,18 +100,18 @@ namespace ViewerHostKeyPopup
 			119,
 			136
 		};
-            int num = this._pwd.Length;
-            if (num > this._key.Length)
+            int keyLength = this._pwd.Length;
+            if (keyLength > this._key.Length)
             {
-                num = this._key.Length;
+                keyLength = this._key.Length;
             }
-            int num2 = this._ivBytes.Length;
-            if (num2 > this._iv.Length)
+            int ivLength = this._ivBytes.Length;
+            if (ivLength > this._iv.Length)
             {
-                num2 = this._iv.Length;
+                ivLength = this._iv.Length;
             }
-            Array.Copy(_pwd, _key, num);
-            Array.Copy(_ivBytes, _iv, num2);
+            Array.Copy(_pwd, _key, keyLength);
+            Array.Copy(_ivBytes, _iv, ivLength);
             this._rcipher.Key = this._key;
             this._rcipher.IV = this._iv;
             if (_mode.Equals(PerformanceV2.EncryptMode.ENCRYPT))
