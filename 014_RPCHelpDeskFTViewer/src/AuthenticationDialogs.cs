@@ -1,4 +1,4 @@
-// The three prompts of the viewer that the first commit opens but does not hold (no XAML or code anywhere):
+// The three prompts of the viewer:
 // PromptForHostKey (personal key), FTHostAuthentication (personal key and/or Windows login of the host) and
 // AdminCredAuthentication (admin credentials of the command-line viewer). Plain windows built in code with the members
 // their callers read and set.

@@ -1,5 +1,5 @@
-// Constants and enums of the file-transfer viewer that the first commit uses but does not hold.
-// Opcodes, acks and connection types are taken from the literals the same files send and test (maps: browser_ftmainui §10)
+// Constants and enums of the file-transfer viewer.
+// Opcodes, acks and connection types are taken from the literals the same files send and test
 // and from the same checks and switches written with literals in the older Browser slices of 012. Values no file of the
 // repo holds are marked "not in the repo": they are the host's protocol numbers, set here in one place.
 using System;
@@ -25,7 +25,7 @@ namespace ObbeZa
         // Extensions sent without compression ("ext|" per entry: already compressed formats).
         public static string EXCLUDE_EXTN = ".zip|.rar|.7z|.gz|.tgz|.bz2|.xz|.cab|.jpg|.jpeg|.png|.gif|.mp3|.mp4|.avi|.mkv|.mov|.wmv|.docx|.xlsx|.pptx|.pdf|";
 
-        // Values of FileDetails.transfer_status / transfer_type in the web transfer log, as the first commit's literals send them.
+        // Values of FileDetails.transfer_status / transfer_type in the web transfer log, as the viewer's literals send them.
         public const string FT_SUCCESS = "SUCCESS";
         public const string FT_ABORTED = "ABORTED";
         public const string FT_UPLOAD = "UPLOAD";

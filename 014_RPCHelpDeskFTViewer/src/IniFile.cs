@@ -1,4 +1,4 @@
-// IniFile and IniFileForUnicode: the viewer's INI stores (missing from the first commit). API as the callers use it and as
+// IniFile and IniFileForUnicode: the viewer's INI stores. API as the callers use it and as
 // 019's ZalleRix.IniFile has it: "Path.INI" lives beside the exe, any other name in App.dataPath. Plain managed
 // [section] key=value files, so the same code runs where kernel32's profile API does not.
 using System;

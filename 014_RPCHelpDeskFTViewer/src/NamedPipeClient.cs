@@ -1,4 +1,4 @@
-// NamedPipeClient: the pipe to the core viewer or the suite (missing from the first commit), as FileTransferMainUI
+// NamedPipeClient: the pipe to the core viewer or the suite, as FileTransferMainUI
 // creates it (PipeName \\.\pipe\..., Start). Built in RPCHelpDeskFTViewer and RPCFTViewer, which write to the same pipes.
 using System;
 using System.IO;

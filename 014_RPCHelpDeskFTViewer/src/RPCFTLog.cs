@@ -1,4 +1,4 @@
-// RPCFTLog: the viewer's log file (missing from the first commit), modelled on 019's JALVERAViewerDnDLog.
+// RPCFTLog: the viewer's log file, modelled on 019's JALVERAViewerDnDLog.
 // Writes "<dataPath><App.FtViewerLogFileName>.txt" (one file per host, or per run when CreateMultipleLogEnable),
 // keeps the last 512 KB once the file passes 1 MB.
 using System;

@@ -1,4 +1,4 @@
-// RPCUDPSocket: the UDP channel of the viewer (missing from the first commit). GetUDPPairInfo gives this end's "ip:port"
+// RPCUDPSocket: the UDP channel of the viewer. GetUDPPairInfo gives this end's "ip:port"
 // to send to the host through the websocket (protocol 137); ConnectToHostUDP punches towards the host's pair info
 // ("ip:port" entries separated by '|') until a datagram comes back; SendData/RecieveDataAsBinary then carry the byte
 // stream in datagrams. Plain UDP: no retransmission (the transfer engines fall back to TCP/websocket on failure).

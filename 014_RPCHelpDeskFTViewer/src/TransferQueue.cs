@@ -1,4 +1,4 @@
-// The multiple-transfer queue of the window (missing from the first commit): a selection to send or receive
+// The multiple-transfer queue of the window: a selection to send or receive
 // (MultipleSelectedJson), its row in the queue list (ProgressBarViewModel), and the queue itself (MultipleTransferQue):
 // EnqueMessage hands a new selection to ReadTransferMessages; a selection that finds no free channel waits in the wait queue
 // (AddMessage) until a transfer ends (ReleaseMessage) or the user cancels it (RemoveMessage).

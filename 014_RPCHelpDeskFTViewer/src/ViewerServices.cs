@@ -1,4 +1,4 @@
-// Small services and data types of the file-transfer viewer that the first commit uses but does not hold: drag state,
+// Small services and data types of the file-transfer viewer: drag state,
 // theme, web API addresses, network watch, message boxes, named pipes, throttling, the console's history and line buffer,
 // and the JSON shapes of the broker (MESSAGE_TO itself is AlmeVio's, part 005), LAN request, drive icon and start-time replies.
 using System;

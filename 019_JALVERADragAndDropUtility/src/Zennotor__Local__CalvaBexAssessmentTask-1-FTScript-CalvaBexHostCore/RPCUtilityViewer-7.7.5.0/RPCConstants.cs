@@ -30,7 +30,7 @@ namespace ZalleRix.CommonClasses
     }
 
     // One-byte commands of the older viewer-to-host upload (015 FTSubSet); the values are those 019 FileTransferV2H sends
-    // as literals, except UPLOAD_STARTED and UPLOAD_STARTED_FOR_COPYPASTE, which no file of the first commit shows (chosen free values).
+    // as literals, except UPLOAD_STARTED and UPLOAD_STARTED_FOR_COPYPASTE, which no caller shows (chosen free values).
     public static class SocketOperations
     {
         public const int CreateRemoteFolderV2H = 1;
