@@ -66,8 +66,8 @@ namespace ZalleRix
 
         private Boolean SendDatatoHost(CArchiveList list)
         {
-            var flag = false;
-            var flagVar = false;
+            var sent = false;
+            var retry = false;
             do
             {
                 try
@@ -91,10 +91,10 @@ namespace ZalleRix
                     }
                     else
                     {
-                        flag = false;
+                        sent = false;
                     }
 
-                    flagVar = false;
+                    retry = false;
                     continue;
                 }
                 catch (Exception ex)
@@ -105,9 +105,9 @@ namespace ZalleRix
 
 
 
-            } while (flagVar);
+            } while (retry);
 
-            return flag;
+            return sent;
 
         }
 
@@ -127,11 +127,11 @@ namespace ZalleRix
                 }
                 for (int item = H2VBackupList.Count - 1; item >= 0; item--)
                 {
-                    var flag = true;
-                    var flag1 = false;
-                    ExistingItemDictionary.TryGetValue(H2VBackupList[item], out flag1);
+                    var transferItem = true;
+                    var alreadyExists = false;
+                    ExistingItemDictionary.TryGetValue(H2VBackupList[item], out alreadyExists);
 
-                    if (flag1)
+                    if (alreadyExists)
                     {
                         Window ownerWindow = null; //  need to be null coz chkAll won't appear for DND FT
                         if (!App.dragAndDrop && !App.CopyAndPaste && !App.H2VCopyAndPaste && !App.H2VdragAndDrop)
@@ -147,7 +147,7 @@ namespace ZalleRix
                                         , ref isRemAllChkdForOvrride_HTV, 3, "CalvaBex"))
                                 {
                                     remDlgResultForOvrride = false;
-                                    flag = false;
+                                    transferItem = false;
                                 }
                                 else
                                 {
@@ -159,16 +159,16 @@ namespace ZalleRix
                                 if (!MessageBoxPopup.ShowMsgBox(null, ZalleRix.Properties.strings.String_AlreadyFile + " [" + H2VBackupList[item] + "] "
                                         + ZalleRix.Properties.strings.String_Overrideit, 3, "CalvaBex"))
                                 {
-                                    flag = false;
+                                    transferItem = false;
                                 }
                             }
                         }
                         else
                         {
-                            flag = remDlgResultForOvrride;
+                            transferItem = remDlgResultForOvrride;
                         }
                     }
-                    if (flag)
+                    if (transferItem)
                     {
                         if (ignoreAvailableSizeCheck == false)
                         {
@@ -287,7 +287,7 @@ namespace ZalleRix
         private bool SendH2VSelectedPaths(List<string> H2VSelectedPathsList)
         {
             RemoteItemsParentPathList.Clear();
-            var flag = true;
+            var sent = true;
             Int32 pathLen = 0;
             Int32 count = 0;
 
@@ -324,11 +324,11 @@ namespace ZalleRix
             else
             {
                 pathLen = -5;
-                flag = false;
+                sent = false;
             }
             SocketCommunication.GetInstance.Send(BitConverter.GetBytes(pathLen), 4, false);
 
-            return flag;
+            return sent;
         }
 
         private void Download_File(string strPath)
@@ -343,7 +343,7 @@ namespace ZalleRix
                 RPCViewerDnDLog.WriteLogFile("Switch to UDP starth2vbackup 1");
             }
 
-            var flag = false;
+            var resume = false;
             do
             {
                 try
@@ -360,7 +360,7 @@ namespace ZalleRix
                         stopwatch.Start();
                     }
                     App.CheckIsUdpConnection();
-                    if (flag)
+                    if (resume)
                     {
                         strH2VResumeFilePath = strPath;
 
@@ -404,12 +404,12 @@ namespace ZalleRix
                         }
                         else
                         {
-                            flag = false;
+                            resume = false;
                         }
                     }
                     else//switch to udp
                     {
-                        flag = true;
+                        resume = true;
                         App.IsEnableUdpConnection = true;
                         App.IsUdpConnection = true;
                         App.IsUdpSocket1Free = false;
@@ -477,7 +477,7 @@ namespace ZalleRix
                 catch (Exception ex)
                 {
                     RPCViewerDnDLog.WriteLogFile("Unknown exeption at h2v backup " + ex.ToString());
-                    flag = false;
+                    resume = false;
                     if (App.H2VdragAndDrop || App.dragAndDrop || App.CopyAndPaste || App.H2VCopyAndPaste)
                     {
                         Environment.Exit(0);
@@ -485,7 +485,7 @@ namespace ZalleRix
                 }
 
 
-            } while (flag);
+            } while (resume);
         }
 
         private bool SendH2VChuckACK(int blockCount, ref bool bUDPSwitchAckSent)
@@ -701,7 +701,7 @@ namespace ZalleRix
 
         private bool StartFTH2V(ref Stopwatch stopwatch)
         {
-            var flag = true;
+            var restored = true;
 
             byte[] recv = new byte[8];
             SocketCommunication.GetInstance.Receive(ref recv, 8,
@@ -711,7 +711,7 @@ namespace ZalleRix
             if (fileLen < 1)
             {
                 if (App.TestingLogEnable) { RPCViewerDnDLog.WriteLogFile("fileLen : " + fileLen.ToString()); }
-                return flag;
+                return restored;
             }
 
             string lmdFile = string.Empty;
@@ -786,26 +786,26 @@ namespace ZalleRix
             SocketCommunication.GetInstance.Send(Buf, 8, true);
 
             stopwatch.Start();
-            flag = StartRestoreEngine(path, fileLen, lmdFile, fileNamePath, ref stopwatch);
+            restored = StartRestoreEngine(path, fileLen, lmdFile, fileNamePath, ref stopwatch);
 
-            if (!flag)
+            if (!restored)
             {
-                return flag;
+                return restored;
             }
 
             stopwatch.Stop();
 
             MInstance.WebAPIThreadLaunch("DOWNLOAD", 1000);
 
-            return flag;
+            return restored;
         }
 
         private bool StartRestoreEngine(string filePath, long originalSize, string lmdFile, string TempFilepath, ref Stopwatch stopwatch)
         {
             if (App.TestingLogEnable)
             { RPCViewerDnDLog.WriteLogFile("StartRestoreEngine - H2V FilePath : " + filePath); }
-            var flag = true;
-            var flag1 = false;
+            var keepReceiving = true;
+            var udpSwitchRequested = false;
             string outfile = filePath;
             var end = false;
             int maxLoopLength = 0;
@@ -847,7 +847,7 @@ namespace ZalleRix
 
                 bool udpSwitchAckSent = false;
                 int blockCount = 0;
-                while (flag)
+                while (keepReceiving)
                 {
                     if (App.H2VFTClose)
                     {
@@ -876,11 +876,11 @@ namespace ZalleRix
                         }
                         else if (initialLen == -(int)CommandId.NMsgSwitchToUdp)
                         {
-                            flag = false;
+                            keepReceiving = false;
                             RPCViewerDnDLog.WriteLogFile("H2V StartRestoreEngine Recieved -50 from Host to Switch to UDP so return");
-                            return flag;
+                            return keepReceiving;
                         }
-                        else if (flag1)
+                        else if (udpSwitchRequested)
                         {
                             RPCViewerDnDLog.WriteLogFile("H2V StartRestoreEngine Switch to UDP for -50 not response state");
                             H2VUDPSwitchUpdate();
@@ -895,7 +895,7 @@ namespace ZalleRix
                         {
                             if (App.TestingLogEnable)
                             { RPCViewerDnDLog.WriteLogFile("H2V Data Received : " + blockCount.ToString()); }
-                            flag1 = SendH2VChuckACK(blockCount, ref udpSwitchAckSent);
+                            udpSwitchRequested = SendH2VChuckACK(blockCount, ref udpSwitchAckSent);
                         }
                         else
                         {
@@ -925,7 +925,7 @@ namespace ZalleRix
                                     if (MainWindow.SwichToUdpCheck())
                                     {
                                         RPCViewerDnDLog.WriteLogFile("H2V StartRestoreEngine Switch TCP to UDP");
-                                        flag = false;
+                                        keepReceiving = false;
                                         var udpSwitchAckBuf = new byte[1] { Convert.ToByte(CommandId.NMsgSwitchToUdp) };
                                         SocketCommunication.GetInstance.Send(udpSwitchAckBuf, 1, true);
                                         RPCViewerDnDLog.WriteLogFile("H2V StartRestoreEngine 50 Ack Sent");
@@ -1060,7 +1060,7 @@ namespace ZalleRix
                     MInstance.UpdateProgress(outfile, initialLen, originalSize, stopwatch.Elapsed, true);
                 }
 
-                if (!flag)
+                if (!keepReceiving)
                 {
                     RPCViewerDnDLog.WriteLogFile("H2V StartRestoreEngine return for udp switch");
                     return false;
@@ -1103,7 +1103,7 @@ namespace ZalleRix
             }
             finally
             {
-                if (flag)
+                if (keepReceiving)
                 {
                     if (App.TestingLogEnable)
                     { RPCViewerDnDLog.WriteLogFile("[ StartRestoreEngine() Finally Executed ]"); }
@@ -1154,7 +1154,7 @@ namespace ZalleRix
                     }
                 }
             }
-            if (!flag)
+            if (!keepReceiving)
             {
                 RPCViewerDnDLog.WriteLogFile("StartRestoreEngine Return");
                 return false;
@@ -1261,7 +1261,7 @@ namespace ZalleRix
 
             }
 
-            return flag;
+            return keepReceiving;
         }
 
         private bool CreateNewRemoteFolder()
@@ -1293,12 +1293,12 @@ namespace ZalleRix
             {
                 path = ZalleRix.CommonClasses.RPCConstants.LeftSourcePath + "\\" + rightFile;
             }
-            bool flag = false;
+            bool failed = false;
             try
             {
                 if (HasParentSegment(rightFile))
                 {
-                    flag = true;
+                    failed = true;
                 }
                 else if (!Directory.Exists(path))
                 {
@@ -1307,10 +1307,10 @@ namespace ZalleRix
             }
             catch (Exception ex)
             {
-                flag = true;
+                failed = true;
             }
 
-            if (!flag)
+            if (!failed)
             {
                 var buffer = BitConverter.GetBytes((int)CommandId.NMsgHost2VCreateFolderSuccess);
                 SocketCommunication.GetInstance.Send(buffer, 4, true);
@@ -1691,7 +1691,7 @@ namespace ZalleRix
         {
 
 
-            var flag = true;
+            var restored = true;
             if (App.TestingLogEnable)
             { RPCViewerDnDLog.WriteLogFile("H2V: Source filepath: " + tempFilePath); }
 
@@ -1816,7 +1816,7 @@ namespace ZalleRix
             }
             if (FilePath.EndsWith("\\"))
             {
-                return flag;
+                return restored;
             }
 
             string outfile = string.Empty;
@@ -1880,7 +1880,7 @@ namespace ZalleRix
                 if (!App.JsonArray.Contains(serializedObj1))
                     App.JsonArray.Add(serializedObj1);
 
-                return flag;
+                return restored;
             }
             if (App.TestingLogEnable)
             { RPCViewerDnDLog.WriteLogFile("RFH Starting Download for fileLen " + fileLen.ToString()); }
@@ -1902,9 +1902,9 @@ namespace ZalleRix
             m_strLMD = lmdFile;
 
             MInstance.WebAPIThreadLaunch("DOWNLOAD", 1000);
-            flag = StartRestoreEngine(FilePath, fileLen, lmdFile, TempFilepath, ref stopwatch);
+            restored = StartRestoreEngine(FilePath, fileLen, lmdFile, TempFilepath, ref stopwatch);
 
-            return flag;
+            return restored;
         }
 
         private string RandomString()
