@@ -90,7 +90,7 @@ namespace ViewerHostKeyPopup
         public static string MACHINE_RESTART = "8";
         public static string MACHINE_RESTART_SAFE_MODE = "9";
         public static int SESSION_RECONNECTED = 1;
-        private bool flag = false;
+        private bool showAuthenticationPopup = false;
         private bool allowdeny = false;
         public MainWindow vhkp;
         public BlankHostScreenPopUpDialog ObjBhsDialog;
@@ -329,7 +329,7 @@ namespace ViewerHostKeyPopup
                 //Logger
                 if (cmdvalue == "11" || cmdvalue == "25")
                 {
-                    flag = true;
+                    showAuthenticationPopup = true;
                 }
                 else if (cmdvalue == "15")
                 {
@@ -776,7 +776,7 @@ namespace ViewerHostKeyPopup
                 };
                 Environment.Exit(0);
             }
-            else if (flag)
+            else if (showAuthenticationPopup)
             {
                 try
                 {
@@ -862,17 +862,17 @@ namespace ViewerHostKeyPopup
             IniFile Ini = new IniFile("RPCSettings.ini");
 
             string strflag5 = Ini.Read("flag5", encPwd);
-            string strflag6 = String.Empty;
+            string strBase64Decoded = String.Empty;
 
             if (strflag5 == "0" || String.IsNullOrEmpty(strflag5))
             {
                 var base64EncodedBytes = System.Convert.FromBase64String(encPwd);
                 decPwd = Encoding.UTF8.GetString(base64EncodedBytes);
 
-                string strflag51 = Ini.Read("flag5", decPwd);
+                string strflag5Decoded = Ini.Read("flag5", decPwd);
                 string StrUnicodeHD = Ini.Read("UnicodeHD", decPwd);
 
-                if (strflag51 == "1" || StrUnicodeHD == "1")
+                if (strflag5Decoded == "1" || StrUnicodeHD == "1")
                 {
                     decPwd = ConvertFromBase64(decPwd);
                 }
@@ -880,8 +880,8 @@ namespace ViewerHostKeyPopup
             else
             {
                 var base64EncodedBytes = System.Convert.FromBase64String(encPwd);
-                strflag6 = Encoding.UTF8.GetString(base64EncodedBytes);
-                decPwd = ConvertFromBase64(strflag6);
+                strBase64Decoded = Encoding.UTF8.GetString(base64EncodedBytes);
+                decPwd = ConvertFromBase64(strBase64Decoded);
             }
         }
 
@@ -947,7 +947,7 @@ namespace ViewerHostKeyPopup
         public static bool IsSpecialCharacterForPK(string PK)
         {
             bool bContainsUniqueChar = false;
-            bool flag = false;
+            bool hasSpecialCharacter = false;
             Regex regex = new Regex(@"^[a-zA-Z0-9-/!/@/#/$/%/^/&/*""/(/)/{/}/;/'\/:/'/<\[\]/,/>/?/ /./=/+/`/~/_//-s]+$");
             if (!regex.IsMatch(PK))
             {
@@ -957,15 +957,15 @@ namespace ViewerHostKeyPopup
             {
                 if (char.GetUnicodeCategory(c) == UnicodeCategory.OtherLetter || bContainsUniqueChar || IsLetterWithDiacritics(c) || PK.Contains("|"))
                 {
-                    flag = true;
+                    hasSpecialCharacter = true;
                     break;
                 }
                 else
                 {
-                    flag = false;
+                    hasSpecialCharacter = false;
                 }
             }
-            return flag;
+            return hasSpecialCharacter;
         }
 
         public static string ConvertToBase64(string HostDes)
@@ -993,7 +993,7 @@ namespace ViewerHostKeyPopup
         private static bool IsSpecialCharacter(string hostDes)
         {
             bool bContainsUniqueChar = false;
-            bool flag = false;
+            bool hasSpecialCharacter = false;
             var regex = new Regex(@"^[a-zA-Z0-9_ '-]+$");
             if (!regex.IsMatch(hostDes))
             {
@@ -1003,15 +1003,15 @@ namespace ViewerHostKeyPopup
             {
                 if (char.GetUnicodeCategory(c) == UnicodeCategory.OtherLetter || bContainsUniqueChar || IsLetterWithDiacritics(c))
                 {
-                    flag = true;
+                    hasSpecialCharacter = true;
                     break;
                 }
                 else
                 {
-                    flag = false;
+                    hasSpecialCharacter = false;
                 }
             }
-            return flag;
+            return hasSpecialCharacter;
         }
     }
 }
