@@ -73,8 +73,8 @@ namespace ViewerHostKeyPopup
 					bool result;
 					if (value is int)
 					{
-						int num = (int)value;
-						result = (num == 0);
+						int appsUseLightTheme = (int)value;
+						result = (appsUseLightTheme == 0);
 					}
 					else
 					{
@@ -95,16 +95,16 @@ namespace ViewerHostKeyPopup
 			try
 			{
 				string themeToRemove = ((theme == "Dark") ? "LightTheme.xaml" : "DarkTheme.xaml");
-				string text = ((theme == "Dark") ? "Styles/DarkTheme.xaml" : "Styles/LightTheme.xaml");
+				string themeToAdd = ((theme == "Dark") ? "Styles/DarkTheme.xaml" : "Styles/LightTheme.xaml");
 				System.Collections.ObjectModel.Collection<System.Windows.ResourceDictionary> mergedDictionaries = System.Windows.Application.Current.Resources.MergedDictionaries;
-				System.Windows.ResourceDictionary resourceDictionary = mergedDictionaries.FirstOrDefault((System.Windows.ResourceDictionary d) => d.Source != (Uri)null && d.Source.OriginalString.Contains(themeToRemove));
+				System.Windows.ResourceDictionary resourceDictionary = mergedDictionaries.FirstOrDefault((System.Windows.ResourceDictionary d) => d.Source != null && d.Source.OriginalString.Contains(themeToRemove));
 				if (resourceDictionary != null)
 				{
 					mergedDictionaries.Remove(resourceDictionary);
 					Log.WriteLogFile("Theme Switched to : " + theme);
 					System.Windows.ResourceDictionary item = new System.Windows.ResourceDictionary
 					{
-						Source = new Uri(text, UriKind.Relative)
+						Source = new Uri(themeToAdd, UriKind.Relative)
 					};
 					mergedDictionaries.Add(item);
 				}
@@ -117,7 +117,7 @@ namespace ViewerHostKeyPopup
 
 		private void WaitForThemeChangeEvent()
 		{
-			int num = 0;
+			int retryCount = 0;
 			while (true)
 			{
 				try
@@ -152,9 +152,9 @@ namespace ViewerHostKeyPopup
 				catch (Exception ex2)
 				{
 					Thread.Sleep(1000);
-					num = ++num;
-					Log.WriteLogFile("Exception while WaitForThemeChangeEvent event (" + num + ") at WaitForThemeChangeEvent: " + ex2.Message);
-					if (num < 5)
+					retryCount++;
+					Log.WriteLogFile("Exception while WaitForThemeChangeEvent event (" + retryCount + ") at WaitForThemeChangeEvent: " + ex2.Message);
+					if (retryCount < 5)
 					{
 						continue;
 					}
