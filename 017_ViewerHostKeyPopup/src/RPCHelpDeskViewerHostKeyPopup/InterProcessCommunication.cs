@@ -51,14 +51,14 @@ namespace ViewerHostKeyPopup
 				structure.module = module_;
 				structure.command = command_;
 				structure.value = value_;
-				int num = Marshal.SizeOf(typeof(MsgCmd));
-				IntPtr intPtr = Marshal.AllocHGlobal(num);
+				int size = Marshal.SizeOf(typeof(MsgCmd));
+				IntPtr intPtr = Marshal.AllocHGlobal(size);
 				Marshal.StructureToPtr(structure, intPtr, fDeleteOld: false);
 				COPYDATASTRUCT lParam = default(COPYDATASTRUCT);
 				lParam.dwData = System.IntPtr.Zero;
-				lParam.cbData = num;
+				lParam.cbData = size;
 				lParam.lpData = intPtr;
-				SendMessage(CompactUIHandle, 74, System.IntPtr.Zero, ref lParam);
+				SendMessage(CompactUIHandle, WM_COPYDATA, System.IntPtr.Zero, ref lParam);
 				Marshal.FreeHGlobal(intPtr);
 			}
 			catch (Exception ex)
