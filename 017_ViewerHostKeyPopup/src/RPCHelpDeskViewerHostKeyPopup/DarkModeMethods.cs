@@ -49,12 +49,12 @@ namespace ViewerHostKeyPopup
 			try
 			{
 				IniFile iniFile = new IniFile("RPCSettings.ini");
-				string text = iniFile.Read("CurrentTheme", "General Settings");
-				if (string.IsNullOrEmpty(text))
+				string theme = iniFile.Read("CurrentTheme", "General Settings");
+				if (string.IsNullOrEmpty(theme))
 				{
-					text = (IsWindowsInDarkMode() ? "Dark" : "Light");
+					theme = (IsWindowsInDarkMode() ? "Dark" : "Light");
 				}
-				SwitchTheme(text);
+				SwitchTheme(theme);
 			}
 			catch (Exception ex)
 			{
