@@ -1961,7 +1961,7 @@ namespace IxvaVan.ViewModel
 
         string GetDefaultGroupName(List<ConnectionItemModel> list)
         {
-            string text = ResourceLoader.Instance.LoadString("Default");
+            string groupName = ResourceLoader.Instance.LoadString("Default");
             var plan = GetUserPlanTye();
             if (!string.IsNullOrEmpty(plan))
             {
@@ -1970,15 +1970,15 @@ namespace IxvaVan.ViewModel
                 {
                     if (list.Count > 1)
                     {
-                        text = ResourceLoader.Instance.LoadString("MyComputers");
+                        groupName = ResourceLoader.Instance.LoadString("MyComputers");
                     }
                     else if (list.Count == 1)
                     {
-                        text = ResourceLoader.Instance.LoadString("MyComputer");
+                        groupName = ResourceLoader.Instance.LoadString("MyComputer");
                     }
                 }
             }
-            return text;
+            return groupName;
         }
 
         private string GetUserPlanTye()
