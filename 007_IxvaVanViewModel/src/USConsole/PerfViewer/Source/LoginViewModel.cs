@@ -150,7 +150,7 @@ namespace IxvaVan.ViewModel
 
         private LoginTwoStepWrapper setLoginTwoStepWrapper(bool isMobile, Login2FAResponse twoFAResponse)
         {
-            var obj = new LoginTwoStepWrapper
+            return new LoginTwoStepWrapper
             {
                 EmailAddress = Model.EmailAddress,
                 EmailAddressMasked = twoFAResponse.MaskEmail,
@@ -158,7 +158,6 @@ namespace IxvaVan.ViewModel
                 IsMobile = isMobile,
                 MobileNoMasked = twoFAResponse.MaskPhone
             };
-            return obj;
         }
 
         /// <summary>
