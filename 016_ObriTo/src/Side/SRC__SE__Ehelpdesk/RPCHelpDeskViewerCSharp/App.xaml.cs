@@ -447,14 +447,13 @@ namespace ObriTo
                     {
                         //Read Type tag from broker Reply.
                         var serializer = new System.Web.Script.Serialization.JavaScriptSerializer();
-                        var result1 = serializer.DeserializeObject(username_from_server) as System.Collections.ICollection;
+                        var brokerReply = serializer.DeserializeObject(username_from_server) as System.Collections.ICollection;
 
-                        dynamic obj = new object();
                         string return_type = string.Empty;
                         object host_detail = string.Empty;
                         string woldata = string.Empty;
 
-                        foreach (System.Collections.Generic.KeyValuePair<string, object> resultEntry in result1)
+                        foreach (System.Collections.Generic.KeyValuePair<string, object> resultEntry in brokerReply)
                         {
                             if (resultEntry.Key.ToLower() == "type")
                                 return_type = resultEntry.Value.ToString();
