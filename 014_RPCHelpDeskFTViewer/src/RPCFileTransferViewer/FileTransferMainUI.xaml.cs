@@ -39,7 +39,7 @@ namespace ObbeZa
             int returnValue = 0;
             string allowdenydata = string.Empty;
 
-            byte[] authenticationInfo = new byte[1] { (byte)((int)MessageInfo.RPC_CREDENTIAL) };
+            byte[] authenticationInfo = new byte[1] { (byte)MessageInfo.RPC_CREDENTIAL };
             string hostKey = App.hostkey;
             SocketCommunication.GetInstance.Send(authenticationInfo, 1, 0);
             if (VersionCheckForUnicodeSupport() >= 0)
@@ -68,7 +68,7 @@ namespace ObbeZa
                     UpdateHostKeyAtCodecJson(App.hostMacID, "");
                 }
                 UpdateMultipleTransferLogsUI(Properties.strings.Message_RemoteconnectiontothiscomputerisblockedforthiscontactorIPaddress);
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                 {
 
                     CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Message_RemoteconnectiontothiscomputerisblockedforthiscontactorIPaddress, 1, string.Format(Properties.strings.RemotePCHeader, ProductInfo.Name));
@@ -81,7 +81,7 @@ namespace ObbeZa
             }
             else if (iNoOfBytes == USRPERMISSIONDENIED)
             {
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                 {
                     CmdConnectingGrid.Visibility = Visibility.Collapsed;
                     ConnectingGridRequest.Visibility = Visibility.Visible;
@@ -102,14 +102,14 @@ namespace ObbeZa
 
                 if (IsAllowedUser)
                 {
-                    this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                     {
                         ConnectingGridRequest.Visibility = Visibility.Collapsed;
                     }));
                     return true;
                 }
                 UpdateMultipleTransferLogsUI("The remote user has refused the connection.");
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                 {
                     ConnectingGridRequest.Visibility = Visibility.Collapsed;
                     CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Message_Connectionfailedheremoteuserhasrefusedtheconnection, 1, string.Format(Properties.strings.RemotePCHeader, ProductInfo.Name));
@@ -135,7 +135,7 @@ namespace ObbeZa
                     App.AuthFailed = true;
                     RPCFTLog.WriteLogFile("HostKey Mismatch");
                     UpdateMultipleTransferLogsUI("Enter a valid personal key/Personal key provided is invalid");
-                    this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                     {
                         CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Message_InvalidPersonalKey, 0, string.Format(Properties.strings.RemotePCHeader, ProductInfo.Name));
                         Application.Current.Shutdown();
@@ -183,7 +183,7 @@ namespace ObbeZa
                     App.AuthFailed = true;
                     RPCFTLog.WriteLogFile("HostKey Mismatch");
 
-                    this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                     {
                         CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Message_InvalidPersonalKey, 0, string.Format(Properties.strings.RemotePCHeader, ProductInfo.Name));
                         Application.Current.Shutdown();
@@ -208,7 +208,7 @@ namespace ObbeZa
                 if (App.iAuthRetry >= RETRYCREDENTIAL)
                 {
                     RPCFTLog.WriteLogFile("User entered invalid creds for more than 3 times");
-                    this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                     {
                         WriteOutput("\r\n[" + DateTime.Now.ToString("HH:mm") + "]: " + Properties.strings.Text_TooManyAttempts, Colors.White);
                         WriteOutput("\r\n[" + DateTime.Now.ToString("HH:mm") + "]: " + Properties.strings.Text_Closing, Colors.White);
@@ -217,7 +217,7 @@ namespace ObbeZa
                     }));
 
                     System.Threading.Thread.Sleep(5000);
-                    this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                    this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                     {
                         Application.Current.Shutdown();
                         Process proc = Process.GetCurrentProcess();
@@ -226,7 +226,7 @@ namespace ObbeZa
                 }
                 // Ask User To enter the valid Cred
 
-                this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                 {
 
                     EnterAdminCreds(App.hostdesc, Properties.strings.Text_EnterValidCredentials, ref bCancel);
@@ -390,7 +390,7 @@ namespace ObbeZa
                                     }
                                 case (byte)MessageInfo.RPC_MAC_FDA_PERMISSION_FAILED:
                                     {
-                                        this.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                                        this.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                                         {
                                             CommonUtilityFunctions.ShowMsgBox(this, Properties.strings.Text_MacFDAPremissionFailed, 1, Properties.strings.RemotePCHeader);
                                         }));
@@ -796,7 +796,7 @@ namespace ObbeZa
                 string message = string.Empty;
                 byte[] cmdLength = new byte[8];
 
-                byte[] inputInfo = new byte[1] { (byte)((int)MessageInfo.COMMANDLINE_INPUT) };
+                byte[] inputInfo = new byte[1] { (byte)MessageInfo.COMMANDLINE_INPUT };
                 byte[] data = Encoding.UTF8.GetBytes(input);
                 int size = data.Length;
                 SocketCommunication.GetInstance.Send(inputInfo, 1, 0);
@@ -814,7 +814,7 @@ namespace ObbeZa
             InputCommandTextBox.Focus();
             //Send Command to cli port
 
-            byte[] bytes = new byte[1] { (byte)((int)MessageInfo.COMMANDLINE_START) };
+            byte[] bytes = new byte[1] { (byte)MessageInfo.COMMANDLINE_START };
             if (App.hostOsType == "1")
             {
                 WriteOutput("\n", Colors.White);
