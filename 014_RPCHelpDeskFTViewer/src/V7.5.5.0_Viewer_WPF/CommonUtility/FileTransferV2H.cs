@@ -786,7 +786,7 @@ namespace ObbeZa
                             {
                                 if (!isRemAllChkdForOvrride_VTH)
                                 {
-                                    BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                                    BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                                     {
                                         bool blnRemAll = isRemAllChkdForOvrride_VTH;
                                         if (!CommonUtilityFunctions.ShowMsgBoxWithRemAll(null, m_ftList[index] + " " + Properties.strings.Message_existsinRemoteComputerDoyouwanttooverwritetheexistingfile, ref blnRemAll, MessageBoxButton.YesNo, string.Format(Properties.strings.RemotePCHeader, ProductInfo.Name)))
@@ -862,7 +862,7 @@ namespace ObbeZa
                     SocketCommunication.GetInstance.Receive(ref spaceAckByte, 1, 0, con, bUDPtransfer);
                     if (spaceAckByte[0] == 0)
                     {
-                        BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                        BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                         {
                             CommonUtilityFunctions.ShowMsgBox(BInstance, Properties.strings.Message_LowdiskspaceindestinationmachineFreeupspaceandtryagain, MessageBoxButton.OK, String.Format(Properties.strings.RemotePCHeader, ProductInfo.Name));
                         }));
@@ -1346,7 +1346,7 @@ namespace ObbeZa
                 BInstance.UpdateRemoteList(true, 0, false);
                 BInstance.UpdateArrow();
 
-                BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                 {
                     BInstance.LeftTopPanel.IsHitTestVisible = true;
                     BInstance.RightTopPanel.IsHitTestVisible = true;
