@@ -282,7 +282,7 @@ namespace ObbeZa
 
                     while (true)
                     {
-                        BInstance.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (Delegate)new MethodInvoker(
+                        BInstance.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new MethodInvoker(
                 delegate
                 {
                     bresult = CommonUtilityFunctions.ShowMsgBoxWithRemAll(null, path + " " + ObbeZa.Properties.strings.Message_existsinRemoteComputerDoyouwanttooverwritetheexistingfile, ref bisRemembermetick, (int)CommonUtilityFunctions.slideshowdecision.YesNo, string.Format(ObbeZa.Properties.strings.RemotePCHeader, ProductInfo.Name));
