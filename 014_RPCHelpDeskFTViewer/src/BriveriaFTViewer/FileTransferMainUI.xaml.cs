@@ -501,7 +501,7 @@ namespace ObbeZa
                 LeftCurrentContextItem = LeftFolderListing.SelectedItem as FolderItem;
 
                 DataGridCellInfo currentCellInfo = LeftFolderListing.SelectedCells[0];
-                int currentRowIndex = LeftFolderListing.Items.IndexOf((object)currentCellInfo.Item);
+                int currentRowIndex = LeftFolderListing.Items.IndexOf(currentCellInfo.Item);
                 int currentColIndex = currentCellInfo.Column.DisplayIndex;
                 LeftFolderListing.CurrentCell = new DataGridCellInfo(LeftFolderListing.Items[currentRowIndex], LeftFolderListing.Columns[currentColIndex]);
 
