@@ -722,18 +722,18 @@ namespace ObbeZa
 
         public bool IsSpecialCharacterForPK(string PK)
         {
-            bool flag = false;
+            bool bContainsUniqueChar = false;
             bool result = false;
 
             Regex regexItem = new Regex("^[a-zA-Z0-9-/!/@/#/$/%/^/&/*\"/(/)/{/}/;/'\\/:/'/<\\[\\]/,/>/?/ /./=/+/`/~/_//-s]+$");
             if (!regexItem.IsMatch(PK))
             {
-                flag = true;
+                bContainsUniqueChar = true;
             }
 
             foreach (char c in PK.ToCharArray())
             {
-                if ((Char.GetUnicodeCategory(c) == System.Globalization.UnicodeCategory.OtherLetter) || flag || IsLetterWithDiacritics(c) || PK.Contains("|"))
+                if ((Char.GetUnicodeCategory(c) == System.Globalization.UnicodeCategory.OtherLetter) || bContainsUniqueChar || IsLetterWithDiacritics(c) || PK.Contains("|"))
                 {
                     result = true;
                     break;
