@@ -1012,7 +1012,7 @@ namespace ObbeZa
             try
             {
                 IniFile iniFile = new IniFile("RPCSettings.ini");
-                string flag = iniFile.Read("Attended", App.hostMacID);
+                string isattended = iniFile.Read("Attended", App.hostMacID);
                 
                 if (VersionCheckForManyToOne() >= 0)
                 {
@@ -1021,7 +1021,7 @@ namespace ObbeZa
                 }
                 else if (VersionCheckForUnicodeSupport() >= 0)
                 {
-                    if (flag == "1")
+                    if (isattended == "1")
                     {
                         App.connFromMacIdOrHostdesc = App.hostdesc;// host will be saved in hostdesc basement.
                         unicodesupport = "1";
