@@ -70,11 +70,11 @@ namespace ObbeZa
                 System.Windows.Controls.DataGrid dataGrid = sender as System.Windows.Controls.DataGrid;
                 double FileSizeinBytes = 0.0;
                 string totalTextSize = "";
-                List<FolderItem> list = Enumerable.ToList<FolderItem>(Enumerable.OfType<FolderItem>((System.Collections.IEnumerable)dataGrid.SelectedItems));
+                List<FolderItem> folderList = Enumerable.ToList<FolderItem>(Enumerable.OfType<FolderItem>(dataGrid.SelectedItems));
 
-                if (!list.Any(fi => fi.isFolder))
+                if (!folderList.Any(fi => fi.isFolder))
                 {
-                    FileSizeinBytes = list.Sum(fi => fi.SizeInBytes);
+                    FileSizeinBytes = folderList.Sum(fi => fi.SizeInBytes);
                     totalTextSize = FileSizeinBytes > 0 ? FileSizeinBytes.ToString() : "0 bytes";
                 }
 
