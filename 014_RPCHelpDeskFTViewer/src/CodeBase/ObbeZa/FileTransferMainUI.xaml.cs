@@ -915,8 +915,8 @@ namespace ObbeZa
 
         private void CalculateColumnwidth()
         {
-            LeftNamecol = (double)LeftFolderListing.Columns[0].Width.DisplayValue;
-            RightNamecol = (double)RightFolderListing.Columns[0].Width.DisplayValue;
+            LeftNamecol = LeftFolderListing.Columns[0].Width.DisplayValue;
+            RightNamecol = RightFolderListing.Columns[0].Width.DisplayValue;
         }
         private void RPCFTViewer_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
