@@ -147,13 +147,13 @@ namespace ObbeZa
                     byte[] pathToCreate = Encoding.UTF8.GetBytes(folderName); //folderpath
                     int pathLength = pathToCreate.Length;
 
-                    SocketCommunication.GetInstance.Send(FTPSendType, 1, (int)0, false);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(pathLength), 4, (int)0, false);
-                    SocketCommunication.GetInstance.Send(pathToCreate, pathLength, (int)0, false);
+                    SocketCommunication.GetInstance.Send(FTPSendType, 1, 0, false);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(pathLength), 4, 0, false);
+                    SocketCommunication.GetInstance.Send(pathToCreate, pathLength, 0, false);
 
                     byte[] Acknowledgment = new byte[4] { 0, 0, 0, 0 };
 
-                    SocketCommunication.GetInstance.Receive(ref Acknowledgment,4, (int) 0, (int)0,false);
+                    SocketCommunication.GetInstance.Receive(ref Acknowledgment,4, 0, 0,false);
 
                     int ack = BitConverter.ToInt32(Acknowledgment, 0);
                     if (ack == (int)FileTransferDataTypes.ComConstants.ACK_REMOTENEWFOLDERSUCCESS)
@@ -161,7 +161,7 @@ namespace ObbeZa
                         int recievePathlength = 0;
                         byte[] receivedPathLength = new byte[4];
 
-                        SocketCommunication.GetInstance.Receive(ref receivedPathLength, 4, (int)0, (int) 0,false);
+                        SocketCommunication.GetInstance.Receive(ref receivedPathLength, 4, 0, 0,false);
                         recievePathlength = BitConverter.ToInt32(receivedPathLength, 0);
 
                         byte[] PathReceivedInBytes = ReceiveRemoteBytes(recievePathlength);
@@ -220,7 +220,7 @@ namespace ObbeZa
                 {
                     int chunkLength = Math.Min(remaining, 4096);
                     byte[] chunk = new byte[chunkLength];
-                    SocketCommunication.GetInstance.Receive(ref chunk, chunkLength, (int)0, (int)0, false);
+                    SocketCommunication.GetInstance.Receive(ref chunk, chunkLength, 0, 0, false);
                     received.Write(chunk, 0, chunkLength);
                     remaining -= chunkLength;
                 }
@@ -595,19 +595,19 @@ namespace ObbeZa
                     byte[] _oldName = Encoding.UTF8.GetBytes(oldName);
                     int _oldNameLength = _oldName.Length;
 
-                    SocketCommunication.GetInstance.Send(renameType, 1, (int)0, false);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_oldNameLength), 4, (int)0, false);
-                    SocketCommunication.GetInstance.Send(_oldName, _oldNameLength, (int)0, false);
+                    SocketCommunication.GetInstance.Send(renameType, 1, 0, false);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_oldNameLength), 4, 0, false);
+                    SocketCommunication.GetInstance.Send(_oldName, _oldNameLength, 0, false);
 
                     byte[] _newName = Encoding.UTF8.GetBytes(newName);
                     int _newNameLength = _newName.Length;
 
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_newNameLength), 4, (int)0, false);
-                    SocketCommunication.GetInstance.Send(_newName, _newNameLength, (int)0, false);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_newNameLength), 4, 0, false);
+                    SocketCommunication.GetInstance.Send(_newName, _newNameLength, 0, false);
 
                     byte[] Acknowledgment = new byte[4] { 0, 0, 0, 0 };
 
-                    SocketCommunication.GetInstance.Receive(ref Acknowledgment,4, (int)0, (int) 0,false);
+                    SocketCommunication.GetInstance.Receive(ref Acknowledgment,4, 0, 0,false);
                     int ack = BitConverter.ToInt32(Acknowledgment, 0);
 
                     if (ack == (int)FileTransferDataTypes.ComConstants.ACK_REMOTEFOLDERPRESENT && !string.IsNullOrEmpty(RemotefolderNewName))
@@ -620,7 +620,7 @@ namespace ObbeZa
                         else
                         {
                             byte[] OverWriteFile = BitConverter.GetBytes((int)FileTransferDataTypes.ComConstants.ACK_REMOTERENAMING_OVERWRITE);
-                            SocketCommunication.GetInstance.Send(OverWriteFile, 4, (int)0, false);
+                            SocketCommunication.GetInstance.Send(OverWriteFile, 4, 0, false);
                         }
                     }
                     else if (ack == (int)FileTransferDataTypes.ComConstants.ACK_RENAMESUCCESS)
@@ -710,19 +710,19 @@ namespace ObbeZa
                     byte[] _oldName = Encoding.UTF8.GetBytes(oldName);
                     int _oldNameLength = _oldName.Length;
 
-                    SocketCommunication.GetInstance.Send(renameType, 1, (int)0, false);
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_oldNameLength), 4, (int)0, false);
-                    SocketCommunication.GetInstance.Send(_oldName, _oldNameLength, (int)0, false);
+                    SocketCommunication.GetInstance.Send(renameType, 1, 0, false);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_oldNameLength), 4, 0, false);
+                    SocketCommunication.GetInstance.Send(_oldName, _oldNameLength, 0, false);
 
                     byte[] _newName = Encoding.UTF8.GetBytes(newName);
                     int _newNameLength = _newName.Length;
 
-                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_newNameLength), 4, (int)0, false);
-                    SocketCommunication.GetInstance.Send(_newName, _newNameLength, (int)0, false);
+                    SocketCommunication.GetInstance.Send(BitConverter.GetBytes(_newNameLength), 4, 0, false);
+                    SocketCommunication.GetInstance.Send(_newName, _newNameLength, 0, false);
 
                     byte[] Acknowledgment = new byte[4] { 0, 0, 0, 0 };
 
-                    SocketCommunication.GetInstance.Receive(ref Acknowledgment,4, (int)0, (int)0,false);
+                    SocketCommunication.GetInstance.Receive(ref Acknowledgment,4, 0, 0,false);
                     int ack = BitConverter.ToInt32(Acknowledgment, 0);
                     RPCFTLog.WriteLogFile("Remote Rename ack : " + ack.ToString());
                     if (ack == (int)FileTransferDataTypes.ComConstants.ACK_REMOTEFOLDERPRESENT && !string.IsNullOrEmpty(RemotefolderNewName))
@@ -735,7 +735,7 @@ namespace ObbeZa
                         else
                         {
                             byte[] OverWriteFile = BitConverter.GetBytes((int)FileTransferDataTypes.ComConstants.ACK_REMOTERENAMING_OVERWRITE);
-                            SocketCommunication.GetInstance.Send(OverWriteFile, 4, (int)0, false);
+                            SocketCommunication.GetInstance.Send(OverWriteFile, 4, 0, false);
                         }
                     }
                     else if (ack == (int)FileTransferDataTypes.ComConstants.ACK_RENAMESUCCESS)
