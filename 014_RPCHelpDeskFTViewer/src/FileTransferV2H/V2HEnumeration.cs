@@ -362,14 +362,14 @@ namespace ObbeZa
 
                     // V2H TO HOST DATA
                     byte[] temp = System.Text.Encoding.UTF8.GetBytes(ViewerSourcePath);
-                    Int32 len = (Int32)temp.Length;
+                    Int32 len = temp.Length;
                     byte[] bSize = BitConverter.GetBytes(len);
                     SocketCommunication.GetInstance.Send(bSize, 4, con, bUDPtransfer);
                     SocketCommunication.GetInstance.Send(temp, len, con, bUDPtransfer);
                     RPCFTLog.WriteLogFile(con.ToString() + " -> V2H Enumeration Sent m_strSource_parent_path : " + ViewerSourcePath);
 
                     byte[] temp1 = System.Text.Encoding.UTF8.GetBytes(HostDestPath);
-                    Int32 len1 = (Int32)temp1.Length;
+                    Int32 len1 = temp1.Length;
                     byte[] bSize1 = BitConverter.GetBytes(len1);
                     SocketCommunication.GetInstance.Send(bSize1, 4, con, bUDPtransfer);
                     SocketCommunication.GetInstance.Send(temp1, len1, con, bUDPtransfer);
