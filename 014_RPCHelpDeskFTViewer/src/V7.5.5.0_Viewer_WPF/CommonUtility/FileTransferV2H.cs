@@ -1123,7 +1123,7 @@ namespace ObbeZa
                     {
                         //send 0 to host
                         RPCFTLog.WriteLogFile(con.ToString() + " -> Sending Zero to Exit Resume Transfer Flow");
-                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes((int)0), 4, con, true);
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4, con, true);
                     }
                 }
                 else
