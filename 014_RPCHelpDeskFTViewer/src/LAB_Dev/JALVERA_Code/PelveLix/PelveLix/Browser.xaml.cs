@@ -29,9 +29,9 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 {
 	private int RemoteDeleteFileAsyncOptimized(string name)
 	{
-		int num = 0;
-		bool flag = true;
-		int num2 = 0;
+		int result = 0;
+		bool retry = true;
+		int retryCount = 0;
 		waitBeforeClose = true;
 		do
 		{
@@ -42,25 +42,25 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					4
 				};
 				byte[] bytes = Encoding.UTF8.GetBytes(name);
-				int num3 = bytes.Length;
+				int nameLength = bytes.Length;
 				SocketCommunication.GetInstance.Send(sendMessageHeader, 1, 0);
-				SocketCommunication.GetInstance.Send(BitConverter.GetBytes(num3), 4, 0);
-				SocketCommunication.GetInstance.Send(bytes, num3, 0);
+				SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nameLength), 4, 0);
+				SocketCommunication.GetInstance.Send(bytes, nameLength, 0);
 				byte[] buf = new byte[4];
 				SocketCommunication.GetInstance.Receive(ref buf, 4, 0, 0);
 				if (BitConverter.ToInt32(buf, 0) == 9)
 				{
 					waitBeforeClose = false;
-					num = 1;
+					result = 1;
 				}
 				else
 				{
 					RPCFTLog.WriteLogFile("Remote Delete File failed RemoteDeleteFileAsyncOptimized ");
 					CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile, 1);
 					waitBeforeClose = false;
-					num = 0;
+					result = 0;
 				}
-				flag = false;
+				retry = false;
 			}
 			catch (SocketException ex)
 			{
@@ -90,13 +90,13 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				Connectionestablished = false;
 				UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
 				waitBeforeClose = false;
-				bool flag2 = SocketCommunication.GetInstance.CheckIfConnected();
+				bool socketConnected = SocketCommunication.GetInstance.CheckIfConnected();
 				if (App.TestingLogEnable)
 				{
 					RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
-                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag2);
+                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + socketConnected);
 				}
-				if (App.suiteLaunch && !App.SuiteReconnect && !flag2)
+				if (App.suiteLaunch && !App.SuiteReconnect && !socketConnected)
 				{
 					if (SuiteReconnectionThread == null)
 					{
@@ -121,19 +121,19 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						RPCFTLog.WriteLogFile("Suite reconnection - Active");
 					}
 				}
-				if (ExecuteWithDelay(ref flag, ref num2))
+				if (ExecuteWithDelay(ref retry, ref retryCount))
 				{
-					num = 0;
+					result = 0;
 					RPCFTLog.WriteLogFile("Connection failed...Retried in Remote Delete File");
 					break;
 				}
 			}
-			catch (ObjectDisposedException ex2)
+			catch (ObjectDisposedException ex)
 			{
 				if (!App.suiteLaunch)
 				{
 					ClientPipe.WriteMessage("105|network break down");
-					RPCFTLog.WriteLogFile("network break down....." + ex2.ToString());
+					RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
 				}
 				if (App.connType == 1 || App.connType == 3)
 				{
@@ -152,21 +152,21 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				{
 					webSock.CloseConnection();
 				}
-				RPCFTLog.WriteLogFile("Socket Exception in RemoteDeleteFileAsyncOptimized----->" + ex2.ToString());
+				RPCFTLog.WriteLogFile("Socket Exception in RemoteDeleteFileAsyncOptimized----->" + ex.ToString());
 				Connectionestablished = false;
 				UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
 				waitBeforeClose = false;
-				bool flag3 = SocketCommunication.GetInstance.CheckIfConnected();
+				bool socketConnected = SocketCommunication.GetInstance.CheckIfConnected();
 				if (App.TestingLogEnable)
 				{
 					RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
-                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag3);
+                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + socketConnected);
 				}
-				if (App.suiteLaunch && !App.SuiteReconnect && !flag3)
+				if (App.suiteLaunch && !App.SuiteReconnect && !socketConnected)
 				{
 					if (SuiteReconnectionThread == null)
 					{
-						RPCFTLog.WriteLogFile("Suite Reconnection..." + ex2.ToString());
+						RPCFTLog.WriteLogFile("Suite Reconnection..." + ex.ToString());
 						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
 						if (SuiteReconnectionThread != null)
 						{
@@ -175,7 +175,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					}
 					else if (!SuiteReconnectionThread.IsAlive)
 					{
-						RPCFTLog.WriteLogFile("Suite reconnection..." + ex2.ToString());
+						RPCFTLog.WriteLogFile("Suite reconnection..." + ex.ToString());
 						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
 						if (SuiteReconnectionThread != null)
 						{
@@ -187,23 +187,23 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						RPCFTLog.WriteLogFile("Suite reconnection - Active");
 					}
 				}
-				if (ExecuteWithDelay(ref flag, ref num2))
+				if (ExecuteWithDelay(ref retry, ref retryCount))
 				{
-					num = 0;
+					result = 0;
 					RPCFTLog.WriteLogFile("Connection failed...Retried in Remote Delete File RemoteDeleteFileAsyncOptimized");
 					break;
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				RPCFTLog.WriteLogFile("Exception in RemoteDeleteFileAsyncOptimized----->" + ex3.ToString());
-				num = 0;
-				flag = false;
+				RPCFTLog.WriteLogFile("Exception in RemoteDeleteFileAsyncOptimized----->" + ex.ToString());
+				result = 0;
+				retry = false;
 			}
 		}
-		while (flag);
+		while (retry);
 		waitBeforeClose = false;
-		return num;
+		return result;
 	}
 
     public static void ChangeItemNameAfterEdit()
