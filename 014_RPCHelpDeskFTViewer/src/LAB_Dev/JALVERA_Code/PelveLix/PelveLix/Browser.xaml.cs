@@ -336,7 +336,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			if (LeftFolderListing.SelectedItems != null && LeftFolderListing.SelectedItems.Count > 0 && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, 3, "CalvaBex"))
 			{
 				Mouse.OverrideCursor = Cursors.Wait;
-				int num = 0;
+				int failedCount = 0;
 				foreach (FolderItem selectedItem in LeftFolderListing.SelectedItems)
 				{
 					LeftCurrentContextItem = selectedItem;
@@ -356,13 +356,13 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					}
 					catch (Exception ex)
 					{
-						num++;
+						failedCount++;
 						RPCFTLog.WriteLogFile("Exeception in LeftDelete_Click  " + ex.ToString());
 					}
 				}
-				if (num > 0)
+				if (failedCount > 0)
 				{
-					if (num == 1)
+					if (failedCount == 1)
 					{
 						UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefolderfile);
 					}
@@ -401,10 +401,10 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					folderItem = (LeftFolderListing.SelectedItem as FolderItem);
 					if (folderItem.isFolder)
 					{
-						string text = (LeftFolderListing.SelectedItem as FolderItem).Path;
-						RPCConstants.LeftSourcePath = text;
-						LeftHeader.Text = text;
-						EnumerateFolder(text);
+						string folderPath = (LeftFolderListing.SelectedItem as FolderItem).Path;
+						RPCConstants.LeftSourcePath = folderPath;
+						LeftHeader.Text = folderPath;
+						EnumerateFolder(folderPath);
 					}
 					else
 					{
@@ -425,36 +425,36 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			{
 				int selectedIndex = LeftFolderListing.SelectedIndex;
 				_ = LeftFolderListing.Items.Count;
-				int num2 = 0;
-				int num3 = -1;
-				int num4 = -1;
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
 				foreach (object item in (IEnumerable)LeftFolderListing.Items)
 				{
-					FolderItem folderItem2 = item as FolderItem;
-					if (num2 <= selectedIndex)
+					FolderItem folderItem = item as FolderItem;
+					if (itemIndex <= selectedIndex)
 					{
-						if (num3 == -1 && folderItem2.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
+						if (firstMatchIndex == -1 && folderItem.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
 						{
-							num3 = num2;
+							firstMatchIndex = itemIndex;
 						}
 					}
-					else if (folderItem2.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
+					else if (folderItem.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
 					{
-						num4 = num2;
+						nextMatchIndex = itemIndex;
 						break;
 					}
-					num2++;
+					itemIndex++;
 				}
-				if (num4 != -1)
+				if (nextMatchIndex != -1)
 				{
-					LeftFolderListing.SelectedItem = (LeftCurrentContextItem = (FolderItem)LeftFolderListing.Items[num4]);
+					LeftFolderListing.SelectedItem = (LeftCurrentContextItem = (FolderItem)LeftFolderListing.Items[nextMatchIndex]);
 					LeftFolderListing.UpdateLayout();
 					LeftFolderListing.ScrollIntoView(LeftFolderListing.SelectedItem);
 				}
-				else if (num3 != -1)
+				else if (firstMatchIndex != -1)
 				{
-					LeftFolderListing.SelectedIndex = num3;
-					LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num3]);
+					LeftFolderListing.SelectedIndex = firstMatchIndex;
+					LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[firstMatchIndex]);
 				}
 			}
 			else
@@ -463,48 +463,48 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				{
 					return;
 				}
-				int selectedIndex2 = LeftFolderListing.SelectedIndex;
+				int selectedIndex = LeftFolderListing.SelectedIndex;
 				_ = LeftFolderListing.Items.Count;
-				int num5 = 0;
-				int num6 = -1;
-				int num7 = -1;
-				int num8 = -1;
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
+				int digit = -1;
 				if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
 				{
-					num8 = e.Key - Key.NumPad0;
+					digit = e.Key - Key.NumPad0;
 				}
 				else if (e.Key >= Key.D0 && e.Key <= Key.D9)
 				{
-					num8 = e.Key - Key.D0;
+					digit = e.Key - Key.D0;
 				}
-				if (num8 != -1)
+				if (digit != -1)
 				{
-					foreach (object item2 in (IEnumerable)LeftFolderListing.Items)
+					foreach (object item in (IEnumerable)LeftFolderListing.Items)
 					{
-						FolderItem folderItem3 = item2 as FolderItem;
-						if (num5 <= selectedIndex2)
+						FolderItem folderItem = item as FolderItem;
+						if (itemIndex <= selectedIndex)
 						{
-							if (num6 == -1 && folderItem3.Folder.StartsWith(num8.ToString()))
+							if (firstMatchIndex == -1 && folderItem.Folder.StartsWith(digit.ToString()))
 							{
-								num6 = num5;
+								firstMatchIndex = itemIndex;
 							}
 						}
-						else if (folderItem3.Folder.StartsWith(num8.ToString()))
+						else if (folderItem.Folder.StartsWith(digit.ToString()))
 						{
-							num7 = num5;
+							nextMatchIndex = itemIndex;
 							break;
 						}
-						num5++;
+						itemIndex++;
 					}
-					if (num7 != -1)
+					if (nextMatchIndex != -1)
 					{
-						LeftFolderListing.SelectedIndex = num7;
-						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num7]);
+						LeftFolderListing.SelectedIndex = nextMatchIndex;
+						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[nextMatchIndex]);
 					}
-					else if (num6 != -1)
+					else if (firstMatchIndex != -1)
 					{
-						LeftFolderListing.SelectedIndex = num6;
-						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num6]);
+						LeftFolderListing.SelectedIndex = firstMatchIndex;
+						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[firstMatchIndex]);
 					}
 				}
 			}
@@ -538,21 +538,21 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						folderItem = (RightFolderListing.SelectedItem as FolderItem);
 						if (folderItem.isFolder)
 						{
-							string text = (RightFolderListing.SelectedItem as FolderItem).Path;
-							RPCConstants.RightSourcePath = text;
-							int num = 0;
-							bool flag = false;
+							string folderPath = (RightFolderListing.SelectedItem as FolderItem).Path;
+							RPCConstants.RightSourcePath = folderPath;
+							int retryCount = 0;
+							bool retry = false;
 							do
 							{
 								if (SocketCommunication.GetInstance.CheckIfConnected())
 								{
-									flag = false;
-									RightHeader.Text = text;
-									RefreshRemoteFolderListing(text, false);
-									PopulateRemoteFolders(text);
+									retry = false;
+									RightHeader.Text = folderPath;
+									RefreshRemoteFolderListing(folderPath, false);
+									PopulateRemoteFolders(folderPath);
 									continue;
 								}
-								flag = true;
+								retry = true;
 								if (!App.suiteLaunch)
 								{
 									ClientPipe.WriteMessage("105|network break down");
@@ -572,13 +572,13 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 								}
 								Connectionestablished = false;
 								UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
-								bool flag2 = SocketCommunication.GetInstance.CheckIfConnected();
+								bool socketConnected = SocketCommunication.GetInstance.CheckIfConnected();
 								if (App.TestingLogEnable)
 								{
 									RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
-                                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag2);
+                                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + socketConnected);
 								}
-								if (App.suiteLaunch && !App.SuiteReconnect && !flag2)
+								if (App.suiteLaunch && !App.SuiteReconnect && !socketConnected)
 								{
 									if (SuiteReconnectionThread == null)
 									{
@@ -603,13 +603,13 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 										RPCFTLog.WriteLogFile("Suite reconnection - Active");
 									}
 								}
-								if (ExecuteWithDelay(ref flag, ref num))
+								if (ExecuteWithDelay(ref retry, ref retryCount))
 								{
 									RPCFTLog.WriteLogFile("Connection failed...Retried in Listing Remote Files");
 									break;
 								}
 							}
-							while (flag);
+							while (retry);
 							Mouse.OverrideCursor = Cursors.Arrow;
 						}
 						else
@@ -631,81 +631,81 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			{
 				int selectedIndex = RightFolderListing.SelectedIndex;
 				_ = RightFolderListing.Items.Count;
-				int num2 = 0;
-				int num3 = -1;
-				int num4 = -1;
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
 				foreach (object item in (IEnumerable)RightFolderListing.Items)
 				{
-					FolderItem folderItem2 = item as FolderItem;
-					if (num2 <= selectedIndex)
+					FolderItem folderItem = item as FolderItem;
+					if (itemIndex <= selectedIndex)
 					{
-						if (num3 == -1 && folderItem2.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
+						if (firstMatchIndex == -1 && folderItem.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
 						{
-							num3 = num2;
+							firstMatchIndex = itemIndex;
 						}
 					}
-					else if (folderItem2.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
+					else if (folderItem.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
 					{
-						num4 = num2;
+						nextMatchIndex = itemIndex;
 						break;
 					}
-					num2++;
+					itemIndex++;
 				}
-				if (num4 != -1)
+				if (nextMatchIndex != -1)
 				{
-					RightFolderListing.SelectedIndex = num4;
-					RightFolderListing.ScrollIntoView(RightFolderListing.Items[num4]);
+					RightFolderListing.SelectedIndex = nextMatchIndex;
+					RightFolderListing.ScrollIntoView(RightFolderListing.Items[nextMatchIndex]);
 				}
-				else if (num3 != -1)
+				else if (firstMatchIndex != -1)
 				{
-					RightFolderListing.SelectedIndex = num3;
-					RightFolderListing.ScrollIntoView(RightFolderListing.Items[num3]);
+					RightFolderListing.SelectedIndex = firstMatchIndex;
+					RightFolderListing.ScrollIntoView(RightFolderListing.Items[firstMatchIndex]);
 				}
 			}
 			else if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
 			{
-				int selectedIndex2 = RightFolderListing.SelectedIndex;
+				int selectedIndex = RightFolderListing.SelectedIndex;
 				_ = RightFolderListing.Items.Count;
-				int num5 = 0;
-				int num6 = -1;
-				int num7 = -1;
-				int num8 = -1;
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
+				int digit = -1;
 				if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
 				{
-					num8 = e.Key - Key.NumPad0;
+					digit = e.Key - Key.NumPad0;
 				}
 				else if (e.Key >= Key.D0 && e.Key <= Key.D9)
 				{
-					num8 = e.Key - Key.D0;
+					digit = e.Key - Key.D0;
 				}
-				if (num8 != -1)
+				if (digit != -1)
 				{
-					foreach (object item2 in (IEnumerable)RightFolderListing.Items)
+					foreach (object item in (IEnumerable)RightFolderListing.Items)
 					{
-						FolderItem folderItem3 = item2 as FolderItem;
-						if (num5 <= selectedIndex2)
+						FolderItem folderItem = item as FolderItem;
+						if (itemIndex <= selectedIndex)
 						{
-							if (num6 == -1 && folderItem3.DisplayName.StartsWith(num8.ToString()))
+							if (firstMatchIndex == -1 && folderItem.DisplayName.StartsWith(digit.ToString()))
 							{
-								num6 = num5;
+								firstMatchIndex = itemIndex;
 							}
 						}
-						else if (folderItem3.DisplayName.StartsWith(num8.ToString()))
+						else if (folderItem.DisplayName.StartsWith(digit.ToString()))
 						{
-							num7 = num5;
+							nextMatchIndex = itemIndex;
 							break;
 						}
-						num5++;
+						itemIndex++;
 					}
-					if (num7 != -1)
+					if (nextMatchIndex != -1)
 					{
-						RightFolderListing.SelectedIndex = num7;
-						RightFolderListing.ScrollIntoView(RightFolderListing.Items[num7]);
+						RightFolderListing.SelectedIndex = nextMatchIndex;
+						RightFolderListing.ScrollIntoView(RightFolderListing.Items[nextMatchIndex]);
 					}
-					else if (num6 != -1)
+					else if (firstMatchIndex != -1)
 					{
-						RightFolderListing.SelectedIndex = num6;
-						RightFolderListing.ScrollIntoView(RightFolderListing.Items[num6]);
+						RightFolderListing.SelectedIndex = firstMatchIndex;
+						RightFolderListing.ScrollIntoView(RightFolderListing.Items[firstMatchIndex]);
 					}
 				}
 			}
