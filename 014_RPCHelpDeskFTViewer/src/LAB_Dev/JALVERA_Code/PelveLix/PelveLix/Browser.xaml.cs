@@ -247,33 +247,33 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		try
 		{
 			RightCurrentContextItem = (RightFolderListing.SelectedItem as FolderItem);
-			string text = string.Empty;
+			string parentPath = string.Empty;
 			if (RightCurrentContextItem != null)
 			{
 				if (RightCurrentContextItem.isFolder)
 				{
 					_ = RightCurrentContextItem.Path;
 					int length = RightCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-					text = RightCurrentContextItem.Path.Substring(0, length);
+					parentPath = RightCurrentContextItem.Path.Substring(0, length);
 				}
 				else
 				{
-					text = RightHeader.Text.ToString();
+					parentPath = RightHeader.Text.ToString();
 				}
 			}
 			else
 			{
-				text = RightHeader.Text.ToString();
+				parentPath = RightHeader.Text.ToString();
 			}
-			if (!text.EndsWith("\\"))
+			if (!parentPath.EndsWith("\\"))
 			{
-				text += "\\";
+				parentPath += "\\";
 			}
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(parentPath))
 			{
 				return;
 			}
-			string newName = RemoteNewFolderForAsync(text);
+			string newName = RemoteNewFolderForAsync(parentPath);
 			RefreshRemoteFolderListing(RightHeader.Text.ToString(), false);
 			RPCFTLog.WriteLogFile("remote new folder name: " + newName);
 			FolderItem folderItem = new FolderItem();
@@ -789,8 +789,8 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		string sourceDirectory = string.Empty;
 		string destinationDirectory = string.Empty;
 		bool isNameChanged = false;
-		string text = (sender as EditableTextBlock).Text;
-		if (LeftCurrentContextItem.DisplayName != text)
+		string newName = (sender as EditableTextBlock).Text;
+		if (LeftCurrentContextItem.DisplayName != newName)
 		{
 			isNameChanged = true;
 		}
@@ -798,8 +798,8 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		{
 			sourceDirectory = LeftCurrentContextItem.Path;
 			int length = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-			string text2 = LeftCurrentContextItem.Path.Substring(0, length);
-			destinationDirectory = text2 + text;
+			string parentPath = LeftCurrentContextItem.Path.Substring(0, length);
+			destinationDirectory = parentPath + newName;
 			try
 			{
 				if (sourceDirectory.Trim() != destinationDirectory.Trim())
@@ -827,22 +827,22 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		else
 		{
 			sourceDirectory = LeftCurrentContextItem.Path;
-			int length2 = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-			string text3 = LeftCurrentContextItem.Path.Substring(0, length2);
-			destinationDirectory = text3 + text;
+			int length = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+			string parentPath = LeftCurrentContextItem.Path.Substring(0, length);
+			destinationDirectory = parentPath + newName;
 			try
 			{
 				if (sourceDirectory.Trim() != destinationDirectory.Trim())
 				{
 					Directory.Move(sourceDirectory, destinationDirectory);
-					(LeftFolderListing.SelectedItem as FolderItem).Folder = text;
+					(LeftFolderListing.SelectedItem as FolderItem).Folder = newName;
 				}
 				rename = true;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
 				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefile, 1);
-				RPCFTLog.WriteLogFile("Exeception in EditableTextBlock_KeyDown  " + ex2.ToString());
+				RPCFTLog.WriteLogFile("Exeception in EditableTextBlock_KeyDown  " + ex.ToString());
 			}
 		}
 		RefreshFolderListing(RPCConstants.LeftSourcePath);
