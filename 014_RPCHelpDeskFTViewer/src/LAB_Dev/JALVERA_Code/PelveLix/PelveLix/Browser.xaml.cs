@@ -216,14 +216,12 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		if (RightFolderListing.SelectedItem != null)
 		{
 			RightCurrentContextItem = (RightFolderListing.SelectedItem as FolderItem);
-			string text = string.Empty;
 			foreach (EditableTextBlock item in this.FindVisualChildren<EditableTextBlock>(RightFolderListing))
 			{
 				if (!(item.Text == RightCurrentContextItem.Folder))
 				{
 					continue;
 				}
-				text = item.Width.ToString();
 				if (item.IsEditable)
 				{
 					previousRightColumnWidth = RightName.Width;
@@ -252,7 +250,6 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			{
 				if (RightCurrentContextItem.isFolder)
 				{
-					_ = RightCurrentContextItem.Path;
 					int length = RightCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
 					parentPath = RightCurrentContextItem.Path.Substring(0, length);
 				}
@@ -332,7 +329,6 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 	{
 		if (e.Key == Key.Delete)
 		{
-			_ = string.Empty;
 			if (LeftFolderListing.SelectedItems != null && LeftFolderListing.SelectedItems.Count > 0 && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, 3, "CalvaBex"))
 			{
 				Mouse.OverrideCursor = Cursors.Wait;
@@ -428,7 +424,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				int itemIndex = 0;
 				int firstMatchIndex = -1;
 				int nextMatchIndex = -1;
-				foreach (object item in (IEnumerable)LeftFolderListing.Items)
+				foreach (object item in LeftFolderListing.Items)
 				{
 					FolderItem folderItem = item as FolderItem;
 					if (itemIndex <= selectedIndex)
@@ -479,7 +475,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				}
 				if (digit != -1)
 				{
-					foreach (object item in (IEnumerable)LeftFolderListing.Items)
+					foreach (object item in LeftFolderListing.Items)
 					{
 						FolderItem folderItem = item as FolderItem;
 						if (itemIndex <= selectedIndex)
@@ -634,7 +630,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				int itemIndex = 0;
 				int firstMatchIndex = -1;
 				int nextMatchIndex = -1;
-				foreach (object item in (IEnumerable)RightFolderListing.Items)
+				foreach (object item in RightFolderListing.Items)
 				{
 					FolderItem folderItem = item as FolderItem;
 					if (itemIndex <= selectedIndex)
@@ -680,7 +676,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				}
 				if (digit != -1)
 				{
-					foreach (object item in (IEnumerable)RightFolderListing.Items)
+					foreach (object item in RightFolderListing.Items)
 					{
 						FolderItem folderItem = item as FolderItem;
 						if (itemIndex <= selectedIndex)
