@@ -891,7 +891,7 @@ namespace ObbeZa
         public static bool IsSpecialCharacterForPK(string PK)
         {
             bool isSpecialandLetter = false;
-            bool flag = false;
+            bool hasSpecialCharacter = false;
 
             Regex regexItem = new Regex("^[a-zA-Z0-9-/!/@/#/$/%/^/&/*\"/(/)/{/}/;/'\\/:/'/<\\[\\]/,/>/?/ /./=/+/`/~/_//-s]+$");
             if (!regexItem.IsMatch(PK))
@@ -904,15 +904,15 @@ namespace ObbeZa
                     || isSpecialandLetter || (IsLetterWithDiacritics(c))
                     || (PK.Contains("|")))
                 {
-                    flag = true;
+                    hasSpecialCharacter = true;
                     break;
                 }
                 else
                 {
-                    flag = false;
+                    hasSpecialCharacter = false;
                 }
             }
-            return flag;
+            return hasSpecialCharacter;
         }
 
         static bool IsLetterWithDiacritics(char c)
@@ -929,7 +929,7 @@ namespace ObbeZa
         static bool IsSpecialCharacter(string hostDes)
         {
             bool isSpecialandLetter = false;
-            bool flag = false;
+            bool hasSpecialCharacter = false;
 
             Regex regexItem = new Regex("^[a-zA-Z0-9_ '-]+$"); //character set for Host Description
             if (!regexItem.IsMatch(hostDes))
@@ -942,15 +942,15 @@ namespace ObbeZa
                     || isSpecialandLetter || (IsLetterWithDiacritics(c))
                     || (hostDes.Trim().Length == 8))
                 {
-                    flag = true;
+                    hasSpecialCharacter = true;
                     break;
                 }
                 else
                 {
-                    flag = false;
+                    hasSpecialCharacter = false;
                 }
             }
-            return flag;
+            return hasSpecialCharacter;
         }
 
         #endregion
