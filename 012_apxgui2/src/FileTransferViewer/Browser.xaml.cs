@@ -54,8 +54,8 @@ namespace ObbeZa
         private bool ListFilesJson(string filePath)
         {
 			bool retVal = false;
-			bool flag = true;
-			int i = 0;
+			bool retry = true;
+			int retryCount = 0;
 
 			int Foldercount = 0;
 			int FileCount = 0;
@@ -225,7 +225,7 @@ namespace ObbeZa
 					}));
 
 					retVal = true;
-					flag = false;
+					retry = false;
 					
 				}
 				else
@@ -260,7 +260,7 @@ namespace ObbeZa
 							}));
 
 							retVal = true;
-							flag = false;
+							retry = false;
 							return false;
 				}
                 }
@@ -323,7 +323,7 @@ namespace ObbeZa
 						}
 					}
 
-					if (ExecuteWithDelay(ref flag, ref i))
+					if (ExecuteWithDelay(ref retry, ref retryCount))
 					{
 						retVal = false;
 						RPCFTLog.WriteLogFile("Connection failed...Retried in Listing Remote Files");
@@ -389,7 +389,7 @@ namespace ObbeZa
 						}
 					}
 
-					if (ExecuteWithDelay(ref flag, ref i))
+					if (ExecuteWithDelay(ref retry, ref retryCount))
 					{
 						retVal = false;
 						RPCFTLog.WriteLogFile("Connection failed...Retried in Listing Remote Files");
@@ -398,11 +398,11 @@ namespace ObbeZa
 				}
 				catch (Exception e)
 				{
-					flag = false;
+					retry = false;
 					RPCFTLog.WriteLogFile("Exception in ListFiles.... " + e.ToString());
 					retVal = false;
 				}
-			} while (flag == true);
+			} while (retry == true);
 
 			SaveDirectory();
 
