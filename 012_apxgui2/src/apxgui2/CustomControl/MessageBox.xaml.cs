@@ -23,10 +23,10 @@ namespace ObbeZa
         {
             this.InitializeComponent();
             m_nDisplayType = displayType;
-            bool flag = false;
+            bool isShortMessage = false;
             if (displayString.Length <= 70)
             {
-                flag = true;
+                isShortMessage = true;
             }
             rpcLabel.Text = displayString;
             if (header == "")
@@ -60,7 +60,7 @@ namespace ObbeZa
                 rpcMsgCancel.Visibility = Visibility.Collapsed;
                 Height = 150;
                 Width = 250;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -74,7 +74,7 @@ namespace ObbeZa
                 rpcMsgOk.Visibility = Visibility.Visible;
                 rpcMsgOk.Margin = new Thickness(260, 100, 0, 0);
                 double num = (Width - rpcMsgOk.Width) / 2.0;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -84,12 +84,12 @@ namespace ObbeZa
                 rpcMsgOk.Content = ObbeZa.Properties.strings.String_Yes;
                 rpcMsgOk.Focus();
                 rpcMsgCancel.Content = ObbeZa.Properties.strings.String_No;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
             }
-            if (displayType == (int)RPCConstants.MessageBoxType.CANCELBOX && flag)
+            if (displayType == (int)RPCConstants.MessageBoxType.CANCELBOX && isShortMessage)
             {
                 rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             }
@@ -99,9 +99,9 @@ namespace ObbeZa
                 {
                     MessageBoxLogo.Source = new BitmapImage(new Uri("/Images/Helpdesk/Helpdesk-logo.png", UriKind.Relative));
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    RPCFTLog.WriteLogFile(ex2.ToString());
+                    RPCFTLog.WriteLogFile(ex.ToString());
                 }
             }
         }

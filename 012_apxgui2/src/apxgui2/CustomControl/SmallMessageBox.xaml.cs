@@ -22,10 +22,10 @@ namespace ObbeZa
         {
             this.InitializeComponent();
             m_nDisplayType = displayType;
-            bool flag = false;
+            bool isShortMessage = false;
             if (displayString.Length <= 70)
             {
-                flag = true;
+                isShortMessage = true;
             }
             rpcLabel.Text = displayString;
             if (header == "")
@@ -59,7 +59,7 @@ namespace ObbeZa
                 rpcMsgCancel.Visibility = Visibility.Collapsed;
                 this.Height = 150;
                 this.Width = 250;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -71,7 +71,7 @@ namespace ObbeZa
                 rpcMsgCancel.Visibility = Visibility.Visible;
                 rpcMsgOk.Visibility = Visibility.Collapsed;
                 double num = (base.Width - rpcMsgOk.Width) / 2.0;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -81,12 +81,12 @@ namespace ObbeZa
                 rpcMsgOk.Content = ObbeZa.Properties.strings.String_Yes;
                 rpcMsgOk.Focus();
                 rpcMsgCancel.Content = ObbeZa.Properties.strings.String_No;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
             }
-            if (displayType == (int)RPCConstants.MessageBoxType.CANCELBOX && flag)
+            if (displayType == (int)RPCConstants.MessageBoxType.CANCELBOX && isShortMessage)
             {
                 rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             }
@@ -96,9 +96,9 @@ namespace ObbeZa
                 {
                     SmallMessageBoxLogo.Source = new BitmapImage(new Uri("/Images/Helpdesk/Helpdesk-logo.png", UriKind.Relative));
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    RPCFTLog.WriteLogFile(ex2.ToString());
+                    RPCFTLog.WriteLogFile(ex.ToString());
                 }
             }
         }
