@@ -73,7 +73,6 @@ namespace ObbeZa
                 rpcMsgCancel.Visibility = Visibility.Collapsed;
                 rpcMsgOk.Visibility = Visibility.Visible;
                 rpcMsgOk.Margin = new Thickness(260, 100, 0, 0);
-                double num = (Width - rpcMsgOk.Width) / 2.0;
                 if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;

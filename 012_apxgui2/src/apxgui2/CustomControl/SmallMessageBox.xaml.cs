@@ -70,7 +70,6 @@ namespace ObbeZa
                 rpcMsgCancel.Focus();
                 rpcMsgCancel.Visibility = Visibility.Visible;
                 rpcMsgOk.Visibility = Visibility.Collapsed;
-                double num = (base.Width - rpcMsgOk.Width) / 2.0;
                 if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
