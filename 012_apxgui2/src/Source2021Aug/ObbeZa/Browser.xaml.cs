@@ -31,7 +31,7 @@ namespace ObbeZa
 
         private void RemoteRename(object sender)
         {
-            bool flag = false;
+            bool renamed = false;
             string sourceDirectory = string.Empty;
             string destinationDirectory = string.Empty;
             rightRemoteRename = true;
@@ -52,9 +52,9 @@ namespace ObbeZa
                 try
                 {
                     if (sourceDirectory != destinationDirectory)
-                        flag = RemoteRenameFolderAsync(sourceDirectory, destinationDirectory);
+                        renamed = RemoteRenameFolderAsync(sourceDirectory, destinationDirectory);
                     else
-                        flag = true;
+                        renamed = true;
                 }
                 catch (SocketException socketException)
                 {
@@ -145,11 +145,11 @@ namespace ObbeZa
                 {
                     if (sourceDirectory != destinationDirectory)
                     {
-                        flag = RemoteRenameFileAsync(sourceDirectory, destinationDirectory);
+                        renamed = RemoteRenameFileAsync(sourceDirectory, destinationDirectory);
                         ((FolderItem)RightFolderListing.SelectedItem).Folder = RemotefolderNewName;
                     }
                     else
-                        flag = true;
+                        renamed = true;
                 }
                 catch (SocketException socketException)
                 {
@@ -230,7 +230,7 @@ namespace ObbeZa
 
             try
             {
-                if (flag != true)
+                if (renamed != true)
                 {
 
                     FolderItem fitem = new FolderItem();
