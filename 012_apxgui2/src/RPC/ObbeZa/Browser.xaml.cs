@@ -455,11 +455,11 @@ namespace ObbeZa
             
             }
         }
-        public void FTGridActivate(bool flag)
+        public void FTGridActivate(bool activate)
         {
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Windows.Forms.MethodInvoker)delegate()
             {
-                if (flag)
+                if (activate)
                 {
                     PreviousWindowstate = WindowState;
                     if (this.WindowState == System.Windows.WindowState.Minimized)
@@ -663,7 +663,7 @@ namespace ObbeZa
             ExistingItemDictionary.Clear();
             skipFileListH2V.Clear();
             TotalSizeToSkipH2V = 0;
-            bool flag = true;
+            bool lengthAlreadyRead = true;
             byte[] tempArray = new byte[4];
             int k = SocketCommunication.GetInstance.Receive(ref tempArray, 4, -1, 0);
             int len = BitConverter.ToInt32(tempArray, 0);
@@ -680,7 +680,7 @@ namespace ObbeZa
 
             while (true)
             {
-                if(!flag)
+                if(!lengthAlreadyRead)
                 {
                     tempArray = new byte[4];
                     k = SocketCommunication.GetInstance.Receive(ref tempArray, 4, 0,0);
@@ -697,7 +697,7 @@ namespace ObbeZa
                         return true;
                     }
                 }
-                flag = false;
+                lengthAlreadyRead = false;
                 byte[] TempitemPath = new byte[len];
                 k = SocketCommunication.GetInstance.Receive(ref TempitemPath, len);
                 string itemPath = System.Text.Encoding.UTF8.GetString(TempitemPath, 0, len);
