@@ -56,7 +56,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				else
 				{
 					RPCFTLog.WriteLogFile("Remote Delete File failed RemoteDeleteFileAsyncOptimized ");
-					CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile, 1);
+					CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile, (int)RPCConstants.MessageBoxType.RETRYBOX);
 					waitBeforeClose = false;
 					result = 0;
 				}
@@ -69,7 +69,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					ClientPipe.WriteMessage("105|network break down");
 					RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
 				}
-				if (App.connType == 1 || App.connType == 3)
+				if (App.connType == (int)App.ConnectionTypes.LAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.LAN_LIGHT_MODE)
 				{
 					if (handler != null)
 					{
@@ -82,7 +82,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						handler.Close();
 					}
 				}
-				else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+				else if ((App.connType == (int)App.ConnectionTypes.WAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.WAN_LIGHT_MODE) && webSock != null)
 				{
 					webSock.CloseConnection();
 				}
@@ -135,7 +135,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					ClientPipe.WriteMessage("105|network break down");
 					RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
 				}
-				if (App.connType == 1 || App.connType == 3)
+				if (App.connType == (int)App.ConnectionTypes.LAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.LAN_LIGHT_MODE)
 				{
 					if (handler != null)
 					{
@@ -148,7 +148,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						handler.Close();
 					}
 				}
-				else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+				else if ((App.connType == (int)App.ConnectionTypes.WAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.WAN_LIGHT_MODE) && webSock != null)
 				{
 					webSock.CloseConnection();
 				}
@@ -329,7 +329,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 	{
 		if (e.Key == Key.Delete)
 		{
-			if (LeftFolderListing.SelectedItems != null && LeftFolderListing.SelectedItems.Count > 0 && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, 3, "CalvaBex"))
+			if (LeftFolderListing.SelectedItems != null && LeftFolderListing.SelectedItems.Count > 0 && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, (int)RPCConstants.MessageBoxType.YESNOBOX, "CalvaBex"))
 			{
 				Mouse.OverrideCursor = Cursors.Wait;
 				int failedCount = 0;
@@ -554,7 +554,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 									ClientPipe.WriteMessage("105|network break down");
 									RPCFTLog.WriteLogFile("network break down.....");
 								}
-								if (App.connType == 1 || App.connType == 3)
+								if (App.connType == (int)App.ConnectionTypes.LAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.LAN_LIGHT_MODE)
 								{
 									if (handler != null)
 									{
@@ -562,7 +562,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 										handler.Close();
 									}
 								}
-								else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+								else if ((App.connType == (int)App.ConnectionTypes.WAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.WAN_LIGHT_MODE) && webSock != null)
 								{
 									webSock.CloseConnection();
 								}
@@ -808,7 +808,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			catch (Exception ex)
 			{
 				IsFolderAndFileInEditMode = false;
-				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefolder, 1);
+				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefolder, (int)RPCConstants.MessageBoxType.RETRYBOX);
 				RPCFTLog.WriteLogFile("Exception in EditableTextBlock_KeyDown  " + ex.ToString());
 				try
 				{
@@ -837,7 +837,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			}
 			catch (Exception ex)
 			{
-				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefile, 1);
+				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefile, (int)RPCConstants.MessageBoxType.RETRYBOX);
 				RPCFTLog.WriteLogFile("Exeception in EditableTextBlock_KeyDown  " + ex.ToString());
 			}
 		}
