@@ -32,8 +32,7 @@ namespace ObbeZa
             if (RemAllChkd.Content.ToString().Length > 30)
             {
                 RemAllChkd.ToolTip = RemAllChkd.Content.ToString();
-                string text = RemAllChkd.Content.ToString().Substring(0, 24) + "...";
-                RemAllChkd.Content = text;
+                RemAllChkd.Content = RemAllChkd.Content.ToString().Substring(0, 24) + "...";
             }
             else
             {
