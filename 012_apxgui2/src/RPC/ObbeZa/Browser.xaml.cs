@@ -154,6 +154,10 @@ namespace ObbeZa
                     {
                         isCompressionUsed = true;
                     }
+                    else
+                    {
+                        isCompressionUsed = false;
+                    }
                     if (App.connType == 2 || App.connType == 4 || (App.ISHostMAC && VersionCheckForRemoveEncryption() >= 0))
                     {
                         if (!isCompressionUsed)
@@ -451,11 +455,11 @@ namespace ObbeZa
             
             }
         }
-        public void FTGridActivate(bool flag)
+        public void FTGridActivate(bool activate)
         {
             this.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Windows.Forms.MethodInvoker)delegate()
             {
-                if (flag)
+                if (activate)
                 {
                     PreviousWindowstate = WindowState;
                     if (this.WindowState == System.Windows.WindowState.Minimized)
@@ -659,7 +663,7 @@ namespace ObbeZa
             ExistingItemDictionary.Clear();
             skipFileListH2V.Clear();
             TotalSizeToSkipH2V = 0;
-            bool flag = true;
+            bool lengthAlreadyRead = true;
             byte[] tempArray = new byte[4];
             int k = SocketCommunication.GetInstance.Receive(ref tempArray, 4, -1, 0);
             int len = BitConverter.ToInt32(tempArray, 0);
@@ -676,7 +680,7 @@ namespace ObbeZa
 
             while (true)
             {
-                if(!flag)
+                if(!lengthAlreadyRead)
                 {
                     tempArray = new byte[4];
                     k = SocketCommunication.GetInstance.Receive(ref tempArray, 4, 0,0);
@@ -693,7 +697,7 @@ namespace ObbeZa
                         return true;
                     }
                 }
-                flag = false;
+                lengthAlreadyRead = false;
                 byte[] TempitemPath = new byte[len];
                 k = SocketCommunication.GetInstance.Receive(ref TempitemPath, len);
                 string itemPath = System.Text.Encoding.UTF8.GetString(TempitemPath, 0, len);
@@ -775,7 +779,7 @@ namespace ObbeZa
                     viewerPathForSpecialChars = System.Web.HttpUtility.UrlEncode(viewerPath);
                 }
 
-                if (viewerPathForSpecialChars.Length >= 256)
+                if (viewerPathForSpecialChars.Length >= 256 || !IsUnderViewerRoot(viewerPath))
                 {
                     skipFileListH2V.Add(itemPath, true);
                     UpdateProgress("Skip the particular File " + remotePath);
@@ -867,6 +871,21 @@ namespace ObbeZa
                 }
             }
             return status;
+        }
+
+        private static bool IsUnderViewerRoot(string path)
+        {
+            try
+            {
+                string root = System.IO.Path.GetFullPath(RPCConstants.LeftSourcePath);
+                if (!root.EndsWith("\\"))
+                    root += "\\";
+                return System.IO.Path.GetFullPath(path).StartsWith(root, StringComparison.OrdinalIgnoreCase);
+            }
+            catch (Exception)
+            {
+                return true;
+            }
         }
 
         private void CloseFT_Click(object sender, RoutedEventArgs e)

@@ -32,18 +32,17 @@ namespace ObbeZa
             if (RemAllChkd.Content.ToString().Length > 30)
             {
                 RemAllChkd.ToolTip = RemAllChkd.Content.ToString();
-                string text = RemAllChkd.Content.ToString().Substring(0, 24) + "...";
-                RemAllChkd.Content = text;
+                RemAllChkd.Content = RemAllChkd.Content.ToString().Substring(0, 24) + "...";
             }
             else
             {
                 RemAllChkd.Content = RemAllChkd.Content;
             }
             m_nDisplayType = displayType;
-            bool flag = false;
+            bool isShortMessage = false;
             if (displayString.Length <= 70)
             {
-                flag = true;
+                isShortMessage = true;
             }
             rpcLabel.Text = displayString;
             if (header == "")
@@ -77,7 +76,7 @@ namespace ObbeZa
                 rpcMsgCancel.Visibility = Visibility.Collapsed;
                 Height = 150;
                 Width = 250;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -88,8 +87,7 @@ namespace ObbeZa
                 rpcMsgCancel.Focus();
                 rpcMsgCancel.Visibility = Visibility.Visible;
                 rpcMsgOk.Visibility = Visibility.Collapsed;
-                double num = (Width - rpcMsgOk.Width) / 2.0;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
@@ -99,12 +97,12 @@ namespace ObbeZa
                 rpcMsgOk.Content = ObbeZa.Properties.strings.String_Yes;
                 rpcMsgOk.Focus();
                 rpcMsgCancel.Content = ObbeZa.Properties.strings.String_No;
-                if (flag)
+                if (isShortMessage)
                 {
                     rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                 }
             }
-            if (displayType == (int)RPCConstants.MessageBoxType.CANCELBOX && flag)
+            if (displayType == (int)RPCConstants.MessageBoxType.CANCELBOX && isShortMessage)
             {
                 rpcLabel.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             }
@@ -114,9 +112,9 @@ namespace ObbeZa
                 {
                     MessageBoxLogo.Source = new BitmapImage(new Uri("/Images/Helpdesk/Helpdesk-logo.png", UriKind.Relative));
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    RPCFTLog.WriteLogFile(ex2.ToString());
+                    RPCFTLog.WriteLogFile(ex.ToString());
                 }
             }
         }

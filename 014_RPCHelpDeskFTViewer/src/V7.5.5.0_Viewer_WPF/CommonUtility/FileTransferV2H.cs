@@ -786,7 +786,7 @@ namespace ObbeZa
                             {
                                 if (!isRemAllChkdForOvrride_VTH)
                                 {
-                                    BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                                    BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                                     {
                                         bool blnRemAll = isRemAllChkdForOvrride_VTH;
                                         if (!CommonUtilityFunctions.ShowMsgBoxWithRemAll(null, m_ftList[index] + " " + Properties.strings.Message_existsinRemoteComputerDoyouwanttooverwritetheexistingfile, ref blnRemAll, MessageBoxButton.YesNo, string.Format(Properties.strings.RemotePCHeader, ProductInfo.Name)))
@@ -862,7 +862,7 @@ namespace ObbeZa
                     SocketCommunication.GetInstance.Receive(ref spaceAckByte, 1, 0, con, bUDPtransfer);
                     if (spaceAckByte[0] == 0)
                     {
-                        BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                        BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                         {
                             CommonUtilityFunctions.ShowMsgBox(BInstance, Properties.strings.Message_LowdiskspaceindestinationmachineFreeupspaceandtryagain, MessageBoxButton.OK, String.Format(Properties.strings.RemotePCHeader, ProductInfo.Name));
                         }));
@@ -1123,7 +1123,7 @@ namespace ObbeZa
                     {
                         //send 0 to host
                         RPCFTLog.WriteLogFile(con.ToString() + " -> Sending Zero to Exit Resume Transfer Flow");
-                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes((int)0), 4, con, true);
+                        SocketCommunication.GetInstance.Send(BitConverter.GetBytes(0), 4, con, true);
                     }
                 }
                 else
@@ -1346,7 +1346,7 @@ namespace ObbeZa
                 BInstance.UpdateRemoteList(true, 0, false);
                 BInstance.UpdateArrow();
 
-                BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, (Delegate)new System.Windows.Forms.MethodInvoker(() =>
+                BInstance.Dispatcher.Invoke(DispatcherPriority.Normal, new System.Windows.Forms.MethodInvoker(() =>
                 {
                     BInstance.LeftTopPanel.IsHitTestVisible = true;
                     BInstance.RightTopPanel.IsHitTestVisible = true;
@@ -1909,13 +1909,17 @@ namespace ObbeZa
                 byte[] fileContents = new byte[bufferSize];
                 upload_len = (int)bufferSize;
 
+                bool readFailed = false;
                 try
                 {
                     bytes_read = fsource_file.Read(fileContents, 0, upload_len);
                 }
-                catch (Exception)
+                catch (Exception readEx)
                 {
                     bytes_read = 0;
+                    readFailed = true;
+                    App.V2HReadFailureDic[itansferindex] = true;
+                    RPCFTLog.WriteLogFile(con.ToString() + " -> Read failed for " + strSourceFilePath + " : " + readEx.ToString());
                 }
                 if (bytes_read > 0 && bytes_read < fileContents.Length)
                     Array.Resize(ref fileContents, bytes_read); // resumed file: only the rest after the seek was read
@@ -1980,9 +1984,12 @@ namespace ObbeZa
                     {
                         bytes_read = fsource_file.Read(fileContents, 0, upload_len);
                     }
-                    catch (Exception)
+                    catch (Exception readEx)
                     {
                         bytes_read = 0;
+                        readFailed = true;
+                        App.V2HReadFailureDic[itansferindex] = true;
+                        RPCFTLog.WriteLogFile(con.ToString() + " -> Read failed for " + strSourceFilePath + " : " + readEx.ToString());
                     }
 
                     if (bytes_read < _bufferSize && bytes_read > 0)
@@ -2034,7 +2041,7 @@ namespace ObbeZa
                     WaitforAckFromHost(con, itansferindex, bBigChuckTransfer, bSingleAckTransfer, b25AckTransfer, ref AckCounter, ref AdvancePacketCount, blockCount, ref ReceiveblockCount, ref TransferStopwatch, ref bufferSizeT, ref SentDataTimeQueue);
                 }//while
 
-                bool isAborted = App.GetstopFT(itansferindex);
+                bool isAborted = App.GetstopFT(itansferindex) || readFailed;
 
                 int remLen = 0;
                 filewebdetsils.transferred_size = BInstance.SizeConvertor(totalSentBytes.ToString());

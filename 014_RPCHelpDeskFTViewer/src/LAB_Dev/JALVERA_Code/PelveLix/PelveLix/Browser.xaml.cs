@@ -29,9 +29,9 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 {
 	private int RemoteDeleteFileAsyncOptimized(string name)
 	{
-		int num = 0;
-		bool flag = true;
-		int num2 = 0;
+		int result = 0;
+		bool retry = true;
+		int retryCount = 0;
 		waitBeforeClose = true;
 		do
 		{
@@ -42,25 +42,25 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					4
 				};
 				byte[] bytes = Encoding.UTF8.GetBytes(name);
-				int num3 = bytes.Length;
+				int nameLength = bytes.Length;
 				SocketCommunication.GetInstance.Send(sendMessageHeader, 1, 0);
-				SocketCommunication.GetInstance.Send(BitConverter.GetBytes(num3), 4, 0);
-				SocketCommunication.GetInstance.Send(bytes, num3, 0);
+				SocketCommunication.GetInstance.Send(BitConverter.GetBytes(nameLength), 4, 0);
+				SocketCommunication.GetInstance.Send(bytes, nameLength, 0);
 				byte[] buf = new byte[4];
 				SocketCommunication.GetInstance.Receive(ref buf, 4, 0, 0);
 				if (BitConverter.ToInt32(buf, 0) == 9)
 				{
 					waitBeforeClose = false;
-					num = 1;
+					result = 1;
 				}
 				else
 				{
 					RPCFTLog.WriteLogFile("Remote Delete File failed RemoteDeleteFileAsyncOptimized ");
-					CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile, 1);
+					CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Message_Failedtodeletethefile, (int)RPCConstants.MessageBoxType.RETRYBOX);
 					waitBeforeClose = false;
-					num = 0;
+					result = 0;
 				}
-				flag = false;
+				retry = false;
 			}
 			catch (SocketException ex)
 			{
@@ -69,15 +69,20 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					ClientPipe.WriteMessage("105|network break down");
 					RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
 				}
-				if (App.connType == 1 || App.connType == 3)
+				if (App.connType == (int)App.ConnectionTypes.LAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.LAN_LIGHT_MODE)
 				{
 					if (handler != null)
 					{
-						handler.Shutdown(SocketShutdown.Both);
+						try
+						{
+							handler.Shutdown(SocketShutdown.Both);
+						}
+						catch (Exception)
+						{ }
 						handler.Close();
 					}
 				}
-				else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+				else if ((App.connType == (int)App.ConnectionTypes.WAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.WAN_LIGHT_MODE) && webSock != null)
 				{
 					webSock.CloseConnection();
 				}
@@ -85,13 +90,13 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				Connectionestablished = false;
 				UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
 				waitBeforeClose = false;
-				bool flag2 = SocketCommunication.GetInstance.CheckIfConnected();
+				bool socketConnected = SocketCommunication.GetInstance.CheckIfConnected();
 				if (App.TestingLogEnable)
 				{
 					RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
-                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag2);
+                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + socketConnected);
 				}
-				if (App.suiteLaunch && !App.SuiteReconnect && !flag2)
+				if (App.suiteLaunch && !App.SuiteReconnect && !socketConnected)
 				{
 					if (SuiteReconnectionThread == null)
 					{
@@ -116,47 +121,52 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						RPCFTLog.WriteLogFile("Suite reconnection - Active");
 					}
 				}
-				if (ExecuteWithDelay(ref flag, ref num2))
+				if (ExecuteWithDelay(ref retry, ref retryCount))
 				{
-					num = 0;
+					result = 0;
 					RPCFTLog.WriteLogFile("Connection failed...Retried in Remote Delete File");
 					break;
 				}
 			}
-			catch (ObjectDisposedException ex2)
+			catch (ObjectDisposedException ex)
 			{
 				if (!App.suiteLaunch)
 				{
 					ClientPipe.WriteMessage("105|network break down");
-					RPCFTLog.WriteLogFile("network break down....." + ex2.ToString());
+					RPCFTLog.WriteLogFile("network break down....." + ex.ToString());
 				}
-				if (App.connType == 1 || App.connType == 3)
+				if (App.connType == (int)App.ConnectionTypes.LAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.LAN_LIGHT_MODE)
 				{
 					if (handler != null)
 					{
-						handler.Shutdown(SocketShutdown.Both);
+						try
+						{
+							handler.Shutdown(SocketShutdown.Both);
+						}
+						catch (Exception)
+						{ }
 						handler.Close();
 					}
 				}
-				else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+				else if ((App.connType == (int)App.ConnectionTypes.WAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.WAN_LIGHT_MODE) && webSock != null)
 				{
 					webSock.CloseConnection();
 				}
-				RPCFTLog.WriteLogFile("Socket Exception in RemoteDeleteFileAsyncOptimized----->" + ex2.ToString());
+				RPCFTLog.WriteLogFile("Socket Exception in RemoteDeleteFileAsyncOptimized----->" + ex.ToString());
 				Connectionestablished = false;
 				UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
 				waitBeforeClose = false;
-				bool flag3 = SocketCommunication.GetInstance.CheckIfConnected();
+				bool socketConnected = SocketCommunication.GetInstance.CheckIfConnected();
 				if (App.TestingLogEnable)
 				{
 					RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
-                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag3);
+                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + socketConnected);
 				}
-				if (App.suiteLaunch && !App.SuiteReconnect && !flag3)
+				if (App.suiteLaunch && !App.SuiteReconnect && !socketConnected)
 				{
 					if (SuiteReconnectionThread == null)
 					{
-						RPCFTLog.WriteLogFile("Suite Reconnection..." + ex2.ToString());
+						RPCFTLog.WriteLogFile("Suite Reconnection..." + ex.ToString());
 						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
 						if (SuiteReconnectionThread != null)
 						{
@@ -165,7 +175,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					}
 					else if (!SuiteReconnectionThread.IsAlive)
 					{
-						RPCFTLog.WriteLogFile("Suite reconnection..." + ex2.ToString());
+						RPCFTLog.WriteLogFile("Suite reconnection..." + ex.ToString());
 						SuiteReconnectionThread = new Thread(StartSuiteReconnection);
 						if (SuiteReconnectionThread != null)
 						{
@@ -177,23 +187,23 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						RPCFTLog.WriteLogFile("Suite reconnection - Active");
 					}
 				}
-				if (ExecuteWithDelay(ref flag, ref num2))
+				if (ExecuteWithDelay(ref retry, ref retryCount))
 				{
-					num = 0;
+					result = 0;
 					RPCFTLog.WriteLogFile("Connection failed...Retried in Remote Delete File RemoteDeleteFileAsyncOptimized");
 					break;
 				}
 			}
-			catch (Exception ex3)
+			catch (Exception ex)
 			{
-				RPCFTLog.WriteLogFile("Exception in RemoteDeleteFileAsyncOptimized----->" + ex3.ToString());
-				num = 0;
-				flag = false;
+				RPCFTLog.WriteLogFile("Exception in RemoteDeleteFileAsyncOptimized----->" + ex.ToString());
+				result = 0;
+				retry = false;
 			}
 		}
-		while (flag);
+		while (retry);
 		waitBeforeClose = false;
-		return num;
+		return result;
 	}
 
     public static void ChangeItemNameAfterEdit()
@@ -206,14 +216,12 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		if (RightFolderListing.SelectedItem != null)
 		{
 			RightCurrentContextItem = (RightFolderListing.SelectedItem as FolderItem);
-			string text = string.Empty;
 			foreach (EditableTextBlock item in this.FindVisualChildren<EditableTextBlock>(RightFolderListing))
 			{
 				if (!(item.Text == RightCurrentContextItem.Folder))
 				{
 					continue;
 				}
-				text = item.Width.ToString();
 				if (item.IsEditable)
 				{
 					previousRightColumnWidth = RightName.Width;
@@ -237,33 +245,32 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		try
 		{
 			RightCurrentContextItem = (RightFolderListing.SelectedItem as FolderItem);
-			string text = string.Empty;
+			string parentPath = string.Empty;
 			if (RightCurrentContextItem != null)
 			{
 				if (RightCurrentContextItem.isFolder)
 				{
-					_ = RightCurrentContextItem.Path;
 					int length = RightCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-					text = RightCurrentContextItem.Path.Substring(0, length);
+					parentPath = RightCurrentContextItem.Path.Substring(0, length);
 				}
 				else
 				{
-					text = RightHeader.Text.ToString();
+					parentPath = RightHeader.Text.ToString();
 				}
 			}
 			else
 			{
-				text = RightHeader.Text.ToString();
+				parentPath = RightHeader.Text.ToString();
 			}
-			if (!text.EndsWith("\\"))
+			if (!parentPath.EndsWith("\\"))
 			{
-				text += "\\";
+				parentPath += "\\";
 			}
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(parentPath))
 			{
 				return;
 			}
-			string newName = RemoteNewFolderForAsync(text);
+			string newName = RemoteNewFolderForAsync(parentPath);
 			RefreshRemoteFolderListing(RightHeader.Text.ToString(), false);
 			RPCFTLog.WriteLogFile("remote new folder name: " + newName);
 			FolderItem folderItem = new FolderItem();
@@ -322,11 +329,10 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 	{
 		if (e.Key == Key.Delete)
 		{
-			_ = string.Empty;
-			if (LeftFolderListing.SelectedItems != null && LeftFolderListing.SelectedItems.Count > 0 && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, 3, "CalvaBex"))
+			if (LeftFolderListing.SelectedItems != null && LeftFolderListing.SelectedItems.Count > 0 && CommonUtilityFunctions.ShowMsgBox(this, global::ObbeZa.Properties.strings.Mrssage_Areyousureyouwanttodeletetheselectedfilesfolders, (int)RPCConstants.MessageBoxType.YESNOBOX, "CalvaBex"))
 			{
 				Mouse.OverrideCursor = Cursors.Wait;
-				int num = 0;
+				int failedCount = 0;
 				foreach (FolderItem selectedItem in LeftFolderListing.SelectedItems)
 				{
 					LeftCurrentContextItem = selectedItem;
@@ -346,13 +352,13 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					}
 					catch (Exception ex)
 					{
-						num++;
+						failedCount++;
 						RPCFTLog.WriteLogFile("Exeception in LeftDelete_Click  " + ex.ToString());
 					}
 				}
-				if (num > 0)
+				if (failedCount > 0)
 				{
-					if (num == 1)
+					if (failedCount == 1)
 					{
 						UpdateProgress(global::ObbeZa.Properties.strings.Text_Couldnotdeletefolderfile);
 					}
@@ -391,10 +397,10 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 					folderItem = (LeftFolderListing.SelectedItem as FolderItem);
 					if (folderItem.isFolder)
 					{
-						string text = (LeftFolderListing.SelectedItem as FolderItem).Path;
-						RPCConstants.LeftSourcePath = text;
-						LeftHeader.Text = text;
-						EnumerateFolder(text);
+						string folderPath = (LeftFolderListing.SelectedItem as FolderItem).Path;
+						RPCConstants.LeftSourcePath = folderPath;
+						LeftHeader.Text = folderPath;
+						EnumerateFolder(folderPath);
 					}
 					else
 					{
@@ -415,36 +421,36 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			{
 				int selectedIndex = LeftFolderListing.SelectedIndex;
 				_ = LeftFolderListing.Items.Count;
-				int num2 = 0;
-				int num3 = -1;
-				int num4 = -1;
-				foreach (object item in (IEnumerable)LeftFolderListing.Items)
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
+				foreach (object item in LeftFolderListing.Items)
 				{
-					FolderItem folderItem2 = item as FolderItem;
-					if (num2 <= selectedIndex)
+					FolderItem folderItem = item as FolderItem;
+					if (itemIndex <= selectedIndex)
 					{
-						if (num3 == -1 && folderItem2.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
+						if (firstMatchIndex == -1 && folderItem.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
 						{
-							num3 = num2;
+							firstMatchIndex = itemIndex;
 						}
 					}
-					else if (folderItem2.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
+					else if (folderItem.Folder.ToLower().StartsWith(e.Key.ToString().ToLower()))
 					{
-						num4 = num2;
+						nextMatchIndex = itemIndex;
 						break;
 					}
-					num2++;
+					itemIndex++;
 				}
-				if (num4 != -1)
+				if (nextMatchIndex != -1)
 				{
-					LeftFolderListing.SelectedItem = (LeftCurrentContextItem = (FolderItem)LeftFolderListing.Items[num4]);
+					LeftFolderListing.SelectedItem = (LeftCurrentContextItem = (FolderItem)LeftFolderListing.Items[nextMatchIndex]);
 					LeftFolderListing.UpdateLayout();
 					LeftFolderListing.ScrollIntoView(LeftFolderListing.SelectedItem);
 				}
-				else if (num3 != -1)
+				else if (firstMatchIndex != -1)
 				{
-					LeftFolderListing.SelectedIndex = num3;
-					LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num3]);
+					LeftFolderListing.SelectedIndex = firstMatchIndex;
+					LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[firstMatchIndex]);
 				}
 			}
 			else
@@ -453,48 +459,48 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 				{
 					return;
 				}
-				int selectedIndex2 = LeftFolderListing.SelectedIndex;
+				int selectedIndex = LeftFolderListing.SelectedIndex;
 				_ = LeftFolderListing.Items.Count;
-				int num5 = 0;
-				int num6 = -1;
-				int num7 = -1;
-				int num8 = -1;
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
+				int digit = -1;
 				if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
 				{
-					num8 = e.Key - Key.NumPad0;
+					digit = e.Key - Key.NumPad0;
 				}
 				else if (e.Key >= Key.D0 && e.Key <= Key.D9)
 				{
-					num8 = e.Key - Key.D0;
+					digit = e.Key - Key.D0;
 				}
-				if (num8 != -1)
+				if (digit != -1)
 				{
-					foreach (object item2 in (IEnumerable)LeftFolderListing.Items)
+					foreach (object item in LeftFolderListing.Items)
 					{
-						FolderItem folderItem3 = item2 as FolderItem;
-						if (num5 <= selectedIndex2)
+						FolderItem folderItem = item as FolderItem;
+						if (itemIndex <= selectedIndex)
 						{
-							if (num6 == -1 && folderItem3.Folder.StartsWith(num8.ToString()))
+							if (firstMatchIndex == -1 && folderItem.Folder.StartsWith(digit.ToString()))
 							{
-								num6 = num5;
+								firstMatchIndex = itemIndex;
 							}
 						}
-						else if (folderItem3.Folder.StartsWith(num8.ToString()))
+						else if (folderItem.Folder.StartsWith(digit.ToString()))
 						{
-							num7 = num5;
+							nextMatchIndex = itemIndex;
 							break;
 						}
-						num5++;
+						itemIndex++;
 					}
-					if (num7 != -1)
+					if (nextMatchIndex != -1)
 					{
-						LeftFolderListing.SelectedIndex = num7;
-						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num7]);
+						LeftFolderListing.SelectedIndex = nextMatchIndex;
+						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[nextMatchIndex]);
 					}
-					else if (num6 != -1)
+					else if (firstMatchIndex != -1)
 					{
-						LeftFolderListing.SelectedIndex = num6;
-						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[num6]);
+						LeftFolderListing.SelectedIndex = firstMatchIndex;
+						LeftFolderListing.ScrollIntoView(LeftFolderListing.Items[firstMatchIndex]);
 					}
 				}
 			}
@@ -528,26 +534,27 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 						folderItem = (RightFolderListing.SelectedItem as FolderItem);
 						if (folderItem.isFolder)
 						{
-							string text = (RightFolderListing.SelectedItem as FolderItem).Path;
-							RPCConstants.RightSourcePath = text;
-							int num = 0;
-							bool flag = false;
+							string folderPath = (RightFolderListing.SelectedItem as FolderItem).Path;
+							RPCConstants.RightSourcePath = folderPath;
+							int retryCount = 0;
+							bool retry = false;
 							do
 							{
 								if (SocketCommunication.GetInstance.CheckIfConnected())
 								{
-									RightHeader.Text = text;
-									RefreshRemoteFolderListing(text, false);
-									PopulateRemoteFolders(text);
+									retry = false;
+									RightHeader.Text = folderPath;
+									RefreshRemoteFolderListing(folderPath, false);
+									PopulateRemoteFolders(folderPath);
 									continue;
 								}
-								flag = true;
+								retry = true;
 								if (!App.suiteLaunch)
 								{
 									ClientPipe.WriteMessage("105|network break down");
 									RPCFTLog.WriteLogFile("network break down.....");
 								}
-								if (App.connType == 1 || App.connType == 3)
+								if (App.connType == (int)App.ConnectionTypes.LAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.LAN_LIGHT_MODE)
 								{
 									if (handler != null)
 									{
@@ -555,19 +562,19 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 										handler.Close();
 									}
 								}
-								else if ((App.connType == 2 || App.connType == 4) && webSock != null)
+								else if ((App.connType == (int)App.ConnectionTypes.WAN_FULL_MODE || App.connType == (int)App.ConnectionTypes.WAN_LIGHT_MODE) && webSock != null)
 								{
 									webSock.CloseConnection();
 								}
 								Connectionestablished = false;
 								UpdateConnectionStatus(global::ObbeZa.Properties.strings.ReconnectionMessage_Connectionfailed);
-								bool flag2 = SocketCommunication.GetInstance.CheckIfConnected();
+								bool socketConnected = SocketCommunication.GetInstance.CheckIfConnected();
 								if (App.TestingLogEnable)
 								{
 									RPCFTLog.WriteLogFile("suiteLaunch: " + App.suiteLaunch
-                                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + flag2);
+                                        + " IsReconnecting: " + App.SuiteReconnect + " SocketConnected: " + socketConnected);
 								}
-								if (App.suiteLaunch && !App.SuiteReconnect && !flag2)
+								if (App.suiteLaunch && !App.SuiteReconnect && !socketConnected)
 								{
 									if (SuiteReconnectionThread == null)
 									{
@@ -592,13 +599,13 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 										RPCFTLog.WriteLogFile("Suite reconnection - Active");
 									}
 								}
-								if (ExecuteWithDelay(ref flag, ref num))
+								if (ExecuteWithDelay(ref retry, ref retryCount))
 								{
 									RPCFTLog.WriteLogFile("Connection failed...Retried in Listing Remote Files");
 									break;
 								}
 							}
-							while (flag);
+							while (retry);
 							Mouse.OverrideCursor = Cursors.Arrow;
 						}
 						else
@@ -620,81 +627,81 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			{
 				int selectedIndex = RightFolderListing.SelectedIndex;
 				_ = RightFolderListing.Items.Count;
-				int num2 = 0;
-				int num3 = -1;
-				int num4 = -1;
-				foreach (object item in (IEnumerable)RightFolderListing.Items)
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
+				foreach (object item in RightFolderListing.Items)
 				{
-					FolderItem folderItem2 = item as FolderItem;
-					if (num2 <= selectedIndex)
+					FolderItem folderItem = item as FolderItem;
+					if (itemIndex <= selectedIndex)
 					{
-						if (num3 == -1 && folderItem2.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
+						if (firstMatchIndex == -1 && folderItem.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
 						{
-							num3 = num2;
+							firstMatchIndex = itemIndex;
 						}
 					}
-					else if (folderItem2.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
+					else if (folderItem.DisplayName.ToLower().StartsWith(e.Key.ToString().ToLower()))
 					{
-						num4 = num2;
+						nextMatchIndex = itemIndex;
 						break;
 					}
-					num2++;
+					itemIndex++;
 				}
-				if (num4 != -1)
+				if (nextMatchIndex != -1)
 				{
-					RightFolderListing.SelectedIndex = num4;
-					RightFolderListing.ScrollIntoView(RightFolderListing.Items[num4]);
+					RightFolderListing.SelectedIndex = nextMatchIndex;
+					RightFolderListing.ScrollIntoView(RightFolderListing.Items[nextMatchIndex]);
 				}
-				else if (num3 != -1)
+				else if (firstMatchIndex != -1)
 				{
-					RightFolderListing.SelectedIndex = num3;
-					RightFolderListing.ScrollIntoView(RightFolderListing.Items[num3]);
+					RightFolderListing.SelectedIndex = firstMatchIndex;
+					RightFolderListing.ScrollIntoView(RightFolderListing.Items[firstMatchIndex]);
 				}
 			}
 			else if ((e.Key >= Key.D0 && e.Key <= Key.D9) || (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9))
 			{
-				int selectedIndex2 = RightFolderListing.SelectedIndex;
+				int selectedIndex = RightFolderListing.SelectedIndex;
 				_ = RightFolderListing.Items.Count;
-				int num5 = 0;
-				int num6 = -1;
-				int num7 = -1;
-				int num8 = -1;
+				int itemIndex = 0;
+				int firstMatchIndex = -1;
+				int nextMatchIndex = -1;
+				int digit = -1;
 				if (e.Key >= Key.NumPad0 && e.Key <= Key.NumPad9)
 				{
-					num8 = e.Key - Key.NumPad0;
+					digit = e.Key - Key.NumPad0;
 				}
 				else if (e.Key >= Key.D0 && e.Key <= Key.D9)
 				{
-					num8 = e.Key - Key.D0;
+					digit = e.Key - Key.D0;
 				}
-				if (num8 != -1)
+				if (digit != -1)
 				{
-					foreach (object item2 in (IEnumerable)RightFolderListing.Items)
+					foreach (object item in RightFolderListing.Items)
 					{
-						FolderItem folderItem3 = item2 as FolderItem;
-						if (num5 <= selectedIndex2)
+						FolderItem folderItem = item as FolderItem;
+						if (itemIndex <= selectedIndex)
 						{
-							if (num6 == -1 && folderItem3.DisplayName.StartsWith(num8.ToString()))
+							if (firstMatchIndex == -1 && folderItem.DisplayName.StartsWith(digit.ToString()))
 							{
-								num6 = num5;
+								firstMatchIndex = itemIndex;
 							}
 						}
-						else if (folderItem3.DisplayName.StartsWith(num8.ToString()))
+						else if (folderItem.DisplayName.StartsWith(digit.ToString()))
 						{
-							num7 = num5;
+							nextMatchIndex = itemIndex;
 							break;
 						}
-						num5++;
+						itemIndex++;
 					}
-					if (num7 != -1)
+					if (nextMatchIndex != -1)
 					{
-						RightFolderListing.SelectedIndex = num7;
-						RightFolderListing.ScrollIntoView(RightFolderListing.Items[num7]);
+						RightFolderListing.SelectedIndex = nextMatchIndex;
+						RightFolderListing.ScrollIntoView(RightFolderListing.Items[nextMatchIndex]);
 					}
-					else if (num6 != -1)
+					else if (firstMatchIndex != -1)
 					{
-						RightFolderListing.SelectedIndex = num6;
-						RightFolderListing.ScrollIntoView(RightFolderListing.Items[num6]);
+						RightFolderListing.SelectedIndex = firstMatchIndex;
+						RightFolderListing.ScrollIntoView(RightFolderListing.Items[firstMatchIndex]);
 					}
 				}
 			}
@@ -778,8 +785,8 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		string sourceDirectory = string.Empty;
 		string destinationDirectory = string.Empty;
 		bool isNameChanged = false;
-		string text = (sender as EditableTextBlock).Text;
-		if (LeftCurrentContextItem.DisplayName != text)
+		string newName = (sender as EditableTextBlock).Text;
+		if (LeftCurrentContextItem.DisplayName != newName)
 		{
 			isNameChanged = true;
 		}
@@ -787,8 +794,8 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		{
 			sourceDirectory = LeftCurrentContextItem.Path;
 			int length = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-			string text2 = LeftCurrentContextItem.Path.Substring(0, length);
-			destinationDirectory = text2 + text;
+			string parentPath = LeftCurrentContextItem.Path.Substring(0, length);
+			destinationDirectory = parentPath + newName;
 			try
 			{
 				if (sourceDirectory.Trim() != destinationDirectory.Trim())
@@ -801,7 +808,7 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 			catch (Exception ex)
 			{
 				IsFolderAndFileInEditMode = false;
-				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefolder, 1);
+				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefolder, (int)RPCConstants.MessageBoxType.RETRYBOX);
 				RPCFTLog.WriteLogFile("Exception in EditableTextBlock_KeyDown  " + ex.ToString());
 				try
 				{
@@ -816,22 +823,22 @@ public partial class Browser : Window, INotifyPropertyChanged, IDropTarget
 		else
 		{
 			sourceDirectory = LeftCurrentContextItem.Path;
-			int length2 = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
-			string text3 = LeftCurrentContextItem.Path.Substring(0, length2);
-			destinationDirectory = text3 + text;
+			int length = LeftCurrentContextItem.Path.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+			string parentPath = LeftCurrentContextItem.Path.Substring(0, length);
+			destinationDirectory = parentPath + newName;
 			try
 			{
 				if (sourceDirectory.Trim() != destinationDirectory.Trim())
 				{
 					Directory.Move(sourceDirectory, destinationDirectory);
-					(LeftFolderListing.SelectedItem as FolderItem).Folder = text;
+					(LeftFolderListing.SelectedItem as FolderItem).Folder = newName;
 				}
 				rename = true;
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefile, 1);
-				RPCFTLog.WriteLogFile("Exeception in EditableTextBlock_KeyDown  " + ex2.ToString());
+				CommonUtilityFunctions.ShowSmallMsgBox(this, global::ObbeZa.Properties.strings.Message_Couldnotrenamethefile, (int)RPCConstants.MessageBoxType.RETRYBOX);
+				RPCFTLog.WriteLogFile("Exeception in EditableTextBlock_KeyDown  " + ex.ToString());
 			}
 		}
 		RefreshFolderListing(RPCConstants.LeftSourcePath);
