@@ -60,27 +60,8 @@ namespace CalvaBex.Common
         {
             if (!string.IsNullOrWhiteSpace(value))
             {
-                command.Append(" --" + name + "=\"" + Escape(value) + "\"");
+                command.Append(" --" + name + "=" + RpcAppStartParam.QuoteArgument(value));
             }
-        }
-
-        internal static string Escape(string value)
-        {
-            var result = new StringBuilder();
-            int backslashes = 0;
-            foreach (char c in value)
-            {
-                if (c == '\\')
-                {
-                    backslashes++;
-                    continue;
-                }
-                result.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes);
-                backslashes = 0;
-                result.Append(c);
-            }
-            result.Append('\\', backslashes * 2);
-            return result.ToString();
         }
     }
 }

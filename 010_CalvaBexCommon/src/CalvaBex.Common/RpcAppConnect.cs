@@ -713,7 +713,7 @@ namespace CalvaBex.Common
                     string userDomain = getDomain(username);
                     username = getUserName(username);
                     StringBuilder builder = new StringBuilder();
-                    builder.Append("userName=" + "\"" + username + "\"" + " password=" + "\"" + RpcAppChatFTUStartParam.Escape(password) + "\"");
+                    builder.Append("userName=" + "\"" + username + "\"" + " password=" + RpcAppStartParam.QuoteArgument(password));
                     if (!string.IsNullOrWhiteSpace(userDomain))
                     {
                         builder.Append(" domain=" + "\"" + userDomain + "\"");

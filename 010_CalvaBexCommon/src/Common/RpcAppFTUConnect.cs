@@ -387,7 +387,7 @@ namespace CalvaBex.Common
             return command.ToString();
         }
 
-        private static string QuoteArgument(string value)
+        internal static string QuoteArgument(string value)
         {
             var quoted = new System.Text.StringBuilder("\"");
             int backslashes = 0;
