@@ -44,6 +44,22 @@ namespace CalvaBex.Common.Tests
         }
 
         [Fact]
+        public void LinesAfterAFailedWriteAreStillWritten()
+        {
+            LogWriter.SetLogFileName("LogWriterBlocked");
+            string file = LogWriter.GetLogFolderPath() + "\\LogWriterBlocked.log";
+            Directory.CreateDirectory(LogWriter.GetLogFolderPath());
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            LogWriter.Info("not written: a folder stands where the file goes");
+            Thread.Sleep(500);
+            Directory.Delete(file);
+
+            LogWriter.Info("after the failed write");
+            Assert.True(WaitFor(() => File.Exists(file) && File.ReadAllText(file).Contains("INFOR: after the failed write")));
+        }
+
+        [Fact]
         public void CleanupDeletesOnlyOldDatedFolders()
         {
             string logs = LogWriter.GetLogFolderPath();

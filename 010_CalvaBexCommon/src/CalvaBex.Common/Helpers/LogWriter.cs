@@ -139,7 +139,13 @@ namespace CalvaBex.Common
             {
                 while (!IsThreadExit)
                 {
-                    Logwriting();
+                    try
+                    {
+                        Logwriting();
+                    }
+                    catch
+                    {
+                    }
                     resetEvent.WaitOne();
                 }
             }
