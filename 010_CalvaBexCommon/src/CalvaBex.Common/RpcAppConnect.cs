@@ -713,10 +713,10 @@ namespace CalvaBex.Common
                     string userDomain = getDomain(username);
                     username = getUserName(username);
                     StringBuilder builder = new StringBuilder();
-                    builder.Append("userName=" + "\"" + username + "\"" + " password=" + RpcAppStartParam.QuoteArgument(password));
+                    builder.Append("userName=" + RpcAppStartParam.QuoteArgument(username) + " password=" + RpcAppStartParam.QuoteArgument(password));
                     if (!string.IsNullOrWhiteSpace(userDomain))
                     {
-                        builder.Append(" domain=" + "\"" + userDomain + "\"");
+                        builder.Append(" domain=" + RpcAppStartParam.QuoteArgument(userDomain));
                     }
 
                     Process.Start(Path.Combine(destinationDirectory, "HelpDeskServiceBootstrapper.exe"), builder.ToString());
