@@ -443,9 +443,9 @@ namespace ObriTo
                             if (((System.Collections.Generic.Dictionary<string, object>)dict).TryGetValue("plan_type", out tmp))
                             {
                                 App.UserPlantype = tmp.ToString();
+                                ini.Write("PlanType", tmp.ToString(), "General Settings");
                             }
                             RPCSuiteLog.WriteLogFile("User plan type: [" + App.UserPlantype + " ] ");
-                            ini.Write("PlanType", tmp.ToString(), "General Settings");
                             if (((System.Collections.Generic.Dictionary<string, object>)dict).TryGetValue("access_token", out tmp))
                             {
                                 apiToken = tmp.ToString();

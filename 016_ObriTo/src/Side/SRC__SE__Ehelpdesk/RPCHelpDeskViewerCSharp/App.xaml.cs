@@ -598,9 +598,9 @@ namespace ObriTo
                     if (data.TryGetValue("plan_type", out resultObject))
                     {
                         App.UserPlantype = resultObject.ToString();
+                        ini.Write("PlanType", resultObject.ToString(), "General Settings");
                     }
                     RPCSuiteLog.WriteLogFile("User plan type: [" + App.UserPlantype + " ] ");
-                    ini.Write("PlanType", resultObject.ToString(), "General Settings");
 
                     string new_access_token = string.Empty;
                     if (data.TryGetValue("access_token", out resultObject))
