@@ -301,6 +301,10 @@ namespace ObbeZa
 
                         tlogoff = new System.Threading.Thread(LogoffFlow);
                         tlogoff.SetApartmentState(System.Threading.ApartmentState.STA);
+                        if (string.IsNullOrEmpty(ConnectProxy))
+                        {
+                            connected = GentrateBestProxyUsingWebSocketCall();
+                        }
                         tlogoff.Start();
                           
                         if (!string.IsNullOrEmpty(ConnectProxy))
@@ -310,7 +314,6 @@ namespace ObbeZa
                             MyIni.Write("Connected Best Proxy", ConnectProxy, "General Settings");
                             return true;
                         }
-                        connected = GentrateBestProxyUsingWebSocketCall();                       
                     }
                 }
             }
@@ -356,7 +359,7 @@ namespace ObbeZa
             try
             {
                 string receivedData = null;
-                if (newWebSockBroker.isConnected)
+                if (!IsHostLogOffState && newWebSockBroker.isConnected)
                 {
                     if (VersionCheckForlogOut() >= 0)
                     {
@@ -517,6 +520,11 @@ namespace ObbeZa
                                             return connected;
                                         }
                                     }
+                                }
+                                else if (HostlogoffState(receivedData))
+                                {
+                                    IsHostLogOffState = true;
+                                    return connected;
                                 }
                                 else
                                 {
