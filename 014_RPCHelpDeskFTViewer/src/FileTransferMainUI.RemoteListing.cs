@@ -451,7 +451,7 @@ namespace ObbeZa
                     RPCFTLog.WriteLogFile("Length RECEIVED: " + chklen);
                     if (chklen == -4) // Waiting for permission to read files and folders
                     {
-                        ShowPermessionMessageBox(ref chklen, this, "Waiting for permissions to read files and folders");
+                        ShowPermessionMessageBox(ref chklen, this, "Waiting for permissions to read files and folders", con: con, transfer: transfer);
 
                         if (chklen == -6) // Specified directory is not public
                         {
@@ -497,7 +497,7 @@ namespace ObbeZa
             return jarray.ToArray();
         }
 
-        public void ShowPermessionMessageBox(ref int chuncklen, Window parent, string displayString, int displayType = 1, string header = "")
+        public void ShowPermessionMessageBox(ref int chuncklen, Window parent, string displayString, int displayType = 1, string header = "", int con = 0, bool transfer = false)
         {
             RPCSmallMessageBox msgBox;
             try
@@ -527,7 +527,7 @@ namespace ObbeZa
             {
                 int iCount = 0;
                 byte[] szdata = new byte[4];
-                SocketCommunication.GetInstance.Receive(ref szdata, 4, -1, 0, false);
+                SocketCommunication.GetInstance.Receive(ref szdata, 4, -1, con, transfer);
                 chuncklen = BitConverter.ToInt32(szdata, 0);
                 RPCFTLog.WriteLogFile("Length RECEIVED: " + chuncklen);
 
