@@ -442,7 +442,7 @@ namespace ObbeZa
                 }));
                 return false;
             }
-            if (noResult == 2)
+            if (noResult == 2 || noResult == 4)
             {
                 App.ISHostMAC = true;
                 RPCFTLog.WriteLogFile("MAC Host");
