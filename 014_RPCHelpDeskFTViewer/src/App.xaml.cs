@@ -53,6 +53,15 @@ namespace ObbeZa
             this.orderedBackupStore = new List<TItem>();
         }
 
+        public override void OnDeserialization(object sender)
+        {
+            base.OnDeserialization(sender);
+            foreach (TItem item in (HashSet<TItem>)this)
+            {
+                this.orderedBackupStore.Add(item);
+            }
+        }
+
         public new bool Add(TItem item)
         {
             if (base.Add(item))
