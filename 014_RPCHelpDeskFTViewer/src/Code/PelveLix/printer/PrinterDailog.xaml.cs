@@ -411,7 +411,7 @@ namespace ObbeZa
             orientation = (isLandscape ? System.Printing.PageOrientation.Landscape : System.Printing.PageOrientation.Portrait);
 
             copyCount = ps_pageSettings.PrinterSettings.Copies;
-            pagesPerSheet = ps_pageSettings.PrinterSettings.MaximumPage;
+            pagesPerSheet = GetPagesPerSheet(ps_pageSettings.PrinterSettings);
             doesCollate = ps_pageSettings.PrinterSettings.Collate;
 
             FileTransferMainUI.Landscape = isLandscape;
@@ -429,6 +429,49 @@ namespace ObbeZa
 
             Write_in_INI();
             #endregion
+        }
+
+        [DllImport("kernel32.dll")]
+        private static extern IntPtr GlobalLock(IntPtr hMem);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool GlobalUnlock(IntPtr hMem);
+
+        [DllImport("kernel32.dll")]
+        private static extern IntPtr GlobalFree(IntPtr hMem);
+
+        /// <summary>
+        /// pages per sheet of the printer settings: read from their DEVMODE through a print ticket
+        /// </summary>
+        private static int GetPagesPerSheet(PrinterSettings printerSettings)
+        {
+            int pages = 1;
+            IntPtr hDevMode = IntPtr.Zero;
+            try
+            {
+                hDevMode = printerSettings.GetHdevmode();
+                IntPtr pDevMode = GlobalLock(hDevMode);
+                // DEVMODEW: dmSize at byte 68, dmDriverExtra at byte 70
+                byte[] devMode = new byte[(ushort)Marshal.ReadInt16(pDevMode, 68) + (ushort)Marshal.ReadInt16(pDevMode, 70)];
+                Marshal.Copy(pDevMode, devMode, 0, devMode.Length);
+                GlobalUnlock(hDevMode);
+                using (PrintTicketConverter converter = new PrintTicketConverter(printerSettings.PrinterName, PrintTicketConverter.MaxPrintSchemaVersion))
+                {
+                    pages = converter.ConvertDevModeToPrintTicket(devMode).PagesPerSheet ?? 1;
+                }
+            }
+            catch (Exception ex)
+            {
+                RPCFTLog.WriteLogFile("Exception reading pages per sheet: " + ex.ToString());
+            }
+            finally
+            {
+                if (hDevMode != IntPtr.Zero)
+                {
+                    GlobalFree(hDevMode);
+                }
+            }
+            return pages;
         }
 
         /// <summary>
@@ -679,7 +722,7 @@ namespace ObbeZa
             System.Drawing.Printing.PaperSize ps_paperSize = ps_pageSettings.PaperSize;
             paperSize_name = ps_paperSize.PaperName;
             isDuplex = (printerSettings.Duplex == System.Drawing.Printing.Duplex.Simplex ? false : true);
-            pagesPerSheet = ps_pageSettings.PrinterSettings.MaximumPage;
+            pagesPerSheet = GetPagesPerSheet(ps_pageSettings.PrinterSettings);
             isLandscape = ps_pageSettings.Landscape;
             #endregion
 
