@@ -139,7 +139,8 @@ namespace HelpDeskServicePreLauncher
             {
                 while (!IsThreadExit)
                 {
-                    Logwriting();
+                    try { Logwriting(); }
+                    catch { }
                     resetEvent.WaitOne();
                 }
             }

@@ -128,7 +128,8 @@ namespace HelpDeskServiceBootstrapper
             {
                 while (!IsThreadExit)
                 {
-                    Logwriting();
+                    try { Logwriting(); }
+                    catch { }
                     resetEvent.WaitOne();
                 }
             }
